@@ -1,0 +1,56 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Lets targets ignore energy fields, with a chance that scales with skill level.
+/// </summary>
+public class IgnoreEnergyFieldFxProcess : SkillProcess
+{
+    #region members
+    protected float m_chance;
+    #endregion
+
+    #region methods
+    public IgnoreEnergyFieldFxProcess(ProcessData data, Skill_Type skillType, int skillLevel) :
+        base(data, skillType, skillLevel)
+    {
+        m_castPoint = SkillCastPoint.PRE_ATTACK;
+
+        if (m_processData == null || m_processData.varList == null || m_processData.varList.Count <= 0)
+        {
+            return;
+        }
+        parseData();
+    }
+
+    public override EvbeDor.Task genereateTask(GameObject owner)
+    {
+        List<GameObject> targetList = getTargetList(owner);
+
+        return new EvbeDor.Task(owner.GetComponent<BattleUnitControl>(), applyIgnoreDefFlow(targetList), false);
+    }
+
+    protected IEnumerator applyIgnoreDefFlow(List<GameObject> targetList)
+    {
+        foreach (GameObject target in targetList)
+        {
+            // Duration is fixed at 99 turns, the same as the energy field's own, and the value at
+            // 1.
+            target.GetComponent<BattleUnitData>().addStatusOverTime<IgnoreEnergyFieldGroup>(new OverTimeEffectData(this, 1.0f, 99, true, m_chance));
+        }
+        yield return null;
+    }
+
+    protected void parseData()
+    {
+        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitedString != null && splitedString.Length == 2)
+        {
+            // "25" and "5" at level 3 gives 0.25 + 0.15 = 0.40.
+            m_chance += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,37 @@
+using System.Collections;
+
+/// <summary>
+/// Lowers ATK; no visual effect and no event, only icons.
+/// </summary>
+public class InjuryDebuff : Debuff
+{
+    public InjuryDebuff()
+    {
+    }
+
+    public override IEnumerator applyFlow(UnityEngine.GameObject target)
+    {
+        if ((target != null) && (target.GetComponent<BattleUnitData>().isKOed == false))
+        {
+            BattleUnitData unitData = target.GetComponent<BattleUnitData>();
+            BattleUnitView unitView = target.GetComponent<BattleUnitView>();
+            bool needToUdpateIcon = false;
+            // Each applicable, unresisted entry is added to ATK, so several entries stack.
+            foreach (OverTimeEffectData data in this.m_debuffList)
+            {
+                if (data.canApply && (unitData.isDebuffResisted(Debuff_Type.INJURY, null) == false))
+                {
+                    unitData.ATK.addStatus(data);
+                    needToUdpateIcon = true;
+                }
+            }
+            if (needToUdpateIcon)
+            {
+                unitView.updateIcons(Icon_Type.ATK_DOWN);
+            }
+            // Runs even when nothing was applied, so the avatar status always matches the unit.
+            unitView.updateIconsAvatarStatus();
+            yield return null;
+        }
+    }
+}//End of class InjuryDebuff

@@ -1,0 +1,116 @@
+using UnityEngine;
+
+/// <summary>
+/// Skill upgrade checkpoint. It shows the battle reward, or the skill upgrade sequence when
+/// triggered or resumed.
+/// </summary>
+public class SkillUpgradeTriggerCPState : TutorialCPstate {
+    
+    public enum SeqStateID {
+        BattleReward = 0,
+        TriggerSkillUpgrade,
+        EndSeq,
+        MAX
+    };
+
+    public SkillUpgradeTriggerCPState(int id, InstFSMManager FSM) : base(id, FSM) {
+
+    }
+
+    public override void onEnterState() {
+        base.onEnterState();
+
+        D.Warn("[SkillUpgradeTriggerCPState] -  Arena checkpoint state!");
+
+        // Both handlers are attached on entry. A trigger event detaches only its own handler, so a
+        // later scene load still runs the resume check.
+        TutorialService.OnTriggerNextSequenceEvent += ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded += OnMainSceneLoadFinish;
+    }
+
+    /// <summary>
+    /// Resumes at the skill upgrade step after a scene load. It returns early when nothing was
+    /// recorded (-1), when the current sequence already has the recorded id, or when
+    /// TUT_SKILL_UPGRADE is completed.
+    /// </summary>
+    private void EnterLastSubCheckpoint() {
+        int lastTutSubCheck = GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint();
+
+        if ( lastTutSubCheck == -1 || 
+             ( getCurSeq != null && getCurSeq.GetId() == lastTutSubCheck ) ||
+             EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted( (int)TriggerPointType.TUT_SKILL_UPGRADE )  ) {
+            return;
+        }
+
+        // Detached before the state change so a trigger event cannot start the sequence again.
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+
+        D.Error( "[VortexTriggerCPState] EnterLastSubCheckPoint: " + (int)SeqStateID.TriggerSkillUpgrade );
+        m_tutorialSeqFSM.ChangeState( (int)SeqStateID.TriggerSkillUpgrade );
+    }
+
+    private void OnMainSceneLoadFinish(object[] param) {
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
+
+        EnterLastSubCheckpoint();
+    }
+
+    public override void onExitState() {
+        base.onExitState();
+
+        m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
+    }
+
+    /// <summary>
+    /// The inner sequence is closed first, then the trigger point is saved, then the outer machine
+    /// moves to PreventExit.
+    /// </summary>
+    public override void EndState() {
+        onExitState();
+        EvbeDor.Service.Get<TutorialService>().SaveTriggerPointState((int)TriggerPointType.TUT_SKILL_UPGRADE);
+        m_FSM.ChangeState( (int)FSM.CPState.PreventExit );
+    }
+
+
+    #region Button Callbacks
+    private void ActivateTriggerPoint(object[] param) {
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+
+        // param[0] is the trigger point type and param[1] is the target checkpoint id, both as
+        // boxed ints.
+        TriggerPointType triggerPoint = (TriggerPointType)(int)param[0];
+        int callBackCP = (int)param[1];
+
+        if ( callBackCP != GetId() ) {
+            return;
+        }
+
+        // The state changes only if the sequence is not already at the skill upgrade step, so a
+        // repeated trigger does not restart it.
+        if ( triggerPoint == TriggerPointType.DEBUG_CONSOLE || triggerPoint == TriggerPointType.TRIGGER ) {
+            if ( getCurSeq == null ) {
+                m_tutorialSeqFSM.ChangeState( (int)SeqStateID.TriggerSkillUpgrade );
+            }
+            else if ( getCurSeq.GetId() != (int)SeqStateID.TriggerSkillUpgrade ) {
+                m_tutorialSeqFSM.ChangeState( (int)SeqStateID.TriggerSkillUpgrade );
+            }
+        }
+        else {
+            m_tutorialSeqFSM.ChangeState( (int)SeqStateID.BattleReward );
+        }
+    }
+    #endregion //Button Callbacks
+
+
+    #region Private Methods
+    /// <summary>
+    /// States are registered under their SeqStateID values.
+    /// </summary>
+    protected override void defineSequence() {
+        m_tutorialSeqFSM = new InstFSMManager();
+        m_tutorialSeqFSM.AddState( new BattleRewardSeqState(this, (int)SeqStateID.BattleReward, m_tutorialSeqFSM) );
+        m_tutorialSeqFSM.AddState( new SkillUpgradeSeqState(this, (int)SeqStateID.TriggerSkillUpgrade, m_tutorialSeqFSM) );
+        m_tutorialSeqFSM.AddState( new TutorialSeqState(this, (int)SeqStateID.EndSeq, m_tutorialSeqFSM) );
+    }
+    #endregion //Private Methods
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EvbeDor;
+
+public class TargetIsKilledCondition : AICondition
+{
+    public TargetIsKilledCondition(UnitAIConditionData data) : base(data, true)
+    {
+    }
+
+    /// <summary>
+    /// A negative index checks whether the owner itself is KOed.
+    /// </summary>
+    public override bool isConditionPass(GameObject owner, int turn, int targetIndex, GameObject targetObject)
+    {
+        BattleUnitData component = owner.GetComponent<BattleUnitData>();
+        BattleUnitHandler component2 = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
+        Dictionary<int, GameObject> unitMap = component2.getUnitMap(component.unitSide);
+		if (targetIndex < 0)
+		{
+			return component.isKOed;
+		}
+		// Otherwise passes only when the unit now in that slot is the same object as targetObject.
+		if (unitMap != null && unitMap.ContainsKey(targetIndex))
+		{
+			GameObject x = unitMap[targetIndex];
+			return x == targetObject;
+		}
+		return false;
+    }
+}

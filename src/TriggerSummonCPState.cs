@@ -1,0 +1,65 @@
+/// <summary>
+/// Summon checkpoint: waits for a trigger event naming this checkpoint's id, then runs the summon
+/// sequence (id 2) and finishes on the closing sequence (id 3).
+/// </summary>
+public class TriggerSummonCPState : TutorialCPstate
+{
+	public enum SeqStateID
+	{
+		BattleReward,
+		IncarnamEndSeqState,
+		UnitSummon,
+		EndSeq,
+		MAX
+	}
+
+	public TriggerSummonCPState(int id, InstFSMManager FSM) : base(id, FSM)
+	{
+	}
+
+	public override void onEnterState()
+	{
+		base.onEnterState();
+		D.Warn("[UnitSummonCPstate] -  UnitSummonCPstate checkpoint state!");
+		TutorialService.OnTriggerNextSequenceEvent += ActivateTriggerPoint;
+	}
+
+	public override void onExitState()
+	{
+		base.onExitState();
+		this.m_tutorialSeqFSM.ChangeState(3);
+	}
+
+	public override void EndState()
+	{
+		this.onExitState();
+		EvbeDor.Service.Get<TutorialService>().SaveTriggerPointState(22);
+		base.m_FSM.ChangeState(30);
+	}
+
+	private void ActivateTriggerPoint(object[] param)
+	{
+		// Unsubscribes before the id check, so an event for another checkpoint still consumes the
+		// single subscription.
+		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+		TriggerPointType triggerPointType = (TriggerPointType)((int)param[0]);
+		int num = (int)param[1];
+		D.Error("Activitating trigger point!");
+		if (num != this.GetId())
+		{
+			return;
+		}
+		// Any other trigger type leaves the sequence untouched.
+		if (triggerPointType == TriggerPointType.DEBUG_CONSOLE || triggerPointType == TriggerPointType.TRIGGER)
+		{
+			this.m_tutorialSeqFSM.ChangeState(2);
+		}
+	}
+
+	protected override void defineSequence()
+	{
+		this.m_tutorialSeqFSM = new InstFSMManager();
+		this.m_tutorialSeqFSM.AddState(new UnitSummonSeqState(this, 2, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, 3, this.m_tutorialSeqFSM));
+	}
+}

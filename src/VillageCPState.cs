@@ -1,0 +1,48 @@
+/// <summary>
+/// Village checkpoint: always starts at the town sequence (0) and exits through the closing
+/// sequence (2).
+/// </summary>
+public class VillageCPState : TutorialCPstate
+{
+	public enum SeqStateID
+	{
+		TownEnteredSeq,
+		ApothecaryEnteredSeq,
+		EndSeq
+	}
+
+	public VillageCPState(int id, InstFSMManager FSM) : base(id, FSM)
+	{
+	}
+
+	public override void onEnterState()
+	{
+		base.onEnterState();
+		this.m_tutorialSeqFSM.ChangeState(0);
+	}
+
+	public override void onExitState()
+	{
+		base.onExitState();
+		this.m_tutorialSeqFSM.ChangeState(2);
+	}
+
+	public override void EndState()
+	{
+		// Unlike the other checkpoints, this neither saves a trigger point nor changes the outer
+		// state itself.
+		EvbeDor.Service.Get<TutorialService>().CompleteVillageTutorial();
+	}
+
+	private void OnSceneLoaded(object[] param)
+	{
+	}
+
+	protected override void defineSequence()
+	{
+		this.m_tutorialSeqFSM = new InstFSMManager();
+		this.m_tutorialSeqFSM.AddState(new ResourceCollectionSeqState(this, 0, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new ApothecarySeqState(this, 1, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, 2, this.m_tutorialSeqFSM));
+	}
+}

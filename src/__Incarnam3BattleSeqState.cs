@@ -1,0 +1,358 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using EvbeDor;
+
+    public class Incarnam3BattleSeqState : TutorialSeqState
+{
+    public enum ActionID
+    {
+        ExplainIncarnam3 = 0,
+        SetPoisonStatus,
+        WaitForitemUse,
+        OnItemUsed,
+        IndicateItemBtn,
+        IndicateAntidote,
+        DoNothing,
+    }
+
+    private BattleMenuHandler m_battleMenuHandler;
+    private PVEControl m_battlePveContorl;
+    private GameObject m_battleManager;
+    private List<PlayerAvatarPushButtonHandler> m_itemUsedBtn;
+    private bool m_isItemUsedTutorialCompleted = false;
+    private MultiDownloader m_downloader;
+    
+
+    public Incarnam3BattleSeqState(TutorialCPstate tutorialState, int id, InstFSMManager FSM) : base(tutorialState, id, FSM)
+    {
+    }
+
+    public override void onEnterState()
+    {
+        base.onEnterState();
+        Task task = Task.Create(InitIncarnam3BattleStateData(), true);
+    }
+
+    //Preparing data for BattleScene
+    private IEnumerator InitIncarnam3BattleStateData()
+    {
+        MParentZone incaranmMetaZone = (MParentZone)GameUtility.GetMetaManager().GetMetaObject(1000, "parent_zone");
+        GameUtility.GetGamePlayer().ChangeCurrentFormationIndex(GameUtility.GetGamePlayer().curr_formation_id);
+        GameUtility.GetGamePlayer().CurrentParentZoneID = incaranmMetaZone.ID.ToString();                      
+        GameUtility.GetGamePlayer().GetBattleForQuest(GameConstant.TUTORIAL_INCARNAM_NODE_3, false);
+
+        Squad squad = PriritraUtility.GetSquadForFormation(GameUtility.GetGamePlayer().curr_formation_id, true, true);
+        int currAllyLocation = GameUtility.GetGamePlayer().GetAllyLocation(GameUtility.GetGamePlayer().curr_formation_id);
+        List<SocialPlayer> allies = GameUtility.GetGamePlayer().getAllies((ELEMENT_TYPE)GameUtility.GetGamePlayer().GetCurrentLeaderUnit().getMetaUnit().UnitElement, false);
+        // The ally is optional: with no ally for the leader's element, null is stored as the
+        // selected ally and the unit asset load is skipped.
+        SocialPlayer aPlayer = allies.Count < 1 ? null : allies[0];
+        GameUtility.GetGamePlayer().SetOtherData(GameConstant.KEY_SELECTED_ALLY, aPlayer);
+        // The ally location is read before the ally is selected and written back afterwards, so
+        // selecting an ally leaves the formation's ally slot unchanged.
+        GameUtility.GetGamePlayer().ChangeAllyLocation(GameUtility.GetGamePlayer().curr_formation_id, currAllyLocation);
+
+        D.Warn("[TUTORIAL] - Loading Incarnam3BattleSeqState data", false);
+
+        if (aPlayer != null && aPlayer.leader != null)
+        {
+            uint aUnitID = aPlayer.leader.unit_id;
+            D.Warn("Loading Ally unit data" + aPlayer.leader.unit_id, false);
+            int options = 6;
+            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(aUnitID, options), true);
+            yield return thumbnailTask.UntilDone;
+        }
+
+        //EnterBattle
+        Service.Get<SceneService>().EnterBattleScene(true);
+        // The handler is attached after the scene load is requested; onEnterBattleScene detaches
+        // itself so the state is set up once per entry.
+        SceneService.OnPostSceneLoaded += onEnterBattleScene;
+
+    }
+
+    //Initial/Assigned Action for this state
+    //invoked after entering battle scene
+    private void InitIncarnam3BattleState()
+    {
+        TutorialSeqState.onAssignAction.InvokeEvent();
+        TutorialSeqState.onAssignUIHandler.InvokeEvent();
+        
+        m_itemUsedBtn = new List<PlayerAvatarPushButtonHandler>();
+    }
+
+    public override void onExitState()
+    {
+        // Passing DoNothing removes the arrow layer with the true flag, unlike IndicateItemBtn,
+        // and detaches the click and storytelling listeners.
+        CleanUpPreviousAction((ActionID)TutorialSeqState.ActionID.DoNothing);
+        SceneService.OnPostSceneLoaded -= onActionFin;
+        SceneService.OnPreSceneLoaded -= onActionFin;
+    }
+
+    public override void EndState()
+    {
+    }
+
+    public override void assignMainUIHandler(object[] mainUiHandlers)
+    {
+        m_battleMenuHandler = mainUiHandlers[0] as BattleMenuHandler;
+        m_battlePveContorl = mainUiHandlers[1] as PVEControl;
+        m_battleManager = mainUiHandlers[2] as GameObject;
+
+        m_actionTaskDict.Clear();
+
+        setAction((int)ActionID.ExplainIncarnam3);
+        m_actionTaskDict.Add((int)ActionID.ExplainIncarnam3, Task.Create(this.DoExplainIncarnam3(), false));
+        m_actionTaskDict.Add((int)ActionID.SetPoisonStatus, Task.Create(this.DoSetPoisonStatus(), false));
+        m_actionTaskDict.Add((int)ActionID.IndicateItemBtn, Task.Create(this.DoIndicateItemBtn(), false));
+        
+    }
+
+    //clean up listener & UI based on ActionID
+    private void CleanUpPreviousAction(ActionID currentID)
+    {
+        // Unsubscribing is guarded by a check for any listener, so an empty event is never
+        // touched.
+        if (ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1)
+        {
+            ProjectCollisionBox.OnClicked -= onActionFin;
+        }
+        // After the item button step the arrow layer is destroyed with false; every other step
+        // passes true.
+        if (currentID == ActionID.IndicateItemBtn)
+        {
+            Service.Get<PopupService>().DestroyTutorialArrowLayer(false);
+        }
+        else
+        {
+            Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
+        }
+
+        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
+        {
+            StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
+        }
+
+        
+    }
+
+    protected override void onActionFin(object[] param)
+    {
+        // The action that just finished decides the next one; its listeners are cleared before the
+        // next action is set.
+        ActionID curID = (ActionID)getCurrentActionID;
+        CleanUpPreviousAction(curID);
+
+        switch (curID)
+        {
+            case ActionID.ExplainIncarnam3:
+                setAction((int)ActionID.SetPoisonStatus);
+                break;
+            case ActionID.IndicateItemBtn:
+                setAction((int)ActionID.IndicateAntidote);
+                break;
+                
+            case ActionID.IndicateAntidote:
+                setAction((int)ActionID.WaitForitemUse);
+                break;
+            case ActionID.WaitForitemUse:
+                
+                // In WaitForitemUse the first parameter must be the tapped player button
+                // GameObject; that button is recorded so DoOnItemUsed can skip it.
+                GameObject g = param[0] as GameObject; //player button
+                m_itemUsedBtn.Add(g.GetComponent<PlayerAvatarPushButtonHandler>());
+                setAction((int)ActionID.OnItemUsed);
+                break;
+            case ActionID.DoNothing:
+                EndState();
+                break;
+        }
+    }
+
+    IEnumerator DoIndicateItemBtn()
+    {
+        Task task;
+        RingMenuAPRoundButtonMediator hpp = UnityEngine.Object.FindObjectOfType<RingMenuAPRoundButtonMediator>(); //Ring Menu
+        // If the ring menu is closed, the player is first pointed at it with no text, then pointed
+        // again with the item button text.
+        if (!hpp.IsMainRingMenuOpened)
+        {
+            task = Task.Create(PriritraUtility.DoIndicateUIHandler(hpp, "", "onClickOnArrow"), false);
+            yield return task.UntilDone;
+        }
+
+        
+        task = Task.Create(PriritraUtility.DoIndicateUIHandler(hpp, TutorialSeqState.TALKWINDOW_UP_TEXT[(int)ActionID.IndicateItemBtn], "onClickOnArrow"), false);
+        yield return task.UntilDone;
+
+        IndicateFinAction(ActionID.IndicateItemBtn);
+    }
+        
+    public override Task getTutorialTask()
+    {
+        // DoNothing has no task, so null is returned rather than a dictionary lookup.
+        if (getCurrentActionID == (int)ActionID.DoNothing)
+        {
+            //special case
+            return null;
+        }
+
+        Task task = null;
+        if (m_actionTaskDict.ContainsKey(getCurrentActionID))
+        {
+            task = m_actionTaskDict[getCurrentActionID];
+        }
+        return task;
+    }
+
+    public override Task getBattleActionTask()
+    {
+        //just like a bridage for Battle & Tuto
+        switch ((ActionID)getCurrentActionID)
+        {
+            //Activating *
+            case ActionID.SetPoisonStatus:
+            case ActionID.IndicateItemBtn:
+                // Only these two actions hand a task to the battle, and both must be in
+                // m_actionTaskDict or the indexer throws.
+                Task task = m_actionTaskDict[getCurrentActionID];
+                return task;
+
+            //or Activating *
+
+            case ActionID.WaitForitemUse:
+            case ActionID.OnItemUsed:
+            default:
+                return null;
+        }
+    }
+
+    IEnumerator DoIndicateAntidote()
+    {
+        yield return Service.Get<TutorialService>().StartTask(DoWaitForItemUse()).UntilDone;
+    }
+
+    IEnumerator DoExplainIncarnam3()
+    {
+        MultiDownloader downloader = new MultiDownloader(
+                    GameUtility.GetResourceAccessor().GetBundleInfo(0UL),
+                    50,
+                    3);
+        downloader.start();
+        // Dialog data is set only after the bundle download finishes, since the story telling
+        // below reads BattleDialogData.
+        while (!downloader.Done)
+        {
+            yield return null;
+        }
+
+        base.setDialogData();
+
+        // The action is set again here because the earlier setAction in assignMainUIHandler may
+        // have been followed by other changes while downloading.
+        setAction((int)ActionID.ExplainIncarnam3);
+
+        Task task = Service.Get<UIAnimationService>().DisplayStoryTelling(-1, BattleDialogData, HUDTYPE.DIALOGAUTOCLOSE);
+        yield return task.UntilDone;
+        
+    }
+
+
+    IEnumerator DoWaitForItemUse()
+    {
+        setAction((int)ActionID.IndicateAntidote);
+        // onActionFin moves IndicateAntidote to WaitForitemUse; this loop waits a frame at a time
+        // until that happens.
+        while ((ActionID)getCurrentActionID == ActionID.IndicateAntidote)
+        {
+            yield return null;
+        }
+
+        yield return Service.Get<TutorialService>().StartTask(DoOnItemUsed()).UntilDone;
+    }
+
+    IEnumerator DoOnItemUsed()
+    {
+        PlayerAvatarPushButtonHandler avatarBtn = null;
+        // Slots are scanned from 5 down to 0, one slot per frame, stopping at the first slot that
+        // holds a unit and was not already recorded; if none qualifies the loop still ends and the
+        // tutorial completes.
+        for (int itr = 5; itr >= 0; itr--)
+        {
+            avatarBtn = m_battleMenuHandler.getPlayerAvatarPushButtonHandler(itr);
+            if (avatarBtn.hasUnit && ! m_itemUsedBtn.Contains(avatarBtn))
+            {
+                break;
+            }
+            yield return null;
+        }
+
+        m_isItemUsedTutorialCompleted = true;
+        DoWaitTillBattleSceneFinished();
+    }
+
+
+    IEnumerator DoSetPoisonStatus()
+    {
+        // The first living player unit below max HP marks the hurt unit and moves to
+        // IndicateItemBtn; later units are not checked.
+        List<GameObject> players = m_battleManager.GetComponent<PVEUnitHandler>().getUnitList(UNIT_SIDE.PLAYER);
+        foreach (GameObject player in players)
+        {
+            if (player != null)
+            {
+                int currHP = player.GetComponent<PlayerUnitData>().HP;
+                int maxHP = player.GetComponent<PlayerUnitData>().maxHp;
+                if (currHP != maxHP)
+                {
+                    List<GameObject> playerUnitList = m_battleManager.GetComponent<PVEUnitHandler>().getUnitList(UNIT_SIDE.PLAYER);
+                    // The list is trimmed to the hurt unit only; this affects the returned list,
+                    // and any effect on the handler depends on whether getUnitList returns a
+                    // shared list.
+                    playerUnitList.RemoveAll(unit => !unit.Equals(player));
+
+                    setAction((int)ActionID.IndicateItemBtn);
+                    break;
+                }
+                else
+                {
+                    // While a unit is at full HP the task is replaced with a fresh one so the
+                    // battle can run the check again on its next request.
+                    m_actionTaskDict.Remove((int)ActionID.SetPoisonStatus);
+                    m_actionTaskDict.Add((int)ActionID.SetPoisonStatus, Task.Create(this.DoSetPoisonStatus(), false));
+                }
+            }
+        }
+        yield return null;
+    }
+
+    //function to be called if battle scene entered
+    //battle scene on top of the scene
+    private void onEnterBattleScene(params object[] param)
+    {
+        SceneService.OnPostSceneLoaded -= onEnterBattleScene;
+        Service.Get<PopupService>().Blocking.SetActive(false);
+        InitIncarnam3BattleState();
+    }
+
+    private void DoWaitTillBattleSceneFinished()
+    {
+        BattleRewardSceneNewHandler hp = GameObject.FindObjectOfType<BattleRewardSceneNewHandler>();
+        if (hp == null)
+        {
+            // Until the reward screen exists, this waits for it and then calls itself again; the
+            // state ends only once the handler is found.
+            Service.Get<TutorialService>().StartCoroutine(DoWaitTillFindSelectedType<BattleRewardSceneNewHandler>(delegate (object[] action)
+            {
+                DoWaitTillBattleSceneFinished();
+            }));        
+        }
+        else
+        {
+            EndState();
+        }
+    }
+}
