@@ -1,0 +1,63 @@
+// host/: does Unity's part for the game in a console, and no more. It creates the object that carries GameLoader,
+// steps frames in real time, and reads commands from standard input:
+//   frames N    run N frames
+//   tap NAME    send a click to the active object of that name, as NGUI's camera does
+//   look        print the objects that can be tapped
+//   quit        send OnApplicationQuit and leave (also at the end of the input)
+// Options: --data DIR sets the folder of the player's data (default: the GAME_DATA_DIR variable, else ./gamedata).
+using System;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        int data = Array.IndexOf(args, "--data");
+        if (data >= 0 && data + 1 < args.Length) Application.DataFolder = args[data + 1];
+
+        new GameObject("GameLoader").AddComponent<GameLoader>();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string command = words.Length > 0 ? words[0] : "";
+            string argument = words.Length > 1 ? words[1].Trim() : "";
+            if (command == "quit") break;
+            else if (command == "frames" && int.TryParse(argument, out int count)) Frames(count);
+            else if (command == "tap") Tap(argument);
+            else if (command == "look") Look();
+            else if (command != "") Console.WriteLine("commands: frames N | tap NAME | look | quit");
+        }
+        EngineLoop.Quit();
+        return 0;
+    }
+
+    static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            EngineLoop.Step();
+            Thread.Sleep(TimeSpan.FromSeconds(EngineLoop.FrameTime));
+        }
+    }
+
+    // An object can be tapped when it is active and carries an enabled collider, as NGUI's camera requires.
+    static GameObject[] Tappable()
+    {
+        return UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct().ToArray();
+    }
+
+    static void Tap(string name)
+    {
+        GameObject target = Tappable().FirstOrDefault(go => go.name == name);
+        if (target == null) Console.WriteLine("nothing to tap named " + name);
+        else target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+    }
+
+    static void Look()
+    {
+        Console.WriteLine("tap: " + string.Join(", ", Tappable().Select(go => go.name)));
+    }
+}
