@@ -2,7 +2,7 @@
 // steps frames in real time, and reads commands from standard input:
 //   frames N    run N frames
 //   tap NAME    send a click to the active object of that name, as NGUI's camera does
-//   look        print the objects that can be tapped
+//   look        print the objects that can be tapped and the text of the labels on screen
 //   quit        send OnApplicationQuit and leave (also at the end of the input)
 // Options: --data DIR sets the folder of the player's data (default: the GAME_DATA_DIR variable, else ./gamedata).
 using System;
@@ -59,5 +59,7 @@ static class Program
     static void Look()
     {
         Console.WriteLine("tap: " + string.Join(", ", Tappable().Select(go => go.name)));
+        foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && l.text != ""))
+            Console.WriteLine("text: " + label.text);
     }
 }

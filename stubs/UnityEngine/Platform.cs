@@ -96,6 +96,8 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
+        internal TextAsset() { }
+        public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text); }
         public byte[] bytes { get; internal set; }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
     }

@@ -4,6 +4,7 @@ using EvbeDor.Missions;
 using JsonFx.Json;
 using System.Collections.Generic;
 using System.Text;
+using UnityExtensions;
 using UnityEngine;
 
 namespace EvbeDor.Analytics

@@ -1,0 +1,476 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EvbeDor;
+
+/// <summary>
+/// The player's whole game state: progress, units, inventory, village, zones, friends and the tutorial's records.
+/// ToDict and FromDict give and read back its saved form.
+/// </summary>
+public class GamePlayer : Player
+{
+    /// <summary>Seconds for one point of energy to come back.</summary>
+    public const int ENERGY_REFILL_SECONDS = 300;
+    private const int SQUAD_SIZE = 5;
+
+    public bool IsDirty;
+    public int server_time_difference;
+    public int vip_rank;
+    public int m_curNormalNode;
+    public List<Equipment> equipment_inventory = new List<Equipment>();
+    public List<Item> item_inventory = new List<Item>();
+    public List<EvolutionItem> evolve_item_inventory = new List<EvolutionItem>();
+    public AchievementManager achievementMGR = new AchievementManager();
+
+    private int m_energy;
+    private long m_energyTime;
+    private uint m_lastUniqueId;
+    private int m_tutorialStep = -1;
+    private int m_tutorialSubCheckpoint = -1;
+    private List<int> m_triggerPoints = new List<int>();
+    private Dictionary<string, int> m_settings = new Dictionary<string, int>();
+    private Dictionary<string, object> m_extraInfo = new Dictionary<string, object>();
+    private Dictionary<string, object> m_history = new Dictionary<string, object>();
+    private Dictionary<string, Unit> m_units = new Dictionary<string, Unit>();
+    private List<uint> m_squad = new List<uint>();
+    private List<CraftingBuilding> m_buildings = new List<CraftingBuilding>();
+    private List<ParentZone> m_zones = new List<ParentZone>();
+    private List<ComboData> m_combos = new List<ComboData>();
+    private SocialData m_social = new SocialData();
+    private readonly Dictionary<string, PVPData> m_pvpData = new Dictionary<string, PVPData>();
+    private BattleData m_battle;
+
+    /// <summary>A new id for a unit of this player.</summary>
+    public uint GetUniqueID
+    {
+        get { return ++m_lastUniqueId; }
+    }
+
+    /// <summary>The new player's state: the starting units, village, combos, currencies and settings of the game data.</summary>
+    public void RunDefaultStateScript()
+    {
+        exp = GetExpAtLevel(1);
+        SetConfiguration();
+        m_energy = GetMaxEnergy();
+        m_energyTime = EvbeDorUtilities.CurrentTimeStamp();
+        foreach (string entry in CustomVariable(GameConstant.CUSTOM_VARIABLE_START_RESOURCES).Split(';'))
+        {
+            string[] pair = entry.Split(':');
+            resources[pair[0]] = int.Parse(pair[1]);
+        }
+        premium_currency = int.Parse(CustomVariable(GameConstant.CUSTOM_VARIABLE_START_PREMIUM_CURRENCY));
+        m_settings[GameConstant.KEY_PUSHNOTIF_SETTING] = 1;
+        foreach (uint unitId in GameConstant.INIT_HARDCODED_UNIT_ID_LIST)
+        {
+            AddUnit(unitId, true, true, false);
+        }
+        MetaTable<MCraftingBuilding> buildings = GameUtility.GetMetaManager().GetMetaTable("buildings") as MetaTable<MCraftingBuilding>;
+        m_buildings = buildings.data.Values.Select(b => new CraftingBuilding(b.ID)).ToList();
+        MetaTable<MComboData> combos = GameUtility.GetMetaManager().GetMetaTable("combo_master_list") as MetaTable<MComboData>;
+        m_combos = combos.data.Values.Select(c => new ComboData { comboId = c.ID }).ToList();
+        IsDirty = true;
+    }
+
+    private static string CustomVariable(int id)
+    {
+        return ((MCustomVariable)GameUtility.GetMetaManager().GetMetaObject(id, "game_variables")).Value;
+    }
+
+    #region Level, energy and settings
+
+    public int GetExpAtLevel(int level)
+    {
+        MPlayerExp row = GameUtility.GetMetaManager().GetMetaObject(level, "player_xp_data") as MPlayerExp;
+        return row != null ? row.Exp : 0;
+    }
+
+    /// <summary>The highest level whose experience the player has.</summary>
+    public int GetCurrentLevel()
+    {
+        int current = 1;
+        while (GameUtility.GetMetaManager().GetMetaObject(current + 1, "player_xp_data") != null && GetExpAtLevel(current + 1) <= exp)
+        {
+            current++;
+        }
+        return current;
+    }
+
+    /// <summary>Sets what follows from the player's experience.</summary>
+    public void SetConfiguration()
+    {
+        level = GetCurrentLevel();
+    }
+
+    private MPlayerExp LevelData
+    {
+        get { return (MPlayerExp)GameUtility.GetMetaManager().GetMetaObject(GetCurrentLevel(), "player_xp_data"); }
+    }
+
+    public int GetMaxEnergy()
+    {
+        return LevelData.MaxEnergy;
+    }
+
+    /// <summary>The energy now: what was left, plus a point for every refill time passed since, up to the maximum.</summary>
+    public int GetCurrentEnergy()
+    {
+        long refills = (EvbeDorUtilities.CurrentTimeStamp() - m_energyTime) / ENERGY_REFILL_SECONDS;
+        return m_energy >= GetMaxEnergy() ? m_energy : (int)Math.Min(GetMaxEnergy(), m_energy + refills);
+    }
+
+    /// <summary>Seconds until the energy is full; 0 when it is.</summary>
+    public int GetTotalEnergyRefillTime()
+    {
+        int missing = GetMaxEnergy() - GetCurrentEnergy();
+        if (missing <= 0)
+        {
+            return 0;
+        }
+        long intoRefill = (EvbeDorUtilities.CurrentTimeStamp() - m_energyTime) % ENERGY_REFILL_SECONDS;
+        return (int)(missing * ENERGY_REFILL_SECONDS - intoRefill);
+    }
+
+    public int GetSetting(string key)
+    {
+        int value;
+        return m_settings.TryGetValue(key, out value) ? value : 0;
+    }
+
+    public void SetSetting(string key, int value)
+    {
+        m_settings[key] = value;
+        IsDirty = true;
+    }
+
+    public Dictionary<string, object> GetExtraInfo(string key, string subKey)
+    {
+        object group;
+        object info = null;
+        if (m_extraInfo.TryGetValue(key, out group))
+        {
+            ((Dictionary<string, object>)group).TryGetValue(subKey, out info);
+        }
+        return info as Dictionary<string, object>;
+    }
+
+    public void SaveExtraInfo(string key, string subKey, Dictionary<string, object> info)
+    {
+        object group;
+        if (!m_extraInfo.TryGetValue(key, out group))
+        {
+            m_extraInfo[key] = group = new Dictionary<string, object>();
+        }
+        ((Dictionary<string, object>)group)[subKey] = info;
+        IsDirty = true;
+    }
+
+    /// <summary>What the player did with a record of a table (a cleared quest), or null when nothing.</summary>
+    public Dictionary<string, object> GetPlayerHistory(string tableName, uint id)
+    {
+        object table;
+        object entry = null;
+        if (m_history.TryGetValue(tableName, out table))
+        {
+            ((Dictionary<string, object>)table).TryGetValue(id.ToString(), out entry);
+        }
+        return entry as Dictionary<string, object>;
+    }
+
+    /// <summary>Records a quest as cleared, keeping the most stars it was cleared with.</summary>
+    public void RecordQuestCleared(uint questId, int stars)
+    {
+        object table;
+        if (!m_history.TryGetValue("level_stats", out table))
+        {
+            m_history["level_stats"] = table = new Dictionary<string, object>();
+        }
+        int best = Math.Max(stars, GameUtility.GetDungeonClearedStars(questId));
+        ((Dictionary<string, object>)table)[questId.ToString()] = new Dictionary<string, object> { { GameConstant.KEY_LEVEL_STARS_GAINED, best } };
+        IsDirty = true;
+    }
+
+    #endregion
+
+    #region Tutorial
+
+    /// <summary>Records the checkpoint reached; entering another one starts its sub-checkpoints afresh.</summary>
+    public void TutorialStepCompleted(int id)
+    {
+        if (id != m_tutorialStep)
+        {
+            m_tutorialSubCheckpoint = -1;
+        }
+        m_tutorialStep = id;
+        IsDirty = true;
+    }
+
+    public void TutorialSubCheckpointCompleted(int id)
+    {
+        m_tutorialSubCheckpoint = id;
+        IsDirty = true;
+    }
+
+    public int GetLastCompletedTutorialStep()
+    {
+        return m_tutorialStep;
+    }
+
+    public int GetLastCompletedTutorialSubCheckpoint()
+    {
+        return m_tutorialSubCheckpoint;
+    }
+
+    public void SaveTriggerPoint(int triggerPoint)
+    {
+        if (!m_triggerPoints.Contains(triggerPoint))
+        {
+            m_triggerPoints.Add(triggerPoint);
+            IsDirty = true;
+        }
+    }
+
+    public bool IsTriggerPointSaved(int triggerPoint)
+    {
+        return m_triggerPoints.Contains(triggerPoint);
+    }
+
+    #endregion
+
+    #region Units and inventory
+
+    public Dictionary<string, Unit> GetAllUnits()
+    {
+        return m_units;
+    }
+
+    public Unit GetUnitByID(uint unit_dbid)
+    {
+        Unit unit;
+        return m_units.TryGetValue(unit_dbid.ToString(), out unit) ? unit : null;
+    }
+
+    /// <summary>Gives the player a unit, into the squad while it has room when asked; save marks the state changed.</summary>
+    public void AddUnit(uint unitId, bool isAquired, bool addToSquad, bool save)
+    {
+        Unit unit = new Unit(unitId) { ID = GetUniqueID, is_aquired = isAquired };
+        m_units.Add(unit.ID.ToString(), unit);
+        if (addToSquad && m_squad.Count < SQUAD_SIZE)
+        {
+            m_squad.Add(unit.ID);
+        }
+        if (save)
+        {
+            IsDirty = true;
+        }
+    }
+
+    /// <summary>The units of the squad, in their order.</summary>
+    public List<Unit> GetSquadUnits()
+    {
+        return m_squad.Select(GetUnitByID).Where(u => u != null).ToList();
+    }
+
+    public Unit GetCurrentLeaderUnit()
+    {
+        return GetSquadUnits().FirstOrDefault();
+    }
+
+    public void AddEquipment(uint id, int stackCount)
+    {
+        for (int i = 0; i < stackCount; i++)
+        {
+            equipment_inventory.Add(new Equipment { equipmentId = id });
+        }
+    }
+
+    public void AddItem(uint itemId, int stackCount)
+    {
+        if (item_inventory == null)
+        {
+            item_inventory = new List<Item>();
+        }
+        Item item = item_inventory.FirstOrDefault(i => i.itemId == itemId);
+        if (item == null)
+        {
+            item_inventory.Add(item = new Item { itemId = itemId });
+        }
+        item.amount += stackCount;
+    }
+
+    public int GetItemAmount(uint itemId)
+    {
+        Item item = item_inventory == null ? null : item_inventory.FirstOrDefault(i => i.itemId == itemId);
+        return item != null ? item.amount : 0;
+    }
+
+    public void AddEvolutionItem(uint itemId, int stackCount)
+    {
+        if (evolve_item_inventory == null)
+        {
+            evolve_item_inventory = new List<EvolutionItem>();
+        }
+        EvolutionItem item = evolve_item_inventory.FirstOrDefault(i => i.itemId == itemId);
+        if (item == null)
+        {
+            evolve_item_inventory.Add(item = new EvolutionItem(itemId));
+        }
+        item.AddAmount(stackCount);
+    }
+
+    /// <summary>The equipment that a recipe makes.</summary>
+    public MItemEquipment GetCraftedEquipmentByRecipeID(uint recipeItemId)
+    {
+        return GameUtility.GetEquipmentData((int)recipeItemId);
+    }
+
+    #endregion
+
+    #region Village, zones, battles and combos
+
+    public CraftingBuilding GetCraftingBuilding(MCraftingBuilding mClass)
+    {
+        return m_buildings.FirstOrDefault(b => b.buildingId == mClass.ID);
+    }
+
+    public ParentZone GetParentZone(uint zoneId)
+    {
+        return m_zones.FirstOrDefault(z => z.zone_id == zoneId);
+    }
+
+    /// <summary>Opens a zone at its first quest.</summary>
+    public ParentZone NewZoneUnlocked(uint zoneId)
+    {
+        ParentZone zone = new ParentZone { zone_id = zoneId };
+        MLevelStats first = zone.GetZoneQuests(true).OrderBy(q => q.ID).FirstOrDefault();
+        zone.reached_quest_id = zone.current_quest_id = first != null ? first.ID : 0;
+        m_zones.Add(zone);
+        IsDirty = true;
+        return zone;
+    }
+
+    /// <summary>The battle of a quest; unless dontProgress, it becomes the battle the player is in.</summary>
+    public BattleData GetBattleForQuest(uint qid, bool dontProgress)
+    {
+        BattleData battle = new BattleData(qid);
+        if (!dontProgress)
+        {
+            m_battle = battle;
+        }
+        return battle;
+    }
+
+    public BattleData GetBattleData()
+    {
+        return m_battle;
+    }
+
+    public ComboData GetCombo(ELEMENT_TYPE element1, ELEMENT_TYPE element2, ELEMENT_TYPE element3)
+    {
+        return m_combos.FirstOrDefault(c =>
+        {
+            MComboData meta = c.GetComboMeta();
+            return meta != null && meta.ComboElement1 == element1 && meta.ComboElement2 == element2 && meta.ComboElement3 == element3;
+        });
+    }
+
+    public PVPData GetPVPData(string key)
+    {
+        PVPData data;
+        return m_pvpData.TryGetValue(key, out data) ? data : null;
+    }
+
+    #endregion
+
+    #region Friends
+
+    public List<SocialPlayer> getFriends()
+    {
+        return m_social.getFriends();
+    }
+
+    public List<SocialPlayer> getStrangers()
+    {
+        return m_social.getStrangers();
+    }
+
+    public List<SocialPlayer> getFriendRequests()
+    {
+        return m_social.getFriendRequests();
+    }
+
+    public List<SocialPlayer> getAllies(ELEMENT_TYPE leaderElement, bool isTutorial)
+    {
+        return m_social.getAllies(leaderElement, isTutorial);
+    }
+
+    public SocialData GetSocialData()
+    {
+        return m_social;
+    }
+
+    public SecureUInt GetCurrentFriendLimit()
+    {
+        return (uint)LevelData.FriendLimit;
+    }
+
+    public int GetTotalFriend()
+    {
+        return (int)(uint)m_social.currentFriends;
+    }
+
+    #endregion
+
+    public override Dictionary<string, object> ToDict()
+    {
+        Dictionary<string, object> info = base.ToDict();
+        info.Add("vip_rank", vip_rank);
+        info.Add("normal_node", m_curNormalNode);
+        info.Add("energy", m_energy);
+        info.Add("energy_time", m_energyTime);
+        info.Add("last_unique_id", m_lastUniqueId);
+        info.Add("tutorial_step", m_tutorialStep);
+        info.Add("tutorial_sub_checkpoint", m_tutorialSubCheckpoint);
+        info.Add("trigger_points", m_triggerPoints.Cast<object>().ToArray());
+        info.Add("settings", new Dictionary<string, int>(m_settings));
+        info.Add("extra_info", m_extraInfo);
+        info.Add("history", m_history);
+        info.Add("units", ToList(m_units.Values));
+        info.Add("squad", m_squad.Cast<object>().ToArray());
+        info.Add("equipment", ToList(equipment_inventory));
+        info.Add("items", ToList(item_inventory ?? new List<Item>()));
+        info.Add("evolution_items", ToList(evolve_item_inventory ?? new List<EvolutionItem>()));
+        info.Add("buildings", ToList(m_buildings));
+        info.Add("zones", ToList(m_zones));
+        info.Add("combos", ToList(m_combos));
+        info.Add("social", m_social.ToDict());
+        info.Add("achievements", achievementMGR.ToDict());
+        return info;
+    }
+
+    public override void FromDict(DictionaryExtended info)
+    {
+        base.FromDict(info);
+        vip_rank = info.Get<int>("vip_rank");
+        m_curNormalNode = info.Get<int>("normal_node");
+        m_energy = info.Get<int>("energy");
+        m_energyTime = info.Get<long>("energy_time");
+        m_lastUniqueId = info.Get<uint>("last_unique_id");
+        m_tutorialStep = info.Get<int>("tutorial_step");
+        m_tutorialSubCheckpoint = info.Get<int>("tutorial_sub_checkpoint");
+        m_triggerPoints = info.Get<object[]>("trigger_points").Select(Convert.ToInt32).ToList();
+        DictionaryExtended settings = new DictionaryExtended(info.Get<Dictionary<string, object>>("settings"));
+        m_settings = settings.Keys.ToDictionary(k => k, k => settings.Get<int>(k));
+        m_extraInfo = info.Get<Dictionary<string, object>>("extra_info");
+        m_history = info.Get<Dictionary<string, object>>("history");
+        m_units = FromList<Unit>(info, "units").ToDictionary(u => u.ID.ToString());
+        m_squad = info.Get<object[]>("squad").Select(Convert.ToUInt32).ToList();
+        equipment_inventory = FromList<Equipment>(info, "equipment");
+        item_inventory = FromList<Item>(info, "items");
+        evolve_item_inventory = FromList<EvolutionItem>(info, "evolution_items");
+        m_buildings = FromList<CraftingBuilding>(info, "buildings");
+        m_zones = FromList<ParentZone>(info, "zones");
+        m_combos = FromList<ComboData>(info, "combos");
+        m_social = new SocialData(info.Get<Dictionary<string, object>>("social"));
+        achievementMGR.FromDict(new DictionaryExtended(info.Get<Dictionary<string, object>>("achievements")));
+    }
+}

@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+using System.Linq;
+using EvbeDor;
+
+// The meta records: one row of a table of the game's static data each, filled by name from the row's fields.
+
+public enum ELEMENT_TYPE { NONE, FIRE, WATER, EARTH, AIR, ALL_ELEMENT }
+
+public enum DUNGEON_TYPE { Normal, Elite }
+
+public enum NotifType { None, Green, Red }
+
+public class MBaseObject
+{
+    public uint ID;
+
+    /// <summary>This record and the records it needs, so that their assets can be fetched together.</summary>
+    public virtual List<MBaseObject> GetAllMetaObjects()
+    {
+        return new List<MBaseObject> { this };
+    }
+}
+
+public class MCustomVariable : MBaseObject
+{
+    public string Value;
+}
+
+/// <summary>A unit's card: element, rarity, level cap, and its stats at level 1 with their gain per level.</summary>
+public class MUnit : MBaseObject
+{
+    public uint DisplayUnit;
+    public int UnitElement;
+    public int RarityTier;
+    public int MaxLevel;
+    public int ExpCurve;
+    public int HP, Atk, Def, Dex, Rec;
+    public int HPGrowth, AtkGrowth, DefGrowth, DexGrowth, RecGrowth;
+}
+
+/// <summary>A unit's battle data: what it shows as and fights with.</summary>
+public class MUnitData : MBaseObject
+{
+    public uint DisplayUnit;
+
+    public override List<MBaseObject> GetAllMetaObjects()
+    {
+        List<MBaseObject> list = base.GetAllMetaObjects();
+        MBaseObject unit = GameUtility.GetMetaManager().GetMetaObject(DisplayUnit, "unit_stats");
+        if (unit != null)
+        {
+            list.Add(unit);
+        }
+        return list;
+    }
+}
+
+public class MPlayerUnitData : MUnitData
+{
+    public int BaseRarity;
+}
+
+public class MMobUnitData : MUnitData
+{
+}
+
+public class MSpecialUnit : MBaseObject
+{
+}
+
+public class MParentZone : MBaseObject
+{
+    public enum DungeonType { Normal, Elite }
+
+    public DungeonType Dungeon;
+    public int Flag;
+    public int Pack;
+
+    /// <summary>The zone with its quests.</summary>
+    public override List<MBaseObject> GetAllMetaObjects()
+    {
+        List<MBaseObject> list = base.GetAllMetaObjects();
+        MetaTable<MLevelStats> quests = GameUtility.GetMetaManager().GetMetaTable("level_stats") as MetaTable<MLevelStats>;
+        list.AddRange(quests.data.Values.Where(q => q.ParentZoneId == ID).Cast<MBaseObject>());
+        return list;
+    }
+}
+
+/// <summary>A quest: one node of a zone's map.</summary>
+public class MLevelStats : MBaseObject
+{
+    public uint LevelId;
+    public int NodeId;
+    public int StartNode;
+    public uint ParentZoneId;
+    public uint UnlockLocationId;
+}
+
+public class MDungeonData : MBaseObject
+{
+    public DUNGEON_TYPE DungeonType;
+    public int Chapter;
+    public int Node;
+    public uint LootTableRefId;
+
+    public bool IsElite()
+    {
+        return DungeonType == DUNGEON_TYPE.Elite;
+    }
+
+    public bool IsNormal()
+    {
+        return DungeonType == DUNGEON_TYPE.Normal;
+    }
+}
+
+/// <summary>Discounts in percent for a VIP rank.</summary>
+public class MVIPData : MBaseObject
+{
+    public float EnhanceCost;
+    public float EvolveCost;
+}
+
+public class MItemMaterial : MBaseObject
+{
+    public enum ItemType { None, Potion, Material }
+
+    public int Type;
+    public int StackCount;
+}
+
+/// <summary>An equipment; Type 1 is a weapon, 2 an armour, 3 an accessory.</summary>
+public class MItemEquipment : MBaseObject
+{
+    public int Type;
+    public int StackCount;
+}
+
+public class MEvolutionMaterial : MBaseObject
+{
+}
+
+public class MMaterialRequestData : MBaseObject
+{
+    public uint MaterialId;
+    public int Amount;
+}
+
+/// <summary>A crafting recipe: the equipment it makes and the materials it takes.</summary>
+public class MItemRecipe : MBaseObject
+{
+    public uint ItemId;
+    public Dictionary<string, MMaterialRequestData> materialRequest;
+
+    /// <summary>Green when the player holds every material, Red when only some, None when none.</summary>
+    public NotifType GetNotifType()
+    {
+        int held = materialRequest.Values.Count(m => GameUtility.GetGamePlayer().GetItemAmount(m.MaterialId) >= m.Amount);
+        return held == materialRequest.Count ? NotifType.Green : held > 0 ? NotifType.Red : NotifType.None;
+    }
+}
+
+public class MComboData : MBaseObject
+{
+    public ELEMENT_TYPE ComboElement1;
+    public ELEMENT_TYPE ComboElement2;
+    public ELEMENT_TYPE ComboElement3;
+}
+
+public class MSkillSubGroup : MBaseObject
+{
+}
+
+public class MStoryTellingData : MBaseObject
+{
+    public uint DialogLocationId;
+}
+
+public class MItemLoot : MBaseObject
+{
+    public uint GroupId;
+    public long ItemId;
+}
+
+public class MMasterLoot : MBaseObject
+{
+}
+
+public class MDailyLoginReward : MBaseObject
+{
+    public enum DailyLoginRewardType { Gold, Gem, Unit }
+
+    public DailyLoginRewardType RewardType;
+    public uint RewardAmount;
+}
+
+public class MCraftingBuilding : MBaseObject
+{
+}
+
+/// <summary>One level of a crafting building.</summary>
+public class MCraftingBuildingData : MBaseObject
+{
+    public long building_id;
+    public int level;
+
+    public static int CompareBuildings(MCraftingBuildingData a, MCraftingBuildingData b)
+    {
+        return a.level.CompareTo(b.level);
+    }
+}
+
+public class MResourceBuildingsData : MBaseObject
+{
+    public long building_id;
+    public int level;
+}
+
+/// <summary>One player level: the experience it needs and what it allows.</summary>
+public class MPlayerExp : MBaseObject
+{
+    public int Exp;
+    public int MaxEnergy;
+    public int FriendLimit;
+}
+
+public class MShopPackInfo : MBaseObject
+{
+    public string ProductId;
+    public float Price;
+}
+
+public class MAchievementData : MBaseObject
+{
+    public enum AchievementType { UpgradeCraftingBuilding, UpgradeAnyVillageBuilding, UpgradeAllVillageBuilding }
+}

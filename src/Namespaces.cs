@@ -1,0 +1,5 @@
+// Namespaces that the first commit's files import but whose types are not part of this client.
+namespace EvbeDor.Map.MapTree { }
+namespace EvbeDor.Missions { }
+namespace Wade { }
+namespace Lang { }
