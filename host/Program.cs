@@ -4,8 +4,11 @@
 //   tap NAME    send a click to the active object of that name, as NGUI's camera does
 //   look        print the objects that can be tapped and the text of the labels on screen
 //   quit        send OnApplicationQuit and leave (also at the end of the input)
-// Options: --data DIR sets the folder of the player's data (default: the GAME_DATA_DIR variable, else ./gamedata).
+// It also starts the game server's stand-in on 127.0.0.1 and points the game at it.
+// Options: --data DIR sets the folder of the player's data (default: the GAME_DATA_DIR variable, else ./gamedata);
+// --server-files DIR the folder whose files the server serves (default: the copy beside the build).
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -16,6 +19,11 @@ static class Program
     {
         int data = Array.IndexOf(args, "--data");
         if (data >= 0 && data + 1 < args.Length) Application.DataFolder = args[data + 1];
+        int files = Array.IndexOf(args, "--server-files");
+        using var server = new GameServer(files >= 0 && files + 1 < args.Length ? args[files + 1] : Path.Combine(AppContext.BaseDirectory, "GameServerFiles"));
+        server.Start();
+        EvbeDor.EvbeDorConstants.ServerUrl = server.BaseUrl;
+        Console.WriteLine("game server at " + server.BaseUrl);
 
         new GameObject("GameLoader").AddComponent<GameLoader>();
         string line;

@@ -3,6 +3,7 @@ using System.Linq;
 using EvbeDor;
 using JsonFx.Json;
 using UnityEngine;
+using UnityExtensions;
 
 /// <summary>
 /// The game's boot, the MonoBehaviour that the player starts first: the services, the texts, the meta data shipped
@@ -32,6 +33,22 @@ public class GameLoader : MonoBehaviour
         D.Log(string.Format("[GameLoader] {0} player: level {1}, units {2}, resources {3}, gems {4}", saved ? "saved" : "new", player.GetCurrentLevel(),
             string.Join(" ", player.GetAllUnits().Values.Select(u => u.unit_id)),
             string.Join(" ", player.resources.Select(r => r.Key + "=" + r.Value)), player.premium_currency));
+    }
+
+    void Start()
+    {
+        Service.Get<GameServerService>().StartTask(Service.Get<GameServerService>().LoginFlow());
+    }
+
+    /// <summary>Links the player to a social account, on the server and in the saved player.</summary>
+    public void MapSocial(string name, string socialId, TYPE_SOCIAL socialType)
+    {
+        MapSocialRequest request = new MapSocialRequest { name = name, social_id = socialId, social_type = socialType };
+        Service.Get<GameServerService>().MapSocial(request);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        player.social_id = socialId;
+        player.social_type = socialType;
+        player.IsDirty = true;
     }
 
     void Update()

@@ -46,6 +46,13 @@ public class GamePlayer : Player
         get { return ++m_lastUniqueId; }
     }
 
+    public override void processSyncData(PlayerSyncInfo playerInfo)
+    {
+        base.processSyncData(playerInfo);
+        vip_rank = playerInfo.vip_rank;
+        IsDirty = true;
+    }
+
     /// <summary>The new player's state: the starting units, village, combos, currencies and settings of the game data.</summary>
     public void RunDefaultStateScript()
     {

@@ -15,7 +15,7 @@ public class MTFDownloader : IDownloader
 	
 	public IEnumerator CheckAndDownloadLocalization(string baseUrl, string urlSubPath)
 	{
-		// Drops the last four characters of the path, so "loc/text.7.abcd" becomes "loc/text.7".
+		// Drops the last four characters of the path, so "loc/text.7.zip" becomes "loc/text.7".
 		// The version is parsed from the part after the last dot (7) and stays 0 if that part is
 		// not a number.
 		string m_urlSubPath = urlSubPath.Substring(0,urlSubPath.Length - 4);

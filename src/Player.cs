@@ -14,6 +14,12 @@ public class Player : StateObject
     public int premium_currency;
     public Dictionary<string, int> resources = new Dictionary<string, int>();
 
+    /// <summary>Takes the values that the server keeps for the player.</summary>
+    public virtual void processSyncData(PlayerSyncInfo playerInfo)
+    {
+        premium_currency = playerInfo.premium_currency;
+    }
+
     public override Dictionary<string, object> ToDict()
     {
         Dictionary<string, object> info = base.ToDict();
@@ -47,6 +53,13 @@ public class Player : StateObject
             resources[key] = saved.Get<int>(key);
         }
     }
+}
+
+/// <summary>The player's values that the server keeps and sends with its answers (sync_data).</summary>
+public class PlayerSyncInfo
+{
+    public int premium_currency;
+    public int vip_rank;
 }
 
 /// <summary>Loads a saved player, or makes a new one.</summary>

@@ -11,6 +11,7 @@ static class World
     public static void Reset()
     {
         EngineLoop.Reset();
+        GameStatus.DataSheetVersion = 0;
         Application.DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
     }
 
@@ -19,10 +20,57 @@ static class World
         for (int i = 0; i < count; i++) EngineLoop.Step();
     }
 
+    /// <summary>Runs frames until the condition holds, giving the background downloads time; fails after ten seconds.</summary>
+    public static void RunUntil(Func<bool> done)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(10);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < end, "timed out");
+            EngineLoop.Step();
+            System.Threading.Thread.Sleep(2);
+        }
+    }
+
+    /// <summary>A game server stand-in serving a copy of its files, which the client is pointed at.</summary>
+    public static GameServer StartServer(out string files)
+    {
+        files = Path.Combine(Application.DataFolder, "server-files");
+        CopyFolder(Path.Combine(AppContext.BaseDirectory, "GameServerFiles"), files);
+        GameServer server = new GameServer(files);
+        server.Start();
+        EvbeDor.EvbeDorConstants.ServerUrl = server.BaseUrl;
+        return server;
+    }
+
+    static void CopyFolder(string from, string to)
+    {
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+    }
+
     /// <summary>Boots the game as host/ does.</summary>
     public static GameLoader Boot()
     {
         Reset();
+        return Start();
+    }
+
+    /// <summary>Starts the game in the current data folder.</summary>
+    public static GameLoader Start()
+    {
         return new GameObject("GameLoader").AddComponent<GameLoader>();
+    }
+
+    /// <summary>Taps an active object, as host/ does.</summary>
+    public static void Tap(string name)
+    {
+        GameObject target = GameObject.Find(name);
+        Assert.True(target != null, "nothing to tap named " + name);
+        target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
     }
 }

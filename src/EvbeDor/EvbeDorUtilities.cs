@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net.NetworkInformation;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 
 namespace EvbeDor
@@ -55,6 +58,29 @@ namespace EvbeDor
         {
             return SystemInfo.operatingSystem;
         }
+
+        /// <summary>The signature of a message body with the session's salt, shared with the server: hex SHA-256 of body and salt.</summary>
+        public static string calculateServerChecksum(byte[] postData, string security_salt)
+        {
+            byte[] salted = new byte[postData.Length + Encoding.UTF8.GetByteCount(security_salt)];
+            postData.CopyTo(salted, 0);
+            Encoding.UTF8.GetBytes(security_salt).CopyTo(salted, postData.Length);
+            return Convert.ToHexString(SHA256.HashData(salted)).ToLowerInvariant();
+        }
+
+        public static bool IsNetworkNotAvailable()
+        {
+            return !NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        /// <summary>The asset quality the downloads are for ("sd" or "hd"), as last chosen.</summary>
+        public static string DeviceTypeKey { get; private set; } = "sd";
+
+        /// <summary>Takes the asset quality again from the player's choice.</summary>
+        public static void ResetDeviceTypeKey()
+        {
+            DeviceTypeKey = PlayerPrefs.GetString("ass-t", "sd");
+        }
     }
 
     /// <summary>The folders of the player's files; each ends with a separator, as callers append file names.</summary>
@@ -81,9 +107,52 @@ namespace EvbeDor
         }
     }
 
+    public enum ServerType { GalnovoLive, GameServer, EvbeDor }
+
+    public enum RequestType { GET, POST }
+
     public static class EvbeDorConstants
     {
         public static string VersionInfoFileName = "version.dat";
         public static string PlayerKeyPref = "PLAYER_KEY";
+        public static string GameServerClientId = "game-client";
+
+        /// <summary>The base address of the game's servers: a setting (GAME_SERVER_URL), pointed at this machine.</summary>
+        public static string ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://127.0.0.1:8642/";
+    }
+
+    /// <summary>The RC4 stream cipher of the server's payloads, keyed with the session token.</summary>
+    public class RC4
+    {
+        private readonly byte[] m_key;
+
+        public RC4(string key)
+        {
+            m_key = Encoding.UTF8.GetBytes(key);
+        }
+
+        /// <summary>Deciphers (or, the cipher being symmetric, enciphers) the data.</summary>
+        public byte[] Decrypt(byte[] data)
+        {
+            byte[] s = new byte[256];
+            for (int i = 0; i < 256; i++)
+            {
+                s[i] = (byte)i;
+            }
+            for (int i = 0, j = 0; i < 256; i++)
+            {
+                j = (j + s[i] + m_key[i % m_key.Length]) & 255;
+                byte swap = s[i]; s[i] = s[j]; s[j] = swap;
+            }
+            byte[] result = new byte[data.Length];
+            for (int n = 0, i = 0, j = 0; n < data.Length; n++)
+            {
+                i = (i + 1) & 255;
+                j = (j + s[i]) & 255;
+                byte swap = s[i]; s[i] = s[j]; s[j] = swap;
+                result[n] = (byte)(data[n] ^ s[(s[i] + s[j]) & 255]);
+            }
+            return result;
+        }
     }
 }

@@ -224,3 +224,21 @@ public static class NGUIMath
         return new Bounds((min + max) * 0.5f, max - min);
     }
 }
+
+/// <summary>Passes the clicks that reach its object to a delegate.</summary>
+public class UIEventListener : MonoBehaviour
+{
+    public delegate void VoidDelegate(GameObject go);
+
+    public VoidDelegate onClick;
+
+    void OnClick()
+    {
+        if (onClick != null) onClick(gameObject);
+    }
+
+    public static UIEventListener Get(GameObject go)
+    {
+        return go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
+    }
+}

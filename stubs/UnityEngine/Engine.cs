@@ -117,8 +117,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
         }
 
-        /// <summary>Destroys every root object not kept by DontDestroyOnLoad, as loading a scene does.</summary>
-        public static void UnloadScene()
+        internal static void UnloadScene()
         {
             foreach (GameObject go in LiveObjects())
                 if (go.transform.parent == null && !go.m_dontDestroyOnLoad) DestroyNow(go);

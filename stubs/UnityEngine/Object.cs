@@ -100,6 +100,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
         internal bool m_dontDestroyOnLoad;
+        internal bool m_isAsset;
         private bool m_activeSelf = true;
 
         public int layer { get; set; }
@@ -107,20 +108,26 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name, params Type[] components) : this(name, true, components) { }
+
+        private GameObject(string name, bool inScene, Type[] components)
         {
             this.name = name;
             Attach(new Transform());
-            EngineLoop.Register(this);
+            if (inScene) EngineLoop.Register(this);
+            else m_isAsset = true;
             foreach (Type t in components) AddComponent(t);
         }
+
+        /// <summary>A prefab: an object kept outside the scene, to be copied in with Instantiate.</summary>
+        internal static GameObject NewAsset(string name) { return new GameObject(name, false, new Type[0]); }
 
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return (Transform)m_components[0]; } }
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy
         {
-            get { return m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+            get { return m_activeSelf && !m_isAsset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }

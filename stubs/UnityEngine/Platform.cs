@@ -39,6 +39,14 @@ namespace UnityEngine
         public static string temporaryCachePath { get { return Folder("Cache"); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static string loadedLevelName { get; private set; } = "";
+
+        /// <summary>Loads a scene: the objects of the scene before, but those kept by DontDestroyOnLoad, are destroyed.</summary>
+        public static void LoadLevel(string name)
+        {
+            EngineLoop.UnloadScene();
+            loadedLevelName = name;
+        }
 
         private static string Folder(string name)
         {
@@ -111,7 +119,9 @@ namespace UnityEngine
             string file = Directory.Exists(folder)
                 ? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault()
                 : null;
-            return file == null ? null : new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
+            if (file == null) return null;
+            if (file.EndsWith(".prefab")) return AssetBundle.MakeAsset(Path.GetFileName(path), JsonDocument.Parse(File.ReadAllText(file)).RootElement);
+            return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
         }
     }
 

@@ -38,6 +38,8 @@ namespace UnityEngine
         public byte[] bytes { get { return m_bytes; } }
         public string text { get { return Encoding.UTF8.GetString(m_bytes); } }
         public Dictionary<string, string> responseHeaders { get; private set; }
+        public AssetBundle assetBundle { get { return m_bundle ?? (m_bundle = AssetBundle.FromBytes(m_bytes)); } }
+        private AssetBundle m_bundle;
 
         private void ReadFile()
         {

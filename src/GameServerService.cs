@@ -1,0 +1,99 @@
+using System.Collections;
+using System.Collections.Generic;
+using EvbeDor;
+using JsonFx.Json;
+using UnityEngine;
+
+/// <summary>
+/// The game's calls to its servers. Login signs in to the account server, whose answer gives the session's token
+/// (the key of the payloads) and salt (of the checksums), then to the game server; the other calls are requests to
+/// the game server with the common fields of GB_DEFAULT.
+/// </summary>
+public class GameServerService : Service
+{
+    private readonly GB_DEFAULT m_default = new GB_DEFAULT();
+
+    public bool IsLoggedIn { get; private set; }
+
+    public LoginResponse Login { get; private set; }
+
+    private HttpTask Send(string path, Dictionary<string, object> fields, ServerType serverType, bool config)
+    {
+        Dictionary<string, object> data = m_default.toDictionary(config);
+        foreach (KeyValuePair<string, object> field in fields)
+        {
+            data[field.Key] = field.Value;
+        }
+        HttpTask task = new HttpTask(EvbeDorConstants.ServerUrl + path, JsonWriter.Serialize(data), 0, serverType, null, true, true);
+        task.StartRequest();
+        return task;
+    }
+
+    public IEnumerator LoginFlow()
+    {
+        HttpTask account = Send("account/login/?", new Dictionary<string, object>(), ServerType.GalnovoLive, false);
+        yield return account.UntilDone;
+        if (!account.Response.IsSuccess())
+        {
+            yield break;
+        }
+        GalnovoLiveResponse live = JsonReader.Deserialize<GalnovoLiveResponse>(account.Response.ResponseData);
+        HttpTask.e_token = live.token;
+        HttpTask.security_salt = live.info;
+        GameUtility.GetGamePlayer().galnovoLiveUserID = live.game_user_id;
+
+        Dictionary<string, object> fields = new Dictionary<string, object>
+        {
+            { "game_user_id", live.game_user_id },
+            { "data_version", GameStatus.DataSheetVersion },
+        };
+        HttpTask game = Send("base/player/login/?", fields, ServerType.EvbeDor, true);
+        yield return game.UntilDone;
+        if (!game.Response.IsSuccess())
+        {
+            yield break;
+        }
+        Login = JsonReader.Deserialize<LoginResponse>(game.Response.GetDecodedResponse());
+        m_default.player_key = Login.player_key;
+        m_default.server_identifier = Login.server_identifier;
+        PlayerPrefs.SetString(EvbeDorConstants.PlayerKeyPref, Login.player_key);
+        PlayerPrefs.Save();
+        PlayerStatus.SessionId = Login.session_token;
+        PlayerStatus.SessionInvalid = false;
+        GamePlayer player = GameUtility.GetGamePlayer();
+        player.account_type = (int)Login.account_type;
+        player.social_id = Login.social_id ?? string.Empty;
+        player.social_type = Login.social_type;
+        IsLoggedIn = true;
+        D.Log("[GameServerService] logged in as " + Login.player_key);
+        ApplyConfig(game.Response.GetConfigData());
+        AnalyticsManager.trackLogin();
+    }
+
+    /// <summary>Takes the server's configuration: the DLC address, the data version, a newer localization file.</summary>
+    private void ApplyConfig(ConfigData config)
+    {
+        if (config == null)
+        {
+            return;
+        }
+        Get<ResourceService>().BaseUrl = config.dlc_base_url;
+        GameStatus.DataSheetVersion = config._id;
+        if (!string.IsNullOrEmpty(config.localization_file_name))
+        {
+            Task.Create(new MTFDownloader().CheckAndDownloadLocalization(config.dlc_base_url, config.localization_file_name));
+        }
+    }
+
+    /// <summary>Links the player's account to a social network account.</summary>
+    public HttpTask MapSocial(MapSocialRequest request)
+    {
+        Dictionary<string, object> fields = new Dictionary<string, object>
+        {
+            { "name", request.name },
+            { "social_id", request.social_id },
+            { "social_type", (int)request.social_type },
+        };
+        return Send("base/social/map/?", fields, ServerType.EvbeDor, false);
+    }
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+/// <summary>
+/// Builds the screens' objects in code, as the scenes and prefabs would hold them: a button is a named child with a
+/// collider and a label, which a click reaches as NGUI's camera sends it.
+/// </summary>
+public static class UIBuilder
+{
+    public static GameObject AddChild(this GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    public static UILabel AddLabel(this GameObject parent, string name, string text)
+    {
+        UILabel label = parent.AddChild(name).AddComponent<UILabel>();
+        label.text = text;
+        return label;
+    }
+
+    public static GameObject AddButton(this GameObject parent, string name, string text, UIEventListener.VoidDelegate onClick)
+    {
+        GameObject button = parent.AddChild(name);
+        button.AddComponent<BoxCollider>();
+        button.AddComponent<UISprite>().spriteName = name;
+        button.AddComponent<UIButton>();
+        UIEventListener.Get(button).onClick = onClick;
+        button.AddLabel("Label", text);
+        return button;
+    }
+}

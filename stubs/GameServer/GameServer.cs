@@ -1,0 +1,259 @@
+// Stand-in for the game's server (not the real server): a small HTTP server of its own, listening on 127.0.0.1 only,
+// started by host/ and by the tests. It answers the calls that the client makes from each request and a small
+// in-memory state (accounts, players, sessions): the account login gives a session token and salt; game calls come
+// as zlib + Base64 JSON in GB_ZIP_DATA, signed with the salt, and are answered with zlib JSON whose payloads are
+// RC4-ciphered with the token, signed in the GB_CHECKSUM header, with config_data, files_data and sync_data as the
+// client needs them; an unknown session gets 403. It also serves the files of its folder under /files/.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using EvbeDor;
+using Ionic.Zlib;
+using JsonFx.Json;
+
+public sealed class GameServer : IDisposable
+{
+    private sealed class Account
+    {
+        public string UserId;
+        public string Token;
+        public string Salt;
+    }
+
+    private sealed class PlayerState
+    {
+        public Account Account;
+        public string Name = "";
+        public string SocialId = "";
+        public int SocialType;
+        public int PremiumCurrency = 50;
+        public int VipRank;
+    }
+
+    private readonly HttpListener m_listener = new HttpListener();
+    private readonly string m_files;
+    private readonly Dictionary<string, Account> m_accounts = new Dictionary<string, Account>();
+    private readonly Dictionary<string, PlayerState> m_players = new Dictionary<string, PlayerState>();
+    private readonly object m_lock = new object();
+
+    /// <summary>The client version the server supports; a client below it must update.</summary>
+    public string LiveVersion = "1.0.0";
+
+    /// <summary>The localization file the configuration names, under the DLC folder.</summary>
+    public string LocalizationFile = "loc/localization.db.2.zip";
+
+    public GameServer(string filesFolder, int port = 0)
+    {
+        m_files = filesFolder;
+        if (port == 0)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+        }
+        BaseUrl = "http://127.0.0.1:" + port + "/";
+        m_listener.Prefixes.Add(BaseUrl);
+    }
+
+    public string BaseUrl { get; private set; }
+
+    public void Start()
+    {
+        m_listener.Start();
+        new Thread(() =>
+        {
+            while (m_listener.IsListening)
+            {
+                try
+                {
+                    HttpListenerContext context = m_listener.GetContext();
+                    ThreadPool.QueueUserWorkItem(_ => Serve(context));
+                }
+                catch (HttpListenerException)
+                {
+                    return;
+                }
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Dispose()
+    {
+        m_listener.Close();
+    }
+
+    private void Serve(HttpListenerContext context)
+    {
+        HttpListenerResponse response = context.Response;
+        try
+        {
+            string path = context.Request.Url.AbsolutePath.Trim('/');
+            if (path.StartsWith("files/"))
+            {
+                string file = Path.Combine(m_files, path.Substring("files/".Length));
+                if (File.Exists(file)) Write(response, 200, File.ReadAllBytes(file));
+                else Fail(response, 404, "Not Found");
+                return;
+            }
+            byte[] body;
+            using (MemoryStream buffer = new MemoryStream())
+            {
+                context.Request.InputStream.CopyTo(buffer);
+                body = buffer.ToArray();
+            }
+            Dictionary<string, object> wrapper = JsonReader.Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(body));
+            DictionaryExtended fields = new DictionaryExtended(JsonReader.Deserialize<Dictionary<string, object>>(
+                ZlibStream.UncompressString(Convert.FromBase64String((string)wrapper["GB_ZIP_DATA"]))));
+            lock (m_lock)
+            {
+                if (path == "account/login")
+                {
+                    AccountLogin(response, fields);
+                    return;
+                }
+                Account account = path == "base/player/login" ? AccountOf(fields.Get<string>("game_user_id")) : PlayerOf(fields)?.Account;
+                if (account == null)
+                {
+                    Fail(response, 403, "Forbidden");
+                }
+                else if (context.Request.QueryString["GB_CHECKSUM"] != EvbeDorUtilities.calculateServerChecksum(body, account.Salt))
+                {
+                    Fail(response, 400, "Bad Checksum");
+                }
+                else
+                {
+                    GameCall(response, path, fields, account);
+                }
+            }
+        }
+        catch (Exception e) when (m_listener.IsListening)
+        {
+            Console.Error.WriteLine("[GameServer] " + e);
+            Fail(response, 500, e.GetType().Name);
+        }
+        catch (Exception)
+        {
+            // The server was stopped while it answered.
+        }
+    }
+
+    private Account AccountOf(string userId)
+    {
+        return m_accounts.Values.FirstOrDefault(a => a.UserId == userId);
+    }
+
+    /// <summary>The player of a known session: its key logged in here, with the session token of that key.</summary>
+    private PlayerState PlayerOf(DictionaryExtended fields)
+    {
+        string key = fields.Get<string>("player_key");
+        PlayerState player;
+        return key != null && m_players.TryGetValue(key, out player) && fields.Get<string>("session_token") == UtilityBinding.getSessionToken(key) ? player : null;
+    }
+
+    private static string NewSecret()
+    {
+        return Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+    }
+
+    /// <summary>The account of a device, with a new session token and salt at each login.</summary>
+    private void AccountLogin(HttpListenerResponse response, DictionaryExtended fields)
+    {
+        string device = fields.Get<string>("device_token");
+        Account account;
+        if (!m_accounts.TryGetValue(device, out account))
+        {
+            m_accounts[device] = account = new Account { UserId = "u" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(device))).Substring(0, 12).ToLowerInvariant() };
+        }
+        account.Token = NewSecret();
+        account.Salt = NewSecret();
+        Dictionary<string, object> answer = new Dictionary<string, object>
+        {
+            { "status", "ok" }, { "info", account.Salt }, { "status_no", (int)StatusCode.SUCCESS }, { "token", account.Token }, { "game_user_id", account.UserId },
+        };
+        Write(response, 200, Encoding.UTF8.GetBytes(JsonWriter.Serialize(answer)));
+    }
+
+    private void GameCall(HttpListenerResponse response, string path, DictionaryExtended fields, Account account)
+    {
+        Dictionary<string, object> payload;
+        string playerKey = "p" + account.UserId;
+        Dictionary<string, object> answer = new Dictionary<string, object>();
+        switch (path)
+        {
+            case "base/player/login":
+                if (!m_players.ContainsKey(playerKey))
+                {
+                    m_players[playerKey] = new PlayerState { Account = account };
+                }
+                PlayerState state = m_players[playerKey];
+                payload = new Dictionary<string, object>
+                {
+                    { "player_key", playerKey }, { "session_token", UtilityBinding.getSessionToken(playerKey) }, { "server_identifier", "local" },
+                    { "name", state.Name }, { "social_id", state.SocialId }, { "social_type", state.SocialType }, { "vip_rank", state.VipRank },
+                    { "primary_currency", state.PremiumCurrency }, { "last_login", (int)EvbeDorUtilities.CurrentTimeStamp() },
+                };
+                if (fields.Get<string>("game_configs") == "1")
+                {
+                    AddConfig(answer, fields.Get<int>("data_version"));
+                }
+                break;
+            case "base/social/map":
+                m_players[playerKey].Name = fields.Get<string>("name");
+                m_players[playerKey].SocialId = fields.Get<string>("social_id");
+                m_players[playerKey].SocialType = fields.Get<int>("social_type");
+                payload = new Dictionary<string, object> { { "social_id", m_players[playerKey].SocialId } };
+                break;
+            default:
+                Fail(response, 404, "Not Found");
+                return;
+        }
+        PlayerState player = m_players[playerKey];
+        answer["status_data"] = new Dictionary<string, object> { { "status_no", (int)StatusCode.SUCCESS }, { "status_message", "OK" }, { "time", EvbeDorUtilities.CurrentTimeStamp() } };
+        answer["call_data"] = Cipher(account, payload);
+        answer["sync_data"] = Cipher(account, new Dictionary<string, object> { { "premium_currency", player.PremiumCurrency }, { "vip_rank", player.VipRank } });
+        byte[] bytes = ZlibStream.CompressString(JsonWriter.Serialize(answer));
+        response.Headers["GB_CHECKSUM"] = EvbeDorUtilities.calculateServerChecksum(bytes, account.Salt);
+        Write(response, 200, bytes);
+    }
+
+    /// <summary>The configuration, and the meta tables of the server's data update when the client's data is older.</summary>
+    private void AddConfig(Dictionary<string, object> answer, int clientDataVersion)
+    {
+        DictionaryExtended update = new DictionaryExtended(JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(m_files, "meta_update.json"))));
+        answer["config_data"] = new Dictionary<string, object>
+        {
+            { "_id", update.Get<int>("version") }, { "live_version", LiveVersion }, { "dlc_base_url", BaseUrl + "files/dlc/" },
+            { "localization_file_name", LocalizationFile }, { "languages", "ENGLISH" },
+        };
+        if (clientDataVersion < update.Get<int>("version"))
+        {
+            answer["files_data"] = update.Get<Dictionary<string, object>>("tables");
+        }
+    }
+
+    private static string Cipher(Account account, Dictionary<string, object> payload)
+    {
+        return Convert.ToBase64String(new RC4(account.Token).Decrypt(Encoding.UTF8.GetBytes(JsonWriter.Serialize(payload))));
+    }
+
+    private static void Write(HttpListenerResponse response, int status, byte[] bytes)
+    {
+        response.StatusCode = status;
+        response.OutputStream.Write(bytes, 0, bytes.Length);
+        response.Close();
+    }
+
+    private static void Fail(HttpListenerResponse response, int status, string message)
+    {
+        response.Headers["HTTP_CODE"] = status.ToString();
+        response.Headers["STATUS"] = message;
+        Write(response, status, Encoding.UTF8.GetBytes(message));
+    }
+}
