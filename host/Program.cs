@@ -1,7 +1,8 @@
 // host/: does Unity's part for the game in a console, and no more. It creates the object that carries GameLoader,
 // steps frames in real time, and reads commands from standard input:
 //   frames N    run N frames
-//   tap NAME    send a click to the active object of that name, as NGUI's camera does
+//   tap NAME    send a tap to the active object of that name, as NGUI's camera does (press, release, click)
+//   drag NAME DX DY   send a drag of that delta to the object
 //   look        print the objects that can be tapped and the text of the labels on screen
 //   quit        send OnApplicationQuit and leave (also at the end of the input)
 // It also starts the game server's stand-in on 127.0.0.1 and points the game at it.
@@ -35,8 +36,9 @@ static class Program
             if (command == "quit") break;
             else if (command == "frames" && int.TryParse(argument, out int count)) Frames(count);
             else if (command == "tap") Tap(argument);
+            else if (command == "drag") Drag(argument);
             else if (command == "look") Look();
-            else if (command != "") Console.WriteLine("commands: frames N | tap NAME | look | quit");
+            else if (command != "") Console.WriteLine("commands: frames N | tap NAME | drag NAME DX DY | look | quit");
         }
         EngineLoop.Quit();
         return 0;
@@ -57,11 +59,27 @@ static class Program
         return UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct().ToArray();
     }
 
+    static GameObject Target(string name)
+    {
+        GameObject target = UICamera.AcceptsInput ? Tappable().FirstOrDefault(go => go.name == name) : null;
+        if (target == null) Console.WriteLine(UICamera.AcceptsInput ? "nothing to tap named " + name : "touch is off");
+        return target;
+    }
+
     static void Tap(string name)
     {
-        GameObject target = Tappable().FirstOrDefault(go => go.name == name);
-        if (target == null) Console.WriteLine("nothing to tap named " + name);
-        else target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+        GameObject target = Target(name);
+        if (target == null) return;
+        target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+        target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+    }
+
+    static void Drag(string argument)
+    {
+        string[] words = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        GameObject target = words.Length == 3 ? Target(words[0]) : null;
+        if (target != null) target.SendMessage("OnDrag", new Vector2(float.Parse(words[1]), float.Parse(words[2])), SendMessageOptions.DontRequireReceiver);
     }
 
     static void Look()

@@ -32,7 +32,7 @@ public class ArenaTriggerCPState : TutorialCPstate
         // active, or when the arena trigger is already completed.
         if ((seqStateID == -1) ||
             (getCurSeq != null) && (getCurSeq.GetId() == seqStateID) ||
-            EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted((int)TutorialService.TutorialPoint.ARENA_TRIGGER))
+            EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted((int)TutorialPoint.ARENA_TRIGGER))
         {
             return;
         }

@@ -18,8 +18,8 @@ public class BossFightNormalAttackTask : NormalAttackTask
     public BossFightNormalAttackTask(GameObject battleManager, GameObject actionUnit, Dictionary<GameObject, float> targetHPPercentMap) : base(battleManager, actionUnit)
     {
         this.m_targetHPPercentMap = targetHPPercentMap;
-        this.m_attackerControl = this.bdf.GetComponent<BattleUnitControl>();
-        this.m_attackerData = this.bdf.GetComponent<BossFightUnitData>();
+        this.m_attackerControl = this.m_unitObject.GetComponent<BattleUnitControl>();
+        this.m_attackerData = this.m_unitObject.GetComponent<BossFightUnitData>();
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ public class BossFightNormalAttackTask : NormalAttackTask
         parent.addTask(this.m_attackerData.setDamageFlow(percent, target, 1f));
         List<GameObject> targetList = new List<GameObject>();
         targetList.Add(target);
-        OneAttack oneAttack = new OneAttack(this.bdf, target, ELEMENT_TYPE.NONE);
+        OneAttack oneAttack = new OneAttack(this.m_unitObject, target, ELEMENT_TYPE.NONE);
         // The result is computed as a boss-fight attack, not as a critical.
         oneAttack.calculateBossFightDamage(false);
         parent.addTask(this.m_attackerControl.generateMoveInTask(targetList));

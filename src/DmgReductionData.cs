@@ -67,10 +67,11 @@ public class DmgReductionData : OverTimeEffectData {
             return (m * m_value) / (3f);
         }
         
+        float value = m_value;
         if (m_parentProcess is EnergyFieldFxProcess) {
             // Energy-field entries scale their value by the correlation between the incoming
-            // element and the ally element.
-            m_value *= Service.Get<BattleStrategy>().calculateElementCorrelation((int)info.m_data.m_elementType, (int)m_allyElementType);
+            // element and the ally element, for this hit only.
+            value *= Service.Get<BattleStrategy>().calculateElementCorrelation((int)info.m_data.m_elementType, (int)m_allyElementType);
         }
         
         DamageData dData = info.m_data;
@@ -81,7 +82,7 @@ public class DmgReductionData : OverTimeEffectData {
                 // fields.
                 if (!(m_parentProcess  is EnergyFieldFxProcess) || !info.m_attackerGroup.isEnergyFieldIgnored) {
                     if (canApply) {
-                        return m_value;
+                        return value;
                     }
                 }
             }

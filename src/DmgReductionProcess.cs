@@ -53,8 +53,9 @@ public class DmgReductionProcess : SkillProcess
 
         if (sep != null && sep.Length == 2)
         {
-            // Chance uses the same base-plus-per-level formula, read from the fourth var.
-            m_data.chance += float.Parse(sep[0]) / 100f + float.Parse(sep[1]) * m_skillLevel / 100f;
+            // Chance uses the same base-plus-per-level formula, read from the fourth var; without it
+            // the entry always applies.
+            m_data.chance = float.Parse(sep[0]) / 100f + float.Parse(sep[1]) * m_skillLevel / 100f;
         }
         m_data.turn = this.parseTurnData(m_skillLevel, 4);
     }

@@ -25,6 +25,9 @@ public static class GameConstant
     public static uint TUTORIAL_ENHANCE_UNIT_ID = 11;
     public static uint TOTORIAL_START_BOSS_TERRAIN_ID = 900;
     public static uint TUTORIAL_INCARNAM_NODE_3 = 103;
+    public const uint TUTORIAL_POTION_ID = 2001;
+    public const int GOLD_PER_GEM = 100;
+    public const uint PROMOTION_MATERIAL_ID = 2102;
 
     // keys of the saved state and of PlayerPrefs
     public static string KEY_LANGUAGE = "language";

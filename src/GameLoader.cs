@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using EvbeDor;
@@ -35,20 +36,43 @@ public class GameLoader : MonoBehaviour
             string.Join(" ", player.resources.Select(r => r.Key + "=" + r.Value)), player.premium_currency));
     }
 
+    /// <summary>
+    /// Enters the tutorial at the player's checkpoint: a new player starts at the start scene, whose sequence logs
+    /// in; any other goes to the main screen and logs in meanwhile.
+    /// </summary>
     void Start()
     {
-        Service.Get<GameServerService>().StartTask(Service.Get<GameServerService>().LoginFlow());
+        bool isNewPlayer = GameUtility.GetGamePlayer().GetLastCompletedTutorialStep() < 0;
+        Service.Get<TutorialService>().StartTutorial();
+        if (isNewPlayer)
+        {
+            Service.Get<SceneService>().LoadScene(Service.Get<SceneService>().StartScene);
+        }
+        else
+        {
+            Service.Get<SceneService>().EnterMainScreen(false);
+            Service.Get<GameServerService>().StartTask(Service.Get<GameServerService>().LoginFlow());
+        }
     }
 
     /// <summary>Links the player to a social account, on the server and in the saved player.</summary>
     public void MapSocial(string name, string socialId, TYPE_SOCIAL socialType)
     {
         MapSocialRequest request = new MapSocialRequest { name = name, social_id = socialId, social_type = socialType };
-        Service.Get<GameServerService>().MapSocial(request);
-        GamePlayer player = GameUtility.GetGamePlayer();
-        player.social_id = socialId;
-        player.social_type = socialType;
-        player.IsDirty = true;
+        this.StartTask(MapSocialFlow(Service.Get<GameServerService>().MapSocial(request), request));
+    }
+
+    private IEnumerator MapSocialFlow(HttpTask task, MapSocialRequest request)
+    {
+        yield return task.UntilDone;
+        if (task.Response.IsSuccess())
+        {
+            GamePlayer player = GameUtility.GetGamePlayer();
+            player.social_id = request.social_id;
+            player.social_type = request.social_type;
+            player.IsDirty = true;
+            FacebookHelper.SaveSocialDetails();
+        }
     }
 
     void Update()

@@ -37,7 +37,7 @@ public class GamePlayer : Player
     private List<ParentZone> m_zones = new List<ParentZone>();
     private List<ComboData> m_combos = new List<ComboData>();
     private SocialData m_social = new SocialData();
-    private readonly Dictionary<string, PVPData> m_pvpData = new Dictionary<string, PVPData>();
+    private readonly Dictionary<string, object> m_pvpData = new Dictionary<string, object>();
     private BattleData m_battle;
 
     /// <summary>A new id for a unit of this player.</summary>
@@ -75,6 +75,7 @@ public class GamePlayer : Player
         m_buildings = buildings.data.Values.Select(b => new CraftingBuilding(b.ID)).ToList();
         MetaTable<MComboData> combos = GameUtility.GetMetaManager().GetMetaTable("combo_master_list") as MetaTable<MComboData>;
         m_combos = combos.data.Values.Select(c => new ComboData { comboId = c.ID }).ToList();
+        m_curNormalNode = (int)GameUtility.GetFirstNode(1).ID;
         IsDirty = true;
     }
 
@@ -324,6 +325,191 @@ public class GamePlayer : Player
         item.AddAmount(stackCount);
     }
 
+    public List<Item> GetItemsFromInventory(MItemMaterial.ItemType type)
+    {
+        return (item_inventory ?? new List<Item>()).Where(i => i.amount > 0 && i.getItemMaterial().Type == (int)type).ToList();
+    }
+
+    private bool TakeItem(uint itemId, int amount)
+    {
+        Item item = (item_inventory ?? new List<Item>()).FirstOrDefault(i => i.itemId == itemId);
+        if (item == null || item.amount < amount)
+        {
+            return false;
+        }
+        item.amount -= amount;
+        if (item.amount == 0)
+        {
+            item_inventory.Remove(item);
+        }
+        return true;
+    }
+
+    public int Gold
+    {
+        get
+        {
+            int gold;
+            resources.TryGetValue("resource1", out gold);
+            return gold;
+        }
+    }
+
+    /// <summary>Pays gold when the player has it.</summary>
+    public bool SpendGold(int amount)
+    {
+        if (Gold < amount)
+        {
+            return false;
+        }
+        resources["resource1"] = Gold - amount;
+        IsDirty = true;
+        return true;
+    }
+
+    /// <summary>Gives a reward: gold, gems, or the unit whose id is the amount.</summary>
+    public void GiveReward(MDailyLoginReward.DailyLoginRewardType type, uint amount)
+    {
+        if (type == MDailyLoginReward.DailyLoginRewardType.Unit)
+        {
+            AddUnit(amount, true, false, true);
+            return;
+        }
+        if (type == MDailyLoginReward.DailyLoginRewardType.Gem)
+        {
+            premium_currency += (int)amount;
+        }
+        else
+        {
+            resources["resource1"] = Gold + (int)amount;
+        }
+        IsDirty = true;
+    }
+
+    /// <summary>Gives a potion's experience to a unit; true when the unit levelled up.</summary>
+    public bool UsePotion(Unit unit, Item potion)
+    {
+        if (unit.IsMaxLevel() || !TakeItem(potion.itemId, 1))
+        {
+            return false;
+        }
+        bool levelledUp = unit.AddExp(potion.getItemMaterial().Value);
+        IsDirty = true;
+        AnalyticsManager.trackUnitFusion(unit, (uint)potion.getItemMaterial().Value, new List<uint> { potion.itemId });
+        return levelledUp;
+    }
+
+    /// <summary>The gold of a unit's next promotion.</summary>
+    public int GetPromotionCost(Unit unit)
+    {
+        return 200 * (unit.promotion + 1);
+    }
+
+    /// <summary>Promotes a unit for gold and a promotion material.</summary>
+    public bool Promote(Unit unit)
+    {
+        if (!unit.isCanPromote || GetItemAmount(GameConstant.PROMOTION_MATERIAL_ID) < 1 || !SpendGold(GetPromotionCost(unit)))
+        {
+            return false;
+        }
+        TakeItem(GameConstant.PROMOTION_MATERIAL_ID, 1);
+        unit.promotion++;
+        return true;
+    }
+
+    /// <summary>The gold of a unit's evolution, after the VIP discount.</summary>
+    public int GetEvolutionCost(Unit unit)
+    {
+        return GameUtility.GetDiscountedAmountForEvolution(unit.getMetaUnit().EvolveCost);
+    }
+
+    /// <summary>Evolves a unit into the unit it evolves into, for gold.</summary>
+    public bool Evolve(Unit unit)
+    {
+        if (!unit.isCanEvolve || !SpendGold(GetEvolutionCost(unit)))
+        {
+            return false;
+        }
+        uint original = unit.unit_id;
+        unit.unit_id = unit.getMetaUnit().EvolveTo;
+        unit.exp = 0;
+        unit.hp_gained = unit.attack_gained = unit.def_gained = unit.dex_gained = unit.recovery_gained = 0;
+        AnalyticsManager.trackUnitEvolution(original, unit.unit_id, new List<uint>());
+        return true;
+    }
+
+    /// <summary>The gold that summoning a unit from its shards takes.</summary>
+    public const int SUMMON_COST = 500;
+
+    /// <summary>Summons a unit from its shards, for gold.</summary>
+    public bool Summon(Unit unit)
+    {
+        if (!unit.isCanSummon || !SpendGold(SUMMON_COST))
+        {
+            return false;
+        }
+        unit.shards -= GameUtility.GetShardAmount(unit.unit_id);
+        unit.is_aquired = true;
+        return true;
+    }
+
+    /// <summary>Puts an equipment of the inventory on a unit, in place of the one of the same type it had.</summary>
+    public void Equip(Unit unit, Equipment item)
+    {
+        Equipment worn = unit.equipment.FirstOrDefault(e => e.getMetaEquipment().Type == item.getMetaEquipment().Type);
+        if (worn != null)
+        {
+            unit.RemoveItem(worn.equipmentId);
+        }
+        equipment_inventory.Remove(item);
+        unit.equipment.Add(item);
+        IsDirty = true;
+        AnalyticsManager.trackUnitEquipment(unit.unit_id, item.equipmentId, true);
+    }
+
+    public List<Equipment> GetUnitEquipItem(Unit unit, EquipmentType type)
+    {
+        return unit.equipment.Where(e => type == EquipmentType.None || e.getMetaEquipment().Type == (int)type).ToList();
+    }
+
+    /// <summary>The gold of a skill's next level.</summary>
+    public int GetSkillUpgradeCost(Unit unit, uint skillId)
+    {
+        return 100 * unit.GetSkillLevel(skillId);
+    }
+
+    public bool CanUpgradeSkill(Unit unit, uint skillId)
+    {
+        return unit.is_aquired && unit.GetSkillLevel(skillId) < Unit.MAX_SKILL_LEVEL && Gold >= GetSkillUpgradeCost(unit, skillId);
+    }
+
+    public bool UpgradeSkill(Unit unit, uint skillId)
+    {
+        if (!CanUpgradeSkill(unit, skillId) || !SpendGold(GetSkillUpgradeCost(unit, skillId)))
+        {
+            return false;
+        }
+        unit.skill_levels[skillId.ToString()] = unit.GetSkillLevel(skillId) + 1;
+        return true;
+    }
+
+    /// <summary>Crafts a recipe's equipment from the materials held.</summary>
+    public bool Craft(MItemRecipe recipe)
+    {
+        if (recipe.GetNotifType() != NotifType.Green)
+        {
+            return false;
+        }
+        foreach (MMaterialRequestData material in recipe.materialRequest.Values)
+        {
+            TakeItem(material.MaterialId, material.Amount);
+        }
+        AddEquipment(recipe.ItemId, 1);
+        IsDirty = true;
+        AnalyticsManager.trackCrafting(recipe.materialRequest.Values.Select(m => (int)m.MaterialId).ToList(), (int)recipe.ItemId);
+        return true;
+    }
+
     /// <summary>The equipment that a recipe makes.</summary>
     public MItemEquipment GetCraftedEquipmentByRecipeID(uint recipeItemId)
     {
@@ -380,10 +566,16 @@ public class GamePlayer : Player
         });
     }
 
-    public PVPData GetPVPData(string key)
+    /// <summary>What the arena last told, under its key: its opponents, a battle's end.</summary>
+    public object GetPVPData(string key)
     {
-        PVPData data;
+        object data;
         return m_pvpData.TryGetValue(key, out data) ? data : null;
+    }
+
+    public void SetPVPData(string key, object data)
+    {
+        m_pvpData[key] = data;
     }
 
     #endregion

@@ -85,6 +85,32 @@ public class GameServerService : Service
         }
     }
 
+    /// <summary>Claims the gems that the tutorial gives.</summary>
+    public HttpTask ClaimGem()
+    {
+        return Send("base/gacha/claim_gem/?", new Dictionary<string, object>(), ServerType.EvbeDor, false);
+    }
+
+    /// <summary>A summon of a gacha; the player's first of each gacha is free.</summary>
+    public HttpTask Summon(int gachaId, bool free)
+    {
+        Dictionary<string, object> fields = new Dictionary<string, object> { { "gacha_id", gachaId }, { "free", free ? 1 : 0 } };
+        return Send("base/gacha/summon/?", fields, ServerType.EvbeDor, false);
+    }
+
+    /// <summary>The arena: the opponents the player is matched with.</summary>
+    public HttpTask GetPVPMain()
+    {
+        return Send("base/pvp/main/?", new Dictionary<string, object>(), ServerType.EvbeDor, false);
+    }
+
+    /// <summary>Sends an arena battle's outcome; the answer is the points it gave.</summary>
+    public HttpTask EndPVPBattle(Dictionary<string, object> parameters, EVENT_ID eventId)
+    {
+        Dictionary<string, object> fields = new Dictionary<string, object>(parameters) { { "event_id", (int)eventId } };
+        return Send("base/pvp/end_battle/?", fields, ServerType.EvbeDor, false);
+    }
+
     /// <summary>Links the player's account to a social network account.</summary>
     public HttpTask MapSocial(MapSocialRequest request)
     {

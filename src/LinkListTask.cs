@@ -17,6 +17,12 @@ public class LinkListTask : Task
         m_monoClass = monoClass;
     }
 
+    /// <summary>The task running now, if any.</summary>
+    public Task currentTask
+    {
+        get { return m_current; }
+    }
+
     public bool isEmpty
     {
         get { return m_pending.Count == 0 && m_current == null; }

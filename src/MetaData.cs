@@ -36,6 +36,10 @@ public class MUnit : MBaseObject
     public int ExpCurve;
     public int HP, Atk, Def, Dex, Rec;
     public int HPGrowth, AtkGrowth, DefGrowth, DexGrowth, RecGrowth;
+    public uint EvolveTo;
+    public int EvolveCost;
+    public uint[] Skills = new uint[0];
+    public Attack_Type AttackType;
 }
 
 /// <summary>A unit's battle data: what it shows as and fights with.</summary>
@@ -127,6 +131,7 @@ public class MItemMaterial : MBaseObject
 
     public int Type;
     public int StackCount;
+    public int Value;
 }
 
 /// <summary>An equipment; Type 1 is a weapon, 2 an armour, 3 an accessory.</summary>
@@ -134,6 +139,20 @@ public class MItemEquipment : MBaseObject
 {
     public int Type;
     public int StackCount;
+    public float Atk, Def, Dex, Rec, CriticalChance, CriticalDamage, Dodge, HitAccuracy;
+    public StatusData Injury = new StatusData(), Weakness = new StatusData(), Slow = new StatusData(), Sickness = new StatusData(),
+        Blind = new StatusData(), Cripple = new StatusData(), Poison = new StatusData(), Stun = new StatusData(),
+        Silence = new StatusData(), Burn = new StatusData();
+    public float ResistInjury, ResistWeakness, ResistSlow, ResistSickness, ResistBlind, ResistCripple, ResistPoison, ResistStun,
+        ResistSilence, ResistBurn, ResistConfuse;
+}
+
+/// <summary>A status that a piece of gear puts on the units its wearer strikes: its value, turns and chance.</summary>
+public class StatusData
+{
+    public float m_value;
+    public int m_turn;
+    public float m_chance;
 }
 
 public class MEvolutionMaterial : MBaseObject
@@ -169,6 +188,31 @@ public class MComboData : MBaseObject
 
 public class MSkillSubGroup : MBaseObject
 {
+}
+
+/// <summary>A skill: its MP, "base;perLevel", and its steps.</summary>
+public class MUnitSkillData : MBaseObject
+{
+    public string MP = "0;0";
+    public SkillBaseData baseData = new SkillBaseData();
+}
+
+/// <summary>When a unit's AI casts one of its skills (unit_stats id, skill id).</summary>
+public class MUnitAI : MBaseObject
+{
+    public uint UnitId;
+    public uint SkillId;
+    public int TargetIndex = -1;
+    public UnitAIConditionData[] Conditions = new UnitAIConditionData[0];
+}
+
+/// <summary>A stage of a quest: its monsters by formation slot (0 for an empty slot), their level, and its kind.</summary>
+public class MStageData : MBaseObject
+{
+    public uint QuestId;
+    public StageType StageType;
+    public uint[] Mobs = new uint[0];
+    public int MobLevel = 1;
 }
 
 public class MStoryTellingData : MBaseObject

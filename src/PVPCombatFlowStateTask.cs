@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using EvbeDor;
 using JsonFx.Json;
+using UnityExtensions;
 
 /// <summary>
 /// Runs a player-versus-player fight as a chain of queued tasks: each step enqueues the next, so

@@ -18,6 +18,10 @@ public class PassiveSkillTask : UnitActionTask
 
     protected int m_skillIndex = 0;
 
+    // The acting unit and the battle manager, which the base keeps.
+    protected GameObject m_actionUnit { get { return m_unitObject; } }
+    protected GameObject m_battleManager { get { return m_managerObject; } }
+
     /// <summary>
     /// Single-skill form. A skill with a revive process sets m_getFirst.
     /// </summary>
@@ -142,6 +146,8 @@ public class PassiveSkillTask : UnitActionTask
         {
             D.Log("[INFO]PassiveSkillTask->onEnterFlow: no opponent left.");
             this.resetAIConditions();
+            // A fallen unit's own KO flow still runs when its skill does not.
+            this.addTask(m_koTask);
             yield break;
         }
 
@@ -149,6 +155,7 @@ public class PassiveSkillTask : UnitActionTask
         {
             D.Warn("[WARINIG]PassiveSkillTask->onEnterFlow: no passive skill processes.");
             this.resetAIConditions();
+            this.addTask(m_koTask);
             yield break;
         }
 
@@ -156,6 +163,7 @@ public class PassiveSkillTask : UnitActionTask
         if (m_actionUnit.GetComponent<BattleUnitData>().isStunned || m_actionUnit.GetComponent<BattleUnitData>().isSilenced)
         {
             this.resetAIConditions();
+            this.addTask(m_koTask);
             yield break;
         }
 

@@ -124,6 +124,12 @@ public class BattleData
 {
     public uint qid;
 
+    /// <summary>How the battle ended, once it has.</summary>
+    public StageResult result;
+
+    /// <summary>Where the player left the quest's battle, to resume it.</summary>
+    public BattleResumeData resumeData;
+
     public BattleData(uint questId)
     {
         qid = questId;
@@ -152,7 +158,10 @@ public class BattleData
 public class StageResult
 {
     public uint qid;
+    public bool victory;
     public int stars;
+    public int gold;
+    public int exp;
 }
 
 public class PVPFormation
@@ -162,6 +171,7 @@ public class PVPFormation
 
 public class PVPOpponent
 {
+    public string opponent_id;
     public PVPFormation opponent_formation;
 }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
@@ -5,8 +6,10 @@ using UnityExtensions;
 public enum GameErrorType { OtherErrors }
 
 /// <summary>
-/// The popups, on a layer that lives across scenes. A popup shows its texts as labels and its buttons as named
-/// children; a button closes its popup and calls back. Texts given as localization keys are looked up first.
+/// The popups and the tutorial's layers, on a layer that lives across scenes, under the UI's event camera. A popup
+/// shows its texts as labels and its buttons as named children; a button closes its popup and calls back. Texts
+/// given as localization keys are looked up first. The arrow layers point at a target, whose taps then reach the
+/// tutorial through ProjectCollisionBox.
 /// </summary>
 public class PopupService : Service
 {
@@ -14,12 +17,27 @@ public class PopupService : Service
     private GameObject m_polling;
     private int m_pollingCount;
 
+    public GameObject Blocking { get; private set; }
+
+    public GameObject Fade { get; private set; }
+
+    public Fade FadePopup
+    {
+        get { return Fade.GetComponent<Fade>(); }
+    }
+
     void Awake()
     {
+        gameObject.AddComponent<UICamera>();
         m_layer = gameObject.AddChild("Popups");
         m_polling = m_layer.AddChild("Polling");
         m_polling.AddLabel("Label", "Connecting...");
         m_polling.SetActive(false);
+        Blocking = m_layer.AddChild("Blocking");
+        Blocking.AddComponent<BoxCollider>();
+        Blocking.SetActive(false);
+        Fade = m_layer.AddChild("Fade");
+        Fade.AddComponent<Fade>();
         HttpTask.OnHttpRequestStarted += OnRequestStarted;
         HttpTask.OnHttpRequestSucceed += OnRequestEnded;
         HttpTask.OnHttpRequestFailed += OnRequestEnded;
@@ -64,13 +82,26 @@ public class PopupService : Service
         m_polling.SetActive(m_pollingCount > 0);
     }
 
+    #region Popups
+
     private string Localize(string text, bool isLocalizationKey)
     {
         return isLocalizationKey ? Get<SqlText>().LoadSqlText(text, m_layer) : text;
     }
 
-    private GameObject NewPopup(string name, string title, string message, bool isLocalizationKey)
+    /// <summary>The popups now open, the layers that are always there left aside.</summary>
+    private GameObject[] OpenPopups()
     {
+        return m_layer.transform.Cast<Transform>().Select(t => t.gameObject)
+            .Where(go => go != m_polling && go != Blocking && go != Fade).ToArray();
+    }
+
+    private GameObject NewPopup(string name, string title, string message, bool isLocalizationKey, bool closeOtherPopups = false)
+    {
+        if (closeOtherPopups)
+        {
+            CloseAllPopups();
+        }
         GameObject popup = m_layer.AddChild(name);
         popup.AddLabel("Title", Localize(title, isLocalizationKey));
         popup.AddLabel("Message", Localize(message, isLocalizationKey));
@@ -94,4 +125,191 @@ public class PopupService : Service
         D.Warn("[PopupService] " + errorType + ": " + title + " - " + message);
         AddPopupButton(NewPopup("ErrorPopup", title, message, isLocalizationKey), "ErrorPopupButton", buttonText, callback, isLocalizationKey);
     }
+
+    public void ShowGeneralInfoPopup(string title, string message, string buttonText, bool isLocalizationKey, GalnovoAction callback, bool closeOtherPopups)
+    {
+        GameObject popup = NewPopup("InfoPopup", title, message, isLocalizationKey, closeOtherPopups);
+        AddPopupButton(popup, "InfoPopupButton", string.IsNullOrEmpty(buttonText) ? LocalizationConstant.OK_TEXT : buttonText, callback, true);
+    }
+
+    /// <summary>An info popup above every other popup.</summary>
+    public void ShowGeneralInfoTopestPopup(string title, string message, string buttonText, bool isLocalizationKey, GalnovoAction callback, bool closeOtherPopups)
+    {
+        ShowGeneralInfoPopup(title, message, buttonText, isLocalizationKey, callback, closeOtherPopups);
+        OpenPopups().Last().transform.localPosition = new Vector3(0, 0, -100);
+    }
+
+    public void ShowGeneralConfirmPopup(string title, string message, string yesText, string noText, GalnovoAction onYes, GalnovoAction onNo, bool isLocalizationKey, bool closeOtherPopups)
+    {
+        GameObject popup = NewPopup("ConfirmPopup", title, message, isLocalizationKey, closeOtherPopups);
+        AddPopupButton(popup, "YesButton", yesText, onYes, isLocalizationKey);
+        AddPopupButton(popup, "NoButton", noText, onNo, isLocalizationKey);
+    }
+
+    /// <summary>Converts gems into gold, a gem at a time.</summary>
+    public void ShowConvertGoldPopup()
+    {
+        GameObject popup = NewPopup("ConvertGoldPopup", "CONVERT_GOLD_TITLE", "CONVERT_GOLD_TEXT", true);
+        popup.AddButton("ConvertButton", Localize("CONVERT_GOLD_BUTTON", true), go =>
+        {
+            GamePlayer player = GameUtility.GetGamePlayer();
+            if (player.premium_currency > 0)
+            {
+                player.premium_currency--;
+                player.resources["resource1"] += GameConstant.GOLD_PER_GEM;
+                player.IsDirty = true;
+            }
+        });
+        AddPopupButton(popup, "CloseButton", "BUTTON_CLOSE", null, true);
+    }
+
+    /// <summary>The class of the player's character, one button a class; the pick is passed on as a unit id.</summary>
+    public void ShowClassSelectPopup(GalnovoAction onSelected)
+    {
+        GameObject popup = NewPopup("ClassSelectPopup", "CLASS_SELECT_TITLE", "CLASS_SELECT_TEXT", true);
+        foreach (uint unitId in GameConstant.INIT_CHRACTER_UNIT_ID_LIST)
+        {
+            popup.AddButton("Class" + unitId, Localize(string.Format(LocalizationConstant.UNIT_NAME_TEXT, unitId), true), go =>
+            {
+                Destroy(popup);
+                onSelected.InvokeEvent(unitId);
+            });
+        }
+    }
+
+    /// <summary>The party has fallen: try the quest again from its start, or give it up.</summary>
+    public void ShowBattleRetryMenuLayer()
+    {
+        GameObject popup = NewPopup("BattleRetryMenuLayer", "BATTLE_DEFEAT_TITLE", "BATTLE_DEFEAT_TEXT", true, true);
+        AddPopupButton(popup, "RetryButton", "BUTTON_RETRY", action => Get<SceneService>().EnterBattleScene(false), true);
+        AddPopupButton(popup, "GiveUpButton", "BUTTON_GIVE_UP", action =>
+        {
+            BattleData battle = GameUtility.GetGamePlayer().GetBattleData();
+            battle.result = new StageResult { qid = battle.qid, victory = false };
+            Time.timeScale = 1;
+            Get<SceneService>().EnterMainScreen(true);
+        }, true);
+    }
+
+    public void ShowPVPBattleResult(PVPResult result)
+    {
+        string outcome = Localize(result.isWin ? "ARENA_WIN_TEXT" : "ARENA_LOSS_TEXT", true);
+        ShowGeneralInfoPopup("ARENA_RESULT_TITLE", string.Format("{0} {1:+0;-0;0} ({2})", outcome, result.pointsGained, result.totalPoints), string.Empty, false, null, true);
+    }
+
+    /// <summary>True for a failed request's status that is dealt with already: a lost session, which the request itself answers.</summary>
+    public static bool HandleErrorMessage(ResponseStatus status)
+    {
+        return status != null && status.status_no == StatusCode.Forbidden;
+    }
+
+    public void CloseAllPopups()
+    {
+        foreach (GameObject popup in OpenPopups())
+        {
+            Destroy(popup);
+        }
+    }
+
+    /// <summary>Closes the popup opened last; with closeAll, every popup.</summary>
+    public void CloseTopestPopup(bool closeAll)
+    {
+        GameObject[] popups = OpenPopups();
+        foreach (GameObject popup in closeAll ? popups : popups.Skip(popups.Length - 1))
+        {
+            Destroy(popup);
+        }
+    }
+
+    public void CloseLayer(string layerName)
+    {
+        foreach (GameObject popup in OpenPopups().Where(p => p.name == layerName))
+        {
+            Destroy(popup);
+        }
+    }
+
+    #endregion
+
+    #region Tutorial layers
+
+    public void ShowStoryTellingLayer(string npcKey, string textKey, bool isLeft = false)
+    {
+        ShowStoryTellingLayerWithNPCName(npcKey, npcKey, textKey, isLeft);
+    }
+
+    public void ShowStoryTellingLayerWithNPCName(string npcKey, string npcNameKey, string textKey, bool isLeft = false)
+    {
+        m_layer.AddChild("StoryTellingLayer").AddComponent<StoryTellingHandler>().Show(Localize(npcNameKey, true), Localize(textKey, true), isLeft);
+    }
+
+    public void ShowTutorialInstructionBox(string textKey, bool showBox = false, bool atTop = false)
+    {
+        CloseLayer("TutorialInstructionBox");
+        GameObject box = m_layer.AddChild("TutorialInstructionBox");
+        box.AddLabel("Instruction", Localize(textKey, true));
+        box.AddComponent<UISprite>().enabled = showBox;
+        box.transform.localPosition = new Vector3(0, atTop ? 300 : -300, 0);
+    }
+
+    public void ShowTutorialArrowLayer(GameObject target, ArrowDirection direction = ArrowDirection.DEFAULT, bool showInstructionBox = false)
+    {
+        ShowTutorialArrowOffsetLayer(target, Vector3.zero, direction, showInstructionBox);
+    }
+
+    /// <summary>An arrow on the target, moved by the offset; taps on the target reach the tutorial.</summary>
+    public void ShowTutorialArrowOffsetLayer(GameObject target, Vector3 offset, ArrowDirection direction = ArrowDirection.DEFAULT, bool showInstructionBox = false)
+    {
+        CloseLayer("TutorialArrowLayer");
+        GameObject arrow = m_layer.AddChild("TutorialArrowLayer");
+        arrow.AddLabel("Arrow", "tap " + target.name);
+        arrow.transform.position = target.transform.position + offset;
+        if (target.GetComponent<ProjectCollisionBox>() == null)
+        {
+            target.AddComponent<ProjectCollisionBox>();
+        }
+        GameObject box = OpenPopups().FirstOrDefault(p => p.name == "TutorialInstructionBox");
+        if (box != null)
+        {
+            box.SetActive(showInstructionBox || box.activeSelf);
+        }
+        D.Log("[Tutorial] arrow " + direction + " on " + target.name);
+    }
+
+    /// <summary>An arrow showing to swipe the target upward.</summary>
+    public void ShowTutorialSwipeArrowLayer(GameObject target)
+    {
+        ShowTutorialArrowLayer(target);
+        OpenPopups().Last().GetComponentInChildren<UILabel>().text = "swipe up " + target.name;
+    }
+
+    /// <summary>Takes the arrow away, and the instruction box with it when asked; the targets take taps as before.</summary>
+    public void DestroyTutorialArrowLayer(bool destroyInstructionBox = false)
+    {
+        CloseLayer("TutorialArrowLayer");
+        if (destroyInstructionBox)
+        {
+            CloseLayer("TutorialInstructionBox");
+        }
+        foreach (ProjectCollisionBox box in FindObjectsOfType<ProjectCollisionBox>().Where(b => b.gameObject.name != "ActionCollider"))
+        {
+            Destroy(box);
+        }
+    }
+
+    public void ShowTutorialBlackLayer()
+    {
+        m_layer.AddChild("BlackTutorialLayer").AddComponent<BlackTutorialLayerHandler>();
+    }
+
+    /// <summary>A screen-wide collider whose tap is raised as the tutorial's click, once.</summary>
+    public void ShowActionCollider()
+    {
+        GameObject collider = m_layer.AddChild("ActionCollider");
+        collider.AddComponent<BoxCollider>();
+        collider.AddComponent<ProjectCollisionBox>();
+        UIEventListener.Get(collider).onClick = go => Destroy(go);
+    }
+
+    #endregion
 }

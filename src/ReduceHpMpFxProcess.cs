@@ -107,11 +107,25 @@ public class ReduceHpMpFxProcess : SkillProcess
     #region task creators
     protected EvbeDor.Task hpReduceTask(GameObject unit, int hpReduce)
     {
-        return new JumpingNumberTask(unit, JumpingNumType.DAMAGE, hpReduce);
+        return reduceTask(unit, new JumpingNumberTask(unit, JumpingNumType.DAMAGE, hpReduce), hpReduce, 0);
     }
     protected EvbeDor.Task mpReduceTask(GameObject unit, int mpReduce)
     {
-        return new JumpingNumberTask(unit, JumpingNumType.MP_BURN, mpReduce);
+        return reduceTask(unit, new JumpingNumberTask(unit, JumpingNumType.MP_BURN, mpReduce), 0, mpReduce);
+    }
+    // The number shows while the HP (never below 1) or MP goes.
+    protected EvbeDor.Task reduceTask(GameObject unit, EvbeDor.Task numberTask, int hpReduce, int mpReduce)
+    {
+        ParallelTasks task = new ParallelTasks(unit.GetComponent<BattleUnitControl>());
+        task.addTask(numberTask);
+        task.addTask(reduceFlow(unit, hpReduce, mpReduce));
+        return task;
+    }
+    protected System.Collections.IEnumerator reduceFlow(GameObject unit, int hpReduce, int mpReduce)
+    {
+        unit.GetComponent<BattleUnitControl>().updateUnitHPWithNonFatalDamage(hpReduce);
+        unit.GetComponent<BattleUnitData>().increaseMP(-mpReduce, 0);
+        yield return null;
     }
     #endregion
     #endregion

@@ -3,7 +3,7 @@ using EvbeDor;
 
 /// <summary>
 /// Story text first, then the farm, forest, mine and river in that order. A building with nothing
-/// to collect is skipped. After the river, control goes back to the BaseReg tutorial state.
+/// to collect is skipped. After the river, the village's apothecary step follows.
 /// </summary>
 public class ResourceCollectionSeqState : TutorialSeqState
 {
@@ -36,18 +36,18 @@ public class ResourceCollectionSeqState : TutorialSeqState
     {
         base.EndState();
         // Both handlers are removed before changing state so a stale click cannot advance this
-        // sequence after BaseReg has started.
+        // sequence after the apothecary step has started.
         StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         ProjectCollisionBox.OnClicked -= onActionFin;
-        m_FSM.ChangeState( (int)TutorialCPstate.TutState.BaseReg );
+        m_FSM.ChangeState( (int)VillageCPState.SeqStateID.ApothecaryEnteredSeq );
     }
 
     public override void onEnterState()
     {
         base.onEnterState();
-        // The sequence only starts at the ResourceCollectionStart checkpoint. Otherwise no step is
+        // The sequence only starts at the village checkpoint. Otherwise no step is
         // shown and no handler is registered.
-        if (Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPstate.TutID.ResourceCollectionStart)
+        if (Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Village)
         {
             // Pop open story telling for resource collection
             DoResourceCollectionExplain();

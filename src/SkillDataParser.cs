@@ -26,7 +26,7 @@ public class SkillDataParser
 				}
 				object[] l_currentData = null;
 				double l_dataValue = 0;
-				if (l_processData.type == PROC_TYPE.DAMAGE_FX || l_processData.type == PROC_TYPE.IGNORE_DEF_FX || l_processData.type == PROC_TYPE.REVIVE_FX || l_processData.type == PROC_TYPE.ENERGY_FIELD_FX || l_processData.type == PROC_TYPE.IGNORE_ENERGY_FIELD_FX || l_processData.type == PROC_TYPE.REDUCE_COMBO_COOLDOWN_FX)
+				if (l_processData.type == PROC_TYPE.DAMAGE_FX || l_processData.type == PROC_TYPE.IGNORE_DEF_FX || l_processData.type == PROC_TYPE.REVIVE_FX || l_processData.type == PROC_TYPE.ENERGY_FIELD_FX)
 				{
 					// Each value entry must read "base;perLevel"; one without ';' throws on index
 					// [1].
@@ -101,7 +101,7 @@ public class SkillDataParser
 					l_dataValue = l_currentDataValue1 * (l_currentDataValue2 * p_skillObject.m_skillLevel < 1 ? 1 : p_skillObject.m_skillLevel);
 					l_values.Add(l_dataValue);
 				}
-				else if (l_processData.type == PROC_TYPE.SHIELD_BREAK_FX || l_processData.type == PROC_TYPE.REFLECT_FX || l_processData.type == PROC_TYPE.SHIELD_FX || l_processData.type == PROC_TYPE.LEECH_HP_FX || l_processData.type == PROC_TYPE.LEECH_MP_FX || l_processData.type == PROC_TYPE.DMG_REDUCTION || l_processData.type == PROC_TYPE.ELEMENT_WEAKNESS_BONUS_FX)
+				else if (l_processData.type == PROC_TYPE.SHIELD_BREAK_FX || l_processData.type == PROC_TYPE.REFLECT_FX || l_processData.type == PROC_TYPE.SHIELD_FX || l_processData.type == PROC_TYPE.LEECH_HP_FX || l_processData.type == PROC_TYPE.LEECH_MP_FX || l_processData.type == PROC_TYPE.DMG_REDUCTION || l_processData.type == PROC_TYPE.ELEMENT_WEAKNESS_BONUS_FX || l_processData.type == PROC_TYPE.IGNORE_ENERGY_FIELD_FX || l_processData.type == PROC_TYPE.REDUCE_COMBO_COOLDOWN_FX)
 				{
 					l_currentData = SplitString(l_processData.varList[0]);
 					if(l_currentData == null || l_currentData.Length < 1)

@@ -151,6 +151,7 @@ public class StatusFxProcess : SkillProcess {
 			// Unknown names are skipped silently. Repeated names add more data to the same Debuff.
 			switch (debuffType) {
 			case "injury":
+			case "injuray":
 				this.getDebuff(debuffList, typeof(InjuryDebuff)).addData(newData);
 				break;
 			case "weakness":

@@ -19,7 +19,16 @@ public class Unit : StateObject
     public int recovery_gained;
     public bool is_locked;
     public bool is_aquired;
+    public int shards;
+    public int promotion;
+    public Dictionary<string, int> skill_levels = new Dictionary<string, int>();
     public List<Equipment> equipment = new List<Equipment>();
+
+    /// <summary>The highest promotion.</summary>
+    public const int MAX_PROMOTION = 11;
+
+    /// <summary>The level a skill can be raised to.</summary>
+    public const int MAX_SKILL_LEVEL = 5;
 
     public Unit()
     {
@@ -73,6 +82,68 @@ public class Unit : StateObject
         return GetCurrentLevel() >= getMetaUnit().MaxLevel;
     }
 
+    /// <summary>Adds experience, with the stats of every level it reaches; true when the unit levelled up.</summary>
+    public bool AddExp(int amount)
+    {
+        int before = GetCurrentLevel();
+        exp = Math.Min(exp + amount, GetLevelXP(getMetaUnit().MaxLevel));
+        int after = GetCurrentLevel();
+        for (int level = before + 1; level <= after; level++)
+        {
+            hp_gained += GetHPAtLevel(level);
+            attack_gained += GetAtkAtLevel(level);
+            def_gained += GetDefAtLevel(level);
+            dex_gained += GetDexAtLevel(level);
+            recovery_gained += GetRecAtLevel(level);
+        }
+        return after > before;
+    }
+
+    public bool isCanPromote
+    {
+        get { return is_aquired && promotion < MAX_PROMOTION; }
+    }
+
+    /// <summary>A unit at its maximum level that evolves into another.</summary>
+    public bool isCanEvolve
+    {
+        get { return is_aquired && !IsMaxEvolve() && IsMaxLevel(); }
+    }
+
+    /// <summary>A unit not yet owned whose shards are enough to summon it.</summary>
+    public bool isCanSummon
+    {
+        get { return !is_aquired && shards >= GameUtility.GetShardAmount(unit_id); }
+    }
+
+    public bool IsMaxEvolve()
+    {
+        return getMetaUnit().EvolveTo == 0;
+    }
+
+    public int GetSkillLevel(uint skillId)
+    {
+        int level;
+        return skill_levels.TryGetValue(skillId.ToString(), out level) ? level : 1;
+    }
+
+    public Equipment GetWeapon()
+    {
+        return equipment.FirstOrDefault(e => e.getMetaEquipment().Type == (int)EquipmentType.Weapon);
+    }
+
+    /// <summary>Takes an equipment off the unit, back into the player's inventory.</summary>
+    public void RemoveItem(uint equipmentId)
+    {
+        Equipment item = equipment.FirstOrDefault(e => e.equipmentId == equipmentId);
+        if (item != null)
+        {
+            equipment.Remove(item);
+            GameUtility.GetGamePlayer().equipment_inventory.Add(item);
+            GameUtility.GetGamePlayer().IsDirty = true;
+        }
+    }
+
     // The stats a unit gains on reaching a level.
     public int GetHPAtLevel(int level) { return getMetaUnit().HPGrowth; }
     public int GetAtkAtLevel(int level) { return getMetaUnit().AtkGrowth; }
@@ -97,6 +168,9 @@ public class Unit : StateObject
         info.Add("recovery_gained", recovery_gained);
         info.Add("is_locked", is_locked);
         info.Add("is_aquired", is_aquired);
+        info.Add("shards", shards);
+        info.Add("promotion", promotion);
+        info.Add("skill_levels", new Dictionary<string, int>(skill_levels));
         info.Add("equipment", ToList(equipment));
         return info;
     }
@@ -114,6 +188,10 @@ public class Unit : StateObject
         recovery_gained = info.Get<int>("recovery_gained");
         is_locked = info.Get<bool>("is_locked");
         is_aquired = info.Get<bool>("is_aquired");
+        shards = info.Get<int>("shards");
+        promotion = info.Get<int>("promotion");
+        DictionaryExtended skills = new DictionaryExtended(info.Get<Dictionary<string, object>>("skill_levels"));
+        skill_levels = skills.Keys.ToDictionary(k => k, k => skills.Get<int>(k));
         equipment = FromList<Equipment>(info, "equipment");
     }
 }
@@ -154,6 +232,37 @@ public class Equipment : StateObject
     {
         return GameUtility.GetEquipmentData((int)equipmentId);
     }
+
+    // What the gear gives its wearer in battle: stats, the statuses it puts on the units struck, and resistances.
+    public float Atk { get { return getMetaEquipment().Atk; } }
+    public float Def { get { return getMetaEquipment().Def; } }
+    public float Dex { get { return getMetaEquipment().Dex; } }
+    public float Rec { get { return getMetaEquipment().Rec; } }
+    public float CriticalChance { get { return getMetaEquipment().CriticalChance; } }
+    public float CriticalDamage { get { return getMetaEquipment().CriticalDamage; } }
+    public float Dodge { get { return getMetaEquipment().Dodge; } }
+    public float HitAccuracy { get { return getMetaEquipment().HitAccuracy; } }
+    public StatusData Injury { get { return getMetaEquipment().Injury; } }
+    public StatusData Weakness { get { return getMetaEquipment().Weakness; } }
+    public StatusData Slow { get { return getMetaEquipment().Slow; } }
+    public StatusData Sickness { get { return getMetaEquipment().Sickness; } }
+    public StatusData Blind { get { return getMetaEquipment().Blind; } }
+    public StatusData Cripple { get { return getMetaEquipment().Cripple; } }
+    public StatusData Poison { get { return getMetaEquipment().Poison; } }
+    public StatusData Stun { get { return getMetaEquipment().Stun; } }
+    public StatusData Silence { get { return getMetaEquipment().Silence; } }
+    public StatusData Burn { get { return getMetaEquipment().Burn; } }
+    public float ResistInjury { get { return getMetaEquipment().ResistInjury; } }
+    public float ResistWeakness { get { return getMetaEquipment().ResistWeakness; } }
+    public float ResistSlow { get { return getMetaEquipment().ResistSlow; } }
+    public float ResistSickness { get { return getMetaEquipment().ResistSickness; } }
+    public float ResistBlind { get { return getMetaEquipment().ResistBlind; } }
+    public float ResistCripple { get { return getMetaEquipment().ResistCripple; } }
+    public float ResistPoison { get { return getMetaEquipment().ResistPoison; } }
+    public float ResistStun { get { return getMetaEquipment().ResistStun; } }
+    public float ResistSilence { get { return getMetaEquipment().ResistSilence; } }
+    public float ResistBurn { get { return getMetaEquipment().ResistBurn; } }
+    public float ResistConfuse { get { return getMetaEquipment().ResistConfuse; } }
 
     public override Dictionary<string, object> ToDict()
     {

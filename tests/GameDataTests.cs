@@ -27,7 +27,7 @@ public class GameDataTests
         player.TutorialSubCheckpointCompleted(2);
         player.SaveTriggerPoint(27);
         player.SaveExtraInfo("a", "b", new Dictionary<string, object> { { "x", 1 } });
-        World.Frames(1);
+        GameUtility.GetGameStateManager().SaveIfDirty();
         string saved = JsonWriter.Serialize(player.ToDict());
 
         Player loaded = new GamePlayerHandler().GetPlayer();

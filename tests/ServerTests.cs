@@ -11,6 +11,8 @@ public class ServerTests
         World.Reset();
         server = World.StartServer(out files);
         World.Start();
+        // A player past the tutorial: the boot takes it to the main screen and logs in.
+        GameUtility.GetGamePlayer().TutorialStepCompleted((int)TutorialCPStateID.IdleCheckpoint);
         GameServerService service = Service.Get<GameServerService>();
         World.RunUntil(() => service.IsLoggedIn);
         return service;

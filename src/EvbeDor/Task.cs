@@ -39,17 +39,19 @@ namespace EvbeDor
             return new Task(monoClass, routine, autoStart);
         }
 
-        /// <summary>Waits for the end of the task, starting it if nothing has.</summary>
+        /// <summary>Waits for the end of the task, starting it when it is not running: a finished task runs what it holds anew.</summary>
         public Coroutine UntilDone
         {
             get
             {
-                if (m_coroutine == null)
-                {
-                    Start();
-                }
+                Start();
                 return m_coroutine;
             }
+        }
+
+        public bool isRunning
+        {
+            get { return m_running; }
         }
 
         /// <summary>Starts the task; does nothing while it runs. A finished task runs its flow again.</summary>

@@ -34,7 +34,18 @@ public sealed class GameServer : IDisposable
         public int SocialType;
         public int PremiumCurrency = 50;
         public int VipRank;
+        public bool GemsClaimed;
+        public int ArenaPoints;
+        public HashSet<int> FreeSummons = new HashSet<int>();
     }
+
+    /// <summary>The gems a premium summon costs, and the gems the tutorial's claim gives.</summary>
+    public const int PREMIUM_SUMMON_COST = 5;
+    public const int CLAIMED_GEMS = 10;
+    /// <summary>The arena points a win gives and a loss takes.</summary>
+    public const int ARENA_WIN_POINTS = 20, ARENA_LOSS_POINTS = 5;
+
+    private readonly Random m_random = new Random();
 
     private readonly HttpListener m_listener = new HttpListener();
     private readonly string m_files;
@@ -183,6 +194,7 @@ public sealed class GameServer : IDisposable
     private void GameCall(HttpListenerResponse response, string path, DictionaryExtended fields, Account account)
     {
         Dictionary<string, object> payload;
+        int status = (int)StatusCode.SUCCESS;
         string playerKey = "p" + account.UserId;
         Dictionary<string, object> answer = new Dictionary<string, object>();
         switch (path)
@@ -210,17 +222,64 @@ public sealed class GameServer : IDisposable
                 m_players[playerKey].SocialType = fields.Get<int>("social_type");
                 payload = new Dictionary<string, object> { { "social_id", m_players[playerKey].SocialId } };
                 break;
+            case "base/gacha/claim_gem":
+                payload = new Dictionary<string, object>();
+                if (m_players[playerKey].GemsClaimed)
+                {
+                    status = 409;
+                    break;
+                }
+                m_players[playerKey].GemsClaimed = true;
+                m_players[playerKey].PremiumCurrency += CLAIMED_GEMS;
+                payload["gems"] = CLAIMED_GEMS;
+                break;
+            case "base/gacha/summon":
+                payload = Summon(m_players[playerKey], fields.Get<int>("gacha_id"), fields.Get<int>("free") == 1, ref status);
+                break;
+            case "base/pvp/main":
+                payload = new Dictionary<string, object> { { "matching_list", JsonReader.Deserialize<object[]>(File.ReadAllText(Path.Combine(m_files, "arena.json"))) } };
+                break;
+            case "base/pvp/end_battle":
+                bool win = fields.Get<bool>("win");
+                int points = win ? ARENA_WIN_POINTS : -Math.Min(ARENA_LOSS_POINTS, m_players[playerKey].ArenaPoints);
+                m_players[playerKey].ArenaPoints += points;
+                payload = new Dictionary<string, object> { { "win", win }, { "points_gained", points }, { "arena_points", m_players[playerKey].ArenaPoints } };
+                break;
             default:
                 Fail(response, 404, "Not Found");
                 return;
         }
         PlayerState player = m_players[playerKey];
-        answer["status_data"] = new Dictionary<string, object> { { "status_no", (int)StatusCode.SUCCESS }, { "status_message", "OK" }, { "time", EvbeDorUtilities.CurrentTimeStamp() } };
+        answer["status_data"] = new Dictionary<string, object> { { "status_no", status }, { "status_message", status == (int)StatusCode.SUCCESS ? "OK" : "Refused" }, { "time", EvbeDorUtilities.CurrentTimeStamp() } };
         answer["call_data"] = Cipher(account, payload);
         answer["sync_data"] = Cipher(account, new Dictionary<string, object> { { "premium_currency", player.PremiumCurrency }, { "vip_rank", player.VipRank } });
         byte[] bytes = ZlibStream.CompressString(JsonWriter.Serialize(answer));
         response.Headers["GB_CHECKSUM"] = EvbeDorUtilities.calculateServerChecksum(bytes, account.Salt);
         Write(response, 200, bytes);
+    }
+
+    /// <summary>A unit of the gacha's pool (gacha.json in the files); a premium summon costs gems but the player's first of each gacha.</summary>
+    private Dictionary<string, object> Summon(PlayerState player, int gachaId, bool free, ref int status)
+    {
+        DictionaryExtended pools = new DictionaryExtended(JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(m_files, "gacha.json"))));
+        object[] pool = pools.Get<object[]>(gachaId.ToString());
+        bool premium = gachaId == 2;
+        free = free && player.FreeSummons.Add(gachaId);
+        if (pool == null || (premium && !free && player.PremiumCurrency < PREMIUM_SUMMON_COST))
+        {
+            status = 402;
+            return new Dictionary<string, object>();
+        }
+        if (premium && !free)
+        {
+            player.PremiumCurrency -= PREMIUM_SUMMON_COST;
+        }
+        object unit = pool[m_random.Next(pool.Length)];
+        return new Dictionary<string, object>
+        {
+            { "units", new[] { unit } },
+            { "gacha_items", new[] { new Dictionary<string, object> { { "Type", 1 }, { "ID", unit }, { "Quantity", 1 } } } },
+        };
     }
 
     /// <summary>The configuration, and the meta tables of the server's data update when the client's data is older.</summary>

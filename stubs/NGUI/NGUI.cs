@@ -242,3 +242,17 @@ public class UIEventListener : MonoBehaviour
         return go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
     }
 }
+
+/// <summary>NGUI's event camera: the clicks, presses and drags reach the UI only while it is enabled.</summary>
+public class UICamera : MonoBehaviour
+{
+    /// <summary>True unless there is an event camera and none of them is enabled.</summary>
+    public static bool AcceptsInput
+    {
+        get
+        {
+            UICamera[] cameras = FindObjectsOfType<UICamera>();
+            return cameras.Length == 0 || cameras.Any(c => c.enabled);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using EvbeDor;
+using UnityEngine;
+using UnityExtensions;
+
+/// <summary>The equipment of the inventory, to put on the unit picked.</summary>
+public class UIEquip : MonoBehaviour
+{
+    public static UIEquip Open(GameObject squad, Unit unit)
+    {
+        Transform old = squad.transform.Find("Equip");
+        if (old != null)
+        {
+            DestroyImmediate(old.gameObject);
+        }
+        UIEquip page = squad.AddChild("Equip").AddComponent<UIEquip>();
+        foreach (Equipment item in GameUtility.GetGamePlayer().equipment_inventory)
+        {
+            UIEquipmentDragListItem.Add(page, unit, item);
+        }
+        page.gameObject.AddButton("CloseEquipButton", "Close", go => Destroy(page.gameObject));
+        return page;
+    }
+}
+
+/// <summary>An equipment of the inventory: its equip button puts it on the unit.</summary>
+public class UIEquipmentDragListItem : MonoBehaviour
+{
+    public GameObject getEquipButton { get; private set; }
+
+    public static void Add(UIEquip page, Unit unit, Equipment item)
+    {
+        GameObject entry = page.gameObject.AddChild("Equipment_" + item.equipmentId);
+        UIEquipmentDragListItem listItem = entry.AddComponent<UIEquipmentDragListItem>();
+        entry.AddLabel("Name", "Equipment " + item.equipmentId);
+        listItem.getEquipButton = entry.AddButton("EquipButton", "Equip", go =>
+        {
+            GameUtility.GetGamePlayer().Equip(unit, item);
+            Destroy(page.gameObject);
+            page.transform.parent.GetComponent<UIUnitSquad>().Refresh();
+        });
+    }
+}

@@ -1,0 +1,49 @@
+using EvbeDor;
+using UnityEngine;
+using UnityExtensions;
+
+/// <summary>The skills of the unit picked, each with its plus button to raise it.</summary>
+public class UIUnitSkillListHandler : MonoBehaviour
+{
+    public static UIUnitSkillListHandler Open(GameObject squad, Unit unit)
+    {
+        Transform old = squad.transform.Find("SkillList");
+        if (old != null)
+        {
+            DestroyImmediate(old.gameObject);
+        }
+        UIUnitSkillListHandler list = squad.AddChild("SkillList").AddComponent<UIUnitSkillListHandler>();
+        foreach (uint skillId in unit.getMetaUnit().Skills)
+        {
+            UIUnitSkillItem.Add(list, unit, skillId);
+        }
+        list.gameObject.AddButton("CloseSkillListButton", "Close", go => Destroy(list.gameObject));
+        return list;
+    }
+}
+
+/// <summary>A skill of the unit: its level, and a plus button that takes taps while the skill can be raised.</summary>
+public class UIUnitSkillItem : MonoBehaviour
+{
+    public GameObject GetSkillPlusButton { get; private set; }
+
+    public bool IsSkillButtonColliderEnable
+    {
+        get { return GetSkillPlusButton.GetComponent<Collider>().enabled; }
+    }
+
+    public static void Add(UIUnitSkillListHandler list, Unit unit, uint skillId)
+    {
+        GameObject entry = list.gameObject.AddChild("Skill_" + skillId);
+        UIUnitSkillItem item = entry.AddComponent<UIUnitSkillItem>();
+        UILabel level = entry.AddLabel("Level", "Skill " + skillId + " Lv" + unit.GetSkillLevel(skillId));
+        item.GetSkillPlusButton = entry.AddButton("SkillPlusButton", "+", go =>
+        {
+            GamePlayer player = GameUtility.GetGamePlayer();
+            player.UpgradeSkill(unit, skillId);
+            level.text = "Skill " + skillId + " Lv" + unit.GetSkillLevel(skillId);
+            go.GetComponent<Collider>().enabled = player.CanUpgradeSkill(unit, skillId);
+        });
+        item.GetSkillPlusButton.GetComponent<Collider>().enabled = GameUtility.GetGamePlayer().CanUpgradeSkill(unit, skillId);
+    }
+}
