@@ -429,9 +429,11 @@ public class PlayerAvatarPushButtonHandler : MonoBehaviour
     }
 }
 
-/// <summary>The element chart over the battle: which element beats which; it slides out to close.</summary>
+/// <summary>The element chart over the battle: which element beats which, until its close button slides it out.</summary>
 public class ComboSettingsPopupHandler : MonoBehaviour
 {
+    protected GalnovoAction m_onClosed;
+
     public GameObject GetComboCloseButton { get; private set; }
 
     public static ComboSettingsPopupHandler Open(GameObject battleUI)
@@ -447,14 +449,20 @@ public class ComboSettingsPopupHandler : MonoBehaviour
     void Awake()
     {
         gameObject.AddLabel("Chart", "WATER > FIRE > EARTH > AIR > WATER");
-        GetComboCloseButton = gameObject.AddButton("ComboCloseButton", "Close", go => SetModalStanceOut(null));
+        GetComboCloseButton = gameObject.AddButton("ComboCloseButton", "Close", go =>
+        {
+            Destroy(gameObject);
+            if (m_onClosed != null)
+            {
+                m_onClosed(new object[0]);
+            }
+        });
     }
 
-    /// <summary>Closes the chart, then calls back.</summary>
+    /// <summary>What to call back once the chart has slid out.</summary>
     public void SetModalStanceOut(GalnovoAction onFinished)
     {
-        Destroy(gameObject);
-        onFinished.InvokeEvent();
+        m_onClosed += onFinished;
     }
 }
 

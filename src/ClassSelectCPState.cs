@@ -28,4 +28,10 @@ public class ClassSelectCPState : TutorialCPstate
     {
         m_FSM.ChangeState((int)TutorialCPStateID.CompleteTutorial);
     }
+
+    /// <summary>No sequence of its own.</summary>
+    protected override void defineSequence()
+    {
+        m_tutorialSeqFSM = new InstFSMManager();
+    }
 }

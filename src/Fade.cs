@@ -16,12 +16,32 @@ public class Fade : MonoBehaviour
         m_loadingText = gameObject.AddLabel("LoadingText", string.Empty);
         m_progress = gameObject.AddLabel("Progress", string.Empty);
         m_progress.gameObject.SetActive(false);
+        SceneService.OnPostSceneLoaded += OnSceneLoaded;
     }
 
-    /// <summary>Clears the curtain (or, with fadeIn, darkens it) over the duration, half a second unless given.</summary>
+    void OnDestroy()
+    {
+        SceneService.OnPostSceneLoaded -= OnSceneLoaded;
+    }
+
+    /// <summary>A scene has loaded: it fades in.</summary>
+    private void OnSceneLoaded(object[] param)
+    {
+        StartCoroutine(FadeOutCoroutine(true));
+    }
+
+    /// <summary>
+    /// Darkens the screen under the curtain (or, with fadeIn, clears it, and the loading text with it) over the
+    /// duration, half a second unless given.
+    /// </summary>
     public IEnumerator FadeOutCoroutine(bool fadeIn = false, float duration = -1f)
     {
-        yield return m_curtain.fadeFlow(fadeIn ? 0f : 1f, fadeIn ? 1f : 0f, duration < 0f ? 0.5f : duration);
+        yield return m_curtain.fadeFlow(fadeIn ? 1f : 0f, fadeIn ? 0f : 1f, duration < 0f ? 0.5f : duration);
+        if (fadeIn)
+        {
+            m_loadingText.text = string.Empty;
+            SetProgressBarActive(false);
+        }
     }
 
     public void SetLoadingText(string text, int completedCount = 0, int totalCount = 0)

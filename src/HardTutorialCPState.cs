@@ -29,4 +29,10 @@ public class HardTutorialCPState : TutorialCPstate
     {
         m_FSM.ChangeState((int)FSM.CPState.SettingUp);
     }
+
+    /// <summary>No sequence of its own.</summary>
+    protected override void defineSequence()
+    {
+        m_tutorialSeqFSM = new InstFSMManager();
+    }
 }

@@ -4,4 +4,10 @@ public class InGGameCPState : TutorialCPstate
     public InGGameCPState(int id, InstFSMManager FSM) : base(id, FSM)
     {
     }
+
+    /// <summary>No sequence of its own.</summary>
+    protected override void defineSequence()
+    {
+        m_tutorialSeqFSM = new InstFSMManager();
+    }
 }

@@ -56,8 +56,14 @@ public class Incarnam13CPState : TutorialCPstate {
         EnterLastSubCheckpoint();
     }
 
+    public override void onExitState() {
+        base.onExitState();
+
+        m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
+    }
+
     /// <summary>
-    /// The base exit runs first, then the trigger point is saved, then the outer machine moves to
+    /// The exit runs first, then the trigger point is saved, then the outer machine moves to
     /// PreventExit.
     /// </summary>
     public override void EndState() {

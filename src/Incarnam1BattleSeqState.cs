@@ -46,10 +46,14 @@ public class Incarnam1BattleSeqState : TutorialSeqState
 
         setAction((int)ActionID.ExplainBattle);
         m_actionTaskDict.Clear();
-        m_actionTaskDict.Add((int)ActionID.ExplainBattle, Task.Create(DoBattleExplain()));
-        m_actionTaskDict.Add((int)ActionID.Transition, Task.Create(DoTransition()));
-        m_actionTaskDict.Add((int)ActionID.IndicateElementCorrelation, Task.Create(DoExplainElementCorrelation()));
-        m_actionTaskDict.Add((int)ActionID.IndicateCombo1, Task.Create(DoIndicateCombo1()));
+        // Created paused: the battle starts each step when it reaches it, through getTutorialTask or
+        // getBattleActionTask.
+        m_actionTaskDict.Add((int)ActionID.ExplainBattle, Task.Create(DoBattleExplain(), false));
+        m_actionTaskDict.Add((int)ActionID.Transition, Task.Create(DoTransition(), false));
+        m_actionTaskDict.Add((int)ActionID.IndicateElementCorrelation, Task.Create(DoExplainElementCorrelation(), false));
+        m_actionTaskDict.Add((int)ActionID.IndicateCloseElementCorrelation, Task.Create(DoWaitForAction(IndicateCloseBattleElementPopup), false));
+        m_actionTaskDict.Add((int)ActionID.HeroicRushIndicate, Task.Create(DoWaitForAction(IndicateHeroicRush), false));
+        m_actionTaskDict.Add((int)ActionID.IndicateCombo1, Task.Create(DoIndicateCombo1(), false));
     }
 
     public override void onExitState()
@@ -63,7 +67,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
         StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         ProjectCollisionBox.OnPressed -= onActionFin;
         ProjectCollisionBox.OnClicked -= onActionFin;
-        ProjectCollisionBox.OnDragged -= onActionFin;
+        ProjectCollisionBox.OnDragged -= OnDragged;
     }
 
     public override Task getTutorialTask()
@@ -199,19 +203,52 @@ public class Incarnam1BattleSeqState : TutorialSeqState
         // A finished task cannot be rerun, so a fresh Transition task is stored for the next poll
         // or the next time Transition is entered.
         m_actionTaskDict.Remove((int)ActionID.Transition);
-        m_actionTaskDict.Add((int)ActionID.Transition, Task.Create(DoTransition()));
+        m_actionTaskDict.Add((int)ActionID.Transition, Task.Create(DoTransition(), false));
 
         yield return null;
     }
 
+    /// <summary>The battle waits while the story explains it.</summary>
     private IEnumerator DoBattleExplain()
     {
-        yield return null;
+        Service.Get<PopupService>().ShowStoryTellingLayer("NPC_0002", "TUTORIAL_BATTLE_EXPLAIN_TEXT");
+        StoryTellingHandler.OnStoryTellingIsFin += onActionFin;
+
+        while (getCurrentActionID == (int)ActionID.ExplainBattle)
+        {
+            yield return null;
+        }
     }
 
+    /// <summary>
+    /// Points at the element chart's button, then runs the next steps as the battle's actions: closing the chart and
+    /// the heroic rush.
+    /// </summary>
     private IEnumerator DoExplainElementCorrelation()
     {
-        yield return null;
+        Transform mainLayer = GameObject.FindObjectOfType<BattleMenuMainLayerHandler>().transform;
+        Service.Get<PopupService>().ShowTutorialInstructionBox("INSTRUCTION_TEXT_0001", true);
+        Service.Get<PopupService>().ShowTutorialArrowLayer(mainLayer.Find(UIHelper.FindPath("BattleMenuMainLayer", "GRP_ChainWindowTrigger", "GRP_ChainWindowTriggerButton")).gameObject);
+        ProjectCollisionBox.OnClicked += onActionFin;
+
+        while (getCurrentActionID == (int)ActionID.IndicateElementCorrelation)
+        {
+            yield return null;
+        }
+
+        yield return getBattleActionTask().UntilDone;
+        yield return getBattleActionTask().UntilDone;
+    }
+
+    private IEnumerator DoWaitForAction(System.Action indicate)
+    {
+        int actionID = getCurrentActionID;
+        indicate();
+
+        while (getCurrentActionID == actionID)
+        {
+            yield return null;
+        }
     }
 
     /// <summary>

@@ -85,6 +85,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 		m_actionTaskDict.Add( (int)ActionID.ExplainReverseCombo, Task.Create(DoExplainReverseCombo(), false) );
 		m_actionTaskDict.Add( (int)ActionID.IndicateElementCorrelation, Task.Create(DoExplainElementCorrelation(), false) );
 		m_actionTaskDict.Add( (int)ActionID.IndicateCloseElementCorrelation, Task.Create(DoCloseElementCorrelationPopup(), false) );
+		m_actionTaskDict.Add( (int)ActionID.IndicateCombo3, Task.Create(DoIndicateCombo3(), false) );
 	}
 
 	override public Task getTutorialTask()
@@ -103,9 +104,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 
 	override public Task getBattleActionTask()
 	{
-		// Only these three actions hand a task to the battle; any other action returns null. The
-		// dictionary lookup throws if the key is absent, and IndicateCombo3 is never added in
-		// assignMainUIHandler.
+		// Only these three actions hand a task to the battle; any other action returns null.
 		switch( (ActionID)getCurrentActionID ) {
 			case ActionID.ExplainReverseCombo:
 			case ActionID.IndicateCombo3:
@@ -297,7 +296,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 
 		PreComboIndicate(false);
 
-		while( getCurrentActionID == (int)ActionID.IndicateCombo2 ) {
+		while( getCurrentActionID == (int)ActionID.ExplainCombo ) {
 			yield return null;
 		}
 
@@ -355,6 +354,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 
 	private IEnumerator DoExplainElementCorrelation() {
 		///Tap matching avatar to guide
+		m_battleMainMenuLayer = UnityEngine.Object.FindObjectOfType<BattleMainMenuLayerHandler>();
 		BattleMenuMainLayerHandler battleMenuMainLayerHandler = m_battleMainMenuLayer.transform.Find("BattleMenuMainLayer").GetComponent<BattleMenuMainLayerHandler>();
 
 		GameObject _chainButton			= battleMenuMainLayerHandler.transform.Find(UIHelper.FindPath( "BattleMenuMainLayer", "GRP_ChainWindowTrigger", "GRP_ChainWindowTriggerButton")).gameObject;
@@ -374,10 +374,9 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 			yield return null;
 		}
 		
-		// Calling the iterator method inside the callback only creates an enumerator and does not
-		// run it.
+		// The popup's closing ends the step.
 		comboSettingsPopupHandler.SetModalStanceOut((action) => {
-			DoCloseElementCorrelationPopup();
+			onActionFin(null);
 		});
 	}
 

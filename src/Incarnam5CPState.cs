@@ -29,15 +29,13 @@ public class Incarnam5CPState : TutorialCPstate {
     }
     
     /// <summary>
-    /// Unlike the other checkpoints, this check does not compare against the current sequence. It
-    /// only skips when nothing was recorded (-1) or when TUT_INCARNAM_5 is completed.
+    /// Unlike the other checkpoints, this check does not compare against the current sequence: the
+    /// checkpoint has no sequence of its own that would record a sub-checkpoint. It only skips when
+    /// TUT_INCARNAM_5 is completed.
     /// </summary>
     private void EnterLastSubCheckpoint() {
-        int lastTutSubCheck = GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint();
-
         D.Error("Enter last sub checkpoint 1");
-        if ( lastTutSubCheck == -1 || 
-             EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted( (int)TriggerPointType.TUT_INCARNAM_5 )  ) {
+        if ( EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted( (int)TriggerPointType.TUT_INCARNAM_5 )  ) {
             return;
         }
 

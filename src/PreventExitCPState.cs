@@ -18,4 +18,10 @@ public class PreventExitCPState : TutorialCPstate
             m_FSM.ChangeState((int)TutorialCPStateID.RegGachaCheckpoint);
         }
     }
+
+    /// <summary>No sequence of its own.</summary>
+    protected override void defineSequence()
+    {
+        m_tutorialSeqFSM = new InstFSMManager();
+    }
 }

@@ -99,8 +99,9 @@ public class SelectCharacterSeqState : TutorialSeqState
     {
         Service.Get<TutorialService>().ShowActionCollider();
         yield return new WaitForSeconds(0.8f);
-        Debug.LogError("SelectCharacterSeqState =================== This PLACE MIGHT CAUSE THE PROBLEM called");
         setAction(actionID);
+        Service.Get<PopupService>().ShowStoryTellingLayer(enumActor, enumText, isLeft);
+        StoryTellingHandler.OnStoryTellingIsFin += onActionFin;
     }
 
     private IEnumerator DoWakeupPopup()

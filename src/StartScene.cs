@@ -74,6 +74,6 @@ public class StartScene : MonoBehaviour
     public void JumpToTutorialScene()
     {
         ShowPanel("JumpPanel", "LOADING_TEXT");
-        this.StartTask(Service.Get<PopupService>().FadePopup.FadeOutCoroutine(true));
+        this.StartTask(Service.Get<PopupService>().FadePopup.FadeOutCoroutine());
     }
 }

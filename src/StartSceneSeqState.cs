@@ -83,6 +83,8 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
         Service.Get<PopupService>().CloseTopestPopup(true);
 
         m_startSceneHandler.JumpToTutorialScene();
+        // The assets of the player's units are checked under the fade; the check ends the start scene.
+        Service.Get<TutorialService>().StartTask(CheckHDAssetAvailable(GameUtility.GetAllObjectsFromGameState()));
     }
 
     public void openFacebookLoginUI()

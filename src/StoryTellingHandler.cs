@@ -14,9 +14,11 @@ public class StoryTellingHandler : MonoBehaviour
         gameObject.AddButton("StoryNextButton", "Next", go => Finish());
     }
 
+    /// <summary>The story closes, with the collider that kept taps off the screen under it.</summary>
     private void Finish()
     {
         Destroy(gameObject);
+        EvbeDor.Service.Get<PopupService>().CloseLayer("ActionCollider");
         OnStoryTellingIsFin.InvokeEvent();
     }
 }

@@ -58,6 +58,7 @@ public class TutorialBossFightFlowStateTask : StateTask
         {
             m_comboPickList = players.Take(3).ToList();
         }
+        m_comboPickList.ForEach(unit => Service.Get<BattleService>().battleUI.onComboFormed(unit.GetComponent<BattleUnitData>().formationIndex));
         addTask(new BossFightComboAttackTask(m_battleManager, m_comboPickList, COMBO_BUFF_TYPE.ATK_BUFF, new Dictionary<GameObject, float> { { m_boss, 0.3f } }));
         addTask(heroicRushFlow());
     }

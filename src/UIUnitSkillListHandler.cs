@@ -36,14 +36,21 @@ public class UIUnitSkillItem : MonoBehaviour
     {
         GameObject entry = list.gameObject.AddChild("Skill_" + skillId);
         UIUnitSkillItem item = entry.AddComponent<UIUnitSkillItem>();
-        UILabel level = entry.AddLabel("Level", "Skill " + skillId + " Lv" + unit.GetSkillLevel(skillId));
+        UILabel level = entry.AddLabel("Level", SkillText(unit, skillId, entry));
         item.GetSkillPlusButton = entry.AddButton("SkillPlusButton", "+", go =>
         {
             GamePlayer player = GameUtility.GetGamePlayer();
             player.UpgradeSkill(unit, skillId);
-            level.text = "Skill " + skillId + " Lv" + unit.GetSkillLevel(skillId);
+            level.text = SkillText(unit, skillId, entry);
             go.GetComponent<Collider>().enabled = player.CanUpgradeSkill(unit, skillId);
         });
         item.GetSkillPlusButton.GetComponent<Collider>().enabled = GameUtility.GetGamePlayer().CanUpgradeSkill(unit, skillId);
+    }
+
+    /// <summary>The skill's level and its description, with the values of that level.</summary>
+    private static string SkillText(Unit unit, uint skillId, GameObject entry)
+    {
+        int skillLevel = unit.GetSkillLevel(skillId);
+        return "Lv" + skillLevel + " " + new SkillDataParser(new UnitSkillObject(skillId, skillLevel), entry).GetProcessedValue();
     }
 }

@@ -116,14 +116,14 @@ public class ServerTests
             mtf.SetDelegate(listener);
             Task.Create(mtf.CheckAndDownloadLocalization(server.BaseUrl + "files/dlc/", "loc/localization.db.2.zip"));
             World.RunUntil(() => listener.Path != null);
-            Assert.Equal("BUTTON_OK", Service.Get<SqlText>().LoadSqlText("BUTTON_OK", null));
+            Assert.Equal("ARENA_WIN_TEXT", Service.Get<SqlText>().LoadSqlText("ARENA_WIN_TEXT", null));
 
             Service.Get<ResourceService>().SaveAssetVersionLocally("localization.db", 1);
             listener.Path = null;
             Task.Create(mtf.CheckAndDownloadLocalization(server.BaseUrl + "files/dlc/", "loc/localization.db.2.zip"));
             World.RunUntil(() => listener.Path != null);
             Assert.Equal(2, Service.Get<ResourceService>().GetLocalAssetVersion("localization.db"));
-            Assert.Equal("OK", Service.Get<SqlText>().LoadSqlText("BUTTON_OK", null));
+            Assert.Equal("Victory!", Service.Get<SqlText>().LoadSqlText("ARENA_WIN_TEXT", null));
         }
     }
 

@@ -1,3 +1,5 @@
-CREATE TABLE localization (key TEXT NOT NULL, language TEXT NOT NULL, text TEXT NOT NULL, PRIMARY KEY (key, language));
-INSERT INTO localization VALUES ('GAME_TITLE', 'ENGLISH', 'Heroes of the Vortex');
-INSERT INTO localization VALUES ('BUTTON_OK', 'ENGLISH', 'OK');
+-- The update's own texts. localization.db.2.zip beside is a gzipped SQLite database of the shipped texts
+-- (src/Resources/localization.sql) with these rows.
+INSERT INTO localization VALUES ('ARENA_RESULT_TITLE', 'ENGLISH', 'Arena');
+INSERT INTO localization VALUES ('ARENA_WIN_TEXT', 'ENGLISH', 'Victory!');
+INSERT INTO localization VALUES ('ARENA_LOSS_TEXT', 'ENGLISH', 'Defeat...');
