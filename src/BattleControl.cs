@@ -376,8 +376,7 @@ public class BattleUnitHandler : MonoBehaviour
     /// <summary>A unit's object on the field with its parts, in its slot of its side, replacing the slot's fallen unit.</summary>
     protected GameObject createUnit(Unit unit, UNIT_SIDE side, int formation, System.Type dataType)
     {
-        string unitName = Service.Get<LocalizationService>().GetLocalizedText(string.Format(LocalizationConstant.UNIT_NAME_TEXT, unit.unit_id), null);
-        GameObject go = new GameObject((side == UNIT_SIDE.PLAYER ? "Player" : "Enemy") + formation + " " + unitName,
+        GameObject go = new GameObject((side == UNIT_SIDE.PLAYER ? "Player" : "Enemy") + formation + " " + unit.GetName(),
             dataType, typeof(BattleUnitControl), typeof(BattleUnitView), typeof(AnimationPlayer), typeof(LoopStatusEffectPool), typeof(TaskPool));
         go.transform.SetParent(transform);
         GameObject model = Instantiate(Service.Get<UnitAssetService>().getBattleAsset(unit.unit_id)) as GameObject;

@@ -194,6 +194,17 @@ public class GamePlayer : Player
         }
         int best = Math.Max(stars, GameUtility.GetDungeonClearedStars(questId));
         ((Dictionary<string, object>)table)[questId.ToString()] = new Dictionary<string, object> { { GameConstant.KEY_LEVEL_STARS_GAINED, best } };
+        // The quest it unlocks opens, with its zone.
+        MLevelStats level = GameUtility.GetMetaManager().GetMetaObject(questId, "level_stats") as MLevelStats;
+        MLevelStats next = level != null ? GameUtility.GetMetaManager().GetMetaObject(level.UnlockLocationId, "level_stats") as MLevelStats : null;
+        if (next != null && next.ID > m_curNormalNode)
+        {
+            m_curNormalNode = (int)next.ID;
+            if (GetParentZone(next.ParentZoneId) == null)
+            {
+                NewZoneUnlocked(next.ParentZoneId);
+            }
+        }
         IsDirty = true;
     }
 

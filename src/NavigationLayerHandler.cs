@@ -33,7 +33,7 @@ public class UnitSoloDisplay : MonoBehaviour
             m_label = gameObject.AddLabel("Unit", string.Empty);
         }
         Unit unit = GetCurrentUnitDisplay;
-        m_label.text = string.Format("{0} Lv{1} HP{2} ATK{3} +{4}", unit.unit_id, unit.GetCurrentLevel(), unit.GetTotalHP(), unit.GetTotalAttack(), unit.promotion);
+        m_label.text = string.Format("{0} Lv{1} HP{2} ATK{3} +{4}", unit.GetName(), unit.GetCurrentLevel(), unit.GetTotalHP(), unit.GetTotalAttack(), unit.promotion);
     }
 }
 

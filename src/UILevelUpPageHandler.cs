@@ -51,7 +51,7 @@ public class UILevelUpPageHandler : MonoBehaviour
     public void SelectUnit(Unit unit)
     {
         m_unit = unit;
-        m_unitLabel.text = string.Format("{0} Lv{1} Exp {2}", unit.unit_id, unit.GetCurrentLevel(), unit.exp);
+        m_unitLabel.text = string.Format("{0} Lv{1} Exp {2}", unit.GetName(), unit.GetCurrentLevel(), unit.exp);
     }
 
     /// <summary>Gives a potion to the unit picked.</summary>
@@ -78,7 +78,7 @@ public class UIUnitDragLevelUpListItem : MonoBehaviour
 
     public static void Add(GameObject list, Unit unit, UILevelUpPageHandler page)
     {
-        GameObject button = list.AddButton("LevelUpUnit_" + unit.unit_id, unit.unit_id.ToString(), go => page.SelectUnit(unit));
+        GameObject button = list.AddButton("LevelUpUnit_" + unit.unit_id, unit.GetName(), go => page.SelectUnit(unit));
         button.AddComponent<UIUnitDragLevelUpListItem>().m_unit = unit;
     }
 
@@ -109,7 +109,12 @@ public class UIPotionItemHandler : MonoBehaviour
 {
     public static UIPotionItemHandler Add(GameObject list, Item potion, UILevelUpPageHandler page)
     {
-        GameObject button = list.AddButton("Potion_" + potion.itemId, "Potion x" + potion.amount, go => page.UsePotion(potion));
+        GameObject button = list.AddButton("Potion_" + potion.itemId, "Potion x" + potion.amount, null);
+        UIEventListener.Get(button).onClick = go =>
+        {
+            page.UsePotion(potion);
+            button.transform.Find("Label").GetComponent<UILabel>().text = "Potion x" + potion.amount;
+        };
         return button.AddComponent<UIPotionItemHandler>();
     }
 }

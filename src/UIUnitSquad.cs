@@ -133,7 +133,7 @@ public class UIUnitDragListItem : MonoBehaviour
 
     public static UIUnitDragListItem Add(UIUnitSquad squad, Unit unit, int index)
     {
-        GameObject button = squad.Panel.AddButton("UnitListItem_" + unit.unit_id, (unit.is_aquired ? "" : "(shards) ") + unit.unit_id, null);
+        GameObject button = squad.Panel.AddButton("UnitListItem_" + unit.unit_id, (unit.is_aquired ? "" : "(shards) ") + unit.GetName(), null);
         UIUnitDragListItem item = button.AddComponent<UIUnitDragListItem>();
         item.m_unit = unit;
         item.m_currentIndex = index;

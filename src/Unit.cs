@@ -44,6 +44,12 @@ public class Unit : StateObject
         return GameUtility.GetMetaManager().GetMetaObject(unit_id, "unit_stats") as MUnit;
     }
 
+    /// <summary>The unit's name in the player's language.</summary>
+    public string GetName()
+    {
+        return Service.Get<LocalizationService>().GetLocalizedText(string.Format(LocalizationConstant.UNIT_NAME_TEXT, unit_id), null);
+    }
+
     public MUnitData getMetaUnitData()
     {
         return GameUtility.GetUnitData(unit_id);

@@ -93,7 +93,7 @@ public class UnitSummonPopupHandler : UnitActionPopup
 
     public static UnitSummonPopupHandler Open(GameObject squad, Unit unit)
     {
-        return Open<UnitSummonPopupHandler>(squad, unit, "Summon " + unit.unit_id + " for " + GamePlayer.SUMMON_COST + " gold?");
+        return Open<UnitSummonPopupHandler>(squad, unit, "Summon " + unit.GetName() + " for " + GamePlayer.SUMMON_COST + " gold?");
     }
 
     protected override void OnYes()
