@@ -747,10 +747,11 @@ public class PVEAutoBattleHandler : MonoBehaviour
         tryTriggerHeroicRush();
     }
 
+    /// <summary>Sends the rushes that are ready, while there are opponents standing.</summary>
     public void tryTriggerHeroicRush()
     {
         StateTask state = GetComponent<BattleControl>().currentState;
-        if (state == null)
+        if (state == null || GetComponent<BattleUnitHandler>().areAllUnitsInKOState(UNIT_SIDE.OPPONENT))
         {
             return;
         }
@@ -772,11 +773,12 @@ public class PVPAutoBattleHandler : MonoBehaviour
     void Update()
     {
         StateTask state = GetComponent<BattleControl>().currentState;
-        if (state == null)
+        BattleUnitHandler unitHandler = GetComponent<BattleUnitHandler>();
+        if (state == null || unitHandler.areAllUnitsInKOState(UNIT_SIDE.PLAYER) || unitHandler.areAllUnitsInKOState(UNIT_SIDE.OPPONENT))
         {
             return;
         }
-        foreach (GameObject unit in GetComponent<BattleUnitHandler>().allUnitsList.ToList())
+        foreach (GameObject unit in unitHandler.allUnitsList.ToList())
         {
             BattleUnitData data = unit.GetComponent<BattleUnitData>();
             if (!data.isKOed && !data.isStunned && !data.isSilenced && !data.isHeroicRushTriggered && data.MPPercent >= 1f && data is PlayerUnitData)

@@ -65,11 +65,6 @@ public class BattleMenuHandler : MonoBehaviour
         m_pauseMenu.SetActive(false);
     }
 
-    void Start()
-    {
-        assignToTutorial(null);
-    }
-
     void OnDestroy()
     {
         TutorialSeqState.onAssignUIHandler -= assignToTutorial;
