@@ -29,14 +29,15 @@ public class UIEquipmentDragListItem : MonoBehaviour
 
     public static void Add(UIEquip page, Unit unit, Equipment item)
     {
-        GameObject entry = page.gameObject.AddChild("Equipment_" + item.equipmentId);
-        UIEquipmentDragListItem listItem = entry.AddComponent<UIEquipmentDragListItem>();
-        entry.AddLabel("Name", "Equipment " + item.equipmentId);
-        listItem.getEquipButton = entry.AddButton("EquipButton", "Equip", go =>
+        UIEventListener.VoidDelegate equip = go =>
         {
             GameUtility.GetGamePlayer().Equip(unit, item);
             Destroy(page.gameObject);
             page.transform.parent.GetComponent<UIUnitSquad>().Refresh();
-        });
+        };
+        // Tapping the item equips it, as dragging it onto the unit does; so does its button.
+        GameObject entry = page.gameObject.AddButton("Equipment_" + item.equipmentId, "Equipment " + item.equipmentId, equip);
+        UIEquipmentDragListItem listItem = entry.AddComponent<UIEquipmentDragListItem>();
+        listItem.getEquipButton = entry.AddButton("EquipButton", "Equip", equip);
     }
 }
