@@ -26,6 +26,8 @@ public class BattleRewardSceneNewHandler : MonoBehaviour
 
     IEnumerator Start()
     {
+        // The result comes after the scene's load is announced, so that a checkpoint it starts waits for the next scene.
+        yield return null;
         BattleData battle = GameUtility.GetGamePlayer().GetBattleData();
         if (battle != null && battle.result != null && battle.result.victory)
         {

@@ -2,13 +2,15 @@ using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
 
-/// <summary>The debug console: fires a feature checkpoint's trigger, or starts the second onboarding.</summary>
+/// <summary>
+/// The debug console: fires the trigger of a feature checkpoint that takes the console's (the heroic dungeon's waits for
+/// a battle's result, the summon's and evolution's for a unit that can), or starts the second onboarding.
+/// </summary>
 public class DebugConsoleHandler : MonoBehaviour
 {
     private static readonly TutorialCPStateID[] s_triggers =
     {
-        TutorialCPStateID.ArenaTrigger, TutorialCPStateID.VortexTrigger, TutorialCPStateID.HeroicDungeonTrigger, TutorialCPStateID.GemConverterTrigger,
-        TutorialCPStateID.SkillUpgradeTrigger, TutorialCPStateID.TriggerSummon, TutorialCPStateID.TriggerEvolve,
+        TutorialCPStateID.ArenaTrigger, TutorialCPStateID.VortexTrigger, TutorialCPStateID.GemConverterTrigger, TutorialCPStateID.SkillUpgradeTrigger,
     };
 
     void Awake()

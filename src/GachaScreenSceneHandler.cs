@@ -141,11 +141,14 @@ public class GachaUnitDetailHandler : MonoBehaviour
         GachaUnitDetailHandler detail = scene.AddChild("GachaUnitDetail").AddComponent<GachaUnitDetailHandler>();
         detail.gameObject.AddLabel("Unit", Service.Get<SqlText>().LoadSqlText(string.Format(LocalizationConstant.UNIT_NAME_TEXT, unitId), detail.gameObject));
         detail.getOkBtn = detail.gameObject.AddButton("GachaOkButton", "OK", go => Destroy(detail.gameObject));
+        detail.getOkBtn.SetActive(false);
     }
 
+    /// <summary>The OK button shows once the unit's animation has played.</summary>
     IEnumerator Start()
     {
         yield return new WaitForSeconds(1f);
+        getOkBtn.SetActive(true);
         OnTutorialGachaAnimationFinished.InvokeEvent();
     }
 }

@@ -63,6 +63,7 @@ public class IncarnamEndSeqState : TutorialSeqState
         Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
         if (getCurrentActionID == (int)ActionID.IndicateMenuButton)
         {
+            Object.FindObjectOfType<UISideMenu>().GetUIMenuDropHandler.OnMenuClicked();
             Service.Get<PopupService>().ShowTutorialInstructionBox("INDICATE_UNIT_INSTRUCTION_TEXT", true);
             Service.Get<PopupService>().ShowTutorialArrowLayer(Object.FindObjectOfType<UISideMenu>().GetUnitButton, ArrowDirection.OPPOSITE);
             ProjectCollisionBox.OnClicked += onActionFin;

@@ -42,6 +42,14 @@ public class PopupService : Service
         HttpTask.OnHttpRequestSucceed += OnRequestEnded;
         HttpTask.OnHttpRequestFailed += OnRequestEnded;
         HttpTask.OnForceUpdateRequired += OnForceUpdateRequired;
+        SceneService.OnPreSceneLoaded += OnPreSceneLoaded;
+    }
+
+    /// <summary>The tutorial's arrow and instruction belong to the scene that is left.</summary>
+    private void OnPreSceneLoaded(object[] param)
+    {
+        CloseLayer("TutorialArrowLayer");
+        CloseLayer("TutorialInstructionBox");
     }
 
     void OnDestroy()
@@ -50,6 +58,7 @@ public class PopupService : Service
         HttpTask.OnHttpRequestSucceed -= OnRequestEnded;
         HttpTask.OnHttpRequestFailed -= OnRequestEnded;
         HttpTask.OnForceUpdateRequired -= OnForceUpdateRequired;
+        SceneService.OnPreSceneLoaded -= OnPreSceneLoaded;
     }
 
     private void OnRequestStarted(object[] param)
@@ -252,27 +261,23 @@ public class PopupService : Service
         box.transform.localPosition = new Vector3(0, atTop ? 300 : -300, 0);
     }
 
-    public void ShowTutorialArrowLayer(GameObject target, ArrowDirection direction = ArrowDirection.DEFAULT, bool showInstructionBox = false)
+    public void ShowTutorialArrowLayer(GameObject target, ArrowDirection direction = ArrowDirection.DEFAULT, bool targetTakesTap = true)
     {
-        ShowTutorialArrowOffsetLayer(target, Vector3.zero, direction, showInstructionBox);
+        ShowTutorialArrowOffsetLayer(target, Vector3.zero, direction, targetTakesTap);
     }
 
-    /// <summary>An arrow on the target, moved by the offset; taps on the target reach the tutorial.</summary>
-    public void ShowTutorialArrowOffsetLayer(GameObject target, Vector3 offset, ArrowDirection direction = ArrowDirection.DEFAULT, bool showInstructionBox = false)
+    /// <summary>
+    /// An arrow on the target, moved by the offset; taps on the target reach the tutorial. Unless the target takes its
+    /// tap too, its button does nothing of its own: the tutorial does that step itself.
+    /// </summary>
+    public void ShowTutorialArrowOffsetLayer(GameObject target, Vector3 offset, ArrowDirection direction = ArrowDirection.DEFAULT, bool targetTakesTap = true)
     {
         CloseLayer("TutorialArrowLayer");
         GameObject arrow = m_layer.AddChild("TutorialArrowLayer");
         arrow.AddLabel("Arrow", "tap " + target.name);
         arrow.transform.position = target.transform.position + offset;
-        if (target.GetComponent<ProjectCollisionBox>() == null)
-        {
-            target.AddComponent<ProjectCollisionBox>();
-        }
-        GameObject box = OpenPopups().FirstOrDefault(p => p.name == "TutorialInstructionBox");
-        if (box != null)
-        {
-            box.SetActive(showInstructionBox || box.activeSelf);
-        }
+        ProjectCollisionBox collisionBox = target.GetComponent<ProjectCollisionBox>() ?? target.AddComponent<ProjectCollisionBox>();
+        collisionBox.blocksTarget = !targetTakesTap;
         D.Log("[Tutorial] arrow " + direction + " on " + target.name);
     }
 

@@ -7,6 +7,9 @@ using UnityExtensions;
 /// </summary>
 public class ProjectCollisionBox : MonoBehaviour
 {
+    /// <summary>The tap is the tutorial's alone: the target's own button does nothing.</summary>
+    public bool blocksTarget;
+
     public static GalnovoAction OnClicked;
     public static GalnovoAction OnDragged;
     public static GalnovoAction OnPressed;

@@ -119,7 +119,10 @@ public class TutorialService : Service
         OnTriggerNextSequenceEvent.InvokeEvent((int)type, cpStateId);
     }
 
-    /// <summary>A battle's result: the boss fights move their own checkpoint on, the Incarnam quests theirs.</summary>
+    /// <summary>
+    /// A battle's result: the boss fights move their own checkpoint on, the Incarnam quests theirs; once the first
+    /// chapter is cleared, the next result between checkpoints opens the heroic dungeon.
+    /// </summary>
     public void OnBattleResult(uint questId)
     {
         int current = getCurrTutoCP != null ? getCurrTutoCP.GetId() : -1;
@@ -128,9 +131,13 @@ public class TutorialService : Service
         {
             FireTrigger(TriggerPointType.BATTLE_RESULT, current);
         }
-        else if (s_questCheckpoints.TryGetValue(questId, out checkpoint))
+        else if (s_questCheckpoints.TryGetValue(questId, out checkpoint) && !IsTriggerPointCompleted((int)checkpoint))
         {
             FireTrigger(TriggerPointType.BATTLE_RESULT, (int)checkpoint);
+        }
+        else if (IsIdle && GameUtility.IsChapterComplete(1))
+        {
+            FireTrigger(TriggerPointType.BATTLE_RESULT, (int)TutorialCPStateID.HeroicDungeonTrigger);
         }
     }
 
@@ -161,7 +168,6 @@ public class TutorialService : Service
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.GemConverterTrigger, level >= GameUtility.GetUnlockGoldConverterLevel()),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.ArenaTrigger, level >= GameUtility.GetUnlockArenaLevel()),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.VortexTrigger, level >= GameUtility.GetUnlockVortexExpLevel(VortexType.Exp)),
-            new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.HeroicDungeonTrigger, GameUtility.IsChapterComplete(1)),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.TriggerSummon, summonable != null),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.TriggerEvolve, evolvable != null),
         };
@@ -251,7 +257,7 @@ public class TutorialService : Service
         GameUtility.GetGameStateManager().SavingEnabled = false;
     }
 
-    /// <summary>The first battle's party: the knight joins, with the potions of the levelling lesson.</summary>
+    /// <summary>The first battle's party: the knight joins, with the potions of the levelling lesson and the material of the promotion lesson.</summary>
     public void InitTutorialCharacterData()
     {
         GamePlayer player = GameUtility.GetGamePlayer();
@@ -259,6 +265,7 @@ public class TutorialService : Service
         {
             player.AddUnit(KNIGHT_1, true, true, true);
             player.AddItem(GameConstant.TUTORIAL_POTION_ID, 3);
+            player.AddItem(GameConstant.PROMOTION_MATERIAL_ID, 1);
         }
     }
 

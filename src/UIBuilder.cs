@@ -26,7 +26,14 @@ public static class UIBuilder
         button.AddComponent<BoxCollider>();
         button.AddComponent<UISprite>().spriteName = name;
         button.AddComponent<UIButton>();
-        UIEventListener.Get(button).onClick = onClick;
+        UIEventListener.Get(button).onClick = go =>
+        {
+            ProjectCollisionBox tutorialBox = go.GetComponent<ProjectCollisionBox>();
+            if (onClick != null && (tutorialBox == null || !tutorialBox.blocksTarget))
+            {
+                onClick(go);
+            }
+        };
         button.AddLabel("Label", text);
         return button;
     }

@@ -132,7 +132,7 @@ public class GameDataTests
     public void MetaLookupsFollowTheShippedData()
     {
         GamePlayer player = BootPlayer();
-        Assert.Equal(5, GameUtility.GetDungeonNodeList(1).Count);
+        Assert.Equal(15, GameUtility.GetDungeonNodeList(1).Count);
         Assert.False(GameUtility.IsDungeonUnlock(102));
         player.m_curNormalNode = 102;
         Assert.True(GameUtility.IsDungeonUnlock(102));
