@@ -22,17 +22,22 @@ public class BattleRewardSceneNewHandler : MonoBehaviour
             result.victory ? "Victory" : "Defeat", result.stars, result.gold, result.exp));
         GetHomeButton = gameObject.AddButton("HomeButton", "Home", go => Service.Get<SceneService>().EnterMainScreen(true));
         GetNextLevelButton = gameObject.AddButton("NextLevelButton", "Next", go => NextLevel(battle));
+        GetHomeButton.SetActive(false);
+        GetNextLevelButton.SetActive(false);
     }
 
     IEnumerator Start()
     {
-        // The result comes after the scene's load is announced, so that a checkpoint it starts waits for the next scene.
+        // The result comes after the scene's load is announced, so that a checkpoint it starts waits for the next scene;
+        // the ways on show once it is in.
         yield return null;
         BattleData battle = GameUtility.GetGamePlayer().GetBattleData();
         if (battle != null && battle.result != null && battle.result.victory)
         {
             Service.Get<TutorialService>().OnBattleResult(battle.qid);
         }
+        GetHomeButton.SetActive(true);
+        GetNextLevelButton.SetActive(true);
         yield return new WaitForSeconds(1f);
         OnAnimationFinishPlayingEvent.InvokeEvent();
     }

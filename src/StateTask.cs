@@ -52,7 +52,7 @@ public class StateTask : LinkListTask
 
     /// <summary>
     /// The quest is won: its result (stars for the units still standing, gold and experience for each stage) goes into
-    /// the player, with the units' experience, and the reward screen shows it.
+    /// the player, with the player's and the units' experience, and the reward screen shows it.
     /// </summary>
     protected IEnumerator battleCompletedFlow()
     {
@@ -65,6 +65,8 @@ public class StateTask : LinkListTask
         battle.resumeData = null;
         player.RecordQuestCleared(battle.qid, result.stars);
         player.GiveReward(MDailyLoginReward.DailyLoginRewardType.Gold, (uint)result.gold);
+        player.exp += result.exp;
+        player.SetConfiguration();
         foreach (GameObject unit in m_unitHandler.playerUnitsList)
         {
             unit.GetComponent<BattleUnitData>().unitData.playerUnit.AddExp(result.exp);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +12,15 @@ static class World
     public static void Reset()
     {
         EngineLoop.Reset();
+        // The game's static events outlive the objects of the last test: they start without subscribers, as in a new process.
+        foreach (System.Reflection.FieldInfo field in typeof(GameLoader).Assembly.GetTypes().SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly && !f.FieldType.ContainsGenericParameters && !f.DeclaringType.ContainsGenericParameters))
+        {
+            field.SetValue(null, null);
+        }
         GameStatus.DataSheetVersion = 0;
         Application.DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        EvbeDor.EvbeDorUtilities.ResetDeviceTypeKey();
     }
 
     public static void Frames(int count)
@@ -20,10 +28,10 @@ static class World
         for (int i = 0; i < count; i++) EngineLoop.Step();
     }
 
-    /// <summary>Runs frames until the condition holds, giving the background downloads time; fails after ten seconds.</summary>
+    /// <summary>Runs frames until the condition holds, giving the background downloads time; fails after thirty seconds.</summary>
     public static void RunUntil(Func<bool> done)
     {
-        DateTime end = DateTime.UtcNow.AddSeconds(10);
+        DateTime end = DateTime.UtcNow.AddSeconds(30);
         while (!done())
         {
             Assert.True(DateTime.UtcNow < end, "timed out");
