@@ -203,7 +203,7 @@ public class PopupService : Service
     public void ShowPVPBattleResult(PVPResult result)
     {
         string outcome = Localize(result.isWin ? "ARENA_WIN_TEXT" : "ARENA_LOSS_TEXT", true);
-        ShowGeneralInfoPopup("ARENA_RESULT_TITLE", string.Format("{0} {1:+0;-0;0} ({2})", outcome, result.pointsGained, result.totalPoints), string.Empty, false, null, true);
+        ShowGeneralInfoPopup(Localize("ARENA_RESULT_TITLE", true), string.Format("{0} {1:+0;-0;0} ({2})", outcome, result.pointsGained, result.totalPoints), string.Empty, false, null, true);
     }
 
     /// <summary>True for a failed request's status that is dealt with already: a lost session, which the request itself answers.</summary>
