@@ -35,6 +35,7 @@ public class BattleService : Service
     /// <summary>Asks the server for the arena's opponents and fights the first.</summary>
     public void EnterArena()
     {
+        AnalyticsManager.TrackArena(GameUtility.GetGamePlayer().GetCurrentLevel());
         StartCoroutine(EnterArenaCoroutine());
     }
 

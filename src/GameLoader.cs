@@ -9,7 +9,7 @@ using UnityExtensions;
 /// <summary>
 /// The game's boot, the MonoBehaviour that the player starts first: the services, the texts, the meta data shipped
 /// with the game, then the player (saved or new). The player is saved when it changes, and when the application
-/// pauses or quits.
+/// pauses or quits, when the notifications are scheduled anew.
 /// </summary>
 public class GameLoader : MonoBehaviour
 {
@@ -23,6 +23,7 @@ public class GameLoader : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(gameObject);
         GameUtility.InitializeGameServices();
+        AnalyticsManager.Init();
         Text.LoadBasicLocalizedTextFromDisk();
         MetaDataManager = new GameMetaManager();
         TextAsset metaData = (TextAsset)Resources.Load("meta_data");
@@ -43,6 +44,7 @@ public class GameLoader : MonoBehaviour
     void Start()
     {
         bool isNewPlayer = GameUtility.GetGamePlayer().GetLastCompletedTutorialStep() < 0;
+        GameUtility.RegisterForPushNotification();
         Service.Get<TutorialService>().StartTutorial();
         if (isNewPlayer)
         {
@@ -85,11 +87,21 @@ public class GameLoader : MonoBehaviour
         if (paused)
         {
             GameStateManager.Save();
+            RescheduleNotifications();
         }
     }
 
     void OnApplicationQuit()
     {
         GameStateManager.Save();
+        RescheduleNotifications();
+    }
+
+    /// <summary>The reminders of the player's energy and of coming back, anew: through the plug-in on Android, else the log.</summary>
+    private void RescheduleNotifications()
+    {
+        NotificationHandler notifications = Application.platform == RuntimePlatform.Android ? new AndroidNotification() : new NotificationHandler();
+        notifications.ClearAllLocalNotifications();
+        notifications.ReschedAllLocalNotifications();
     }
 }

@@ -102,6 +102,7 @@ public class GameMetaManager : MetaManager
         { "parent_zone", typeof(MParentZone) },
         { "level_stats", typeof(MLevelStats) },
         { "vip_info", typeof(MVIPData) },
+        { "shop_pack_info", typeof(MShopPackInfo) },
         { "items_data", typeof(MItemMaterial) },
         { "evo_material_list", typeof(MEvolutionMaterial) },
         { "equipment_data", typeof(MItemEquipment) },

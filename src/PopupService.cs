@@ -190,11 +190,17 @@ public class PopupService : Service
     public void ShowBattleRetryMenuLayer()
     {
         GameObject popup = NewPopup("BattleRetryMenuLayer", "BATTLE_DEFEAT_TITLE", "BATTLE_DEFEAT_TEXT", true, true);
-        AddPopupButton(popup, "RetryButton", "BUTTON_RETRY", action => Get<SceneService>().EnterBattleScene(false), true);
+        AddPopupButton(popup, "RetryButton", "BUTTON_RETRY", action =>
+        {
+            AnalyticsManager.trackMissionRetry(GameUtility.GetGamePlayer().GetBattleData().GetLevelStats());
+            Get<SceneService>().EnterBattleScene(false);
+        }, true);
         AddPopupButton(popup, "GiveUpButton", "BUTTON_GIVE_UP", action =>
         {
             BattleData battle = GameUtility.GetGamePlayer().GetBattleData();
             battle.result = new StageResult { qid = battle.qid, victory = false };
+            AnalyticsManager.trackMissionFailed(battle.GetLevelStats(), 0u);
+            AnalyticsManager.trackMissionExit(battle.qid, false, 0u);
             Time.timeScale = 1;
             Get<SceneService>().EnterMainScreen(true);
         }, true);

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using EvbeDor;
+using EvbeDor.Analytics;
 using UnityEngine;
 
 /// <summary>
@@ -65,8 +66,17 @@ public class StateTask : LinkListTask
         battle.resumeData = null;
         player.RecordQuestCleared(battle.qid, result.stars);
         player.GiveReward(MDailyLoginReward.DailyLoginRewardType.Gold, (uint)result.gold);
+        int level = player.level;
         player.exp += result.exp;
         player.SetConfiguration();
+        MLevelStats mission = battle.GetLevelStats();
+        AnalyticsManager.trackMissionSuccess(mission, (uint)result.gold);
+        AnalyticsManager.trackMissionExit(battle.qid, true, (uint)result.gold);
+        AnalyticsManager.trackResourceEarning(TrackingConstants.EARN_EVENT.BATTLE, TrackingConstants.RESOURCE_TYPE.GOLD, result.gold, false, true, mission);
+        if (player.level > level)
+        {
+            AnalyticsManager.trackPlayerLevelUp(true, mission, player.GetCurrentLeaderUnit().unit_id, player.level);
+        }
         foreach (GameObject unit in m_unitHandler.playerUnitsList)
         {
             unit.GetComponent<BattleUnitData>().unitData.playerUnit.AddExp(result.exp);

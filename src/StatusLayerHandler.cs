@@ -2,7 +2,7 @@ using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
 
-/// <summary>The player's status bar: level, energy, gold and gems, and the gold converter.</summary>
+/// <summary>The player's status bar: level, energy, gold and gems, the gold converter and the gem shop.</summary>
 public class StatusLayerHandler : MonoBehaviour
 {
     private UILabel m_status;
@@ -14,6 +14,7 @@ public class StatusLayerHandler : MonoBehaviour
         GameObject layer = gameObject.AddChild("StatusLayer");
         m_status = layer.AddLabel("Status", string.Empty);
         GetGoldConverterButton = layer.AddButton("GoldConverterButton", "+Gold", go => Service.Get<PopupService>().ShowConvertGoldPopup());
+        layer.AddButton("GemShopButton", "+Gems", go => AppstoreManager.ShowGemShop());
     }
 
     void Update()

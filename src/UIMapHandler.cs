@@ -78,7 +78,10 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
 
     private void StartBattle()
     {
-        GameUtility.GetGamePlayer().GetBattleForQuest(m_questId, false);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        player.GetBattleForQuest(m_questId, false);
+        uint[] squad = player.GetSquadUnits().Select(u => u.unit_id).Concat(new uint[5]).Take(5).ToArray();
+        AnalyticsManager.trackMissionEnter(m_questId, 0, squad[0], squad[1], squad[2], squad[3], squad[4]);
         Service.Get<SceneService>().EnterBattleScene(false);
     }
 }

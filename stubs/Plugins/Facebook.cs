@@ -52,7 +52,7 @@ public static class FB
         public string[] Friends;
     }
 
-    private const string AppName = "Priritra";
+    private const string AppName = "Heroes of the Vortex";
     private const string TestAccountId = "100000000000001";
     private const string NoSession = "An active access token must be used to query information about the current user.";
     private static readonly string[] s_fields = { "id", "name", "picture", "scores" };
@@ -79,7 +79,7 @@ public static class FB
     {
         s_initialized = true;
         Debug.Log("[Facebook] Init: app " + AppId);
-        onInitComplete?.Invoke();
+        Later(() => onInitComplete?.Invoke());
     }
 
     /// <summary>Signs in the local test account, granting the permissions asked for.</summary>
@@ -118,8 +118,17 @@ public static class FB
     private static void Reply(string request, FBResult result, FacebookDelegate callback)
     {
         Debug.Log("[Facebook] " + request + " -> " + result);
-        callback?.Invoke(result);
+        Later(() => callback?.Invoke(result));
     }
+
+    /// <summary>The SDK answers on a later frame, as its answers come from the device and the network.</summary>
+    private static void Later(Action answer)
+    {
+        GameObject runner = GameObject.Find("FacebookAnswers") ?? new GameObject("FacebookAnswers", typeof(FacebookAnswers));
+        UnityEngine.Object.DontDestroyOnLoad(runner);
+        runner.GetComponent<FacebookAnswers>().Pending.Enqueue(answer);
+    }
+
 
     /// <summary>GET /{me|id}, /{me|id}/friends and /{me|id}/scores, and POST /me/scores; the query and form give the parameters.</summary>
     private static FBResult Answer(string query, HttpMethod method, Dictionary<string, string> formData)
@@ -273,6 +282,20 @@ namespace Facebook.MiniJSON
                 JsonValueKind.False => false,
                 _ => null,
             };
+        }
+    }
+}
+
+/// <summary>Gives the Facebook stand-in's answers at the next frame.</summary>
+public class FacebookAnswers : MonoBehaviour
+{
+    public readonly Queue<Action> Pending = new Queue<Action>();
+
+    void Update()
+    {
+        for (int count = Pending.Count; count > 0; count--)
+        {
+            Pending.Dequeue()();
         }
     }
 }

@@ -32,6 +32,11 @@ namespace FiveRocksUnity.Internal
     public class FiveRocksComponent : MonoBehaviour
     {
         public FiveRocksSettings settings = new FiveRocksSettings();
+
+        void Awake()
+        {
+            DontDestroyOnLoad(gameObject);
+        }
     }
 
     public class FiveRocksSettings : ScriptableObject

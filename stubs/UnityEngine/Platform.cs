@@ -23,6 +23,8 @@ namespace UnityEngine
 
     public enum SystemLanguage { English, French, Italian, Japanese, Portuguese, Russian, Spanish, ChineseSimplified, ChineseTraditional, Unknown }
 
+    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, Android, LinuxPlayer }
+
     public static class Application
     {
         private static string s_dataFolder;
@@ -33,6 +35,9 @@ namespace UnityEngine
             get { return s_dataFolder ?? (s_dataFolder = Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.GetFullPath("gamedata")); }
             set { s_dataFolder = Path.GetFullPath(value); PlayerPrefs.Reload(); }
         }
+
+        /// <summary>The platform the game runs on: this machine's, unless a test sets another.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
         public static string dataPath { get { return Folder("Data"); } }
         public static string persistentDataPath { get { return Folder("Persistent"); } }
