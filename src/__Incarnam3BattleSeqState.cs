@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using EvbeDor;
+using UnityExtensions;
 
     public class Incarnam3BattleSeqState : TutorialSeqState
 {
@@ -38,21 +39,13 @@ using EvbeDor;
     //Preparing data for BattleScene
     private IEnumerator InitIncarnam3BattleStateData()
     {
-        MParentZone incaranmMetaZone = (MParentZone)GameUtility.GetMetaManager().GetMetaObject(1000, "parent_zone");
-        GameUtility.GetGamePlayer().ChangeCurrentFormationIndex(GameUtility.GetGamePlayer().curr_formation_id);
-        GameUtility.GetGamePlayer().CurrentParentZoneID = incaranmMetaZone.ID.ToString();                      
         GameUtility.GetGamePlayer().GetBattleForQuest(GameConstant.TUTORIAL_INCARNAM_NODE_3, false);
 
-        Squad squad = PriritraUtility.GetSquadForFormation(GameUtility.GetGamePlayer().curr_formation_id, true, true);
-        int currAllyLocation = GameUtility.GetGamePlayer().GetAllyLocation(GameUtility.GetGamePlayer().curr_formation_id);
         List<SocialPlayer> allies = GameUtility.GetGamePlayer().getAllies((ELEMENT_TYPE)GameUtility.GetGamePlayer().GetCurrentLeaderUnit().getMetaUnit().UnitElement, false);
         // The ally is optional: with no ally for the leader's element, null is stored as the
         // selected ally and the unit asset load is skipped.
         SocialPlayer aPlayer = allies.Count < 1 ? null : allies[0];
-        GameUtility.GetGamePlayer().SetOtherData(GameConstant.KEY_SELECTED_ALLY, aPlayer);
-        // The ally location is read before the ally is selected and written back afterwards, so
-        // selecting an ally leaves the formation's ally slot unchanged.
-        GameUtility.GetGamePlayer().ChangeAllyLocation(GameUtility.GetGamePlayer().curr_formation_id, currAllyLocation);
+        GameUtility.GetGamePlayer().SetPVPData(GameConstant.KEY_SELECTED_ALLY, aPlayer);
 
         D.Warn("[TUTORIAL] - Loading Incarnam3BattleSeqState data", false);
 
@@ -61,7 +54,8 @@ using EvbeDor;
             uint aUnitID = aPlayer.leader.unit_id;
             D.Warn("Loading Ally unit data" + aPlayer.leader.unit_id, false);
             int options = 6;
-            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(aUnitID, options), true);
+            MUnit allyUnit = (MUnit)GameUtility.GetMetaManager().GetMetaObject(aUnitID, "unit_stats");
+            Task thumbnailTask = Task.Create(new UnitBundleLoader(new UnitAssetCollection()).loadUnitResourceFlow(allyUnit, options), true);
             yield return thumbnailTask.UntilDone;
         }
 
@@ -87,7 +81,7 @@ using EvbeDor;
     {
         // Passing DoNothing removes the arrow layer with the true flag, unlike IndicateItemBtn,
         // and detaches the click and storytelling listeners.
-        CleanUpPreviousAction((ActionID)TutorialSeqState.ActionID.DoNothing);
+        CleanUpPreviousAction(ActionID.DoNothing);
         SceneService.OnPostSceneLoaded -= onActionFin;
         SceneService.OnPreSceneLoaded -= onActionFin;
     }
@@ -174,21 +168,13 @@ using EvbeDor;
 
     IEnumerator DoIndicateItemBtn()
     {
-        Task task;
-        RingMenuAPRoundButtonMediator hpp = UnityEngine.Object.FindObjectOfType<RingMenuAPRoundButtonMediator>(); //Ring Menu
-        // If the ring menu is closed, the player is first pointed at it with no text, then pointed
-        // again with the item button text.
-        if (!hpp.IsMainRingMenuOpened)
+        // An item is used from a unit's avatar: the arrow points at the first one.
+        Service.Get<PopupService>().ShowTutorialArrowLayer(m_battleMenuHandler.getPlayerAvatarPushButtonHandler(0).gameObject);
+        ProjectCollisionBox.OnClicked += onActionFin;
+        while ((ActionID)getCurrentActionID == ActionID.IndicateItemBtn)
         {
-            task = Task.Create(PriritraUtility.DoIndicateUIHandler(hpp, "", "onClickOnArrow"), false);
-            yield return task.UntilDone;
+            yield return null;
         }
-
-        
-        task = Task.Create(PriritraUtility.DoIndicateUIHandler(hpp, TutorialSeqState.TALKWINDOW_UP_TEXT[(int)ActionID.IndicateItemBtn], "onClickOnArrow"), false);
-        yield return task.UntilDone;
-
-        IndicateFinAction(ActionID.IndicateItemBtn);
     }
         
     public override Task getTutorialTask()
@@ -237,26 +223,13 @@ using EvbeDor;
 
     IEnumerator DoExplainIncarnam3()
     {
-        MultiDownloader downloader = new MultiDownloader(
-                    GameUtility.GetResourceAccessor().GetBundleInfo(0UL),
-                    50,
-                    3);
-        downloader.start();
-        // Dialog data is set only after the bundle download finishes, since the story telling
-        // below reads BattleDialogData.
-        while (!downloader.Done)
+        setAction((int)ActionID.ExplainIncarnam3);
+        Service.Get<PopupService>().ShowStoryTellingLayer("NPC_0002", "TUTORIAL_BATTLE_EXPLAIN_TEXT");
+        StoryTellingHandler.OnStoryTellingIsFin += onActionFin;
+        while ((ActionID)getCurrentActionID == ActionID.ExplainIncarnam3)
         {
             yield return null;
         }
-
-        base.setDialogData();
-
-        // The action is set again here because the earlier setAction in assignMainUIHandler may
-        // have been followed by other changes while downloading.
-        setAction((int)ActionID.ExplainIncarnam3);
-
-        Task task = Service.Get<UIAnimationService>().DisplayStoryTelling(-1, BattleDialogData, HUDTYPE.DIALOGAUTOCLOSE);
-        yield return task.UntilDone;
         
     }
 
@@ -304,7 +277,7 @@ using EvbeDor;
         {
             if (player != null)
             {
-                int currHP = player.GetComponent<PlayerUnitData>().HP;
+                int currHP = player.GetComponent<PlayerUnitData>().currentHP;
                 int maxHP = player.GetComponent<PlayerUnitData>().maxHp;
                 if (currHP != maxHP)
                 {
