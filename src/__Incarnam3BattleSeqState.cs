@@ -82,7 +82,7 @@ using UnityExtensions;
         // Passing DoNothing removes the arrow layer with the true flag, unlike IndicateItemBtn,
         // and detaches the click and storytelling listeners.
         CleanUpPreviousAction(ActionID.DoNothing);
-        SceneService.OnPostSceneLoaded -= onActionFin;
+        SceneService.OnPostSceneLoaded -= onEnterBattleScene;
         SceneService.OnPreSceneLoaded -= onActionFin;
     }
 
