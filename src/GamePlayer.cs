@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvbeDor;
+using EvbeDor.Analytics;
 
 /// <summary>
 /// The player's whole game state: progress, units, inventory, village, zones, friends and the tutorial's records.
@@ -441,6 +442,7 @@ public class GamePlayer : Player
         {
             return false;
         }
+        AnalyticsManager.trackResourceSpending(TrackingConstants.SPEND_EVENT.EVOLVE_UNIT, TrackingConstants.RESOURCE_TYPE.GOLD, GetEvolutionCost(unit));
         uint original = unit.unit_id;
         unit.unit_id = unit.getMetaUnit().EvolveTo;
         unit.exp = 0;
