@@ -72,7 +72,8 @@ public class StateTask : LinkListTask
         MLevelStats mission = battle.GetLevelStats();
         AnalyticsManager.trackMissionSuccess(mission, (uint)result.gold);
         AnalyticsManager.trackMissionExit(battle.qid, true, (uint)result.gold);
-        AnalyticsManager.TrackDungeonComplete(GameUtility.GetDungeonData(battle.qid).IsElite() ? "Elite" : "Normal", battle.qid.ToString());
+        MDungeonData dungeon = GameUtility.GetDungeonData(battle.qid);
+        AnalyticsManager.TrackDungeonComplete(dungeon != null && dungeon.IsElite() ? "Elite" : "Normal", battle.qid.ToString());
         AnalyticsManager.trackResourceEarning(TrackingConstants.EARN_EVENT.BATTLE, TrackingConstants.RESOURCE_TYPE.GOLD, result.gold, false, true, mission);
         if (player.level > level)
         {
