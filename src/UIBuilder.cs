@@ -13,6 +13,17 @@ public static class UIBuilder
         return child;
     }
 
+    /// <summary>A new child of that name, in place of the one already there.</summary>
+    public static GameObject ReplaceChild(this GameObject parent, string name)
+    {
+        Transform old = parent.transform.Find(name);
+        if (old != null)
+        {
+            Object.DestroyImmediate(old.gameObject);
+        }
+        return parent.AddChild(name);
+    }
+
     public static UILabel AddLabel(this GameObject parent, string name, string text)
     {
         UILabel label = parent.AddChild(name).AddComponent<UILabel>();

@@ -7,12 +7,7 @@ public class UIEquip : MonoBehaviour
 {
     public static UIEquip Open(GameObject squad, Unit unit)
     {
-        Transform old = squad.transform.Find("Equip");
-        if (old != null)
-        {
-            DestroyImmediate(old.gameObject);
-        }
-        UIEquip page = squad.AddChild("Equip").AddComponent<UIEquip>();
+        UIEquip page = squad.ReplaceChild("Equip").AddComponent<UIEquip>();
         foreach (Equipment item in GameUtility.GetGamePlayer().equipment_inventory)
         {
             UIEquipmentDragListItem.Add(page, unit, item);

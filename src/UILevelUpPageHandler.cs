@@ -18,12 +18,7 @@ public class UILevelUpPageHandler : MonoBehaviour
 
     public static UILevelUpPageHandler Open(GameObject squad)
     {
-        Transform old = squad.transform.Find("LevelUpPage");
-        if (old != null)
-        {
-            DestroyImmediate(old.gameObject);
-        }
-        return squad.AddChild("LevelUpPage").AddComponent<UILevelUpPageHandler>();
+        return squad.ReplaceChild("LevelUpPage").AddComponent<UILevelUpPageHandler>();
     }
 
     void Awake()

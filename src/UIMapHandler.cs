@@ -44,12 +44,7 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
 
     public static DungeonConfirmLayerHandler Open(GameObject scene, uint questId)
     {
-        Transform old = scene.transform.Find("DungeonConfirmLayer");
-        if (old != null)
-        {
-            DestroyImmediate(old.gameObject);
-        }
-        DungeonConfirmLayerHandler layer = scene.AddChild("DungeonConfirmLayer").AddComponent<DungeonConfirmLayerHandler>();
+        DungeonConfirmLayerHandler layer = scene.ReplaceChild("DungeonConfirmLayer").AddComponent<DungeonConfirmLayerHandler>();
         layer.Show(questId);
         return layer;
     }

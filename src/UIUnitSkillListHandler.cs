@@ -7,12 +7,7 @@ public class UIUnitSkillListHandler : MonoBehaviour
 {
     public static UIUnitSkillListHandler Open(GameObject squad, Unit unit)
     {
-        Transform old = squad.transform.Find("SkillList");
-        if (old != null)
-        {
-            DestroyImmediate(old.gameObject);
-        }
-        UIUnitSkillListHandler list = squad.AddChild("SkillList").AddComponent<UIUnitSkillListHandler>();
+        UIUnitSkillListHandler list = squad.ReplaceChild("SkillList").AddComponent<UIUnitSkillListHandler>();
         foreach (uint skillId in unit.getMetaUnit().Skills)
         {
             UIUnitSkillItem.Add(list, unit, skillId);

@@ -11,12 +11,7 @@ public abstract class UnitActionPopup : MonoBehaviour
 
     protected static T Open<T>(GameObject squad, Unit unit, string text) where T : UnitActionPopup
     {
-        Transform old = squad.transform.Find(typeof(T).Name);
-        if (old != null)
-        {
-            DestroyImmediate(old.gameObject);
-        }
-        T popup = squad.AddChild(typeof(T).Name).AddComponent<T>();
+        T popup = squad.ReplaceChild(typeof(T).Name).AddComponent<T>();
         popup.m_unit = unit;
         popup.gameObject.AddLabel("Text", text);
         popup.GetYesButton = popup.gameObject.AddButton("YesButton", "Yes", go => popup.OnYes());

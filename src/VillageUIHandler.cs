@@ -41,12 +41,7 @@ public class VillageUIHandler : MonoBehaviour
     {
         GamePlayer player = GameUtility.GetGamePlayer();
         CraftingBuilding building = player.GetCraftingBuilding((MCraftingBuilding)GameUtility.GetMetaManager().GetMetaObject(buildingId, "buildings"));
-        Transform old = transform.Find("CraftingPopup");
-        if (old != null)
-        {
-            DestroyImmediate(old.gameObject);
-        }
-        GameObject popup = gameObject.AddChild("CraftingPopup");
+        GameObject popup = gameObject.ReplaceChild("CraftingPopup");
         popup.AddLabel("Building", "Level " + building.buildingLevel);
         foreach (MItemRecipe recipe in building.GetRecipes().Values)
         {
