@@ -31,28 +31,44 @@ public class GameLoader : MonoBehaviour
         bool saved = EvbeDorUtilities.CheckForExists(LocalPath.GameStatePath, EvbeDorUtilities.GameStateFileName());
         GameStateManager = new GameStateManager(new GamePlayerHandler());
         GameStateManager.Load();
+        if (GameStateManager.GamePlayer == null)
+        {
+            // An empty player file holds no saved player: the player starts new.
+            saved = false;
+            System.IO.File.Delete(LocalPath.GameStatePath + EvbeDorUtilities.GameStateFileName());
+            GameStateManager.Load();
+        }
         GamePlayer player = GameUtility.GetGamePlayer();
         D.Log(string.Format("[GameLoader] {0} player: level {1}, units {2}, resources {3}, gems {4}", saved ? "saved" : "new", player.GetCurrentLevel(),
             string.Join(" ", player.GetAllUnits().Values.Select(u => u.unit_id)),
             string.Join(" ", player.resources.Select(r => r.Key + "=" + r.Value)), player.premium_currency));
     }
 
-    /// <summary>
-    /// Enters the tutorial at the player's checkpoint: a new player starts at the start scene, whose sequence logs
-    /// in; any other goes to the main screen and logs in meanwhile.
-    /// </summary>
     void Start()
     {
-        bool isNewPlayer = GameUtility.GetGamePlayer().GetLastCompletedTutorialStep() < 0;
         GameUtility.RegisterForPushNotification();
-        Service.Get<TutorialService>().StartTutorial();
-        if (isNewPlayer)
+        EnterGame();
+    }
+
+    /// <summary>
+    /// The player's place, at boot and at a restart: the start scene, whose sequence logs in, for a player who has
+    /// not left it (step 0 or none); else the boss fight that its checkpoint loads or the main screen, and a login.
+    /// The tutorial enters the player's checkpoint once the scene is loaded.
+    /// </summary>
+    public void EnterGame()
+    {
+        int step = GameUtility.GetGamePlayer().GetLastCompletedTutorialStep();
+        if (step <= (int)TutorialCPStateID.SettingUp)
         {
             Service.Get<SceneService>().LoadScene(Service.Get<SceneService>().StartScene);
         }
-        else
+        else if (step != (int)TutorialCPStateID.HardTutorialCheckpoint)
         {
             Service.Get<SceneService>().EnterMainScreen(false);
+        }
+        Service.Get<TutorialService>().StartTutorial();
+        if (step > (int)TutorialCPStateID.SettingUp)
+        {
             Service.Get<GameServerService>().StartTask(Service.Get<GameServerService>().LoginFlow());
         }
     }

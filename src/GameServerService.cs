@@ -13,7 +13,11 @@ public class GameServerService : Service
 {
     private readonly GB_DEFAULT m_default = new GB_DEFAULT();
 
-    public bool IsLoggedIn { get; private set; }
+    /// <summary>Logged in, while the server has not refused the session.</summary>
+    public bool IsLoggedIn
+    {
+        get { return Login != null && !PlayerStatus.SessionInvalid; }
+    }
 
     public LoginResponse Login { get; private set; }
 
@@ -64,7 +68,6 @@ public class GameServerService : Service
         player.account_type = (int)Login.account_type;
         player.social_id = Login.social_id ?? string.Empty;
         player.social_type = Login.social_type;
-        IsLoggedIn = true;
         D.Log("[GameServerService] logged in as " + Login.player_key);
         ApplyConfig(game.Response.GetConfigData());
         AnalyticsManager.trackLogin();

@@ -65,10 +65,15 @@ public class SceneService : Service
         }
     }
 
-    /// <summary>Loads a scene anew: the start scene when none is named.</summary>
+    /// <summary>Loads a scene anew; when none is named, the game comes back up as at boot, with a new login.</summary>
     public void Restart(string sceneName)
     {
-        LoadScene(string.IsNullOrEmpty(sceneName) ? StartScene : sceneName);
+        if (string.IsNullOrEmpty(sceneName))
+        {
+            GameLoader.Instance.EnterGame();
+            return;
+        }
+        LoadScene(sceneName);
     }
 
     /// <summary>The main screen; saving the player on the way when asked.</summary>

@@ -37,9 +37,9 @@ public class ServerTests
     }
 
     [Fact]
-    public void BadChecksumShowsTheRetryPopupAndAnUnknownSessionRestartsTheGame()
+    public void BadChecksumShowsTheRetryPopupAndAnUnknownSessionRestartsTheGameAndLogsInAgain()
     {
-        GameServerService service = LoggedIn(out GameServer server, out _);
+        GameServerService service = LoggedIn(out GameServer server, out string files);
         string salt = HttpTask.security_salt;
         HttpTask.security_salt = "wrong";
         HttpTask map = service.MapSocial(new MapSocialRequest { name = "Me" });
@@ -49,16 +49,20 @@ public class ServerTests
         World.RunUntil(() => map.Response != null && map.Response.IsSuccess());
 
         server.Dispose();
-        using (GameServer other = new GameServer(Path.GetTempPath()))
+        using (GameServer other = new GameServer(files))
         {
             other.Start();
             EvbeDorConstants.ServerUrl = other.BaseUrl;
             map = service.MapSocial(new MapSocialRequest { name = "Me" });
             World.RunUntil(() => GameObject.Find("ErrorPopupButton") != null);
             Assert.Equal(StatusCode.Forbidden, map.Response.Status);
+            LoginResponse login = service.Login;
             World.Tap("ErrorPopupButton");
-            Assert.True(PlayerStatus.SessionInvalid);
-            Assert.Equal("StartScene", Service.Get<SceneService>().CurrentScene);
+            Assert.False(service.IsLoggedIn);
+            // The game comes back up as at boot: the player's place, and a new login.
+            Assert.True(Service.Get<SceneService>().IsMainScene());
+            World.RunUntil(() => service.IsLoggedIn);
+            Assert.NotSame(login, service.Login);
         }
     }
 

@@ -110,6 +110,26 @@ public class TutorialTests
     }
 
     [Fact]
+    public void ABootTakesThePlayerBackToTheSavedStepsPlace()
+    {
+        foreach ((TutorialCPStateID step, string scene) in new[] { (TutorialCPStateID.SettingUp, "StartScene"),
+            (TutorialCPStateID.HardTutorialCheckpoint, SceneService.BATTLE_SCENE), (TutorialCPStateID.Incarnam1BattleCheckpoint, SceneService.MAIN_SCENE) })
+        {
+            World.Reset();
+            using (World.StartServer(out _))
+            {
+                World.Start();
+                Player.TutorialStepCompleted((int)step);
+                World.Frames(3);
+                Assert.Equal(scene, Service.Get<SceneService>().CurrentScene);
+                Assert.Equal((int)step, Checkpoint);
+                if (step == TutorialCPStateID.SettingUp) Tap("AgreeButton");
+                else World.RunUntil(() => Service.Get<GameServerService>().IsLoggedIn);
+            }
+        }
+    }
+
+    [Fact]
     public void TheFirstQuestCoachesTheBattleStepByStep()
     {
         using (BootAt(TutorialCPStateID.Incarnam1BattleCheckpoint))
