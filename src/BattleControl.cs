@@ -344,6 +344,7 @@ public class BattleUnitHandler : MonoBehaviour
     {
         bool isBossFight = Service.Get<BattleService>().isBossFight;
         List<Unit> squad = isBossFight ? GameUtility.GetPlayerUnitsForStartBossBattle() : GameUtility.GetGamePlayer().GetSquadUnits();
+        yield return Task.Create(loadUnitAssetsFlow(squad.Where(unit => unit != null).Select(unit => unit.unit_id))).UntilDone;
         for (int i = 0; i < squad.Count && i < FORMATION_SIZE; i++)
         {
             if (squad[i] != null)
@@ -357,11 +358,21 @@ public class BattleUnitHandler : MonoBehaviour
     public virtual IEnumerator loadOpponentFlow(int stageIndex)
     {
         List<Unit> formation = Service.Get<BattleService>().arenaOpponent;
+        yield return Task.Create(loadUnitAssetsFlow(formation.Select(unit => unit.unit_id))).UntilDone;
         for (int i = 0; i < formation.Count && i < FORMATION_SIZE; i++)
         {
             createUnit(formation[i], UNIT_SIDE.OPPONENT, i, typeof(PlayerUnitData));
         }
         yield return null;
+    }
+
+    /// <summary>Loads the units' prefabs from their bundles, all at once, before the units are placed.</summary>
+    protected IEnumerator loadUnitAssetsFlow(IEnumerable<uint> unitIds)
+    {
+        foreach (Task load in unitIds.Distinct().Select(id => Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(id, (int)UNIT_RESOURCE_OPTION.PREFAB))).ToList())
+        {
+            yield return load.UntilDone;
+        }
     }
 
     /// <summary>Puts a monster on the field in its slot.</summary>
@@ -493,12 +504,13 @@ public class PVEUnitHandler : BattleUnitHandler
     public override IEnumerator loadOpponentFlow(int stageIndex)
     {
         StageData stage = GetComponent<StageHandler>().getStageData(stageIndex);
-        for (int i = 0; i < stage.m_mobs.Length && i < FORMATION_SIZE; i++)
+        MMobUnitData[] metas = stage.m_mobs.Take(FORMATION_SIZE).Select(id => GameUtility.GetMetaManager().GetMetaObject(id, "monster_data") as MMobUnitData).ToArray();
+        yield return Task.Create(loadUnitAssetsFlow(metas.Where(meta => meta != null).Select(meta => meta.DisplayUnit))).UntilDone;
+        for (int i = 0; i < metas.Length; i++)
         {
-            MMobUnitData meta = GameUtility.GetMetaManager().GetMetaObject(stage.m_mobs[i], "monster_data") as MMobUnitData;
-            if (meta != null)
+            if (metas[i] != null)
             {
-                initOpponent(new MobData(meta) { formationID = i, level = stage.m_mobLevel }, true);
+                initOpponent(new MobData(metas[i]) { formationID = i, level = stage.m_mobLevel }, true);
             }
         }
         yield return null;

@@ -206,15 +206,32 @@ public class BossFightAssetLoadingService : Service
     };
 }
 
-/// <summary>The units' looks in a battle (blank placeholders for the missing art), loaded once a battle and released when it no longer needs them.</summary>
+/// <summary>
+/// The units' looks in a battle: the prefabs of their downloaded bundles, loaded before the units are placed, else
+/// blank placeholders; released when the battle no longer needs them.
+/// </summary>
 public class UnitAssetService : Service
 {
     protected Dictionary<uint, GameObject> m_battleAssets = new Dictionary<uint, GameObject>();
+    private readonly UnitAssetCollection m_unitAssets = new UnitAssetCollection();
+    private readonly Dictionary<uint, UnitBundleLoader> m_loaders = new Dictionary<uint, UnitBundleLoader>();
+
+    /// <summary>Loads the parts of a unit's bundle that the options name (UNIT_RESOURCE_OPTION bits).</summary>
+    public IEnumerator loadSingleUnitFlow(uint unitId, int options)
+    {
+        MUnit metaUnit = GameUtility.GetMetaManager().GetMetaObject(unitId, "unit_stats") as MUnit;
+        if (metaUnit != null)
+        {
+            UnitBundleLoader loader = m_loaders[unitId] = new UnitBundleLoader(m_unitAssets);
+            yield return Task.Create(loader.loadUnitResourceFlow(metaUnit, options)).UntilDone;
+        }
+    }
 
     public GameObject getBattleAsset(uint unitId)
     {
-        GameObject asset;
-        if (!m_battleAssets.TryGetValue(unitId, out asset))
+        UnitBundleLoader loader;
+        GameObject asset = m_loaders.TryGetValue(unitId, out loader) ? loader.getUnitResource(UNIT_ASSET_TYPE.PREFAB) as GameObject : null;
+        if (asset == null && !m_battleAssets.TryGetValue(unitId, out asset))
         {
             asset = m_battleAssets[unitId] = gameObject.AddChild("UnitAsset_" + unitId);
         }
@@ -228,6 +245,8 @@ public class UnitAssetService : Service
             Destroy(asset);
         }
         m_battleAssets.Clear();
+        m_loaders.Clear();
+        m_unitAssets.clear();
     }
 }
 

@@ -8,8 +8,9 @@ using UnityExtensions;
 
 /// <summary>
 /// The game's boot, the MonoBehaviour that the player starts first: the services, the texts, the meta data shipped
-/// with the game, then the player (saved or new). The player is saved when it changes, and when the application
-/// pauses or quits, when the notifications are scheduled anew.
+/// with the game and the server's updates kept with their version, the asset quality chosen, then the player (saved
+/// or new). The player is saved when it changes, and when the application pauses or quits, when the notifications
+/// are scheduled anew.
 /// </summary>
 public class GameLoader : MonoBehaviour
 {
@@ -28,6 +29,9 @@ public class GameLoader : MonoBehaviour
         MetaDataManager = new GameMetaManager();
         TextAsset metaData = (TextAsset)Resources.Load("meta_data");
         MetaDataManager.FromDict(new DictionaryExtended(JsonReader.Deserialize<Dictionary<string, object>>(metaData.text)));
+        MetaDataManager.LoadKeptUpdates();
+        GameStatus.LoadVersionInfo();
+        EvbeDorUtilities.ResetDeviceTypeKey();
         bool saved = EvbeDorUtilities.CheckForExists(LocalPath.GameStatePath, EvbeDorUtilities.GameStateFileName());
         GameStateManager = new GameStateManager(new GamePlayerHandler());
         GameStateManager.Load();

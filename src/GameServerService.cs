@@ -82,6 +82,7 @@ public class GameServerService : Service
         }
         Get<ResourceService>().BaseUrl = config.dlc_base_url;
         GameStatus.DataSheetVersion = config._id;
+        GameStatus.SaveVersionInfo();
         if (!string.IsNullOrEmpty(config.localization_file_name))
         {
             Task.Create(new MTFDownloader().CheckAndDownloadLocalization(config.dlc_base_url, config.localization_file_name));

@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using EvbeDor;
 using JsonFx.Json;
 
 /// <summary>
 /// The game's static data: tables of meta records by name, each record keyed by its id. FromDict reads tables given
-/// as arrays of rows (the shipped data file and the server's files_data); UpdateData merges newer rows in.
+/// as arrays of rows (the shipped data file and the server's files_data); UpdateData merges newer rows in, and the
+/// fetched updates are kept in the data folder for the next runs.
 /// </summary>
 public class MetaManager
 {
@@ -14,6 +16,17 @@ public class MetaManager
     public static event Action OnMetaUpdated;
 
     private readonly Dictionary<string, MetaTableBase> m_tables = new Dictionary<string, MetaTableBase>();
+
+    /// <summary>The rows that FromDict read, by table.</summary>
+    private readonly Dictionary<string, object[]> m_rows = new Dictionary<string, object[]>();
+
+    /// <summary>The rows of each update that UpdateData took in, in order: kept in the data folder once fetched.</summary>
+    private readonly List<Dictionary<string, object[]>> m_updates = new List<Dictionary<string, object[]>>();
+
+    private static string UpdatesFile
+    {
+        get { return LocalPath.DataPath + "meta_updates.json"; }
+    }
 
     /// <summary>The record class of a table's rows, or null for a table the game doesn't read.</summary>
     protected virtual Type RecordType(string tableName)
@@ -37,6 +50,7 @@ public class MetaManager
                 table.Add((MBaseObject)JsonReader.Deserialize(JsonWriter.Serialize(row), recordType));
             }
             m_tables[tableName] = table;
+            m_rows[tableName] = info.Get<object[]>(tableName);
         }
     }
 
@@ -69,12 +83,31 @@ public class MetaManager
             }
             updated = true;
         }
+        m_updates.Add(data.m_rows);
         return updated;
     }
 
+    /// <summary>Keeps the updates taken in so far in the data folder, and tells of the fetched data.</summary>
     public void InformMetaFetched()
     {
+        Directory.CreateDirectory(LocalPath.DataPath);
+        File.WriteAllText(UpdatesFile, JsonWriter.Serialize(m_updates));
         Task.Create(RaiseMetaUpdated());
+    }
+
+    /// <summary>Takes in the updates kept by earlier runs.</summary>
+    public void LoadKeptUpdates()
+    {
+        if (!File.Exists(UpdatesFile))
+        {
+            return;
+        }
+        foreach (Dictionary<string, object> update in JsonReader.Deserialize<Dictionary<string, object>[]>(File.ReadAllText(UpdatesFile)))
+        {
+            MetaManager data = (MetaManager)Activator.CreateInstance(GetType());
+            data.FromDict(new DictionaryExtended(update));
+            UpdateData(data);
+        }
     }
 
     private IEnumerator RaiseMetaUpdated()

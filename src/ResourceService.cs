@@ -1,13 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using EvbeDor;
 using JsonFx.Json;
 using UnityEngine;
 
 /// <summary>
 /// The game's downloadable assets: the bundles of its meta records (units), listed with their versions in the DLC
-/// server's index, downloaded into the DLC folder, and found there or on the server.
+/// server's index, downloaded into the DLC folder, and found there.
 /// </summary>
 public class ResourceService : Service
 {
@@ -40,11 +39,10 @@ public class ResourceService : Service
         return BundleOf(metaObject, metaObject is MUnit ? "du" : "ad", "k");
     }
 
-    /// <summary>Where a record's bundle is: in the DLC folder once downloaded, else on the DLC server.</summary>
+    /// <summary>Where a record's bundle is once downloaded: in the DLC folder.</summary>
     public string GetAssetPathForObject(MBaseObject metaObject, string kind, string key)
     {
-        string bundle = BundleOf(metaObject, kind, key);
-        return File.Exists(LocalPath.DLCPath + bundle) ? "file://" + LocalPath.DLCPath + bundle : BaseUrl + bundle;
+        return "file://" + LocalPath.DLCPath + BundleOf(metaObject, kind, key);
     }
 
     public int GetLocalAssetVersion(string name)

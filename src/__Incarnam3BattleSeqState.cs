@@ -54,8 +54,7 @@ using UnityExtensions;
             uint aUnitID = aPlayer.leader.unit_id;
             D.Warn("Loading Ally unit data" + aPlayer.leader.unit_id, false);
             int options = 6;
-            MUnit allyUnit = (MUnit)GameUtility.GetMetaManager().GetMetaObject(aUnitID, "unit_stats");
-            Task thumbnailTask = Task.Create(new UnitBundleLoader(new UnitAssetCollection()).loadUnitResourceFlow(allyUnit, options), true);
+            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(aUnitID, options), true);
             yield return thumbnailTask.UntilDone;
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using EvbeDor;
 using UnityEngine;
@@ -22,9 +23,11 @@ public class BattleTests
     }
 
     /// <summary>A new player with the Knight in the squad enters a quest from the map, until its first wave fights.</summary>
-    public static void EnterQuest(uint questId, bool cleared = false)
+    public static void EnterQuest(uint questId, bool cleared = false, System.Action beforeBoot = null)
     {
-        World.Boot();
+        World.Reset();
+        beforeBoot?.Invoke();
+        World.Start();
         World.Frames(1);
         Random.seed = 7;
         GamePlayer player = GameUtility.GetGamePlayer();
@@ -38,6 +41,19 @@ public class BattleTests
         World.Tap("QuestNode" + questId);
         World.Tap("StartBattleButton");
         World.RunUntil(() => Control.currentState is PVECombatFlowStateTask);
+    }
+
+    [Fact]
+    public void AUnitWhoseBundleWasDownloadedFightsAsItsPrefab_AnotherAsAPlaceholder()
+    {
+        EnterQuest(101, false, () =>
+        {
+            string bundle = LocalPath.DLCPath + "sd/du/k11.assetbundle";
+            Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+            File.Copy(Path.Combine(System.AppContext.BaseDirectory, "GameServerFiles/dlc/sd/du/k11.assetbundle"), bundle);
+        });
+        Assert.Equal("p11", Service.Get<UnitAssetService>().getBattleAsset(11).name);
+        Assert.Equal("UnitAsset_12", Service.Get<UnitAssetService>().getBattleAsset(12).name);
     }
 
     static void Run(System.Func<bool> done, int frames = 5000)

@@ -37,6 +37,26 @@ public class ServerTests
     }
 
     [Fact]
+    public void ASecondBootSendsTheKeptDataVersionAndKeepsTheUpdatedTables()
+    {
+        LoggedIn(out GameServer server, out _);
+        using (server)
+        {
+            string folder = Application.DataFolder;
+            World.Reset();
+            Application.DataFolder = folder;
+            World.Start();
+            bool fetched = false;
+            MetaManager.OnMetaUpdated += () => fetched = true;
+            Assert.Equal(2, GameStatus.DataSheetVersion);
+            Assert.Equal("5", ((MCustomVariable)GameUtility.GetMetaManager().GetMetaObject(GameConstant.LOADING_SCREEN_TIP_COUNT_ID, "game_variables")).Value);
+            World.RunUntil(() => Service.Get<GameServerService>().IsLoggedIn);
+            World.Frames(2);
+            Assert.False(fetched);
+        }
+    }
+
+    [Fact]
     public void BadChecksumShowsTheRetryPopupAndAnUnknownSessionRestartsTheGameAndLogsInAgain()
     {
         GameServerService service = LoggedIn(out GameServer server, out string files);
