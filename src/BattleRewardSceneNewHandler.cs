@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
@@ -20,6 +21,8 @@ public class BattleRewardSceneNewHandler : MonoBehaviour
         StageResult result = battle != null ? battle.result : null;
         gameObject.AddLabel("Result", result == null ? string.Empty : string.Format("{0}  Stars {1}  Gold {2}  Exp {3}",
             result.victory ? "Victory" : "Defeat", result.stars, result.gold, result.exp));
+        gameObject.AddLabel("Loot", result == null ? string.Empty : string.Join(", ", result.loot.Select(row => (GameUtility.GetPlayerUnitData((uint)row.ItemId) != null
+            ? new Unit((uint)row.ItemId).GetName() + " shards" : "Item " + row.ItemId) + " x" + row.Amount)));
         GetHomeButton = gameObject.AddButton("HomeButton", "Home", go => Service.Get<SceneService>().EnterMainScreen(true));
         GetNextLevelButton = gameObject.AddButton("NextLevelButton", "Next", go => NextLevel(battle));
         GetHomeButton.SetActive(false);

@@ -270,7 +270,7 @@ public class GamePlayer : Player
     }
 
     /// <summary>Gives the player a unit, into the squad while it has room when asked; save marks the state changed.</summary>
-    public void AddUnit(uint unitId, bool isAquired, bool addToSquad, bool save)
+    public Unit AddUnit(uint unitId, bool isAquired, bool addToSquad, bool save)
     {
         Unit unit = new Unit(unitId) { ID = GetUniqueID, is_aquired = isAquired };
         m_units.Add(unit.ID.ToString(), unit);
@@ -282,6 +282,7 @@ public class GamePlayer : Player
         {
             IsDirty = true;
         }
+        return unit;
     }
 
     /// <summary>The units of the squad, in their order.</summary>
@@ -335,6 +336,30 @@ public class GamePlayer : Player
             evolve_item_inventory.Add(item = new EvolutionItem(itemId));
         }
         item.AddAmount(stackCount);
+    }
+
+    /// <summary>Gives the rows of a loot group: a unit's row as shards of that unit (not owned, it stands unsummoned), an item's row to the inventory.</summary>
+    public List<MItemLoot> GiveLoot(uint groupId, TrackingConstants.AREA area)
+    {
+        MetaTable<MItemLoot> table = GameUtility.GetMetaManager().GetMetaTable("loot_data") as MetaTable<MItemLoot>;
+        List<MItemLoot> loot = table.data.Values.Where(row => row.GroupId == groupId).ToList();
+        foreach (MItemLoot row in loot)
+        {
+            uint id = (uint)row.ItemId;
+            if (GameUtility.GetPlayerUnitData(id) != null)
+            {
+                (m_units.Values.FirstOrDefault(u => u.unit_id == id) ?? AddUnit(id, false, false, true)).shards += row.Amount;
+                AnalyticsManager.trackUnitShard(id, area, row.Amount);
+            }
+            else
+            {
+                AddItem(id, row.Amount);
+                bool potion = GameUtility.GetItemData((int)id).Type == (int)MItemMaterial.ItemType.Potion;
+                AnalyticsManager.trackItems(id, id, potion ? TrackingConstants.ITEM_TYPE.CONSUMABLE : TrackingConstants.ITEM_TYPE.MATERIAL, area, row.Amount);
+            }
+        }
+        IsDirty = true;
+        return loot;
     }
 
     public List<Item> GetItemsFromInventory(MItemMaterial.ItemType type)

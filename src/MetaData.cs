@@ -220,10 +220,12 @@ public class MStoryTellingData : MBaseObject
     public uint DialogLocationId;
 }
 
+/// <summary>A row of a loot group: an item, or a unit's shards, and how many.</summary>
 public class MItemLoot : MBaseObject
 {
     public uint GroupId;
     public long ItemId;
+    public int Amount = 1;
 }
 
 public class MMasterLoot : MBaseObject

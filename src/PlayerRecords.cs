@@ -162,6 +162,7 @@ public class StageResult
     public int stars;
     public int gold;
     public int exp;
+    public List<MItemLoot> loot = new List<MItemLoot>();
 }
 
 public class PVPFormation

@@ -122,6 +122,22 @@ public class BattleTests
     }
 
     [Fact]
+    public void AWonQuestGivesItsDungeonsLoot_ItemsToTheInventoryAndUnitsAsShards()
+    {
+        EnterQuest(101, true);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        int items = player.GetItemAmount(2101);
+        foreach (GameObject unit in Units.getUnitList(UNIT_SIDE.OPPONENT)) Data(unit).setHP(0.01f);
+        World.Tap("AutoButton");
+        Run(() => Service.Get<SceneService>().CurrentScene == SceneService.BATTLE_REWARD_SCENE, 20000);
+        Assert.Equal(items + 1, player.GetItemAmount(2101));
+        Unit shards = player.GetAllUnits().Values.Single(u => u.unit_id == 301);
+        Assert.False(shards.is_aquired);
+        Assert.Equal(3, shards.shards);
+        Assert.Contains(player.GetBattleData().result.loot, row => row.ItemId == 301 && row.Amount == 3);
+    }
+
+    [Fact]
     public void AFallenPartyGetsTheRetryPopup_RetryStartsTheQuestAgain()
     {
         EnterQuest(105);
