@@ -1,7 +1,8 @@
 // host/: does Unity's part for the game in a console, and no more. It creates the object that carries GameLoader,
 // steps frames in real time, and reads commands from standard input:
 //   frames N    run N frames
-//   tap NAME    send a tap to the active object of that name, as NGUI's camera does (press, release, click)
+//   tap NAME    send a tap to the active object of that name, as NGUI's camera does (press, release, click); a tap
+//               on an object under the tutorial's blocker reaches nothing
 //   drag NAME DX DY   send a drag of that delta to the object
 //   look        print the objects that can be tapped and the text of the labels on screen
 //   quit        send OnApplicationQuit and leave (also at the end of the input)
@@ -59,10 +60,17 @@ static class Program
         return UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct().ToArray();
     }
 
+    // While the tutorial's blocker is up, NGUI's camera hits it first, save over the arrow's target and the popups.
+    static bool Reaches(GameObject go)
+    {
+        return EvbeDor.Service.Get<PopupService>()?.IsOverBlocking(go) != false;
+    }
+
     static GameObject Target(string name)
     {
-        GameObject target = UICamera.AcceptsInput ? Tappable().FirstOrDefault(go => go.name == name) : null;
-        if (target == null) Console.WriteLine(UICamera.AcceptsInput ? "nothing to tap named " + name : "touch is off");
+        GameObject[] named = UICamera.AcceptsInput ? Tappable().Where(go => go.name == name).ToArray() : new GameObject[0];
+        GameObject target = named.FirstOrDefault(Reaches);
+        if (target == null) Console.WriteLine(!UICamera.AcceptsInput ? "touch is off" : named.Length > 0 ? name + " is under the tutorial's blocker: the tap reaches nothing" : "nothing to tap named " + name);
         return target;
     }
 
@@ -84,7 +92,7 @@ static class Program
 
     static void Look()
     {
-        Console.WriteLine("tap: " + string.Join(", ", Tappable().Select(go => go.name)));
+        Console.WriteLine("tap: " + string.Join(", ", Tappable().Where(Reaches).Select(go => go.name)));
         foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && l.text != ""))
             Console.WriteLine("text: " + label.text);
     }

@@ -9,7 +9,7 @@ public enum GameErrorType { OtherErrors }
 /// The popups and the tutorial's layers, on a layer that lives across scenes, under the UI's event camera. A popup
 /// shows its texts as labels and its buttons as named children; a button closes its popup and calls back. Texts
 /// given as localization keys are looked up first. The arrow layers point at a target, whose taps then reach the
-/// tutorial through ProjectCollisionBox.
+/// tutorial through ProjectCollisionBox while the blocker under the arrow keeps the other taps off.
 /// </summary>
 public class PopupService : Service
 {
@@ -50,6 +50,7 @@ public class PopupService : Service
     {
         CloseLayer("TutorialArrowLayer");
         CloseLayer("TutorialInstructionBox");
+        Blocking.SetActive(false);
     }
 
     void OnDestroy()
@@ -76,6 +77,15 @@ public class PopupService : Service
     {
         HidePolling();
         ShowErrorPopup(Text.Get("ERRORMSG_UPDATETITLE_01"), Text.Get("ERRORMSG_UPDATEBODY_01"), GameErrorType.OtherErrors, Text.Get("BUTTON_OK"), null, false);
+    }
+
+    /// <summary>
+    /// Whether a tap on the object reaches it, as NGUI's camera sends it to the nearest collider: while the blocker is
+    /// up, it takes the screen's taps, save the arrow's target's; the popups and the tutorial's layers lie over it.
+    /// </summary>
+    public bool IsOverBlocking(GameObject target)
+    {
+        return !Blocking.activeSelf || target.GetComponent<ProjectCollisionBox>() != null || target.transform.IsChildOf(m_layer.transform);
     }
 
     /// <summary>Shows that a request is under way, until as many HidePolling calls as ShowPolling calls.</summary>
@@ -279,6 +289,7 @@ public class PopupService : Service
     public void ShowTutorialArrowOffsetLayer(GameObject target, Vector3 offset, ArrowDirection direction = ArrowDirection.DEFAULT, bool targetTakesTap = true)
     {
         CloseLayer("TutorialArrowLayer");
+        Blocking.SetActive(true);
         GameObject arrow = m_layer.AddChild("TutorialArrowLayer");
         arrow.AddLabel("Arrow", "tap " + target.name);
         arrow.transform.position = target.transform.position + offset;
@@ -294,10 +305,11 @@ public class PopupService : Service
         OpenPopups().Last().GetComponentInChildren<UILabel>().text = "swipe up " + target.name;
     }
 
-    /// <summary>Takes the arrow away, and the instruction box with it when asked; the targets take taps as before.</summary>
+    /// <summary>Takes the arrow and the blocker away, and the instruction box with it when asked; the targets take taps as before.</summary>
     public void DestroyTutorialArrowLayer(bool destroyInstructionBox = false)
     {
         CloseLayer("TutorialArrowLayer");
+        Blocking.SetActive(false);
         if (destroyInstructionBox)
         {
             CloseLayer("TutorialInstructionBox");

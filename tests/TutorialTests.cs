@@ -20,12 +20,12 @@ public class TutorialTests
         get { return GameUtility.GetGamePlayer(); }
     }
 
-    /// <summary>Taps an object once it shows and takes taps, as host/ does.</summary>
+    /// <summary>Taps an object once it shows and takes taps, the tutorial's blocker aside, as host/ does.</summary>
     static void Tap(string name)
     {
         GameObject target = null;
         System.DateTime end = System.DateTime.UtcNow.AddSeconds(30);
-        while (!(UICamera.AcceptsInput && (target = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).FirstOrDefault(go => go.name == name)) != null))
+        while (!(UICamera.AcceptsInput && (target = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).FirstOrDefault(go => go.name == name && Service.Get<PopupService>().IsOverBlocking(go))) != null))
         {
             Assert.True(System.DateTime.UtcNow < end, "nothing to tap named " + name + " among " + string.Join(", ", Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject.name)));
             EngineLoop.Step();
@@ -144,6 +144,18 @@ public class TutorialTests
             Run(() => Service.Get<SceneService>().CurrentScene == SceneService.BATTLE_REWARD_SCENE);
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.Incarnam1Checkpoint);
             Assert.Equal((int)TutorialCPStateID.Incarnam1Checkpoint, Player.GetLastCompletedTutorialStep());
+        }
+    }
+
+    [Fact]
+    public void WhileAnArrowIsUpATapElsewhereReachesNothingAndTheArrowedTapGoesOn()
+    {
+        using (BootAt(TutorialCPStateID.Incarnam1BattleCheckpoint))
+        {
+            World.RunUntil(() => GameObject.Find("TutorialArrowLayer") != null);
+            Assert.False(Service.Get<PopupService>().IsOverBlocking(GameObject.Find("GachaButton")));
+            Follow("QuestNode101", "StartBattleButton");
+            World.RunUntil(() => Service.Get<SceneService>().CurrentScene == SceneService.BATTLE_SCENE);
         }
     }
 

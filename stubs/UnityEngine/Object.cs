@@ -263,6 +263,9 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return m_children[index]; }
 
+        /// <summary>True for the parent itself and for its descendants.</summary>
+        public bool IsChildOf(Transform parent) { return this == parent || m_parent != null && m_parent.IsChildOf(parent); }
+
         /// <summary>Finds a child by name, or a descendant by a path of names; inactive children are found too.</summary>
         public Transform Find(string name)
         {
