@@ -8,7 +8,8 @@
 //   quit        send OnApplicationQuit and leave (also at the end of the input)
 // It also starts the game server's stand-in on 127.0.0.1 and points the game at it.
 // Options: --data DIR sets the folder of the player's data (default: the GAME_DATA_DIR variable, else ./gamedata);
-// --server-files DIR the folder whose files the server serves (default: the copy beside the build).
+// --server-files DIR the folder whose files the server serves (default: the copy beside the build); --server-state DIR
+// the folder where the server keeps its accounts (default: GameServer in the data folder, beside the player's data).
 using System;
 using System.IO;
 using System.Linq;
@@ -22,7 +23,9 @@ static class Program
         int data = Array.IndexOf(args, "--data");
         if (data >= 0 && data + 1 < args.Length) Application.DataFolder = args[data + 1];
         int files = Array.IndexOf(args, "--server-files");
-        using var server = new GameServer(files >= 0 && files + 1 < args.Length ? args[files + 1] : Path.Combine(AppContext.BaseDirectory, "GameServerFiles"));
+        int state = Array.IndexOf(args, "--server-state");
+        using var server = new GameServer(files >= 0 && files + 1 < args.Length ? args[files + 1] : Path.Combine(AppContext.BaseDirectory, "GameServerFiles"),
+            state >= 0 && state + 1 < args.Length ? args[state + 1] : Path.Combine(Application.DataFolder, "GameServer"));
         server.Start();
         EvbeDor.EvbeDorConstants.ServerUrl = server.BaseUrl;
         Console.WriteLine("game server at " + server.BaseUrl);

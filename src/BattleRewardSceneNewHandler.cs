@@ -48,8 +48,6 @@ public class BattleRewardSceneNewHandler : MonoBehaviour
     /// <summary>Enters the battle of the quest after this one.</summary>
     private void NextLevel(BattleData battle)
     {
-        uint next = battle.GetLevelStats().UnlockLocationId;
-        GameUtility.GetGamePlayer().GetBattleForQuest(next, false);
-        Service.Get<SceneService>().EnterBattleScene(false);
+        DungeonConfirmLayerHandler.StartBattle(battle.GetLevelStats().UnlockLocationId);
     }
 }

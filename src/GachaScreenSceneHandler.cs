@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using EvbeDor;
+using EvbeDor.Analytics;
 using JsonFx.Json;
 using UnityEngine;
 using UnityExtensions;
@@ -103,6 +104,7 @@ public class GachaSummonPopup : MonoBehaviour
         GamePlayer player = GameUtility.GetGamePlayer();
         string claimKey = m_gacha.GachaDataID == GachaTypeMenuListItem.REGULAR_GACHA_TYPE ? GameConstant.KEY_TUTORIAL_REG_GACHA_CLAIM : GameConstant.KEY_TUTORIAL_PREMIUM_GACHA_CLAIM;
         bool free = player.GetSetting(claimKey) != 1;
+        int gems = player.premium_currency;
         HttpTask summon = Service.Get<GameServerService>().Summon(m_gacha.GachaDataID, free);
         yield return summon.UntilDone;
         if (!summon.Response.IsSuccess())
@@ -112,7 +114,12 @@ public class GachaSummonPopup : MonoBehaviour
         GachaResponse response = JsonReader.Deserialize<GachaResponse>(summon.Response.GetDecodedResponse());
         foreach (uint unitId in response.units)
         {
-            player.AddUnit(unitId, true, false, true);
+            AnalyticsManager.trackUnit(unitId, player.AddUnit(unitId, true, false, true).ID, TrackingConstants.AREA.GACHA, 1);
+        }
+        if (gems > player.premium_currency)
+        {
+            AnalyticsManager.trackResourceSpending(TrackingConstants.SPEND_EVENT.GACHA_PREMIUM, TrackingConstants.RESOURCE_TYPE.PREMIUM_CURRENCY, gems - player.premium_currency);
+            AnalyticsManager.TrackGemWithCount("Gacha", gems - player.premium_currency);
         }
         if (free)
         {

@@ -139,6 +139,20 @@ public class GamePlayer : Player
         return (int)(missing * ENERGY_REFILL_SECONDS - intoRefill);
     }
 
+    /// <summary>Spends energy when the player has it; the refill under way goes on.</summary>
+    public bool SpendEnergy(int amount)
+    {
+        int energy = GetCurrentEnergy();
+        if (energy < amount)
+        {
+            return false;
+        }
+        m_energyTime = energy >= GetMaxEnergy() ? EvbeDorUtilities.CurrentTimeStamp() : m_energyTime + (long)(energy - m_energy) * ENERGY_REFILL_SECONDS;
+        m_energy = energy - amount;
+        IsDirty = true;
+        return true;
+    }
+
     public int GetSetting(string key)
     {
         int value;

@@ -19,6 +19,7 @@ public class GamePlayerHandler : IGameState
         {
             GamePlayer playerLaterGetDefaultState = new GamePlayer();
             playerLaterGetDefaultState.RunDefaultStateScript();
+            AnalyticsManager.trackInstall();
 
             return playerLaterGetDefaultState;
         }

@@ -71,6 +71,7 @@ public class GameServerService : Service
         D.Log("[GameServerService] logged in as " + Login.player_key);
         ApplyConfig(game.Response.GetConfigData());
         AnalyticsManager.trackLogin();
+        AnalyticsManager.trackPlayerLevel();
     }
 
     /// <summary>Takes the server's configuration: the DLC address, the data version, a newer localization file.</summary>
@@ -93,6 +94,12 @@ public class GameServerService : Service
     public HttpTask ClaimGem()
     {
         return Send("base/gacha/claim_gem/?", new Dictionary<string, object>(), ServerType.EvbeDor, false);
+    }
+
+    /// <summary>Spends a gem of the player's for gold.</summary>
+    public HttpTask ConvertGem()
+    {
+        return Send("base/player/convert_gem/?", new Dictionary<string, object>(), ServerType.EvbeDor, false);
     }
 
     /// <summary>A summon of a gacha; the player's first of each gacha is free.</summary>

@@ -29,6 +29,13 @@ public class MainScreenSceneHandler : MonoBehaviour
     {
         RefreshArrow();
         Service.Get<TutorialService>().CheckFeatureTriggers();
+        // The first main screen of a later day gives that day's reward, as the end of the tutorial gave the first.
+        var info = GameUtility.GetGamePlayer().GetExtraInfo("daily_login", "claims");
+        if (info != null && new DictionaryExtended(info).Get<string>("last") != EvbeDor.Analytics.AnalyticsFileManager.getStringForDate())
+        {
+            InitDailyLogin();
+            OnDailyLoginClicked();
+        }
     }
 
     /// <summary>The tutorial's arrow shows until the tutorial is done, unless a sequence hides it.</summary>

@@ -98,6 +98,7 @@ public class MLevelStats : MBaseObject
     public int StartNode;
     public uint ParentZoneId;
     public uint UnlockLocationId;
+    public int Energy;
 }
 
 public class MDungeonData : MBaseObject

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Linq;
 using EvbeDor;
+using EvbeDor.Analytics;
 using UnityEngine;
 using UnityExtensions;
 
@@ -169,17 +171,24 @@ public class PopupService : Service
     public void ShowConvertGoldPopup()
     {
         GameObject popup = NewPopup("ConvertGoldPopup", "CONVERT_GOLD_TITLE", "CONVERT_GOLD_TEXT", true);
-        popup.AddButton("ConvertButton", Localize("CONVERT_GOLD_BUTTON", true), go =>
+        popup.AddButton("ConvertButton", Localize("CONVERT_GOLD_BUTTON", true), go => this.StartTask(ConvertGem()));
+        AddPopupButton(popup, "CloseButton", "BUTTON_CLOSE", null, true);
+    }
+
+    /// <summary>The server spends the gem; its gold comes once it has.</summary>
+    private IEnumerator ConvertGem()
+    {
+        HttpTask convert = Get<GameServerService>().ConvertGem();
+        yield return convert.UntilDone;
+        if (convert.Response.IsSuccess())
         {
             GamePlayer player = GameUtility.GetGamePlayer();
-            if (player.premium_currency > 0)
-            {
-                player.premium_currency--;
-                player.resources["resource1"] += GameConstant.GOLD_PER_GEM;
-                player.IsDirty = true;
-            }
-        });
-        AddPopupButton(popup, "CloseButton", "BUTTON_CLOSE", null, true);
+            player.resources["resource1"] += GameConstant.GOLD_PER_GEM;
+            player.IsDirty = true;
+            AnalyticsManager.trackResourceSpending(TrackingConstants.SPEND_EVENT.GOLD, TrackingConstants.RESOURCE_TYPE.PREMIUM_CURRENCY, 1);
+            AnalyticsManager.TrackGemWithCount("Convert", 1);
+            AnalyticsManager.trackResourceEarning(TrackingConstants.EARN_EVENT.PURCHASE_PRISMS, TrackingConstants.RESOURCE_TYPE.GOLD, GameConstant.GOLD_PER_GEM, true, false, null);
+        }
     }
 
     /// <summary>The class of the player's character, one button a class; the pick is passed on as a unit id.</summary>
@@ -209,7 +218,6 @@ public class PopupService : Service
         {
             BattleData battle = GameUtility.GetGamePlayer().GetBattleData();
             battle.result = new StageResult { qid = battle.qid, victory = false };
-            AnalyticsManager.trackMissionFailed(battle.GetLevelStats(), 0u);
             AnalyticsManager.trackMissionExit(battle.qid, false, 0u);
             Time.timeScale = 1;
             Get<SceneService>().EnterMainScreen(true);

@@ -53,6 +53,7 @@ public class SceneService : Service
         CurrentScene = sceneName;
         new GameObject(sceneName, s_scenes[sceneName]);
         D.Log("[SceneService] loaded " + sceneName);
+        AnalyticsManager.trackViewCount(sceneName);
         StartCoroutine(RaisePostSceneLoaded(sceneName));
     }
 

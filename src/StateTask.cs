@@ -70,7 +70,6 @@ public class StateTask : LinkListTask
         player.exp += result.exp;
         player.SetConfiguration();
         MLevelStats mission = battle.GetLevelStats();
-        AnalyticsManager.trackMissionSuccess(mission, (uint)result.gold);
         AnalyticsManager.trackMissionExit(battle.qid, true, (uint)result.gold);
         MDungeonData dungeon = GameUtility.GetDungeonData(battle.qid);
         if (dungeon != null)

@@ -58,6 +58,10 @@ public class UILevelUpPageHandler : MonoBehaviour
         }
         bool levelledUp = GameUtility.GetGamePlayer().UsePotion(m_unit, potion);
         SelectUnit(m_unit);
+        foreach (UnitSoloDisplay detail in FindObjectsOfType<UnitSoloDisplay>())
+        {
+            detail.Refresh();
+        }
         if (levelledUp)
         {
             UIUnitEnhanceSuccess.Open(gameObject, m_unit);

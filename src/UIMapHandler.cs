@@ -54,7 +54,7 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
         m_questId = questId;
         MDungeonData dungeon = GameUtility.GetDungeonData(questId);
         gameObject.AddLabel("Quest", "Quest " + dungeon.Chapter + "-" + dungeon.Node + (dungeon.IsElite() ? " (elite)" : string.Empty));
-        GetStartButton = gameObject.AddButton("StartBattleButton", "Start", go => StartBattle());
+        GetStartButton = gameObject.AddButton("StartBattleButton", "Start", go => StartBattle(m_questId));
         MDungeonData elite = GameUtility.GetEliteDungeonData(dungeon);
         GetEliteDungeonButton = gameObject.AddButton("EliteDungeonButton", "Elite", go =>
         {
@@ -71,12 +71,20 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
         gameObject.AddButton("CloseButton", "Close", go => Destroy(gameObject));
     }
 
-    private void StartBattle()
+    /// <summary>Enters a quest's battle for its energy; without the energy, the quest is refused and the player told.</summary>
+    public static void StartBattle(uint questId)
     {
         GamePlayer player = GameUtility.GetGamePlayer();
-        player.GetBattleForQuest(m_questId, false);
+        MLevelStats mission = (MLevelStats)GameUtility.GetMetaManager().GetMetaObject(questId, "level_stats");
+        if (!player.SpendEnergy(mission.Energy))
+        {
+            Service.Get<PopupService>().ShowGeneralInfoPopup("NOT_ENOUGH_ENERGY_TITLE", "NOT_ENOUGH_ENERGY_TEXT", string.Empty, true, null, false);
+            AnalyticsManager.trackOutOfEnergy(true, mission);
+            return;
+        }
+        player.GetBattleForQuest(questId, false);
         uint[] squad = player.GetSquadUnits().Select(u => u.unit_id).Concat(new uint[5]).Take(5).ToArray();
-        AnalyticsManager.trackMissionEnter(m_questId, 0, squad[0], squad[1], squad[2], squad[3], squad[4]);
+        AnalyticsManager.trackMissionEnter(questId, 0, squad[0], squad[1], squad[2], squad[3], squad[4]);
         Service.Get<SceneService>().EnterBattleScene(false);
     }
 }

@@ -56,7 +56,7 @@ public class UnitPromotionDetailsHandler : UnitActionPopup
     }
 }
 
-/// <summary>A unit's evolution: its cost, paid on yes; a shortage of gold raises OnInsufficientGoldEvent.</summary>
+/// <summary>A unit's evolution: its cost, paid on yes; a shortage of gold is told and raises OnInsufficientGoldEvent.</summary>
 public class UnitEvolvePopupHandler : UnitActionPopup
 {
     public static GalnovoAction OnInsufficientGoldEvent;
@@ -71,6 +71,7 @@ public class UnitEvolvePopupHandler : UnitActionPopup
         GamePlayer player = GameUtility.GetGamePlayer();
         if (player.Gold < player.GetEvolutionCost(m_unit))
         {
+            Service.Get<PopupService>().ShowGeneralInfoPopup("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT", string.Empty, true, null, false);
             OnInsufficientGoldEvent.InvokeEvent();
         }
         else if (player.Evolve(m_unit))
@@ -81,7 +82,7 @@ public class UnitEvolvePopupHandler : UnitActionPopup
     }
 }
 
-/// <summary>A unit's summon from its shards: its cost, paid on yes; the unit then shows. A shortage of gold raises OnInsufficientGoldEvent.</summary>
+/// <summary>A unit's summon from its shards: its cost, paid on yes; the unit then shows. A shortage of gold is told and raises OnInsufficientGoldEvent.</summary>
 public class UnitSummonPopupHandler : UnitActionPopup
 {
     public static GalnovoAction OnInsufficientGoldEvent;
@@ -96,6 +97,7 @@ public class UnitSummonPopupHandler : UnitActionPopup
         GamePlayer player = GameUtility.GetGamePlayer();
         if (player.Gold < GamePlayer.SUMMON_COST)
         {
+            Service.Get<PopupService>().ShowGeneralInfoPopup("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT", string.Empty, true, null, false);
             OnInsufficientGoldEvent.InvokeEvent();
         }
         else if (player.Summon(m_unit))

@@ -138,6 +138,21 @@ public class BattleTests
     }
 
     [Fact]
+    public void AQuestCostsItsEnergy_OneThePlayerHasNotTheEnergyForIsRefused()
+    {
+        EnterQuest(101);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        Assert.Equal(player.GetMaxEnergy() - 3, player.GetCurrentEnergy());
+        player.SpendEnergy(player.GetCurrentEnergy() - 2);
+        Service.Get<SceneService>().EnterMainScreen(false);
+        World.Tap("QuestNode101");
+        World.Tap("StartBattleButton");
+        Assert.Equal(SceneService.MAIN_SCENE, Service.Get<SceneService>().CurrentScene);
+        Assert.NotNull(GameObject.Find("InfoPopup"));
+        Assert.Equal(2, player.GetCurrentEnergy());
+    }
+
+    [Fact]
     public void AFallenPartyGetsTheRetryPopup_RetryStartsTheQuestAgain()
     {
         EnterQuest(105);

@@ -69,7 +69,7 @@ public class ServerTests
         World.RunUntil(() => map.Response != null && map.Response.IsSuccess());
 
         server.Dispose();
-        using (GameServer other = new GameServer(files))
+        using (GameServer other = new GameServer(files, Path.Combine(Application.DataFolder, "other-state")))
         {
             other.Start();
             EvbeDorConstants.ServerUrl = other.BaseUrl;
@@ -83,6 +83,28 @@ public class ServerTests
             Assert.True(Service.Get<SceneService>().IsMainScene());
             World.RunUntil(() => service.IsLoggedIn);
             Assert.NotSame(login, service.Login);
+        }
+    }
+
+    [Fact]
+    public void ASecondServerOnTheSameFolderKnowsTheAccountAndItsGems()
+    {
+        GameServerService service = LoggedIn(out GameServer server, out string files);
+        LoginResponse first = service.Login;
+        using (server)
+        {
+            HttpTask claim = service.ClaimGem();
+            World.RunUntil(() => claim.Response != null);
+        }
+        using (GameServer second = new GameServer(files, Path.Combine(Application.DataFolder, "server-state")))
+        {
+            second.Start();
+            EvbeDorConstants.ServerUrl = second.BaseUrl;
+            GameUtility.GetGamePlayer().premium_currency = 0;
+            service.StartCoroutine(service.LoginFlow());
+            World.RunUntil(() => service.Login != first);
+            Assert.Equal(first.player_key, service.Login.player_key);
+            Assert.Equal(50 + GameServer.CLAIMED_GEMS, GameUtility.GetGamePlayer().premium_currency);
         }
     }
 

@@ -220,6 +220,22 @@ public class TutorialTests
     }
 
     [Fact]
+    public void ALaterDaysFirstMainScreenGivesThatDaysRewardOnce()
+    {
+        using (BootAt(TutorialCPStateID.InGGame))
+        {
+            Player.SaveExtraInfo("daily_login", "claims", new System.Collections.Generic.Dictionary<string, object> { { "count", 2 }, { "last", "2000-01-01" } });
+            int units = Player.GetAllUnits().Count;
+            Service.Get<SceneService>().EnterMainScreen(false);
+            World.Frames(2);
+            Service.Get<SceneService>().EnterMainScreen(false);
+            World.Frames(2);
+            Assert.Equal(units + 1, Player.GetAllUnits().Count);
+            Assert.Equal(3, new DictionaryExtended(Player.GetExtraInfo("daily_login", "claims")).Get<int>("count"));
+        }
+    }
+
+    [Fact]
     public void AFeatureIsIntroducedOnceThePlayersLevelOpensIt()
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106, TutorialCPStateID.SkillUpgradeTrigger, TutorialCPStateID.GemConverterTrigger, TutorialCPStateID.ArenaTrigger))

@@ -45,7 +45,7 @@ static class World
     {
         files = Path.Combine(Application.DataFolder, "server-files");
         CopyFolder(Path.Combine(AppContext.BaseDirectory, "GameServerFiles"), files);
-        GameServer server = new GameServer(files);
+        GameServer server = new GameServer(files, Path.Combine(Application.DataFolder, "server-state"));
         server.Start();
         EvbeDor.EvbeDorConstants.ServerUrl = server.BaseUrl;
         return server;

@@ -26,7 +26,11 @@ INSERT INTO localization VALUES ('CONVERT_GOLD_TITLE', 'ENGLISH', 'Gem converter
 INSERT INTO localization VALUES ('CONVERT_GOLD_TEXT', 'ENGLISH', 'Turn a gem into 100 gold.');
 INSERT INTO localization VALUES ('CONVERT_GOLD_BUTTON', 'ENGLISH', 'Convert');
 INSERT INTO localization VALUES ('EARLY_BIRD_TITLE', 'ENGLISH', 'Early bird');
-INSERT INTO localization VALUES ('EARLY_BIRD_TEXT', 'ENGLISH', 'A gift for the first heroes!');
+INSERT INTO localization VALUES ('EARLY_BIRD_TEXT', 'ENGLISH', 'Welcome, early bird! You are among the first heroes.');
+INSERT INTO localization VALUES ('NOT_ENOUGH_GOLD_TITLE', 'ENGLISH', 'Not enough gold');
+INSERT INTO localization VALUES ('NOT_ENOUGH_GOLD_TEXT', 'ENGLISH', 'You have too little gold for this. The gem converter turns gems into gold.');
+INSERT INTO localization VALUES ('NOT_ENOUGH_ENERGY_TITLE', 'ENGLISH', 'Not enough energy');
+INSERT INTO localization VALUES ('NOT_ENOUGH_ENERGY_TEXT', 'ENGLISH', 'This quest takes more energy than you have. Energy comes back over time.');
 INSERT INTO localization VALUES ('VORTEX_TITLE', 'ENGLISH', 'Vortex');
 INSERT INTO localization VALUES ('BATTLE_DEFEAT_TITLE', 'ENGLISH', 'Defeat');
 INSERT INTO localization VALUES ('BATTLE_DEFEAT_TEXT', 'ENGLISH', 'Your party has fallen. Try the quest again?');
@@ -60,7 +64,7 @@ INSERT INTO localization VALUES ('INDICATE_UNIT_INSTRUCTION_TEXT', 'ENGLISH', 'T
 INSERT INTO localization VALUES ('INDICATE_SKILL_TAB_INSTRUCTION_TEXT', 'ENGLISH', 'Open the skills.');
 INSERT INTO localization VALUES ('INDICATE_SKILL_UPGRADE_MENU_INSTRUCTION_TEXT', 'ENGLISH', 'Tap + to raise the skill.');
 INSERT INTO localization VALUES ('INDICATE_UNIT_ENHANCE_MENU_INSTRUCTION_TEXT', 'ENGLISH', 'Open the menu, then Units.');
-INSERT INTO localization VALUES ('INDICATE_UNIT_EVOLVE_MENU_INSTRUCTION_TEXT', 'ENGLISH', 'Tap Evolve.');
+INSERT INTO localization VALUES ('INDICATE_UNIT_EVOLVE_MENU_INSTRUCTION_TEXT', 'ENGLISH', 'Open the menu, then Units.');
 INSERT INTO localization VALUES ('MAIN_SCREEN_ARROW_TEXT', 'ENGLISH', 'Tap here.');
 INSERT INTO localization VALUES ('TRIGGER_INSTRUCTION_TEXT_0001', 'ENGLISH', 'Tap here to see what is new.');
 INSERT INTO localization VALUES ('TRIGGER_TUTORIAL_TEXT_0001', 'ENGLISH', 'Something new has opened!');
@@ -76,7 +80,7 @@ INSERT INTO localization VALUES ('EVOLVE_UNIT_TRIGGER_TEXT', 'ENGLISH', 'A hero 
 INSERT INTO localization VALUES ('EVOLVE_UNIT_BUTTON_INSTRUCTION_TEXT', 'ENGLISH', 'Tap Evolve.');
 INSERT INTO localization VALUES ('EVOLVE_UNIT_COMPLETE_NPC_TEXT', 'ENGLISH', 'Your hero has evolved!');
 INSERT INTO localization VALUES ('SUMMON_TRIGGER_TEXT', 'ENGLISH', 'You have shards enough to summon a hero!');
-INSERT INTO localization VALUES ('NEW_UNIT_SUMMON_TUTORIAL_TEXT', 'ENGLISH', 'Summon the hero with its shards.');
+INSERT INTO localization VALUES ('NEW_UNIT_SUMMON_TUTORIAL_TEXT', 'ENGLISH', 'The hero of the shards has joined you!');
 INSERT INTO localization VALUES ('SKILL_UPGRADE_TRIGGER_COMPLETE_STORY_TEXT', 'ENGLISH', 'Skills can be raised now!');
 INSERT INTO localization VALUES ('SKILL_UPGRADE_COMPLETE_NPC_TEXT', 'ENGLISH', 'The skill is stronger!');
 INSERT INTO localization VALUES ('GEM_CONVERTER_TRIGGER_COMPLETE_STORY_TEXT', 'ENGLISH', 'The merchant has come to town.');

@@ -1,9 +1,10 @@
 // Stand-in for the game's server (not the real server): a small HTTP server of its own, listening on 127.0.0.1 only,
-// started by host/ and by the tests. It answers the calls that the client makes from each request and a small
-// in-memory state (accounts, players, sessions): the account login gives a session token and salt; game calls come
-// as zlib + Base64 JSON in GB_ZIP_DATA, signed with the salt, and are answered with zlib JSON whose payloads are
-// RC4-ciphered with the token, signed in the GB_CHECKSUM header, with config_data, files_data and sync_data as the
-// client needs them; an unknown session gets 403. It also serves the files of its folder under /files/.
+// started by host/ and by the tests. It answers the calls that the client makes from each request and a small state
+// (accounts, players, sessions), kept in state.json of its state folder so that a later run knows the same accounts:
+// the account login gives a session token and salt; game calls come as zlib + Base64 JSON in GB_ZIP_DATA, signed with
+// the salt, and are answered with zlib JSON whose payloads are RC4-ciphered with the token, signed in the GB_CHECKSUM
+// header, with config_data, files_data and sync_data as the client needs them; an unknown session gets 403.
+// It also serves the files of its folder under /files/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,7 +29,7 @@ public sealed class GameServer : IDisposable
 
     private sealed class PlayerState
     {
-        public Account Account;
+        public string UserId;
         public string Name = "";
         public string SocialId = "";
         public int SocialType;
@@ -36,7 +37,14 @@ public sealed class GameServer : IDisposable
         public int VipRank;
         public bool GemsClaimed;
         public int ArenaPoints;
-        public HashSet<int> FreeSummons = new HashSet<int>();
+        public List<int> FreeSummons = new List<int>();
+    }
+
+    /// <summary>What the server keeps between runs.</summary>
+    private sealed class State
+    {
+        public Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+        public Dictionary<string, PlayerState> Players = new Dictionary<string, PlayerState>();
     }
 
     /// <summary>The gems a premium summon costs, and the gems the tutorial's claim gives.</summary>
@@ -49,8 +57,10 @@ public sealed class GameServer : IDisposable
 
     private readonly HttpListener m_listener = new HttpListener();
     private readonly string m_files;
-    private readonly Dictionary<string, Account> m_accounts = new Dictionary<string, Account>();
-    private readonly Dictionary<string, PlayerState> m_players = new Dictionary<string, PlayerState>();
+    private readonly string m_stateFile;
+    private readonly State m_state;
+    private readonly Dictionary<string, Account> m_accounts;
+    private readonly Dictionary<string, PlayerState> m_players;
     private readonly object m_lock = new object();
 
     /// <summary>The client version the server supports; a client below it must update.</summary>
@@ -59,9 +69,14 @@ public sealed class GameServer : IDisposable
     /// <summary>The localization file the configuration names, under the DLC folder.</summary>
     public string LocalizationFile = "loc/localization.db.2.zip";
 
-    public GameServer(string filesFolder, int port = 0)
+    /// <summary>A server of the files of filesFolder, whose state is kept in stateFolder.</summary>
+    public GameServer(string filesFolder, string stateFolder, int port = 0)
     {
         m_files = filesFolder;
+        m_stateFile = Path.Combine(Directory.CreateDirectory(stateFolder).FullName, "state.json");
+        m_state = File.Exists(m_stateFile) ? JsonReader.Deserialize<State>(File.ReadAllText(m_stateFile)) : new State();
+        m_accounts = m_state.Accounts;
+        m_players = m_state.Players;
         if (port == 0)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -124,13 +139,12 @@ public sealed class GameServer : IDisposable
                 ZlibStream.UncompressString(Convert.FromBase64String((string)wrapper["GB_ZIP_DATA"]))));
             lock (m_lock)
             {
+                Account account = path == "base/player/login" ? AccountOf(fields.Get<string>("game_user_id")) : AccountOf(PlayerOf(fields)?.UserId);
                 if (path == "account/login")
                 {
                     AccountLogin(response, fields);
-                    return;
                 }
-                Account account = path == "base/player/login" ? AccountOf(fields.Get<string>("game_user_id")) : PlayerOf(fields)?.Account;
-                if (account == null)
+                else if (account == null)
                 {
                     Fail(response, 403, "Forbidden");
                 }
@@ -142,6 +156,7 @@ public sealed class GameServer : IDisposable
                 {
                     GameCall(response, path, fields, account);
                 }
+                File.WriteAllText(m_stateFile, JsonWriter.Serialize(m_state));
             }
         }
         catch (Exception e) when (m_listener.IsListening)
@@ -202,7 +217,7 @@ public sealed class GameServer : IDisposable
             case "base/player/login":
                 if (!m_players.ContainsKey(playerKey))
                 {
-                    m_players[playerKey] = new PlayerState { Account = account };
+                    m_players[playerKey] = new PlayerState { UserId = account.UserId };
                 }
                 PlayerState state = m_players[playerKey];
                 payload = new Dictionary<string, object>
@@ -232,6 +247,15 @@ public sealed class GameServer : IDisposable
                 m_players[playerKey].GemsClaimed = true;
                 m_players[playerKey].PremiumCurrency += CLAIMED_GEMS;
                 payload["gems"] = CLAIMED_GEMS;
+                break;
+            case "base/player/convert_gem":
+                payload = new Dictionary<string, object>();
+                if (m_players[playerKey].PremiumCurrency < 1)
+                {
+                    status = 402;
+                    break;
+                }
+                m_players[playerKey].PremiumCurrency--;
                 break;
             case "base/gacha/summon":
                 payload = Summon(m_players[playerKey], fields.Get<int>("gacha_id"), fields.Get<int>("free") == 1, ref status);
@@ -264,7 +288,11 @@ public sealed class GameServer : IDisposable
         DictionaryExtended pools = new DictionaryExtended(JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(m_files, "gacha.json"))));
         object[] pool = pools.Get<object[]>(gachaId.ToString());
         bool premium = gachaId == 2;
-        free = free && player.FreeSummons.Add(gachaId);
+        free = free && !player.FreeSummons.Contains(gachaId);
+        if (free)
+        {
+            player.FreeSummons.Add(gachaId);
+        }
         if (pool == null || (premium && !free && player.PremiumCurrency < PREMIUM_SUMMON_COST))
         {
             status = 402;
