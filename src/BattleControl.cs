@@ -160,6 +160,16 @@ public class PVEControl : BattleControl
     /// <summary>Leaves the quest in the middle: the wave and the squad's HP and MP are kept to resume it.</summary>
     public void quitQuest()
     {
+        RecordResumeData();
+        battleTask.Kill();
+        Time.timeScale = 1;
+        Service.Get<PVEAssetLoadingService>().onPlayerQuitBattle(false);
+        Service.Get<SceneService>().EnterMainScreen(true);
+    }
+
+    /// <summary>Keeps the wave and the squad's HP and MP in the quest's battle, to resume it.</summary>
+    public void RecordResumeData()
+    {
         BattleResumeData resumeData = new BattleResumeData { currentWave = GetComponent<StageHandler>().currentStageIndex };
         Dictionary<int, GameObject> playerUnitsMap = GetComponent<BattleUnitHandler>().playerUnitsMap;
         for (int i = 0; i < BattleUnitHandler.FORMATION_SIZE; i++)
@@ -175,10 +185,6 @@ public class PVEControl : BattleControl
             resumeData.unitResumeDataList.Add(unitResumeData);
         }
         GameUtility.GetGamePlayer().GetBattleData().resumeData = resumeData;
-        battleTask.Kill();
-        Time.timeScale = 1;
-        Service.Get<PVEAssetLoadingService>().onPlayerQuitBattle(false);
-        Service.Get<SceneService>().EnterMainScreen(true);
     }
 }
 

@@ -106,6 +106,7 @@ public class GameLoader : MonoBehaviour
     {
         if (paused)
         {
+            KeepQuestToResume();
             GameStateManager.Save();
             RescheduleNotifications();
         }
@@ -113,8 +114,19 @@ public class GameLoader : MonoBehaviour
 
     void OnApplicationQuit()
     {
+        KeepQuestToResume();
         GameStateManager.Save();
         RescheduleNotifications();
+    }
+
+    /// <summary>A quest left with the application is kept to resume, as the pause menu's Quit quest keeps it.</summary>
+    private void KeepQuestToResume()
+    {
+        PVEControl quest = FindObjectOfType<PVEControl>();
+        if (quest != null && !Service.Get<BattleService>().isBossFight && GameUtility.GetGamePlayer().GetBattleData().result == null)
+        {
+            quest.RecordResumeData();
+        }
     }
 
     /// <summary>The reminders of the player's energy and of coming back, anew: through the plug-in on Android, else the log.</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EvbeDor;
 using EvbeDor.Analytics;
+using JsonFx.Json;
 
 /// <summary>
 /// The player's whole game state: progress, units, inventory, village, zones, friends and the tutorial's records.
@@ -303,6 +304,26 @@ public class GamePlayer : Player
     public List<Unit> GetSquadUnits()
     {
         return m_squad.Select(GetUnitByID).Where(u => u != null).ToList();
+    }
+
+    /// <summary>Two owned units, one of them in the squad, take each other's places; false when neither is in it.</summary>
+    public bool SwapSquadUnits(Unit unit, Unit other)
+    {
+        int slot = m_squad.IndexOf(unit.ID), otherSlot = m_squad.IndexOf(other.ID);
+        if (slot < 0 && otherSlot < 0 || !unit.is_aquired || !other.is_aquired)
+        {
+            return false;
+        }
+        if (slot >= 0)
+        {
+            m_squad[slot] = other.ID;
+        }
+        if (otherSlot >= 0)
+        {
+            m_squad[otherSlot] = unit.ID;
+        }
+        IsDirty = true;
+        return true;
     }
 
     public Unit GetCurrentLeaderUnit()
@@ -695,6 +716,7 @@ public class GamePlayer : Player
         info.Add("combos", ToList(m_combos));
         info.Add("social", m_social.ToDict());
         info.Add("achievements", achievementMGR.ToDict());
+        info.Add("left_quest", m_battle != null && m_battle.resumeData != null ? new BattleData(m_battle.qid) { resumeData = m_battle.resumeData } : null);
         return info;
     }
 
@@ -723,5 +745,6 @@ public class GamePlayer : Player
         m_combos = FromList<ComboData>(info, "combos");
         m_social = new SocialData(info.Get<Dictionary<string, object>>("social"));
         achievementMGR.FromDict(new DictionaryExtended(info.Get<Dictionary<string, object>>("achievements")));
+        m_battle = JsonReader.Deserialize<BattleData>(JsonWriter.Serialize(info.Get<object>("left_quest")));
     }
 }

@@ -135,6 +135,11 @@ public class BattleData
         qid = questId;
     }
 
+    /// <summary>A quest left in the middle, read back with the saved player.</summary>
+    private BattleData()
+    {
+    }
+
     public MLevelStats GetLevelStats()
     {
         return GameUtility.GetMetaManager().GetMetaObject(qid, "level_stats") as MLevelStats;

@@ -64,7 +64,7 @@ public class UIUnitSquad : GUIMenuSlide
         {
             UIUnitDragListItem.Add(this, unit, index++);
         }
-        gameObject.AddButton("UnitSquadCloseButton", "Close", go => Destroy(gameObject));
+        Panel.AddButton("UnitSquadCloseButton", "Close", go => Destroy(gameObject));
         SlideIn();
         if (getCurrentUnit != null)
         {
@@ -122,9 +122,14 @@ public class UIUnitSquad : GUIMenuSlide
     }
 }
 
-/// <summary>A unit in the list: a tap picks it.</summary>
+/// <summary>
+/// A unit in the list, a row under the one before: a tap picks it; dragged onto another row, a unit out of the squad
+/// and one in it change places.
+/// </summary>
 public class UIUnitDragListItem : MonoBehaviour
 {
+    public const float ROW_HEIGHT = 100f;
+
     /// <summary>Raised with { the item, its unit, whether it is in the squad, its index } when a unit is picked.</summary>
     public static GalnovoAction OnUnitSelected;
 
@@ -133,10 +138,12 @@ public class UIUnitDragListItem : MonoBehaviour
 
     public static UIUnitDragListItem Add(UIUnitSquad squad, Unit unit, int index)
     {
-        GameObject button = squad.Panel.AddButton("UnitListItem_" + unit.unit_id, (unit.is_aquired ? "" : "(shards) ") + unit.GetName(), null);
+        GameObject button = squad.Panel.AddButton("UnitListItem_" + unit.unit_id, string.Empty, null);
+        button.transform.localPosition = new Vector3(0, -index * ROW_HEIGHT, 0);
         UIUnitDragListItem item = button.AddComponent<UIUnitDragListItem>();
         item.m_unit = unit;
         item.m_currentIndex = index;
+        item.ShowName();
         UIEventListener.Get(button).onClick = go =>
         {
             squad.SelectUnit(unit);
@@ -158,5 +165,22 @@ public class UIUnitDragListItem : MonoBehaviour
     public bool IsInSquad()
     {
         return GameUtility.GetGamePlayer().GetSquadUnits().Contains(m_unit);
+    }
+
+    /// <summary>The unit's name, marked when the player has only its shards or when it is in the squad.</summary>
+    private void ShowName()
+    {
+        GetComponentInChildren<UILabel>().text = (m_unit.is_aquired ? "" : "(shards) ") + m_unit.GetName() + (IsInSquad() ? " (squad)" : "");
+    }
+
+    void OnDrag(Vector2 delta)
+    {
+        int row = m_currentIndex - Mathf.RoundToInt(delta.y / ROW_HEIGHT);
+        UIUnitDragListItem onto = transform.parent.GetComponentsInChildren<UIUnitDragListItem>().FirstOrDefault(item => item.m_currentIndex == row);
+        if (onto != null && onto != this && GameUtility.GetGamePlayer().SwapSquadUnits(m_unit, onto.m_unit))
+        {
+            ShowName();
+            onto.ShowName();
+        }
     }
 }

@@ -191,6 +191,52 @@ public class BattleTests
     }
 
     [Fact]
+    public void AQuestLeftByQuittingTheGameResumesAtItsWaveAfterARestart()
+    {
+        EnterQuest(101, true);
+        GameUtility.GetGamePlayer().TutorialStepCompleted((int)TutorialCPStateID.InGGame);
+        World.Tap("AutoButton");
+        StateTask firstWave = Control.currentState;
+        Run(() => Control.currentState is PVECombatFlowStateTask && Control.currentState != firstWave);
+        Data(Units.playerUnitsList[0]).setHP(0.5f);
+        EngineLoop.Quit();
+
+        string data = Application.DataFolder;
+        World.Reset();
+        Application.DataFolder = data;
+        World.Start();
+        World.RunUntil(() => GameObject.Find("QuestNode101") != null);
+        World.Tap("QuestNode101");
+        World.Tap("ResumeBattleButton");
+        Run(() => Control.currentState is PVECombatFlowStateTask);
+        Assert.Equal(1, Service.Get<BattleService>().battleManager.GetComponent<StageHandler>().currentStageIndex);
+        Assert.Equal(0.5f, Data(Units.playerUnitsList[0]).HPPercent, 2);
+    }
+
+    [Fact]
+    public void AUnitDraggedIntoTheSquadInPlaceOfAMemberFightsInTheNextBattle()
+    {
+        World.Boot();
+        World.Frames(1);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        Unit lord = player.AddUnit(483, true, false, false);
+        Unit first = player.GetAllUnits().Values.First();
+        List<Unit> squad = player.GetSquadUnits();
+        Service.Get<SceneService>().EnterMainScreen(false);
+        World.Frames(2);
+        World.Tap("MenuButton");
+        World.Tap("UnitButton");
+        GameObject.Find("UnitListItem_483").SendMessage("OnDrag", new Vector2(0, (player.GetAllUnits().Count - 1) * UIUnitDragListItem.ROW_HEIGHT));
+        Assert.Equal(squad.Select(u => u == first ? lord : u), player.GetSquadUnits());
+        Assert.Contains(lord, player.GetSquadUnits());
+
+        World.Tap("QuestNode101");
+        World.Tap("StartBattleButton");
+        World.RunUntil(() => Control.currentState is PVECombatFlowStateTask);
+        Assert.Equal(player.GetSquadUnits(), Units.playerUnitsList.Select(u => Data(u).unitData.playerUnit));
+    }
+
+    [Fact]
     public void TheBossFightsDamageIsScripted()
     {
         World.Boot();
