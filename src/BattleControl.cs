@@ -346,7 +346,7 @@ public class BattleUnitHandler : MonoBehaviour
     }
 
     /// <summary>The player's squad by slot: the boss fight's party in the tutorial's boss fight.</summary>
-    public IEnumerator loadPlayerFlow()
+    public virtual IEnumerator loadPlayerFlow()
     {
         bool isBossFight = Service.Get<BattleService>().isBossFight;
         List<Unit> squad = isBossFight ? GameUtility.GetPlayerUnitsForStartBossBattle() : GameUtility.GetGamePlayer().GetSquadUnits();
@@ -504,9 +504,20 @@ public class BattleUnitHandler : MonoBehaviour
     }
 }
 
-/// <summary>The units of a quest's battle: the opponents are the monsters of the quest's stages.</summary>
+/// <summary>The units of a quest's battle: the ally picked fights beside the squad, the opponents are the monsters of the quest's stages.</summary>
 public class PVEUnitHandler : BattleUnitHandler
 {
+    public override IEnumerator loadPlayerFlow()
+    {
+        yield return Task.Create(base.loadPlayerFlow()).UntilDone;
+        SocialPlayer ally = GameUtility.GetGamePlayer().GetPVPData(GameConstant.KEY_SELECTED_ALLY) as SocialPlayer;
+        if (ally != null && !Service.Get<BattleService>().isBossFight)
+        {
+            yield return Task.Create(loadUnitAssetsFlow(new[] { ally.leader.unit_id })).UntilDone;
+            createUnit(ally.leader, UNIT_SIDE.PLAYER, FORMATION_SIZE - 1, typeof(PlayerUnitData));
+        }
+    }
+
     public override IEnumerator loadOpponentFlow(int stageIndex)
     {
         StageData stage = GetComponent<StageHandler>().getStageData(stageIndex);

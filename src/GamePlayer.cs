@@ -680,6 +680,16 @@ public class GamePlayer : Player
         return m_social;
     }
 
+    /// <summary>The server's friends, requests and strangers, once the changes made here have reached it.</summary>
+    public void UpdateSocialFromServer(UpdateFriendsResponse friends, FriendRequestsResponse requests, GetStrangersResponse strangers)
+    {
+        m_social = new SocialData();
+        m_social.UpdateFriendsFromServer(friends);
+        requests.friend_request.ForEach(m_social.AddFriendRequest);
+        strangers.stranger.ForEach(m_social.AddStranger);
+        IsDirty = true;
+    }
+
     public SecureUInt GetCurrentFriendLimit()
     {
         return (uint)LevelData.FriendLimit;
@@ -717,6 +727,7 @@ public class GamePlayer : Player
         info.Add("social", m_social.ToDict());
         info.Add("achievements", achievementMGR.ToDict());
         info.Add("left_quest", m_battle != null && m_battle.resumeData != null ? new BattleData(m_battle.qid) { resumeData = m_battle.resumeData } : null);
+        info.Add("selected_ally", (GetPVPData(GameConstant.KEY_SELECTED_ALLY) as SocialPlayer)?.ToDict());
         return info;
     }
 
@@ -746,5 +757,7 @@ public class GamePlayer : Player
         m_social = new SocialData(info.Get<Dictionary<string, object>>("social"));
         achievementMGR.FromDict(new DictionaryExtended(info.Get<Dictionary<string, object>>("achievements")));
         m_battle = JsonReader.Deserialize<BattleData>(JsonWriter.Serialize(info.Get<object>("left_quest")));
+        Dictionary<string, object> ally = info.Get<Dictionary<string, object>>("selected_ally");
+        SetPVPData(GameConstant.KEY_SELECTED_ALLY, ally != null ? new SocialPlayer(ally) : null);
     }
 }

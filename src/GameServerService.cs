@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using EvbeDor;
 using JsonFx.Json;
 using UnityEngine;
+using UnityExtensions;
 
 /// <summary>
 /// The game's calls to its servers. Login signs in to the account server, whose answer gives the session's token
@@ -72,6 +73,35 @@ public class GameServerService : Service
         ApplyConfig(game.Response.GetConfigData());
         AnalyticsManager.trackLogin();
         AnalyticsManager.trackPlayerLevel();
+        this.StartTask(FriendsFlow());
+    }
+
+    /// <summary>
+    /// Sends the friends added and deleted here, then takes the server's friends, requests and strangers: at login and
+    /// when the friends screen opens.
+    /// </summary>
+    public IEnumerator FriendsFlow()
+    {
+        List<string> added, deleted;
+        GameUtility.GetGamePlayer().GetSocialData().GetUpdatedFriendIDs(out added, out deleted);
+        Dictionary<string, object> changes = new Dictionary<string, object> { { "added", added ?? new List<string>() }, { "deleted", deleted ?? new List<string>() } };
+        HttpTask friends = Send("base/social/friends/?", changes, ServerType.EvbeDor, false);
+        yield return friends.UntilDone;
+        HttpTask strangers = Send("base/social/strangers/?", new Dictionary<string, object>(), ServerType.EvbeDor, false);
+        yield return strangers.UntilDone;
+        if (friends.Response.IsSuccess() && strangers.Response.IsSuccess())
+        {
+            string answer = friends.Response.GetDecodedResponse();
+            GameUtility.GetGamePlayer().UpdateSocialFromServer(JsonReader.Deserialize<UpdateFriendsResponse>(answer),
+                JsonReader.Deserialize<FriendRequestsResponse>(answer), JsonReader.Deserialize<GetStrangersResponse>(strangers.Response.GetDecodedResponse()));
+            AnalyticsManager.trackTotalFriend();
+        }
+    }
+
+    /// <summary>Tells the server that the player turned down a friend request.</summary>
+    public HttpTask RejectFriendRequest(string playerKey)
+    {
+        return Send("base/social/reject/?", new Dictionary<string, object> { { "friend_key", playerKey } }, ServerType.EvbeDor, false);
     }
 
     /// <summary>Takes the server's configuration: the DLC address, the data version, a newer localization file.</summary>
@@ -133,4 +163,10 @@ public class GameServerService : Service
         };
         return Send("base/social/map/?", fields, ServerType.EvbeDor, false);
     }
+}
+
+/// <summary>The friend requests that the server's friend list comes with.</summary>
+public class FriendRequestsResponse
+{
+    public List<FriendRequest> friend_request;
 }

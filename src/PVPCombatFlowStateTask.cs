@@ -156,6 +156,10 @@ public class PVPCombatFlowStateTask : StateTask
             Debug.Log("End Battle json is " + json);
             var data = JsonReader.Deserialize<PVPEndBattleResponse>(json);
             GameUtility.GetGamePlayer().SetPVPData(GameConstant.KEY_ARENA_END_BATTLE_RESPONSE, data);
+            if (data.points_gained != 0)
+            {
+                FacebookHelper.PostScoreToFB(data.arena_points, null);
+            }
 
             PVPControl control = (PVPControl)m_battleControl;
 

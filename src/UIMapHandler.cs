@@ -71,7 +71,10 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
         gameObject.AddButton("CloseButton", "Close", go => Destroy(gameObject));
     }
 
-    /// <summary>Enters a quest's battle for its energy; without the energy, the quest is refused and the player told.</summary>
+    /// <summary>
+    /// Enters a quest's battle for its energy, with an ally of the leader's element beside the squad; without the energy,
+    /// the quest is refused and the player told.
+    /// </summary>
     public static void StartBattle(uint questId)
     {
         GamePlayer player = GameUtility.GetGamePlayer();
@@ -83,8 +86,10 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
             return;
         }
         player.GetBattleForQuest(questId, false);
+        SocialPlayer ally = player.getAllies((ELEMENT_TYPE)player.GetCurrentLeaderUnit().getMetaUnit().UnitElement, false).FirstOrDefault();
+        player.SetPVPData(GameConstant.KEY_SELECTED_ALLY, ally);
         uint[] squad = player.GetSquadUnits().Select(u => u.unit_id).Concat(new uint[5]).Take(5).ToArray();
-        AnalyticsManager.trackMissionEnter(questId, 0, squad[0], squad[1], squad[2], squad[3], squad[4]);
+        AnalyticsManager.trackMissionEnter(questId, ally != null ? ally.leader.unit_id : 0, squad[0], squad[1], squad[2], squad[3], squad[4]);
         Service.Get<SceneService>().EnterBattleScene(false);
     }
 }

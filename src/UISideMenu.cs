@@ -2,7 +2,7 @@ using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
 
-/// <summary>The side menu: its button opens the drop menu, which leads to the units and logs out of Facebook.</summary>
+/// <summary>The side menu: its button opens the drop menu, which leads to the units and the friends and logs out of Facebook.</summary>
 public class UISideMenu : MonoBehaviour
 {
     public GameObject GetMenuButton { get; private set; }
@@ -16,6 +16,7 @@ public class UISideMenu : MonoBehaviour
         GetUIMenuDropHandler = drop.AddComponent<UIMenuDrop>();
         GetMenuButton = menu.AddButton("MenuButton", "Menu", go => GetUIMenuDropHandler.OnMenuClicked());
         GetUnitButton = drop.AddButton("UnitButton", "Units", go => UIUnitSquad.Open(gameObject));
+        drop.AddButton("FriendsButton", "Friends", go => UIFriendsHandler.Open(gameObject));
         drop.AddButton("FacebookLogoutButton", "Log out of Facebook", go => FacebookHelper.CallFBLogout());
         drop.AddButton("CloseMenuButton", "Close", go => drop.SetActive(false));
         drop.SetActive(false);

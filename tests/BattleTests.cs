@@ -153,6 +153,26 @@ public class BattleTests
     }
 
     [Fact]
+    public void AQuestsBattleHasAnAllyOfTheLeadersElementBesideTheSquad()
+    {
+        World.Reset();
+        using (World.StartServer(out _))
+        {
+            World.Start();
+            GamePlayer player = GameUtility.GetGamePlayer();
+            player.TutorialStepCompleted((int)TutorialCPStateID.IdleCheckpoint);
+            World.RunUntil(() => player.getFriends().Count > 0);
+            World.Tap("QuestNode101");
+            World.Tap("StartBattleButton");
+            World.RunUntil(() => Control.currentState is PVECombatFlowStateTask);
+            Unit ally = Data(Units.playerUnitsMap[BattleUnitHandler.FORMATION_SIZE - 1]).unitData.playerUnit;
+            Assert.Equal(player.GetCurrentLeaderUnit().getMetaUnit().UnitElement, ally.getMetaUnit().UnitElement);
+            string missions = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "tracking", EvbeDor.Analytics.TrackingConstants.MISSION_ENTER + ".csv"));
+            Assert.Contains("\"" + ally.unit_id + "\"", missions);
+        }
+    }
+
+    [Fact]
     public void AFallenPartyGetsTheRetryPopup_RetryStartsTheQuestAgain()
     {
         EnterQuest(105);
@@ -233,7 +253,8 @@ public class BattleTests
         World.Tap("QuestNode101");
         World.Tap("StartBattleButton");
         World.RunUntil(() => Control.currentState is PVECombatFlowStateTask);
-        Assert.Equal(player.GetSquadUnits(), Units.playerUnitsList.Select(u => Data(u).unitData.playerUnit));
+        // The squad, then the ally that fights beside it.
+        Assert.Equal(player.GetSquadUnits(), Units.playerUnitsList.Select(u => Data(u).unitData.playerUnit).Take(player.GetSquadUnits().Count));
     }
 
     [Fact]

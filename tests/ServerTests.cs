@@ -11,10 +11,10 @@ public class ServerTests
         World.Reset();
         server = World.StartServer(out files);
         World.Start();
-        // A player past the tutorial: the boot takes it to the main screen and logs in.
+        // A player past the tutorial: the boot takes it to the main screen and logs in, which brings the friends.
         GameUtility.GetGamePlayer().TutorialStepCompleted((int)TutorialCPStateID.IdleCheckpoint);
         GameServerService service = Service.Get<GameServerService>();
-        World.RunUntil(() => service.IsLoggedIn);
+        World.RunUntil(() => service.IsLoggedIn && GameUtility.GetGamePlayer().getFriends().Count > 0);
         return service;
     }
 
@@ -105,6 +105,41 @@ public class ServerTests
             World.RunUntil(() => service.Login != first);
             Assert.Equal(first.player_key, service.Login.player_key);
             Assert.Equal(50 + GameServer.CLAIMED_GEMS, GameUtility.GetGamePlayer().premium_currency);
+        }
+    }
+
+    [Fact]
+    public void TheLoginsFriendSyncDropsAFriendTheServerDroppedAndTakesOneItAdded()
+    {
+        GameServerService service = LoggedIn(out GameServer server, out string files);
+        LoginResponse first = service.Login;
+        server.Dispose();
+        string state = Path.Combine(Application.DataFolder, "server-state", "state.json");
+        File.WriteAllText(state, File.ReadAllText(state).Replace("\"Friends\":[\"pseed01\",", "\"Friends\":[\"pseed06\","));
+        using (GameServer second = new GameServer(files, Path.Combine(Application.DataFolder, "server-state")))
+        {
+            second.Start();
+            EvbeDorConstants.ServerUrl = second.BaseUrl;
+            service.StartCoroutine(service.LoginFlow());
+            World.RunUntil(() => service.Login != first && GameUtility.GetGamePlayer().GetSocialData().IsFriend("pseed06"));
+            Assert.False(GameUtility.GetGamePlayer().GetSocialData().IsFriend("pseed01"));
+            Assert.Equal(3, GameUtility.GetGamePlayer().GetTotalFriend());
+        }
+    }
+
+    [Fact]
+    public void AFriendRequestAcceptedOnTheFriendsScreenReachesTheServer()
+    {
+        GameServerService service = LoggedIn(out GameServer server, out _);
+        using (server)
+        {
+            World.Tap("MenuButton");
+            World.Tap("FriendsButton");
+            World.RunUntil(() => GameObject.Find("AcceptRequest_pseed04") != null);
+            World.Tap("AcceptRequest_pseed04");
+            // Synced: the server's answer has the friend.
+            World.RunUntil(() => GameUtility.GetGamePlayer().getFriends().Exists(f => f.playerKey == "pseed04" && ((Friend)f).status == Friend.SYNC_STATUS.SYNCED));
+            Assert.Single(GameUtility.GetGamePlayer().getFriendRequests());
         }
     }
 

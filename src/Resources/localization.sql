@@ -31,6 +31,8 @@ INSERT INTO localization VALUES ('NOT_ENOUGH_GOLD_TITLE', 'ENGLISH', 'Not enough
 INSERT INTO localization VALUES ('NOT_ENOUGH_GOLD_TEXT', 'ENGLISH', 'You have too little gold for this. The gem converter turns gems into gold.');
 INSERT INTO localization VALUES ('NOT_ENOUGH_ENERGY_TITLE', 'ENGLISH', 'Not enough energy');
 INSERT INTO localization VALUES ('NOT_ENOUGH_ENERGY_TEXT', 'ENGLISH', 'This quest takes more energy than you have. Energy comes back over time.');
+INSERT INTO localization VALUES ('FRIEND_LIMIT_TITLE', 'ENGLISH', 'Friend limit');
+INSERT INTO localization VALUES ('FRIEND_LIMIT_TEXT', 'ENGLISH', 'Your friend list is full. Levels raise the limit.');
 INSERT INTO localization VALUES ('VORTEX_TITLE', 'ENGLISH', 'Vortex');
 INSERT INTO localization VALUES ('BATTLE_DEFEAT_TITLE', 'ENGLISH', 'Defeat');
 INSERT INTO localization VALUES ('BATTLE_DEFEAT_TEXT', 'ENGLISH', 'Your party has fallen. Try the quest again?');

@@ -1,10 +1,11 @@
 // Stand-in for the game's server (not the real server): a small HTTP server of its own, listening on 127.0.0.1 only,
 // started by host/ and by the tests. It answers the calls that the client makes from each request and a small state
-// (accounts, players, sessions), kept in state.json of its state folder so that a later run knows the same accounts:
-// the account login gives a session token and salt; game calls come as zlib + Base64 JSON in GB_ZIP_DATA, signed with
-// the salt, and are answered with zlib JSON whose payloads are RC4-ciphered with the token, signed in the GB_CHECKSUM
-// header, with config_data, files_data and sync_data as the client needs them; an unknown session gets 403.
-// It also serves the files of its folder under /files/.
+// (accounts, players, sessions, each player's friends and requests among the other players of players.json), kept
+// in state.json of its state folder so that a later run knows the same accounts: the account login gives a session
+// token and salt; game calls come as zlib + Base64 JSON in GB_ZIP_DATA, signed with the salt, and are answered with
+// zlib JSON whose payloads are RC4-ciphered with the token, signed in the GB_CHECKSUM header, with config_data,
+// files_data and sync_data as the client needs them; an unknown session gets 403. It also serves the files of its
+// folder under /files/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +39,21 @@ public sealed class GameServer : IDisposable
         public bool GemsClaimed;
         public int ArenaPoints;
         public List<int> FreeSummons = new List<int>();
+        public List<string> Friends = new List<string>();
+        public List<string> Requests = new List<string>();
+    }
+
+    /// <summary>The other players (players.json in the files): the friends and requests a new player starts with, and all.</summary>
+    private sealed class OtherPlayers
+    {
+        public List<string> friends = new List<string>();
+        public List<string> requests = new List<string>();
+        public List<Dictionary<string, object>> players = new List<Dictionary<string, object>>();
+
+        public Dictionary<string, object> Get(string key)
+        {
+            return players.FirstOrDefault(p => (string)p["playerKey"] == key);
+        }
     }
 
     /// <summary>What the server keeps between runs.</summary>
@@ -50,6 +66,8 @@ public sealed class GameServer : IDisposable
     /// <summary>The gems a premium summon costs, and the gems the tutorial's claim gives.</summary>
     public const int PREMIUM_SUMMON_COST = 5;
     public const int CLAIMED_GEMS = 10;
+    /// <summary>Seconds a friend request waits for an answer.</summary>
+    public const long REQUEST_TIME = 3 * 24 * 3600;
     /// <summary>The arena points a win gives and a loss takes.</summary>
     public const int ARENA_WIN_POINTS = 20, ARENA_LOSS_POINTS = 5;
 
@@ -217,7 +235,8 @@ public sealed class GameServer : IDisposable
             case "base/player/login":
                 if (!m_players.ContainsKey(playerKey))
                 {
-                    m_players[playerKey] = new PlayerState { UserId = account.UserId };
+                    OtherPlayers others = Others();
+                    m_players[playerKey] = new PlayerState { UserId = account.UserId, Friends = others.friends, Requests = others.requests };
                 }
                 PlayerState state = m_players[playerKey];
                 payload = new Dictionary<string, object>
@@ -260,6 +279,29 @@ public sealed class GameServer : IDisposable
             case "base/gacha/summon":
                 payload = Summon(m_players[playerKey], fields.Get<int>("gacha_id"), fields.Get<int>("free") == 1, ref status);
                 break;
+            case "base/social/friends":
+                PlayerState me = m_players[playerKey];
+                OtherPlayers all = Others();
+                me.Friends = me.Friends.Union(fields.Get<object[]>("added").Cast<string>().Where(key => all.Get(key) != null))
+                    .Except(fields.Get<object[]>("deleted").Cast<string>()).ToList();
+                me.Requests.RemoveAll(me.Friends.Contains);
+                payload = new Dictionary<string, object>
+                {
+                    { "friend_info", me.Friends.Select(all.Get).ToList() },
+                    { "friend_request", me.Requests.Select(key => new Dictionary<string, object> { { "friend_info", all.Get(key) }, { "expire_time", EvbeDorUtilities.CurrentTimeStamp() + REQUEST_TIME } }).ToList() },
+                };
+                break;
+            case "base/social/reject":
+                m_players[playerKey].Requests.Remove(fields.Get<string>("friend_key"));
+                payload = new Dictionary<string, object>();
+                break;
+            case "base/social/strangers":
+                me = m_players[playerKey];
+                payload = new Dictionary<string, object>
+                {
+                    { "stranger", Others().players.Where(p => !me.Friends.Concat(me.Requests).Contains((string)p["playerKey"])).ToList() },
+                };
+                break;
             case "base/pvp/main":
                 payload = new Dictionary<string, object> { { "matching_list", JsonReader.Deserialize<object[]>(File.ReadAllText(Path.Combine(m_files, "arena.json"))) } };
                 break;
@@ -280,6 +322,11 @@ public sealed class GameServer : IDisposable
         byte[] bytes = ZlibStream.CompressString(JsonWriter.Serialize(answer));
         response.Headers["GB_CHECKSUM"] = EvbeDorUtilities.calculateServerChecksum(bytes, account.Salt);
         Write(response, 200, bytes);
+    }
+
+    private OtherPlayers Others()
+    {
+        return JsonReader.Deserialize<OtherPlayers>(File.ReadAllText(Path.Combine(m_files, "players.json")));
     }
 
     /// <summary>A unit of the gacha's pool (gacha.json in the files); a premium summon costs gems but the player's first of each gacha.</summary>
