@@ -386,6 +386,11 @@ public class GamePlayer : Player
                 (m_units.Values.FirstOrDefault(u => u.unit_id == id) ?? AddUnit(id, false, false, true)).shards += row.Amount;
                 AnalyticsManager.trackUnitShard(id, area, row.Amount);
             }
+            else if (GameUtility.GetMetaManager().GetMetaObject(id, "evo_material_list") != null)
+            {
+                AddEvolutionItem(id, row.Amount);
+                AnalyticsManager.trackItems(id, id, TrackingConstants.ITEM_TYPE.MATERIAL, area, row.Amount);
+            }
             else
             {
                 AddItem(id, row.Amount);
@@ -395,6 +400,35 @@ public class GamePlayer : Player
         }
         IsDirty = true;
         return loot;
+    }
+
+    /// <summary>A won battle's loot: its dungeon's loot group, or its vortex's loot group and gold.</summary>
+    public void GiveBattleLoot(StageResult result)
+    {
+        MDungeonData dungeon = GameUtility.GetDungeonData(result.qid);
+        MVortexData vortex = GameUtility.GetMetaManager().GetMetaObject(result.qid, "vortex_data") as MVortexData;
+        if (dungeon != null)
+        {
+            result.loot = GiveLoot(dungeon.LootTableRefId, TrackingConstants.AREA.MISSION);
+        }
+        else if (vortex != null)
+        {
+            result.loot = GiveLoot(vortex.LootTableRefId, TrackingConstants.AREA.VORTEX);
+            GiveReward(MDailyLoginReward.DailyLoginRewardType.Gold, (uint)vortex.Gold);
+            result.gold += vortex.Gold;
+        }
+    }
+
+    public int GetEvolutionItemAmount(uint itemId)
+    {
+        EvolutionItem item = evolve_item_inventory == null ? null : evolve_item_inventory.FirstOrDefault(i => i.itemId == itemId);
+        return item != null ? item.amount : 0;
+    }
+
+    /// <summary>True when the player holds the evolution materials that the unit's data names, one entry a piece.</summary>
+    public bool HasEvolutionMaterials(Unit unit)
+    {
+        return unit.getMetaUnit().EvolveMaterials.GroupBy(id => id).All(g => GetEvolutionItemAmount(g.Key) >= g.Count());
     }
 
     public List<Item> GetItemsFromInventory(MItemMaterial.ItemType type)
@@ -495,19 +529,21 @@ public class GamePlayer : Player
         return GameUtility.GetDiscountedAmountForEvolution(unit.getMetaUnit().EvolveCost);
     }
 
-    /// <summary>Evolves a unit into the unit it evolves into, for gold.</summary>
+    /// <summary>Evolves a unit into the unit it evolves into, for gold and the evolution materials of its data.</summary>
     public bool Evolve(Unit unit)
     {
-        if (!unit.isCanEvolve || !SpendGold(GetEvolutionCost(unit)))
+        if (!unit.isCanEvolve || !HasEvolutionMaterials(unit) || !SpendGold(GetEvolutionCost(unit)))
         {
             return false;
         }
+        List<uint> materials = unit.getMetaUnit().EvolveMaterials.ToList();
+        materials.ForEach(id => evolve_item_inventory.First(i => i.itemId == id).DeductAmount(1));
         AnalyticsManager.trackResourceSpending(TrackingConstants.SPEND_EVENT.EVOLVE_UNIT, TrackingConstants.RESOURCE_TYPE.GOLD, GetEvolutionCost(unit));
         uint original = unit.unit_id;
         unit.unit_id = unit.getMetaUnit().EvolveTo;
         unit.exp = 0;
         unit.hp_gained = unit.attack_gained = unit.def_gained = unit.dex_gained = unit.recovery_gained = 0;
-        AnalyticsManager.trackUnitEvolution(original, unit.unit_id, new List<uint>());
+        AnalyticsManager.trackUnitEvolution(original, unit.unit_id, materials);
         return true;
     }
 

@@ -1,4 +1,3 @@
-using System.Linq;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
@@ -45,12 +44,32 @@ public class MainScreenSceneHandler : MonoBehaviour
         m_arrow.SetActive(!tutorial.isTutorialCompleted && !tutorial.IsArrowInMainScreenHidden);
     }
 
-    /// <summary>The vortexes and the levels at which they open.</summary>
+    /// <summary>The vortexes: each one that the player's level has opened is entered as a quest, the others say at what level they open.</summary>
     private void ShowVortexPopup()
     {
-        string levels = string.Join(", ", new[] { VortexType.Evolve, VortexType.Exp, VortexType.Gold }
-            .Select(v => v + " " + GameUtility.GetUnlockVortexEvolveLevel(v) + "/" + GameUtility.GetUnlockVortexExpLevel(v) + "/" + GameUtility.GetUnlockVortexGoldLevel(v)));
-        Service.Get<PopupService>().ShowGeneralInfoPopup("VORTEX_TITLE", levels, string.Empty, true, null, false);
+        GameObject popup = gameObject.ReplaceChild("VortexPopup");
+        int level = GameUtility.GetGamePlayer().GetCurrentLevel();
+        foreach (MVortexData vortex in (GameUtility.GetMetaManager().GetMetaTable("vortex_data") as MetaTable<MVortexData>).data.Values)
+        {
+            MVortexData chosen = vortex;
+            if (level >= vortex.UnlockLevel)
+            {
+                popup.AddButton("Vortex" + vortex.VortexType + "Button", vortex.VortexType + " (" + vortex.Difficulty + ")", go => EnterVortex(chosen));
+            }
+            else
+            {
+                popup.AddLabel("Vortex" + vortex.VortexType, vortex.VortexType + " opens at level " + vortex.UnlockLevel);
+            }
+        }
+        popup.AddButton("CloseButton", "Close", go => Destroy(popup));
+    }
+
+    private void EnterVortex(MVortexData vortex)
+    {
+        GamePlayer player = GameUtility.GetGamePlayer();
+        AnalyticsManager.TrackVortex(vortex.VortexType.ToString(), vortex.Difficulty, player.GetCurrentLevel());
+        player.GetBattleForQuest(vortex.ID, false);
+        Service.Get<SceneService>().EnterBattleScene(false);
     }
 
     private int DailyLoginDay

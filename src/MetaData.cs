@@ -38,6 +38,7 @@ public class MUnit : MBaseObject
     public int HPGrowth, AtkGrowth, DefGrowth, DexGrowth, RecGrowth;
     public uint EvolveTo;
     public int EvolveCost;
+    public uint[] EvolveMaterials = new uint[0];
     public uint[] Skills = new uint[0];
     public Attack_Type AttackType;
 }
@@ -227,6 +228,24 @@ public class MItemLoot : MBaseObject
     public uint GroupId;
     public long ItemId;
     public int Amount = 1;
+}
+
+/// <summary>A vortex: the quest (its ID) of a kind and difficulty, open from the kind's level; its win gives its loot group and gold.</summary>
+public class MVortexData : MBaseObject
+{
+    public VortexType VortexType;
+    public string Difficulty;
+    public uint LootTableRefId;
+    public int Gold;
+
+    public int UnlockLevel
+    {
+        get
+        {
+            return VortexType == VortexType.Evolve ? GameUtility.GetUnlockVortexEvolveLevel(VortexType)
+                : VortexType == VortexType.Exp ? GameUtility.GetUnlockVortexExpLevel(VortexType) : GameUtility.GetUnlockVortexGoldLevel(VortexType);
+        }
+    }
 }
 
 public class MMasterLoot : MBaseObject

@@ -146,6 +146,7 @@ public class GameMetaManager : MetaManager
         { "stage_data", typeof(MStageData) },
         { "npc_dialog", typeof(MStoryTellingData) },
         { "loot_data", typeof(MItemLoot) },
+        { "vortex_data", typeof(MVortexData) },
         { "daily_login_thirty_day", typeof(MDailyLoginReward) },
         { "buildings", typeof(MCraftingBuilding) },
         { "buildings_data", typeof(MCraftingBuildingData) },

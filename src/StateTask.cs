@@ -53,7 +53,7 @@ public class StateTask : LinkListTask
 
     /// <summary>
     /// The quest is won: its result (stars for the units still standing, gold and experience for each stage, its dungeon's
-    /// loot) goes into the player, with the player's and the units' experience, and the reward screen shows it.
+    /// or vortex's loot) goes into the player, with the player's and the units' experience, and the reward screen shows it.
     /// </summary>
     protected IEnumerator battleCompletedFlow()
     {
@@ -72,10 +72,7 @@ public class StateTask : LinkListTask
         MLevelStats mission = battle.GetLevelStats();
         AnalyticsManager.trackMissionExit(battle.qid, true, (uint)result.gold);
         MDungeonData dungeon = GameUtility.GetDungeonData(battle.qid);
-        if (dungeon != null)
-        {
-            result.loot = player.GiveLoot(dungeon.LootTableRefId, TrackingConstants.AREA.MISSION);
-        }
+        player.GiveBattleLoot(result);
         AnalyticsManager.TrackDungeonComplete(dungeon != null && dungeon.IsElite() ? "Elite" : "Normal", battle.qid.ToString());
         AnalyticsManager.trackResourceEarning(TrackingConstants.EARN_EVENT.BATTLE, TrackingConstants.RESOURCE_TYPE.GOLD, result.gold, false, true, mission);
         if (player.level > level)

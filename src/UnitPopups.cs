@@ -74,6 +74,10 @@ public class UnitEvolvePopupHandler : UnitActionPopup
             Service.Get<PopupService>().ShowGeneralInfoPopup("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT", string.Empty, true, null, false);
             OnInsufficientGoldEvent.InvokeEvent();
         }
+        else if (!player.HasEvolutionMaterials(m_unit))
+        {
+            Service.Get<PopupService>().ShowGeneralInfoPopup("Evolution", "Needs the materials " + string.Join(", ", m_unit.getMetaUnit().EvolveMaterials), string.Empty, false, null, false);
+        }
         else if (player.Evolve(m_unit))
         {
             UIUnitSquad.OnEvolveUnitComplete.InvokeEvent(m_unit);

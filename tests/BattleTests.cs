@@ -173,6 +173,54 @@ public class BattleTests
     }
 
     [Fact]
+    public void AnEliteDungeonOpensAfterChapter1_ItsNodesEliteButtonEntersIt()
+    {
+        EnterQuest(101, true);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        for (uint quest = 102; quest <= 114; quest++) player.RecordQuestCleared(quest, 1);
+        Service.Get<SceneService>().EnterMainScreen(false);
+        Assert.Null(GameObject.Find("QuestNode151"));
+        World.Tap("QuestNode101");
+        World.Tap("EliteDungeonButton");
+        Assert.Null(GameObject.Find("StartBattleButton").transform.parent.GetComponentsInChildren<UILabel>().FirstOrDefault(l => l.text.Contains("elite")));
+        player.RecordQuestCleared(115, 1);
+        Service.Get<SceneService>().EnterMainScreen(false);
+        Assert.NotNull(GameObject.Find("QuestNode151"));
+        World.Tap("QuestNode101");
+        World.Tap("EliteDungeonButton");
+        World.Tap("StartBattleButton");
+        World.RunUntil(() => Control.currentState is PVECombatFlowStateTask);
+        Assert.Equal(151u, player.GetBattleData().qid);
+        Assert.Equal(3, Units.getUnitList(UNIT_SIDE.OPPONENT).Count);
+    }
+
+    [Fact]
+    public void AnOpenedVortexIsEnteredAsAQuest_ItsWinGivesItsKindsReward()
+    {
+        World.Boot();
+        World.Frames(1);
+        GamePlayer player = GameUtility.GetGamePlayer();
+        player.AddUnit(1, true, true, false);
+        player.exp = player.GetExpAtLevel(GameUtility.GetUnlockVortexEvolveLevel(VortexType.Evolve));
+        Service.Get<SceneService>().EnterMainScreen(false);
+        World.Tap("VortexButton");
+        Assert.Null(GameObject.Find("VortexGoldButton"));
+        Assert.Contains("opens at level", GameObject.Find("VortexGold").GetComponent<UILabel>().text);
+        World.Tap("VortexEvolveButton");
+        World.RunUntil(() => Service.Get<BattleService>().battleManager != null && Control.currentState is PVECombatFlowStateTask);
+        Run(() =>
+        {
+            if (Service.Get<SceneService>().CurrentScene != SceneService.BATTLE_SCENE) return Service.Get<SceneService>().CurrentScene == SceneService.BATTLE_REWARD_SCENE;
+            foreach (GameObject unit in Units.getUnitList(UNIT_SIDE.OPPONENT).Where(u => !Data(u).isKOed)) Data(unit).setHP(0.01f);
+            if (GameObject.Find("ProceedButton") != null) World.Tap("ProceedButton");
+            return false;
+        }, 20000);
+        Assert.Equal(91u, player.GetBattleData().qid);
+        Assert.Equal(2, player.GetEvolutionItemAmount(4001));
+        Assert.Equal(2, player.GetEvolutionItemAmount(4002));
+    }
+
+    [Fact]
     public void AFallenPartyGetsTheRetryPopup_RetryStartsTheQuestAgain()
     {
         EnterQuest(105);

@@ -99,6 +99,27 @@ public class GameDataTests
     }
 
     [Fact]
+    public void AnEvolutionIsRefusedWithoutItsMaterials_WithThemItTakesThem()
+    {
+        GamePlayer player = BootPlayer();
+        Unit knight = player.AddUnit(1, true, true, false);
+        knight.AddExp(knight.GetLevelXP(knight.getMetaUnit().MaxLevel));
+        int gold = player.Gold;
+        UnitEvolvePopupHandler.Open(new GameObject("Squad"), knight);
+        World.Tap("YesButton");
+        Assert.Equal(1u, knight.unit_id);
+        Assert.Equal(gold, player.Gold);
+        Assert.NotNull(GameObject.Find("InfoPopup"));
+        player.AddEvolutionItem(4001, 2);
+        player.AddEvolutionItem(4002, 1);
+        World.Tap("YesButton");
+        Assert.Equal(323u, knight.unit_id);
+        Assert.Equal(1, player.GetEvolutionItemAmount(4001));
+        Assert.Equal(0, player.GetEvolutionItemAmount(4002));
+        Assert.Equal(gold - player.GetEvolutionCost(new Unit(1)), player.Gold);
+    }
+
+    [Fact]
     public void CraftingBuildingUpgradesThroughItsLevelsAndOffersRecipes()
     {
         GamePlayer player = BootPlayer();

@@ -279,6 +279,8 @@ public class TutorialTests
         {
             Unit knight = Player.GetAllUnits().Values.First(u => u.unit_id == TutorialService.KNIGHT_1);
             knight.AddExp(knight.GetLevelXP(knight.getMetaUnit().MaxLevel));
+            Player.AddEvolutionItem(4001, 1);
+            Player.AddEvolutionItem(4002, 1);
             Taps("GachaButton", "HomeButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
             Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton", "StoryNextButton");
