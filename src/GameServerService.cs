@@ -77,8 +77,8 @@ public class GameServerService : Service
     }
 
     /// <summary>
-    /// Sends the friends added and deleted here, then takes the server's friends, requests and strangers: at login and
-    /// when the friends screen opens.
+    /// Sends the friends added and deleted here, then takes the server's friends, requests and strangers, and for an
+    /// HD player their leaders' bundles: at login and when the friends screen opens.
     /// </summary>
     public IEnumerator FriendsFlow()
     {
@@ -95,6 +95,10 @@ public class GameServerService : Service
             GameUtility.GetGamePlayer().UpdateSocialFromServer(JsonReader.Deserialize<UpdateFriendsResponse>(answer),
                 JsonReader.Deserialize<FriendRequestsResponse>(answer), JsonReader.Deserialize<GetStrangersResponse>(strangers.Response.GetDecodedResponse()));
             AnalyticsManager.trackTotalFriend();
+            if (EvbeDorUtilities.DeviceTypeKey == "hd")
+            {
+                yield return this.StartTask(Get<ResourceService>().DownloadMissingResources(GameUtility.GetOtherObjectsToDownload())).UntilDone;
+            }
         }
     }
 

@@ -81,12 +81,12 @@ public class MParentZone : MBaseObject
     public int Flag;
     public int Pack;
 
-    /// <summary>The zone with its quests.</summary>
+    /// <summary>The zone with its quests and what they need.</summary>
     public override List<MBaseObject> GetAllMetaObjects()
     {
         List<MBaseObject> list = base.GetAllMetaObjects();
         MetaTable<MLevelStats> quests = GameUtility.GetMetaManager().GetMetaTable("level_stats") as MetaTable<MLevelStats>;
-        list.AddRange(quests.data.Values.Where(q => q.ParentZoneId == ID).Cast<MBaseObject>());
+        list.AddRange(quests.data.Values.Where(q => q.ParentZoneId == ID).SelectMany(q => q.GetAllMetaObjects()));
         return list;
     }
 }
@@ -100,6 +100,22 @@ public class MLevelStats : MBaseObject
     public uint ParentZoneId;
     public uint UnlockLocationId;
     public int Energy;
+
+    /// <summary>The quest with the monsters of its stages.</summary>
+    public override List<MBaseObject> GetAllMetaObjects()
+    {
+        List<MBaseObject> list = base.GetAllMetaObjects();
+        MetaTable<MStageData> stages = GameUtility.GetMetaManager().GetMetaTable("stage_data") as MetaTable<MStageData>;
+        foreach (uint mob in stages.data.Values.Where(s => s.QuestId == ID).SelectMany(s => s.Mobs).Distinct())
+        {
+            MBaseObject meta = GameUtility.GetMetaManager().GetMetaObject(mob, "monster_data");
+            if (meta != null)
+            {
+                list.AddRange(meta.GetAllMetaObjects());
+            }
+        }
+        return list;
+    }
 }
 
 public class MDungeonData : MBaseObject

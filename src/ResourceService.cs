@@ -83,6 +83,22 @@ public class ResourceService : Service
         }
     }
 
+    /// <summary>Downloads the records' bundles that the DLC folder lacks, and keeps their versions once all are in.</summary>
+    public IEnumerator DownloadMissingResources(List<MBaseObject> metaObjects)
+    {
+        List<Dictionary<string, object>> toDownload = new List<Dictionary<string, object>>();
+        yield return Task.Create(GetMissingResources(metaObjects, toDownload, false)).UntilDone;
+        MultiDownloader downloader = GetDownloaderForResources(toDownload);
+        if (downloader != null)
+        {
+            yield return downloader.StartDownloading(false).UntilDone;
+            if (downloader.GetFailedCount() == 0)
+            {
+                toDownload.ForEach(bundle => SaveAssetVersionLocally((string)bundle["file"], (int)bundle["version"]));
+            }
+        }
+    }
+
     /// <summary>A downloader of the listed bundles into the DLC folder; null when there is nothing to download.</summary>
     public MultiDownloader GetDownloaderForResources(List<Dictionary<string, object>> toDownload)
     {
