@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Evolve checkpoint. Its sequence starts only from a trigger event. It has no scene load resume.
+/// Evolve checkpoint. Its sequence starts from a trigger event, and again at the main scene after a restart.
 /// </summary>
 public class TriggerEvolveCPState : TutorialCPstate {
     
@@ -22,6 +22,16 @@ public class TriggerEvolveCPState : TutorialCPstate {
         D.Warn("[TriggerEvolveCPState] - Trigger Evolution!");
         
         TutorialService.OnTriggerNextSequenceEvent += ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded += OnMainSceneLoadFinish;
+    }
+
+    /// <summary>A lesson left half-way by a restart is played again from its start, as the other checkpoints resume theirs.</summary>
+    private void OnMainSceneLoadFinish(object[] param) {
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
+        if ( GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint() == (int)SeqStateID.UnitEvolve && m_tutorialSeqFSM.GetCurrentStateId() != (int)SeqStateID.UnitEvolve ) {
+            TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+            m_tutorialSeqFSM.ChangeState( (int)SeqStateID.UnitEvolve );
+        }
     }
 
     public override void onExitState() {

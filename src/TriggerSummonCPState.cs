@@ -22,6 +22,18 @@ public class TriggerSummonCPState : TutorialCPstate
 		base.onEnterState();
 		D.Warn("[UnitSummonCPstate] -  UnitSummonCPstate checkpoint state!");
 		TutorialService.OnTriggerNextSequenceEvent += ActivateTriggerPoint;
+		SceneService.OnPostSceneLoaded += OnMainSceneLoadFinish;
+	}
+
+	/// <summary>A lesson left half-way by a restart is played again from its start, as the other checkpoints resume theirs.</summary>
+	private void OnMainSceneLoadFinish(object[] param)
+	{
+		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
+		if (GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint() == 2 && this.m_tutorialSeqFSM.GetCurrentStateId() != 2)
+		{
+			TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+			this.m_tutorialSeqFSM.ChangeState(2);
+		}
 	}
 
 	public override void onExitState()

@@ -31,9 +31,17 @@ public class TutorialService : Service
 
     public bool Incarnam2BossWave { get; set; }
 
-    public uint GetEvolutionTriggerUnitID { get; private set; }
+    /// <summary>The unit of the evolution lesson: the first that can evolve, so that a lesson resumed after a restart finds it.</summary>
+    public uint GetEvolutionTriggerUnitID
+    {
+        get { return GameUtility.GetGamePlayer().GetAllUnits().Values.Where(u => u.isCanEvolve).Select(u => u.unit_id).FirstOrDefault(); }
+    }
 
-    public uint GetSummonTriggerUnitID { get; private set; }
+    /// <summary>The unit of the summon lesson: the first that can be summoned.</summary>
+    public uint GetSummonTriggerUnitID
+    {
+        get { return GameUtility.GetGamePlayer().GetAllUnits().Values.Where(u => u.isCanSummon).Select(u => u.unit_id).FirstOrDefault(); }
+    }
 
     void Awake()
     {
@@ -160,22 +168,18 @@ public class TutorialService : Service
         }
         GamePlayer player = GameUtility.GetGamePlayer();
         int level = player.GetCurrentLevel();
-        Unit summonable = player.GetAllUnits().Values.FirstOrDefault(u => u.isCanSummon);
-        Unit evolvable = player.GetAllUnits().Values.FirstOrDefault(u => u.isCanEvolve);
         var features = new List<KeyValuePair<TutorialCPStateID, bool>>
         {
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.SkillUpgradeTrigger, level >= GameUtility.GetUnlockSkillLevel()),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.GemConverterTrigger, level >= GameUtility.GetUnlockGoldConverterLevel()),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.ArenaTrigger, level >= GameUtility.GetUnlockArenaLevel()),
             new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.VortexTrigger, level >= GameUtility.GetUnlockVortexExpLevel(VortexType.Exp)),
-            new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.TriggerSummon, summonable != null),
-            new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.TriggerEvolve, evolvable != null),
+            new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.TriggerSummon, GetSummonTriggerUnitID != 0),
+            new KeyValuePair<TutorialCPStateID, bool>(TutorialCPStateID.TriggerEvolve, GetEvolutionTriggerUnitID != 0),
         };
         KeyValuePair<TutorialCPStateID, bool> open = features.FirstOrDefault(f => f.Value && !IsTriggerPointCompleted((int)f.Key));
         if (open.Value)
         {
-            GetSummonTriggerUnitID = summonable != null ? summonable.unit_id : 0;
-            GetEvolutionTriggerUnitID = evolvable != null ? evolvable.unit_id : 0;
             FireTrigger(TriggerPointType.TRIGGER, (int)open.Key);
         }
     }

@@ -283,9 +283,16 @@ public class TutorialTests
             Player.AddEvolutionItem(4002, 1);
             Taps("GachaButton", "HomeButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
-            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton", "StoryNextButton");
+            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton");
+            // Quitting at the lesson's last words: after a restart it is played again and ends, its unit evolved.
+            EngineLoop.Quit();
+            string data = Application.DataFolder;
+            World.Reset();
+            Application.DataFolder = data;
+            World.Start();
+            Taps("StoryNextButton", "MenuButton", "UnitButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
-            Assert.Equal(323u, knight.unit_id);
+            Assert.Contains(Player.GetAllUnits().Values, u => u.unit_id == 323);
             Assert.True(Tutorial.IsTriggerPointCompleted((int)TutorialCPStateID.TriggerEvolve));
         }
     }
@@ -300,7 +307,9 @@ public class TutorialTests
             lord.shards = GameUtility.GetShardAmount(483);
             Taps("GachaButton", "HomeButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerSummon);
-            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_483", "YesButton", "GachaUnitPopupButton", "StoryNextButton");
+            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_483", "YesButton");
+            Assert.False(Service.Get<PopupService>().IsOverBlocking(GameObject.Find("UnitSquadCloseButton")));
+            Taps("GachaUnitPopupButton", "StoryNextButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
             Assert.True(lord.is_aquired);
         }
