@@ -473,7 +473,7 @@ public class GamePlayer : Player
         return true;
     }
 
-    /// <summary>Gives a reward: gold, gems, or the unit whose id is the amount.</summary>
+    /// <summary>Gives a reward: gold, gems (the server's, which come back with its synced values), or the unit whose id is the amount.</summary>
     public void GiveReward(MDailyLoginReward.DailyLoginRewardType type, uint amount)
     {
         if (type == MDailyLoginReward.DailyLoginRewardType.Unit)
@@ -483,7 +483,7 @@ public class GamePlayer : Player
         }
         if (type == MDailyLoginReward.DailyLoginRewardType.Gem)
         {
-            premium_currency += (int)amount;
+            Service.Get<GameServerService>().ClaimDailyLoginGems((int)amount);
         }
         else
         {

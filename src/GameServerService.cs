@@ -130,6 +130,12 @@ public class GameServerService : Service
         return Send("base/gacha/claim_gem/?", new Dictionary<string, object>(), ServerType.EvbeDor, false);
     }
 
+    /// <summary>Gives the player the gems of a day's login reward.</summary>
+    public HttpTask ClaimDailyLoginGems(int gems)
+    {
+        return Send("base/player/daily_login/?", new Dictionary<string, object> { { "gems", gems } }, ServerType.EvbeDor, false);
+    }
+
     /// <summary>Spends a gem of the player's for gold.</summary>
     public HttpTask ConvertGem()
     {

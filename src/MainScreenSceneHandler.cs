@@ -1,3 +1,4 @@
+using System.Collections;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;
@@ -24,11 +25,16 @@ public class MainScreenSceneHandler : MonoBehaviour
         m_arrow = gameObject.AddLabel("TutorialArrow", Service.Get<SqlText>().LoadSqlText("MAIN_SCREEN_ARROW_TEXT", gameObject)).gameObject;
     }
 
-    void Start()
+    IEnumerator Start()
     {
         RefreshArrow();
         Service.Get<TutorialService>().CheckFeatureTriggers();
-        // The first main screen of a later day gives that day's reward, as the end of the tutorial gave the first.
+        // The first main screen of a later day gives that day's reward, as the end of the tutorial gave the first,
+        // once the player is logged in to the server, which keeps the reward's gems.
+        while (!Service.Get<GameServerService>().IsLoggedIn)
+        {
+            yield return null;
+        }
         var info = GameUtility.GetGamePlayer().GetExtraInfo("daily_login", "claims");
         if (info != null && new DictionaryExtended(info).Get<string>("last") != EvbeDor.Analytics.AnalyticsFileManager.getStringForDate())
         {

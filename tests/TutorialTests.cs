@@ -224,14 +224,17 @@ public class TutorialTests
     {
         using (BootAt(TutorialCPStateID.InGGame))
         {
-            Player.SaveExtraInfo("daily_login", "claims", new System.Collections.Generic.Dictionary<string, object> { { "count", 2 }, { "last", "2000-01-01" } });
-            int units = Player.GetAllUnits().Count;
+            Player.SaveExtraInfo("daily_login", "claims", new System.Collections.Generic.Dictionary<string, object> { { "count", 1 }, { "last", "2000-01-01" } });
+            int gems = Player.premium_currency;
             Service.Get<SceneService>().EnterMainScreen(false);
             World.Frames(2);
             Service.Get<SceneService>().EnterMainScreen(false);
-            World.Frames(2);
-            Assert.Equal(units + 1, Player.GetAllUnits().Count);
-            Assert.Equal(3, new DictionaryExtended(Player.GetExtraInfo("daily_login", "claims")).Get<int>("count"));
+            World.RunUntil(() => Player.premium_currency == gems + 10);
+            // Day 2's gems are the server's: the values it syncs with its next answer keep them.
+            HttpTask next = Service.Get<GameServerService>().GetPVPMain();
+            World.RunUntil(() => next.Response != null);
+            Assert.Equal(gems + 10, Player.premium_currency);
+            Assert.Equal(2, new DictionaryExtended(Player.GetExtraInfo("daily_login", "claims")).Get<int>("count"));
         }
     }
 

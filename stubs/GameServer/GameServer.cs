@@ -267,6 +267,10 @@ public sealed class GameServer : IDisposable
                 m_players[playerKey].PremiumCurrency += CLAIMED_GEMS;
                 payload["gems"] = CLAIMED_GEMS;
                 break;
+            case "base/player/daily_login":
+                payload = new Dictionary<string, object>();
+                m_players[playerKey].PremiumCurrency += fields.Get<int>("gems");
+                break;
             case "base/player/convert_gem":
                 payload = new Dictionary<string, object>();
                 if (m_players[playerKey].PremiumCurrency < 1)
