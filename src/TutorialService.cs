@@ -31,10 +31,10 @@ public class TutorialService : Service
 
     public bool Incarnam2BossWave { get; set; }
 
-    /// <summary>The unit of the evolution lesson: the first that can evolve, so that a lesson resumed after a restart finds it.</summary>
+    /// <summary>The unit of the evolution lesson: the first that can evolve, with its materials, so that a lesson resumed after a restart finds it.</summary>
     public uint GetEvolutionTriggerUnitID
     {
-        get { return GameUtility.GetGamePlayer().GetAllUnits().Values.Where(u => u.isCanEvolve).Select(u => u.unit_id).FirstOrDefault(); }
+        get { return GameUtility.GetGamePlayer().GetAllUnits().Values.Where(u => u.isCanEvolve && GameUtility.GetGamePlayer().HasEvolutionMaterials(u)).Select(u => u.unit_id).FirstOrDefault(); }
     }
 
     /// <summary>The unit of the summon lesson: the first that can be summoned.</summary>
