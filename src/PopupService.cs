@@ -82,12 +82,14 @@ public class PopupService : Service
     }
 
     /// <summary>
-    /// Whether a tap on the object reaches it, as NGUI's camera sends it to the nearest collider: while the blocker is
-    /// up, it takes the screen's taps, save the arrow's target's; the popups and the tutorial's layers lie over it.
+    /// Whether a tap on the object reaches it, as NGUI's camera sends it to the nearest collider: while the blocker or
+    /// the action collider is up, it takes the screen's taps, save the arrow's target's; the popups and the tutorial's
+    /// layers lie over it.
     /// </summary>
     public bool IsOverBlocking(GameObject target)
     {
-        return !Blocking.activeSelf || target.GetComponent<ProjectCollisionBox>() != null || target.transform.IsChildOf(m_layer.transform);
+        bool screenCovered = Blocking.activeSelf || m_layer.transform.Find("ActionCollider") != null;
+        return !screenCovered || target.GetComponent<ProjectCollisionBox>() != null || target.transform.IsChildOf(m_layer.transform);
     }
 
     /// <summary>Shows that a request is under way, until as many HidePolling calls as ShowPolling calls.</summary>
