@@ -134,6 +134,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
                                                                                 // Only assets for the "DungeonSelect" game state are
                                                                                 // checked for the HD download.
                                                                                 var missingObjects = GameUtility.GetAllObjectsFromGameState("DungeonSelect");
+                                                                                missingObjects.AddRange(GameUtility.GetOtherObjectsToDownload());
                                                                                 mono.StartTask(CheckResources(missingObjects));
                                                                             },
                                                                 (action) => {
