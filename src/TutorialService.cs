@@ -78,9 +78,13 @@ public class TutorialService : Service
         get { return (TutorialCPstate)m_fsm.GetCurrentState(); }
     }
 
+    /// <summary>
+    /// The checkpoint that the player's save holds: read as a checkpoint enters, before it records its own, the one
+    /// before it; after a restart, the one the player had reached, so that a checkpoint entered at boot goes on.
+    /// </summary>
     public int getPrevTutoCPID
     {
-        get { return m_fsm.GetPreviousStateId(); }
+        get { return GameUtility.GetGamePlayer().GetLastCompletedTutorialStep(); }
     }
 
     public bool isTutorialCompleted

@@ -288,11 +288,7 @@ public class TutorialTests
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
             Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton");
             // Quitting at the lesson's last words: after a restart it is played again and ends, its unit evolved.
-            EngineLoop.Quit();
-            string data = Application.DataFolder;
-            World.Reset();
-            Application.DataFolder = data;
-            World.Start();
+            World.Restart();
             Taps("StoryNextButton", "MenuButton", "UnitButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
             Assert.Contains(Player.GetAllUnits().Values, u => u.unit_id == 323);
@@ -355,7 +351,10 @@ public class TutorialTests
             Run(() => Service.Get<SceneService>().CurrentScene == SceneService.BATTLE_REWARD_SCENE);
             Tap("HomeButton");
             Follow("GachaButton");
-            Taps("StoryNextButton", "PremiumFreeButton", "SummonButton", "GachaOkButton", "HomeButton", "StoryNextButton", "Class2");
+            Taps("StoryNextButton", "PremiumFreeButton", "SummonButton", "GachaOkButton");
+            // Quitting at the end of the premium summon: after a restart the tutorial's last words go on to the class pick.
+            World.Restart();
+            Taps("StoryNextButton", "Class2");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.InGGame);
             Assert.True(Tutorial.isTutorialCompleted);
             Assert.Equal(1, Player.GetSetting(GameConstant.KEY_TUTORIAL_PREMIUM_GACHA_CLAIM));

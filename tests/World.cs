@@ -74,6 +74,16 @@ static class World
         return new GameObject("GameLoader").AddComponent<GameLoader>();
     }
 
+    /// <summary>Quits the game, which saves, and starts it again in the same data folder.</summary>
+    public static void Restart()
+    {
+        EngineLoop.Quit();
+        string data = Application.DataFolder;
+        Reset();
+        Application.DataFolder = data;
+        Start();
+    }
+
     /// <summary>Taps an active object, as host/ does.</summary>
     public static void Tap(string name)
     {
