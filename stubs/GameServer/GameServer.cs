@@ -177,14 +177,21 @@ public sealed class GameServer : IDisposable
                 File.WriteAllText(m_stateFile, JsonWriter.Serialize(m_state));
             }
         }
-        catch (Exception e) when (m_listener.IsListening)
+        catch (Exception e) when (m_listener.IsListening && !(e is HttpListenerException))
         {
             Console.Error.WriteLine("[GameServer] " + e);
-            Fail(response, 500, e.GetType().Name);
+            try
+            {
+                Fail(response, 500, e.GetType().Name);
+            }
+            catch (Exception)
+            {
+                // The client hung up before the answer.
+            }
         }
         catch (Exception)
         {
-            // The server was stopped while it answered.
+            // The server was stopped, or the client hung up, while it answered.
         }
     }
 
