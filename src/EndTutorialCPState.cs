@@ -45,8 +45,8 @@ public class EndTutorialCPState : TutorialCPstate
 
     void LoadEndTutorialStoryTelling()
     {
-        // Plays only when a previous checkpoint id above 0 is set; otherwise onActionFin is never
-        // hooked and the checkpoint does not complete here.
+        // Plays when the player's save holds a checkpoint before this one, as it does once the
+        // tutorial has begun.
         if (EvbeDor.Service.Get<TutorialService>().getPrevTutoCPID > 0)
         {
             EvbeDor.Service.Get<PopupService>().ShowStoryTellingLayer("NPC_0002", "TUTORIAL_TEXT_0014", true);

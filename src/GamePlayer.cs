@@ -711,17 +711,28 @@ public class GamePlayer : Player
         return m_social.getAllies(leaderElement, isTutorial);
     }
 
+    /// <summary>Picks the ally of the leader's element that fights beside the squad in the next battle.</summary>
+    public SocialPlayer SelectAlly()
+    {
+        SocialPlayer ally = getAllies((ELEMENT_TYPE)GetCurrentLeaderUnit().getMetaUnit().UnitElement, false).FirstOrDefault();
+        SetPVPData(GameConstant.KEY_SELECTED_ALLY, ally);
+        return ally;
+    }
+
     public SocialData GetSocialData()
     {
         return m_social;
     }
 
-    /// <summary>The server's friends, requests and strangers, once the changes made here have reached it.</summary>
+    /// <summary>
+    /// The server's friends merged into the player's own (the local list wins), its requests added and its strangers in
+    /// place of the last ones, once the changes made here have reached it.
+    /// </summary>
     public void UpdateSocialFromServer(UpdateFriendsResponse friends, FriendRequestsResponse requests, GetStrangersResponse strangers)
     {
-        m_social = new SocialData();
         m_social.UpdateFriendsFromServer(friends);
         requests.friend_request.ForEach(m_social.AddFriendRequest);
+        m_social.clearStrangers();
         strangers.stranger.ForEach(m_social.AddStranger);
         IsDirty = true;
     }

@@ -50,7 +50,7 @@ public class MainScreenSceneHandler : MonoBehaviour
         m_arrow.SetActive(!tutorial.isTutorialCompleted && !tutorial.IsArrowInMainScreenHidden);
     }
 
-    /// <summary>The vortexes: each one that the player's level has opened is entered as a quest, the others say at what level they open.</summary>
+    /// <summary>The vortexes: each one that the player's level has opened is entered as a quest with its ally, the others say at what level they open.</summary>
     private void ShowVortexPopup()
     {
         GameObject popup = gameObject.ReplaceChild("VortexPopup");
@@ -75,6 +75,7 @@ public class MainScreenSceneHandler : MonoBehaviour
         GamePlayer player = GameUtility.GetGamePlayer();
         AnalyticsManager.TrackVortex(vortex.VortexType.ToString(), vortex.Difficulty, player.GetCurrentLevel());
         player.GetBattleForQuest(vortex.ID, false);
+        player.SelectAlly();
         Service.Get<SceneService>().EnterBattleScene(false);
     }
 

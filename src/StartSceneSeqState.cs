@@ -131,8 +131,9 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
 
                                                                                 EvbeDorUtilities.ResetDeviceTypeKey();
 
-                                                                                // Only assets for the "DungeonSelect" game state are
-                                                                                // checked for the HD download.
+                                                                                // The assets of the "DungeonSelect" game state and the
+                                                                                // friends' and strangers' leaders are checked for the HD
+                                                                                // download.
                                                                                 var missingObjects = GameUtility.GetAllObjectsFromGameState("DungeonSelect");
                                                                                 missingObjects.AddRange(GameUtility.GetOtherObjectsToDownload());
                                                                                 mono.StartTask(CheckResources(missingObjects));

@@ -54,7 +54,7 @@ public class UIFriendsHandler : MonoBehaviour
         GamePlayer player = GameUtility.GetGamePlayer();
         SocialData social = player.GetSocialData();
         m_list.AddLabel("FriendCount", "Friends " + player.GetTotalFriend() + "/" + (uint)player.GetCurrentFriendLimit());
-        m_list.AddButton("SortButton", "Sort: " + s_sorters[m_sorter].GetType().Name, go =>
+        m_list.AddButton("SortButton", Service.Get<SqlText>().LoadSqlText("FRIEND_" + s_sorters[m_sorter].GetType().Name, gameObject), go =>
         {
             m_sorter = (m_sorter + 1) % s_sorters.Length;
             Refresh();

@@ -86,8 +86,7 @@ public class DungeonConfirmLayerHandler : MonoBehaviour
             return;
         }
         player.GetBattleForQuest(questId, false);
-        SocialPlayer ally = player.getAllies((ELEMENT_TYPE)player.GetCurrentLeaderUnit().getMetaUnit().UnitElement, false).FirstOrDefault();
-        player.SetPVPData(GameConstant.KEY_SELECTED_ALLY, ally);
+        SocialPlayer ally = player.SelectAlly();
         uint[] squad = player.GetSquadUnits().Select(u => u.unit_id).Concat(new uint[5]).Take(5).ToArray();
         AnalyticsManager.trackMissionEnter(questId, ally != null ? ally.leader.unit_id : 0, squad[0], squad[1], squad[2], squad[3], squad[4]);
         Service.Get<SceneService>().EnterBattleScene(false);

@@ -21,6 +21,13 @@ public abstract class UnitActionPopup : MonoBehaviour
 
     protected abstract void OnYes();
 
+    /// <summary>Says why the action was refused, in the texts of the keys given, and closes the popup.</summary>
+    protected void Refuse(string titleKey, string textKey)
+    {
+        Service.Get<PopupService>().ShowGeneralInfoPopup(titleKey, textKey, string.Empty, true, null, false);
+        Destroy(gameObject);
+    }
+
     protected void Done()
     {
         Destroy(gameObject);
@@ -32,7 +39,10 @@ public abstract class UnitActionPopup : MonoBehaviour
     }
 }
 
-/// <summary>A unit's promotion: its cost, paid on yes; a shortage of gold raises OnTutorialInsufficientGoldPromote.</summary>
+/// <summary>
+/// A unit's promotion: its cost, paid on yes. A shortage of gold or of the material is told; the gold's raises
+/// OnTutorialInsufficientGoldPromote.
+/// </summary>
 public class UnitPromotionDetailsHandler : UnitActionPopup
 {
     public static GalnovoAction OnTutorialInsufficientGoldPromote;
@@ -44,19 +54,26 @@ public class UnitPromotionDetailsHandler : UnitActionPopup
 
     protected override void OnYes()
     {
-        GamePlayer player = GameUtility.GetGamePlayer();
-        if (player.Gold < player.GetPromotionCost(m_unit))
+        switch (transform.parent.GetComponent<UIUnitSquad>().CheckUnitPromoteRequirements())
         {
-            OnTutorialInsufficientGoldPromote.InvokeEvent();
-        }
-        else if (player.Promote(m_unit))
-        {
-            Done();
+            case UIUnitSquad.promoteCondition.failGold:
+                Refuse("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT");
+                OnTutorialInsufficientGoldPromote.InvokeEvent();
+                break;
+            case UIUnitSquad.promoteCondition.failMat:
+                Refuse("NOT_ENOUGH_MATERIALS_TITLE", "NOT_ENOUGH_PROMOTION_MATERIAL_TEXT");
+                break;
+            default:
+                if (GameUtility.GetGamePlayer().Promote(m_unit))
+                {
+                    Done();
+                }
+                break;
         }
     }
 }
 
-/// <summary>A unit's evolution: its cost, paid on yes; a shortage of gold is told and raises OnInsufficientGoldEvent.</summary>
+/// <summary>A unit's evolution: its cost, paid on yes. A shortage of gold or of the materials is told; the gold's raises OnInsufficientGoldEvent.</summary>
 public class UnitEvolvePopupHandler : UnitActionPopup
 {
     public static GalnovoAction OnInsufficientGoldEvent;
@@ -71,12 +88,12 @@ public class UnitEvolvePopupHandler : UnitActionPopup
         GamePlayer player = GameUtility.GetGamePlayer();
         if (player.Gold < player.GetEvolutionCost(m_unit))
         {
-            Service.Get<PopupService>().ShowGeneralInfoPopup("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT", string.Empty, true, null, false);
+            Refuse("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT");
             OnInsufficientGoldEvent.InvokeEvent();
         }
         else if (!player.HasEvolutionMaterials(m_unit))
         {
-            Service.Get<PopupService>().ShowGeneralInfoPopup("Evolution", "Needs the materials " + string.Join(", ", m_unit.getMetaUnit().EvolveMaterials), string.Empty, false, null, false);
+            Refuse("NOT_ENOUGH_MATERIALS_TITLE", "NOT_ENOUGH_EVOLUTION_MATERIALS_TEXT");
         }
         else if (player.Evolve(m_unit))
         {
@@ -86,22 +103,29 @@ public class UnitEvolvePopupHandler : UnitActionPopup
     }
 }
 
-/// <summary>A unit's summon from its shards: its cost, paid on yes; the unit then shows. A shortage of gold is told and raises OnInsufficientGoldEvent.</summary>
+/// <summary>
+/// A unit's summon from its shards: its shards and cost, paid on yes; the unit then shows. A shortage of shards or of
+/// gold is told; the gold's raises OnInsufficientGoldEvent.
+/// </summary>
 public class UnitSummonPopupHandler : UnitActionPopup
 {
     public static GalnovoAction OnInsufficientGoldEvent;
 
     public static UnitSummonPopupHandler Open(GameObject squad, Unit unit)
     {
-        return Open<UnitSummonPopupHandler>(squad, unit, "Summon " + unit.GetName() + " for " + GamePlayer.SUMMON_COST + " gold?");
+        return Open<UnitSummonPopupHandler>(squad, unit, "Summon " + unit.GetName() + " (shards " + unit.shards + "/" + GameUtility.GetShardAmount(unit.unit_id) + ") for " + GamePlayer.SUMMON_COST + " gold?");
     }
 
     protected override void OnYes()
     {
         GamePlayer player = GameUtility.GetGamePlayer();
-        if (player.Gold < GamePlayer.SUMMON_COST)
+        if (!m_unit.isCanSummon)
         {
-            Service.Get<PopupService>().ShowGeneralInfoPopup("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT", string.Empty, true, null, false);
+            Refuse("NOT_ENOUGH_SHARDS_TITLE", "NOT_ENOUGH_SHARDS_TEXT");
+        }
+        else if (player.Gold < GamePlayer.SUMMON_COST)
+        {
+            Refuse("NOT_ENOUGH_GOLD_TITLE", "NOT_ENOUGH_GOLD_TEXT");
             OnInsufficientGoldEvent.InvokeEvent();
         }
         else if (player.Summon(m_unit))

@@ -100,10 +100,9 @@ public class UnitSummonSeqState : TutorialSeqState
 			break;
 		case ActionID.IndicateSummonPopup:
 		{
-			// After the yes click, the sequence waits for the gacha result popup to be clicked,
-			// which the yes opened; its arrow keeps the other taps off until then.
+			// After the yes click, the sequence waits for the gacha result popup to be clicked
+			// instead of showing a new arrow.
 			GachaUnitPopupHandler.OnTutorialGachaUnitPopupClickedEvent += new GalnovoAction(OnSummonFinish);
-			EvbeDor.Service.Get<PopupService>().ShowTutorialArrowLayer(GameObject.Find("GachaUnitPopupButton"));
 		}
 			break;
 		case ActionID.ExplainSummonFinish:
@@ -275,7 +274,6 @@ public class UnitSummonSeqState : TutorialSeqState
 	void OnSummonFinish(object[] param)
 	{
 		GachaUnitPopupHandler.OnTutorialGachaUnitPopupClickedEvent -= new GalnovoAction(OnSummonFinish);
-		EvbeDor.Service.Get<PopupService>().DestroyTutorialArrowLayer();
 		ExplainSummonFinish();
 	}
 

@@ -50,10 +50,12 @@ public class BattleTests
         {
             string bundle = LocalPath.DLCPath + "sd/du/k11.assetbundle";
             Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-            File.Copy(Path.Combine(System.AppContext.BaseDirectory, "GameServerFiles/dlc/sd/du/k11.assetbundle"), bundle);
+            // The look's prefab carries a sprite, which a placeholder has not.
+            File.WriteAllText(bundle, "{\"main\":\"p11\",\"assets\":{\"p11\":{\"type\":\"GameObject\",\"components\":[\"UnityEngine.SpriteRenderer, UnityEngine\"]},\"t11\":{\"type\":\"Texture\"},\"o11\":{\"type\":\"Texture\"}}}");
         });
-        Assert.Equal("p11", Service.Get<UnitAssetService>().getBattleAsset(11).name);
-        Assert.Equal("UnitAsset_12", Service.Get<UnitAssetService>().getBattleAsset(12).name);
+        Transform Model(uint unitId) => Units.playerUnitsList.First(u => Data(u).unitData.playerUnit.unit_id == unitId).transform.Find("Model");
+        Assert.NotNull(Model(11).GetComponent<SpriteRenderer>());
+        Assert.Null(Model(12).GetComponent<SpriteRenderer>());
     }
 
     static void Run(System.Func<bool> done, int frames = 5000)
@@ -296,7 +298,6 @@ public class BattleTests
         World.Tap("UnitButton");
         GameObject.Find("UnitListItem_483").SendMessage("OnDrag", new Vector2(0, (player.GetAllUnits().Count - 1) * UIUnitDragListItem.ROW_HEIGHT));
         Assert.Equal(squad.Select(u => u == first ? lord : u), player.GetSquadUnits());
-        Assert.Contains(lord, player.GetSquadUnits());
 
         World.Tap("QuestNode101");
         World.Tap("StartBattleButton");

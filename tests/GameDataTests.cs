@@ -112,11 +112,39 @@ public class GameDataTests
         Assert.NotNull(GameObject.Find("InfoPopup"));
         player.AddEvolutionItem(4001, 2);
         player.AddEvolutionItem(4002, 1);
+        UnitEvolvePopupHandler.Open(new GameObject("Squad"), knight);
         World.Tap("YesButton");
         Assert.Equal(323u, knight.unit_id);
         Assert.Equal(1, player.GetEvolutionItemAmount(4001));
         Assert.Equal(0, player.GetEvolutionItemAmount(4002));
         Assert.Equal(gold - player.GetEvolutionCost(new Unit(1)), player.Gold);
+    }
+
+    [Fact]
+    public void APromotionIsRefusedWithoutItsGoldOrItsMaterial_EachSaidAsSuch()
+    {
+        GamePlayer player = BootPlayer();
+        World.Frames(1);
+        Unit knight = player.AddUnit(1, true, false, false);
+        Service.Get<SceneService>().EnterMainScreen(false);
+        World.Frames(2);
+        World.Tap("MenuButton");
+        World.Tap("UnitButton");
+        World.Tap("UnitListItem_1");
+        int gold = player.Gold;
+        player.resources["resource1"] = 0;
+        World.Tap("PromoteButton");
+        World.Tap("YesButton");
+        Assert.Equal("Not enough gold", GameObject.Find("InfoPopup").transform.Find("Title").GetComponent<UILabel>().text);
+        World.Tap("InfoPopupButton");
+        World.Frames(1);
+        Assert.Null(GameObject.Find("UnitPromotionDetailsHandler"));
+        player.resources["resource1"] = gold;
+        World.Tap("PromoteButton");
+        World.Tap("YesButton");
+        Assert.Equal("Not enough materials", GameObject.Find("InfoPopup").transform.Find("Title").GetComponent<UILabel>().text);
+        Assert.Equal(0, knight.promotion);
+        Assert.Equal(gold, player.Gold);
     }
 
     [Fact]

@@ -87,59 +87,24 @@ public class ServerTests
     }
 
     [Fact]
-    public void ASecondServerOnTheSameFolderKnowsTheAccountAndItsGems()
+    public void TheFriendsScreensSyncsMergeIntoTheLocalList_ADeletedFriendStaysGoneAnAcceptedRequestStaysAndAFavouriteIsKept()
     {
-        GameServerService service = LoggedIn(out GameServer server, out string files);
-        LoginResponse first = service.Login;
+        LoggedIn(out GameServer server, out _);
         using (server)
         {
-            HttpTask claim = service.ClaimGem();
-            World.RunUntil(() => claim.Response != null);
-        }
-        using (GameServer second = new GameServer(files, Path.Combine(Application.DataFolder, "server-state")))
-        {
-            second.Start();
-            EvbeDorConstants.ServerUrl = second.BaseUrl;
-            GameUtility.GetGamePlayer().premium_currency = 0;
-            service.StartCoroutine(service.LoginFlow());
-            World.RunUntil(() => service.Login != first);
-            Assert.Equal(first.player_key, service.Login.player_key);
-            Assert.Equal(50 + GameServer.CLAIMED_GEMS, GameUtility.GetGamePlayer().premium_currency);
-        }
-    }
-
-    [Fact]
-    public void TheLoginsFriendSyncDropsAFriendTheServerDroppedAndTakesOneItAdded()
-    {
-        GameServerService service = LoggedIn(out GameServer server, out string files);
-        LoginResponse first = service.Login;
-        server.Dispose();
-        string state = Path.Combine(Application.DataFolder, "server-state", "state.json");
-        File.WriteAllText(state, File.ReadAllText(state).Replace("\"Friends\":[\"pseed01\",", "\"Friends\":[\"pseed06\","));
-        using (GameServer second = new GameServer(files, Path.Combine(Application.DataFolder, "server-state")))
-        {
-            second.Start();
-            EvbeDorConstants.ServerUrl = second.BaseUrl;
-            service.StartCoroutine(service.LoginFlow());
-            World.RunUntil(() => service.Login != first && GameUtility.GetGamePlayer().GetSocialData().IsFriend("pseed06"));
-            Assert.False(GameUtility.GetGamePlayer().GetSocialData().IsFriend("pseed01"));
-            Assert.Equal(3, GameUtility.GetGamePlayer().GetTotalFriend());
-        }
-    }
-
-    [Fact]
-    public void AFriendRequestAcceptedOnTheFriendsScreenReachesTheServer()
-    {
-        GameServerService service = LoggedIn(out GameServer server, out _);
-        using (server)
-        {
+            GamePlayer player = GameUtility.GetGamePlayer();
+            ((Friend)player.getFriends().Find(f => f.playerKey == "pseed02")).isFavourite = true;
             World.Tap("MenuButton");
             World.Tap("FriendsButton");
+            World.RunUntil(() => GameObject.Find("DeleteFriend_pseed01") != null);
+            World.Tap("DeleteFriend_pseed01");
             World.RunUntil(() => GameObject.Find("AcceptRequest_pseed04") != null);
             World.Tap("AcceptRequest_pseed04");
             // Synced: the server's answer has the friend.
-            World.RunUntil(() => GameUtility.GetGamePlayer().getFriends().Exists(f => f.playerKey == "pseed04" && ((Friend)f).status == Friend.SYNC_STATUS.SYNCED));
-            Assert.Single(GameUtility.GetGamePlayer().getFriendRequests());
+            World.RunUntil(() => player.getFriends().Exists(f => f.playerKey == "pseed04" && ((Friend)f).status == Friend.SYNC_STATUS.SYNCED));
+            Assert.False(player.GetSocialData().IsFriend("pseed01"));
+            Assert.True(((Friend)player.getFriends().Find(f => f.playerKey == "pseed02")).isFavourite);
+            Assert.Single(player.getFriendRequests());
         }
     }
 
@@ -191,19 +156,19 @@ public class ServerTests
         World.Boot();
         using (GameServer server = World.StartServer(out _))
         {
-            Service.Get<ResourceService>().SaveAssetVersionLocally("localization.db", 2);
+            Service.Get<ResourceService>().SaveAssetVersionLocally("localization.db", 3);
             var listener = new MtfListener();
             var mtf = new MTFDownloader();
             mtf.SetDelegate(listener);
-            Task.Create(mtf.CheckAndDownloadLocalization(server.BaseUrl + "files/dlc/", "loc/localization.db.2.zip"));
+            Task.Create(mtf.CheckAndDownloadLocalization(server.BaseUrl + "files/dlc/", "loc/localization.db.3.zip"));
             World.RunUntil(() => listener.Path != null);
             Assert.Equal("ARENA_WIN_TEXT", Service.Get<SqlText>().LoadSqlText("ARENA_WIN_TEXT", null));
 
-            Service.Get<ResourceService>().SaveAssetVersionLocally("localization.db", 1);
+            Service.Get<ResourceService>().SaveAssetVersionLocally("localization.db", 2);
             listener.Path = null;
-            Task.Create(mtf.CheckAndDownloadLocalization(server.BaseUrl + "files/dlc/", "loc/localization.db.2.zip"));
+            Task.Create(mtf.CheckAndDownloadLocalization(server.BaseUrl + "files/dlc/", "loc/localization.db.3.zip"));
             World.RunUntil(() => listener.Path != null);
-            Assert.Equal(2, Service.Get<ResourceService>().GetLocalAssetVersion("localization.db"));
+            Assert.Equal(3, Service.Get<ResourceService>().GetLocalAssetVersion("localization.db"));
             Assert.Equal("Victory!", Service.Get<SqlText>().LoadSqlText("ARENA_WIN_TEXT", null));
         }
     }

@@ -227,10 +227,11 @@ public class TutorialTests
             Player.SaveExtraInfo("daily_login", "claims", new System.Collections.Generic.Dictionary<string, object> { { "count", 1 }, { "last", "2000-01-01" } });
             int gems = Player.premium_currency;
             Service.Get<SceneService>().EnterMainScreen(false);
-            World.Frames(2);
-            Service.Get<SceneService>().EnterMainScreen(false);
             World.RunUntil(() => Player.premium_currency == gems + 10);
-            // Day 2's gems are the server's: the values it syncs with its next answer keep them.
+            // The day's second main screen gives nothing; day 2's gems are the server's: the values it syncs with its
+            // next answer keep them.
+            Service.Get<SceneService>().EnterMainScreen(false);
+            World.Frames(2);
             HttpTask next = Service.Get<GameServerService>().GetPVPMain();
             World.RunUntil(() => next.Response != null);
             Assert.Equal(gems + 10, Player.premium_currency);
@@ -306,9 +307,7 @@ public class TutorialTests
             lord.shards = GameUtility.GetShardAmount(483);
             Taps("GachaButton", "HomeButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerSummon);
-            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_483", "YesButton");
-            Assert.False(Service.Get<PopupService>().IsOverBlocking(GameObject.Find("UnitSquadCloseButton")));
-            Taps("GachaUnitPopupButton", "StoryNextButton");
+            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_483", "YesButton", "GachaUnitPopupButton", "StoryNextButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
             Assert.True(lord.is_aquired);
         }

@@ -33,6 +33,18 @@ INSERT INTO localization VALUES ('NOT_ENOUGH_ENERGY_TITLE', 'ENGLISH', 'Not enou
 INSERT INTO localization VALUES ('NOT_ENOUGH_ENERGY_TEXT', 'ENGLISH', 'This quest takes more energy than you have. Energy comes back over time.');
 INSERT INTO localization VALUES ('FRIEND_LIMIT_TITLE', 'ENGLISH', 'Friend limit');
 INSERT INTO localization VALUES ('FRIEND_LIMIT_TEXT', 'ENGLISH', 'Your friend list is full. Levels raise the limit.');
+INSERT INTO localization VALUES ('NOT_ENOUGH_MATERIALS_TITLE', 'ENGLISH', 'Not enough materials');
+INSERT INTO localization VALUES ('NOT_ENOUGH_PROMOTION_MATERIAL_TEXT', 'ENGLISH', 'A promotion takes a promotion material. Quests give them.');
+INSERT INTO localization VALUES ('NOT_ENOUGH_EVOLUTION_MATERIALS_TEXT', 'ENGLISH', 'This evolution takes materials you do not have. Quests, elite quests and the Evolve vortex give them.');
+INSERT INTO localization VALUES ('NOT_ENOUGH_SHARDS_TITLE', 'ENGLISH', 'Not enough shards');
+INSERT INTO localization VALUES ('NOT_ENOUGH_SHARDS_TEXT', 'ENGLISH', 'This hero needs more shards to be summoned. Quests give them.');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByLastLogin', 'ENGLISH', 'Sort: last login');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByElementAtk', 'ENGLISH', 'Sort: element, then attack');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByElement', 'ENGLISH', 'Sort: element');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByRarity', 'ENGLISH', 'Sort: rarity');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByHP', 'ENGLISH', 'Sort: HP');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByAtk', 'ENGLISH', 'Sort: attack');
+INSERT INTO localization VALUES ('FRIEND_SortSocialPlayerByRecovery', 'ENGLISH', 'Sort: recovery');
 INSERT INTO localization VALUES ('VORTEX_TITLE', 'ENGLISH', 'Vortex');
 INSERT INTO localization VALUES ('BATTLE_DEFEAT_TITLE', 'ENGLISH', 'Defeat');
 INSERT INTO localization VALUES ('BATTLE_DEFEAT_TEXT', 'ENGLISH', 'Your party has fallen. Try the quest again?');
@@ -130,7 +142,7 @@ INSERT INTO localization VALUES ('UNITSKILLDESC_112', 'ENGLISH', 'Revives itself
 INSERT INTO localization VALUES ('UNITSKILLDESC_113', 'ENGLISH', 'Drains {0} HP on attack; combo cooldown -{1}%.');
 INSERT INTO localization VALUES ('UNITSKILLDESC_122', 'ENGLISH', 'Below half HP: heals {0} HP and raises a {1} HP shield.');
 INSERT INTO localization VALUES ('UNITSKILLDESC_123', 'ENGLISH', 'Gains {0} HP when hit.');
-INSERT INTO localization VALUES ('UNITSKILLDESC_132', 'ENGLISH', 'When an ally falls: leeches {0}% and strikes for {1}%.');
+INSERT INTO localization VALUES ('UNITSKILLDESC_132', 'ENGLISH', 'On the second turn: leeches {0}% and strikes for {1}%.');
 INSERT INTO localization VALUES ('UNITSKILLDESC_142', 'ENGLISH', 'Resists statuses ({0}); weakness damage +{1}%.');
 INSERT INTO localization VALUES ('UNITSKILLDESC_501', 'ENGLISH', 'Strikes for {0}%; slows, blinds, cripples and sickens.');
 INSERT INTO localization VALUES ('UNITSKILLDESC_502', 'ENGLISH', 'Taunts with defence +{0}% and stacks attack +{1}%.');

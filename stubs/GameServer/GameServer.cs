@@ -85,7 +85,7 @@ public sealed class GameServer : IDisposable
     public string LiveVersion = "1.0.0";
 
     /// <summary>The localization file the configuration names, under the DLC folder.</summary>
-    public string LocalizationFile = "loc/localization.db.2.zip";
+    public string LocalizationFile = "loc/localization.db.3.zip";
 
     /// <summary>A server of the files of filesFolder, whose state is kept in stateFolder.</summary>
     public GameServer(string filesFolder, string stateFolder, int port = 0)
