@@ -130,7 +130,8 @@ public class UnitSummonPopupHandler : UnitActionPopup
         }
         else if (player.Summon(m_unit))
         {
-            GachaUnitPopupHandler.Open(transform.parent.gameObject, m_unit.unit_id);
+            // Over every screen, as the popups are: the summon lesson waits for its tap.
+            GachaUnitPopupHandler.Open(Service.Get<PopupService>().gameObject, m_unit.unit_id);
             Done();
         }
     }
