@@ -87,7 +87,7 @@ public class ServerTests
     }
 
     [Fact]
-    public void TheFriendsScreensSyncsMergeIntoTheLocalList_ADeletedFriendStaysGoneAnAcceptedRequestStaysAndAFavouriteIsKept()
+    public void TheFriendsScreensSyncMergesIntoTheLocalList_ADeletedFriendStaysGoneAnAcceptedRequestStaysAndAFavouriteIsKept()
     {
         LoggedIn(out GameServer server, out _);
         using (server)
