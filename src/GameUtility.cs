@@ -933,7 +933,7 @@ public class GameUtility
 	
 	public static int CompareUnitElement(int a, int b)
 	{
-		return 0;
+		return a.CompareTo(b);
 	}
 	
 	public static GamePlayer GetGamePlayer()

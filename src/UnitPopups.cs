@@ -131,7 +131,7 @@ public class UnitSummonPopupHandler : UnitActionPopup
         else if (player.Summon(m_unit))
         {
             // Over every screen, as the popups are: the summon lesson waits for its tap.
-            GachaUnitPopupHandler.Open(Service.Get<PopupService>().gameObject, m_unit.unit_id);
+            GachaUnitPopupHandler.Open(Service.Get<PopupService>().gameObject, m_unit);
             Done();
         }
     }
@@ -142,14 +142,14 @@ public class GachaUnitPopupHandler : MonoBehaviour
 {
     public static GalnovoAction OnTutorialGachaUnitPopupClickedEvent;
 
-    public static void Open(GameObject parent, uint unitId)
+    public static void Open(GameObject parent, Unit unit)
     {
         GameObject popup = parent.AddChild("GachaUnitPopup");
         popup.AddComponent<GachaUnitPopupHandler>();
-        popup.AddButton("GachaUnitPopupButton", "New unit " + unitId, go =>
+        popup.AddButton("GachaUnitPopupButton", "New unit " + unit.GetName(), go =>
         {
             Destroy(popup);
-            OnTutorialGachaUnitPopupClickedEvent.InvokeEvent(unitId);
+            OnTutorialGachaUnitPopupClickedEvent.InvokeEvent(unit.unit_id);
         });
     }
 }

@@ -108,6 +108,32 @@ public class ServerTests
         }
     }
 
+    [Fact]
+    public void TheFriendsScreensElementSortListsTheLeadersGroupedByElementInTheirOrder()
+    {
+        LoggedIn(out GameServer server, out _);
+        using (server)
+        {
+            GamePlayer player = GameUtility.GetGamePlayer();
+            World.Tap("MenuButton");
+            World.Tap("FriendsButton");
+            World.RunUntil(() => GameObject.Find("SortButton") != null);
+            World.Tap("SortButton");
+            World.Tap("SortButton");
+            List<int> elements = new List<int>();
+            foreach (Transform row in GameObject.Find("FriendList").transform)
+            {
+                SocialPlayer friend = player.getFriends().Find(f => "Player_" + f.playerKey == row.name);
+                if (friend != null)
+                {
+                    elements.Add(friend.leader.getMetaUnit().UnitElement);
+                }
+            }
+            // Aria's earth, Bram's fire and Cora's water leaders, in the elements' order.
+            Assert.Equal(new List<int> { (int)ELEMENT_TYPE.FIRE, (int)ELEMENT_TYPE.WATER, (int)ELEMENT_TYPE.EARTH }, elements);
+        }
+    }
+
     class Listener : IMultiDownloader
     {
         public int Completions, LastFailCount = -1;
