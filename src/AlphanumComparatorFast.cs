@@ -82,13 +82,14 @@ class AlphanumComparatorFast : IComparer<string>
 
             int result;
 
-            // Numeric compare happens only when both chunks are digits; a run beyond int range
-            // makes int.Parse throw OverflowException.
+            // Numeric compare happens only when both chunks are digits. Without leading zeros (and the
+            // buffer's trailing '\0's) the longer run is the larger number, and runs of one length
+            // compare digit by digit, so a run of any length compares.
             if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
             {
-                int thisNumericChunk = int.Parse(str1);
-                int thatNumericChunk = int.Parse(str2);
-                result = thisNumericChunk.CompareTo(thatNumericChunk);
+                string thisNumericChunk = str1.TrimEnd('\0').TrimStart('0');
+                string thatNumericChunk = str2.TrimEnd('\0').TrimStart('0');
+                result = thisNumericChunk.Length != thatNumericChunk.Length ? thisNumericChunk.Length.CompareTo(thatNumericChunk.Length) : string.CompareOrdinal(thisNumericChunk, thatNumericChunk);
             }
             else
             {

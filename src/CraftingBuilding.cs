@@ -96,7 +96,8 @@ public class CraftingBuilding : Building
 		{
 			MItemRecipe recipeObj=recipe.Value;
 			
-			if(byPassLevelReq && recipeObj.ID==id)
+			// Without the bypass, the recipe must be one that the building offers (GetRecipes).
+			if(recipeObj.ID==id && (byPassLevelReq || GetRecipes().ContainsKey(recipe.Key)))
 			{
 				return recipeObj;
 			}

@@ -277,7 +277,10 @@ public static class FacebookHelper
         D.Log("BasicFacebookData() called. result: " + result);
 
         // The response body is assumed to be a JSON object with string "name" and "id"; a failed
-        // request or missing key throws here, since result.Error is not checked.
+        // request carries an error instead, and maps nothing.
+        if (!string.IsNullOrEmpty(result.Error)) {
+            return;
+        }
         var dict = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string,object>;
         D.Log("going to call GameLoader.Instance.MapSocial() ");
         GameLoader.Instance.MapSocial(((string)dict["name"]), ((string)dict["id"]), TYPE_SOCIAL.FACEBOOK);
@@ -285,6 +288,10 @@ public static class FacebookHelper
 	static void GetFacebookFriendsData(FBResult result){
 		D.Log ("GetFacebookFriendsData() called. result: " + result);
 
+		// A failed request carries an error instead of the data, and leaves the friends as they are.
+		if (!string.IsNullOrEmpty(result.Error)) {
+			return;
+		}
         var dict = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string,object>;
 		
 		// Only the first page of friends is read, as the request asks for at most 100 and paging

@@ -656,7 +656,7 @@ public class SocialData {
 		if (!isTutorial) {
 			// 実際に存在する友達
 			foreach (var pair in friends) {
-				if (!usedMap.Contains(pair.Value.playerKey) && pair.Value.leaderCard != null && 
+				if (!usedMap.Contains(pair.Value.playerKey) && pair.Value.status != Friend.SYNC_STATUS.DELETED && pair.Value.leaderCard != null && 
 					pair.Value.leaderCard.getMetaUnit().UnitElement == (int)type) {
 					ret.Add(pair.Value);
 					usedMap.Add(pair.Value.playerKey);

@@ -24,6 +24,9 @@ public class CoreTests
         var names = new List<string> { "a10", "b1", "a2", "a1" };
         names.Sort(new AlphanumComparatorFast());
         Assert.Equal(new[] { "a1", "a2", "a10", "b1" }, names);
+        var ids = new List<string> { "id100000000000000000000", "id99999999999" };
+        ids.Sort(new AlphanumComparatorFast());
+        Assert.Equal(new[] { "id99999999999", "id100000000000000000000" }, ids);
     }
 
     [Fact]

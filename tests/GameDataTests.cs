@@ -80,6 +80,9 @@ public class GameDataTests
         social.AddFriendRequest(new FriendRequest(Other("r2", 1), EvbeDorUtilities.CurrentTimeStamp() + 600));
         Assert.Equal(new[] { "r2" }, social.getFriendRequests().ConvertAll(p => p.playerKey));
 
+        // p3, whom the merge marked DELETED, is no ally; a friend again, it is.
+        Assert.DoesNotContain(social.getAllies(ELEMENT_TYPE.EARTH, false), p => p.playerKey == "p3");
+        Assert.True(social.AddFriend(Other("p3", 3), Friend.SYNC_STATUS.SYNCED));
         List<SocialPlayer> earth = social.getAllies(ELEMENT_TYPE.EARTH, false);
         Assert.Contains(earth, p => p.playerKey == "p3");
         Assert.DoesNotContain(earth, p => p.playerKey == "p1");
@@ -161,6 +164,7 @@ public class GameDataTests
         Assert.Null(forge.GetNextLevelData());
         Assert.Equal(3, forge.GetCurrentLevelData().level);
         Assert.Equal(2, forge.GetRecipes().Count);
+        Assert.Equal(1001u, forge.GetRecipeByID(3001).ItemId);
         Assert.Equal(NotifType.None, forge.getBuildingNotification());
         player.AddItem(2101, 1);
         Assert.Equal(NotifType.Red, forge.getBuildingNotification());

@@ -87,6 +87,29 @@ public class ServerTests
     }
 
     [Fact]
+    public void AServerThatTakesTheRequestButNeverAnswersTimesOutToTheRetryPopup()
+    {
+        GameServerService service = LoggedIn(out GameServer server, out _);
+        using (server)
+        {
+            var stalled = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            stalled.Start();
+            try
+            {
+                EvbeDorConstants.ServerUrl = "http://127.0.0.1:" + ((System.Net.IPEndPoint)stalled.LocalEndpoint).Port + "/";
+                HttpTask map = service.MapSocial(new MapSocialRequest { name = "Me" });
+                World.RunUntil(() => GameObject.Find("ErrorPopupButton") != null);
+                Assert.Equal("{\"status\":\"Time out\"}", map.Response.Message);
+            }
+            finally
+            {
+                stalled.Stop();
+                EvbeDorConstants.ServerUrl = server.BaseUrl;
+            }
+        }
+    }
+
+    [Fact]
     public void TheFriendsScreensSyncMergesIntoTheLocalList_ADeletedFriendStaysGoneAnAcceptedRequestStaysAndAFavouriteIsKept()
     {
         LoggedIn(out GameServer server, out _);

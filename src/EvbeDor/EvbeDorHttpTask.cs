@@ -311,7 +311,7 @@ namespace EvbeDor
                     {
                         unChangeTime += Time.deltaTime;
                     }
-                    yield return www;
+                    yield return null;
                 }
                 m_requestTime = Time.time - startTime;
                 if (m_requestTime < m_mimTime)

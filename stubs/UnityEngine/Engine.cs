@@ -59,6 +59,8 @@ namespace UnityEngine
         private static readonly List<Object> s_toDestroy = new List<Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
         private static bool s_inEndOfFrame;
+        private static readonly Stopwatch s_clock = Stopwatch.StartNew();
+        private static double s_lastStep;
 
         internal static void Register(GameObject go) { s_objects.Add(go); }
 
@@ -67,6 +69,11 @@ namespace UnityEngine
         /// <summary>Runs one frame.</summary>
         public static void Step()
         {
+            // While a request waits for its answer a frame takes no less than its real time, as on a device: a
+            // caller that steps frames faster sees the server answer within the game time it really takes.
+            double early = s_lastStep + FrameTime - s_clock.Elapsed.TotalSeconds;
+            if (WWW.AnyPending && early > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(early));
+            s_lastStep = s_clock.Elapsed.TotalSeconds;
             Time.frameCount++;
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;

@@ -15,6 +15,7 @@ namespace UnityEngine
     public sealed class WWW : IDisposable
     {
         private static readonly HttpClient s_client = new HttpClient();
+        private static int s_pending;
         private readonly CancellationTokenSource m_cancel = new CancellationTokenSource();
         private volatile bool m_done;
         private byte[] m_bytes = new byte[0];
@@ -28,8 +29,15 @@ namespace UnityEngine
             this.url = url;
             responseHeaders = new Dictionary<string, string>();
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) ReadFile();
-            else System.Threading.Tasks.Task.Run(() => Send(postData, headers));
+            else
+            {
+                Interlocked.Increment(ref s_pending);
+                System.Threading.Tasks.Task.Run(() => Send(postData, headers));
+            }
         }
+
+        /// <summary>The stand-in's own entry: whether a request is waiting for its answer.</summary>
+        public static bool AnyPending { get { return s_pending > 0; } }
 
         public string url { get; private set; }
         public bool isDone { get { return m_done; } }
@@ -76,6 +84,7 @@ namespace UnityEngine
                 error = (e.InnerException ?? e).Message;
             }
             m_done = true;
+            Interlocked.Decrement(ref s_pending);
         }
 
         public void Dispose() { m_cancel.Cancel(); }
