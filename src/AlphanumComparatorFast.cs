@@ -11,16 +11,16 @@ class AlphanumComparatorFast : IComparer<string>
     public int Compare(string x, string y)
     {
         string s1 = x as string;
-        // A null on either side compares equal to anything.
+        // A null sorts before every string, and equals only another null.
         if (s1 == null)
         {
-            return 0;
+            return y == null ? 0 : -1;
         }
 
         string s2 = y as string;
         if (s2 == null)
         {
-            return 0;
+            return 1;
         }
 
         int len1 = s1.Length;

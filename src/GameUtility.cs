@@ -1347,6 +1347,7 @@ public class GameUtility
                 if(lootItem.GroupId == dungeon.LootTableRefId)
                 {
                     tempDungeonList.Add(dungeon);
+                    break;
                 }
             }
         }

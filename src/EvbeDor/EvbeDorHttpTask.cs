@@ -62,6 +62,10 @@ namespace EvbeDor
         {
             get
             {
+                if (status_data == null)
+                {
+                    status_data = new ResponseStatus();
+                }
                 return status_data.status_message;
             }
             set

@@ -570,7 +570,7 @@ namespace UnityExtensions
 			float unscaledWidth = label.font.CalculatePrintedSize(label.text, true, UIFont.SymbolStyle.None).x;
 			int maxWidth = label.lineWidth;
 
-			if(maxWidth == 0)
+			if(maxWidth == 0 || unscaledWidth == 0)
 			{
 				D.Warn("This label cannot be best fitted.");
 				return;

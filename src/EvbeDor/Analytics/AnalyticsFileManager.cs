@@ -40,7 +40,7 @@ namespace EvbeDor.Analytics
         {
             string path = PathOf(fileKey);
             List<string> lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
-            string field = "\"" + trackpoint + "\"";
+            string field = "\"" + trackpoint.Replace("\"", "\"\"") + "\"";
             int index = lines.FindIndex(l => l.Split(',').ElementAtOrDefault(2) == field);
             if (index >= 0)
             {

@@ -18,7 +18,7 @@ namespace EvbeDor.Analytics
         // VIEW COUNT
         public static void TrackViewCount(string trackpoint)
         {
-            if (s_ViewCounts == null)
+            if (s_ViewCounts == null || !AnalyticsFileManager.getStringForDate().Equals(PlayerPrefs.GetString("DATE")))
             {
                 if (PlayerPrefs.HasKey(TrackingConstants.VIEW_COUNT))
                 {
@@ -301,7 +301,7 @@ namespace EvbeDor.Analytics
 
         private static string quote(string item)
         {
-            return "\"" + item + "\"";
+            return "\"" + (item ?? "").Replace("\"", "\"\"") + "\"";
         }
     }
 
