@@ -52,6 +52,8 @@ public class ArenaTriggerCPState : TutorialCPstate
     public override void onExitState()
     {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= this.ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= this.OnMainSceneLoadFinish;
         m_tutorialSeqFSM.ChangeState((int)SeqStateID.EndSeq);
     }
 

@@ -58,6 +58,8 @@ public class GemConverterTriggerCPState :  TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         // Moving the inner machine to EndSeq lets the running sequence state run its own exit.
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );

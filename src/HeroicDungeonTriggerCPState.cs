@@ -20,8 +20,8 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
 
         D.Warn("[HeroicDungeonTriggerCPState] -  Arena checkpoint state!");
 
-        // Both handlers are attached on entry. A trigger event detaches both, and a scene load
-        // detaches only its own handler.
+        // Both handlers are attached on entry. A trigger event detaches both, a scene load its own
+        // handler, and the exit both.
         TutorialService.OnTriggerNextSequenceEvent += ActivateTriggerPoint;
         SceneService.OnPostSceneLoaded += OnMainSceneLoadFinish;
     }
@@ -50,6 +50,8 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         // Moving to EndSeq closes whichever sequence state is active.
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );

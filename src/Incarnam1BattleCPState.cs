@@ -57,6 +57,7 @@ public class Incarnam1BattleCPState :  TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
 
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
     }

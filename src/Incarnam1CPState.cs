@@ -59,6 +59,8 @@ public class Incarnam1CPState : TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
         
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
     }

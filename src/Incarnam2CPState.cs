@@ -65,6 +65,8 @@ public class Incarnam2CPState : TutorialCPstate {
     
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
     }

@@ -58,6 +58,8 @@ public class Incarnam4CPState : TutorialCPstate {
     
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
 

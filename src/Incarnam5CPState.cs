@@ -80,6 +80,8 @@ public class Incarnam5CPState : TutorialCPstate {
     
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
     }

@@ -57,6 +57,8 @@ public class SkillUpgradeTriggerCPState : TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
     }

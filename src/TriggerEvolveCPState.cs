@@ -36,6 +36,8 @@ public class TriggerEvolveCPState : TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
     }

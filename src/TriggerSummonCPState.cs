@@ -39,6 +39,8 @@ public class TriggerSummonCPState : TutorialCPstate
 	public override void onExitState()
 	{
 		base.onExitState();
+		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 		this.m_tutorialSeqFSM.ChangeState(3);
 	}
 

@@ -48,6 +48,8 @@ public class VortexTriggerCPState : TutorialCPstate
 	public override void onExitState()
 	{
 		base.onExitState();
+		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 		this.m_tutorialSeqFSM.ChangeState(2);
 	}
 

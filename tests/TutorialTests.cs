@@ -277,6 +277,24 @@ public class TutorialTests
     }
 
     [Fact]
+    public void ALessonLeftForAnotherFromTheConsoleStaysLeftAfterASceneLoad()
+    {
+        using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
+        {
+            Taps("DebugConsoleButton", "DebugArenaTrigger", "DebugSkillUpgradeTrigger", "GachaButton");
+            World.Frames(2);
+            Tap("HomeButton");
+            World.Frames(2);
+            // The arena lesson that was left does not come back with the scenes loaded: the skill lesson goes on.
+            Tap("StoryNextButton");
+            Follow("MenuButton", "UnitButton", "UnitListItem_11", "SkillTab", "SkillPlusButton");
+            Tap("StoryNextButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
+            Assert.False(Tutorial.IsTriggerPointCompleted((int)TutorialCPStateID.ArenaTrigger));
+        }
+    }
+
+    [Fact]
     public void AUnitAtItsMaximumLevelIsEvolvedThroughTheLesson()
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
