@@ -28,7 +28,8 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
 
     /// <summary>
     /// Same guards as the other checkpoints: -1 means no sub checkpoint was recorded. When a resume
-    /// applies, it only stops listening for trigger events and starts no sequence.
+    /// applies, the battle reward it was left at is gone, so it ends the checkpoint as that reward's
+    /// end does.
     /// </summary>
     private void EnterLastSubCheckpoint() {
         int lastTutSubCheck = GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint();
@@ -40,6 +41,7 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
         }
 
         TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        compCheckPoint();
     }
 
     private void OnMainSceneLoadFinish(object[] param) {

@@ -348,6 +348,19 @@ public class TutorialTests
     }
 
     [Fact]
+    public void TheHeroicDungeonLeftAtItsRewardEndsAfterARestart()
+    {
+        using (BootAt(TutorialCPStateID.IdleCheckpoint, 115))
+        {
+            WinQuest(115);
+            Assert.Equal((int)TutorialCPStateID.HeroicDungeonTrigger, Checkpoint);
+            World.Restart();
+            World.RunUntil(() => Tutorial.getCurrTutoCP != null && Checkpoint == (int)TutorialCPStateID.PreventExit);
+            Assert.True(Tutorial.IsTriggerPointCompleted((int)TutorialCPStateID.HeroicDungeonTrigger));
+        }
+    }
+
+    [Fact]
     public void TheFirstVillageVisitCollectsEachResourceThenShowsTheApothecary()
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
