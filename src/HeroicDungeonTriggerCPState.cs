@@ -20,15 +20,16 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
 
         D.Warn("[HeroicDungeonTriggerCPState] -  Arena checkpoint state!");
 
-        // Both handlers are attached on entry. A trigger event detaches both, and a scene load
-        // detaches only its own handler.
+        // Both handlers are attached on entry. A trigger event detaches both, a scene load its own
+        // handler, and the exit both.
         TutorialService.OnTriggerNextSequenceEvent += ActivateTriggerPoint;
         SceneService.OnPostSceneLoaded += OnMainSceneLoadFinish;
     }
 
     /// <summary>
     /// Same guards as the other checkpoints: -1 means no sub checkpoint was recorded. When a resume
-    /// applies, it only stops listening for trigger events and starts no sequence.
+    /// applies, the battle reward it was left at is gone, so it ends the checkpoint as that reward's
+    /// end does.
     /// </summary>
     private void EnterLastSubCheckpoint() {
         int lastTutSubCheck = GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint();
@@ -40,6 +41,7 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
         }
 
         TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        compCheckPoint();
     }
 
     private void OnMainSceneLoadFinish(object[] param) {
@@ -50,6 +52,8 @@ public class HeroicDungeonTriggerCPState : TutorialCPstate {
 
     public override void onExitState() {
         base.onExitState();
+        TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 
         // Moving to EndSeq closes whichever sequence state is active.
         m_tutorialSeqFSM.ChangeState( (int)SeqStateID.EndSeq );
