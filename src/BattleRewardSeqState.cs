@@ -34,6 +34,7 @@ public class BattleRewardSeqState : TutorialSeqState
 	public override void  onExitState ()
 	{
 		base.onExitState();
+		BattleRewardSceneNewHandler.OnAnimationFinishPlayingEvent -= this.DoEnterBattleReward;
 
 		setAction(0);
 	}
@@ -126,7 +127,7 @@ public class BattleRewardSeqState : TutorialSeqState
 		}
 
 		//Remove listener
-		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin = (GalnovoAction)Delegate.Remove(StoryTellingHandler.OnStoryTellingIsFin, new GalnovoAction(onActionFin));
 		}

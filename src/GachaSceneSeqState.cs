@@ -96,10 +96,9 @@ public class GachaSceneSeqState : TutorialSeqState
 			ProjectCollisionBox.OnClicked -= onActionFin;
 		}
 		
-		// onActionFin is removed only when it is the sole subscriber; if more listeners exist,
-		// this handler stays attached.
+		// onActionFin is removed whatever other listeners exist.
 		if( StoryTellingHandler.OnStoryTellingIsFin != null )
-		if( StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if( StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
 		}
@@ -164,9 +163,9 @@ public class GachaSceneSeqState : TutorialSeqState
 
 	private void OnGemClaimSuccess( params object[] param )
 	{
-		// Each callback removes only its own handler, so after success the fail handler stays
-		// subscribed, and the reverse.
+		// Each callback removes both handlers, as the claim ends with one of them.
 		GachaScreenSceneHandler.OnTutorialGemClaimSuccessEvent -= OnGemClaimSuccess;
+		GachaScreenSceneHandler.OnTutorialGemClaimFailEvent -= OnGemClaimFail;
 		EvbeDor.Service.Get<TutorialService>().EnableTouch(true);
 		DoIndicatePremiumButton();
 	}
@@ -174,6 +173,7 @@ public class GachaSceneSeqState : TutorialSeqState
 	private void OnGemClaimFail( params object[] param )
 	{
 		GachaScreenSceneHandler.OnTutorialGemClaimFailEvent -= OnGemClaimFail;
+		GachaScreenSceneHandler.OnTutorialGemClaimSuccessEvent -= OnGemClaimSuccess;
 		EvbeDor.Service.Get<TutorialService>().EnableTouch(true);
 		// A failed claim still moves on to the premium button so the tutorial does not stall.
 		DoIndicatePremiumButton();
@@ -243,8 +243,10 @@ public class GachaSceneSeqState : TutorialSeqState
 		GameObject __button = __summonPopup.GetSummonButtonForTutorial;
 		if( __button == null )
 		{
-			// The arrow call below still runs after this error is logged.
+			// The step is tried again the next frame.
 			D.Error("[TUTORIAL] - GachaSceneSeqState.cs summon button is null, please retry!", true);
+			EvbeDor.Service.Get<TutorialService>().StartCoroutine(this.doWaitOneFrame(delegate(object[] action) { DoIndicateSummonFreeButton(); }));
+			return;
 		}
 		EvbeDor.Service.Get<PopupService>().ShowTutorialArrowLayer(__button, ArrowDirection.SLANT_SLIGHTLY );
 		ProjectCollisionBox.OnClicked += onActionFin;

@@ -50,14 +50,16 @@ public class GemConverterSeqState : TutorialSeqState
 		}
 		else
 		{
-			// After a scene load this always starts with the merchant intro, whatever the previous
-			// sequence ID was.
+			// After the main screen's load this always starts with the merchant intro, whatever the
+			// previous sequence ID was.
 			SceneService.OnPostSceneLoaded += OnMainSceneLoadFinished;
 		}
 	}
 
 	private void OnMainSceneLoadFinished(params object[] param )
 	{
+		if( !EvbeDor.Service.Get<SceneService>().IsMainScene() )
+			return;
 		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinished;
 		// The main-screen arrow stays hidden during this sequence and is shown again in EndState.
 		EvbeDor.Service.Get<TutorialService>().HideArrowInMainScreen();
@@ -67,6 +69,7 @@ public class GemConverterSeqState : TutorialSeqState
 	public override void onExitState()
 	{
 		base.onExitState();
+		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinished;
 		setAction((int)ActionID.DoNothing);
 	}
 
@@ -89,7 +92,7 @@ public class GemConverterSeqState : TutorialSeqState
 		}
 		
 		if( StoryTellingHandler.OnStoryTellingIsFin != null )
-		if( StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if( StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
 		}

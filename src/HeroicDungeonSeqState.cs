@@ -47,14 +47,15 @@ public class HeroicDungeonSeqState : TutorialSeqState
 		}
 		else
 		{
-			// This unsubscribes itself on the first post-load event, whatever scene that load
-			// brought up.
+			// This waits for the main screen's load, and then unsubscribes itself.
 			SceneService.OnPostSceneLoaded += OnMainSceneLoadFinished;
 		}
 	}
 
 	private void OnMainSceneLoadFinished(params object[] param )
 	{
+		if( !EvbeDor.Service.Get<SceneService>().IsMainScene() )
+			return;
 		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinished;
 		// After a scene load the battle reward story is always skipped, whatever the previous
 		// sequence ID was.
@@ -64,6 +65,7 @@ public class HeroicDungeonSeqState : TutorialSeqState
 	public override void onExitState()
 	{
 		base.onExitState();
+		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinished;
 		setAction((int)ActionID.DoNothing);
 	}
 
@@ -85,7 +87,7 @@ public class HeroicDungeonSeqState : TutorialSeqState
 		}
 		
 		if( StoryTellingHandler.OnStoryTellingIsFin != null )
-		if( StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if( StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
 		}

@@ -115,10 +115,9 @@ public class Incarnam1BattleSeqState : TutorialSeqState
     
     private void CleanUpPreviousAction()
     {
-        // Cleanup runs only when onActionFin is the sole subscriber, so handlers that other code
-        // has attached are never stripped here and the arrow layer is only torn down for this
-        // tutorial's own prompt.
-        if(ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length == 1)
+        // A click or story end unhooks onActionFin whatever else listens, and handlers that other
+        // code has attached are never stripped here.
+        if(ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1)
         {
             Service.Get<PopupService>().DestroyTutorialArrowLayer(m_destroyTutorialBox);
             ProjectCollisionBox.OnClicked -= onActionFin;
@@ -128,7 +127,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
             Service.Get<PopupService>().DestroyTutorialArrowLayer(m_destroyTutorialBox);
             ProjectCollisionBox.OnDragged -= OnDragged;
         }
-        if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+        if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
         {
             StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         }

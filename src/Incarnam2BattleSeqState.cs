@@ -117,7 +117,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 
 	private void CleanUpPreviousAction(ActionID currentID) {
 		// Dump the previous action trigger
-		if( ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length == 1 ) {
+		if( ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1 ) {
 			switch( currentID ) {
 				case ActionID.IndicateCombo1:
 				case ActionID.IndicateCombo2:
@@ -135,7 +135,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 			ProjectCollisionBox.OnClicked -= new GalnovoAction(this.onActionFin);
 		}
 
-		if( StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1	) {
+		if( StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1	) {
 			StoryTellingHandler.OnStoryTellingIsFin -= new GalnovoAction(this.onActionFin);
 		}
 	}

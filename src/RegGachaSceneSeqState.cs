@@ -74,7 +74,7 @@ public class RegGachaSceneSeqState : TutorialSeqState
             ProjectCollisionBox.OnClicked -= onActionFin;
         }
 
-        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
         {
             StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         }
@@ -187,7 +187,10 @@ public class RegGachaSceneSeqState : TutorialSeqState
         GameObject freeBtn = summon.GetSummonButtonForTutorial;
         if (freeBtn == null)
         {
+            // The step is tried again the next frame.
             D.Error("[TUTORIAL] - RegGachaSceneSeqState.cs summon button is null, please retry!", true);
+            Service.Get<TutorialService>().StartCoroutine(doWaitOneFrame(delegate(object[] action) { DoIndicateSummonFreeButton(); }));
+            return;
         }
 
         Service.Get<PopupService>().ShowTutorialArrowLayer(freeBtn, ArrowDirection.SLANT_SLIGHTLY, true);

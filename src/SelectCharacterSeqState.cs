@@ -36,13 +36,12 @@ public class SelectCharacterSeqState : TutorialSeqState
 
     private void CleanUpPreviousAction()
     {
-        // Only unhooks when this state's handler is the sole subscriber, so a shared click event
-        // is left alone while other listeners are attached.
-        if (ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length == 1) {
+        // Unhooks this state's handler, whatever other listeners are attached.
+        if (ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1) {
             Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
             ProjectCollisionBox.OnClicked -= onActionFin;
         }
-        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
         {
             StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         }

@@ -46,13 +46,15 @@ public class SkillUpgradeSeqState : TutorialSeqState
         else
         {
             // When the state is entered outside the main scene, it always starts at the menu
-            // button once the scene loads, whatever the previous ID was.
+            // button once the main scene loads, whatever the previous ID was.
             SceneService.OnPostSceneLoaded += OnMainSceneLoadFinished;
         }
     }
 
     private void OnMainSceneLoadFinished(object[] param)
     {
+        if (!Service.Get<SceneService>().IsMainScene())
+            return;
         SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinished;
         Service.Get<TutorialService>().HideArrowInMainScreen();
         DoIndicateMenuButton();
@@ -61,6 +63,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
     public override void onExitState()
     {
         base.onExitState();
+        SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinished;
         // Resets the action so a late click or story callback matches no case in onActionFin.
         setAction((int)ActionID.DoNothing);
     }
@@ -77,14 +80,14 @@ public class SkillUpgradeSeqState : TutorialSeqState
 
     private void CleanUpPreviousAction()
     {
-        // Unlike the story check below, this unhooks with any number of subscribers, so every
-        // click advances at most one step.
+        // This and the story check below unhook with any number of subscribers, so every click or
+        // story end advances at most one step.
         if (ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1)
         {
             Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
             ProjectCollisionBox.OnClicked -= onActionFin;
         }
-        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+        if (StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
         {
             StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         }

@@ -52,6 +52,7 @@ public class UnitDetailSeqState : TutorialSeqState
 		setAction((int)ActionID.DoNothing);
 
 		ProjectCollisionBox.OnClicked -= onActionFin;
+		UIUnitSquad.OnEvolveUnitComplete -= OnEvolveAnimFin;
 	}
 
 	public override void EndState()
@@ -73,15 +74,15 @@ public class UnitDetailSeqState : TutorialSeqState
 			return;
 		}
 	
-		// Unhooks only when this state is the sole subscriber; if another handler is also
-		// attached, the arrow layer and this handler are left in place.
-		if (ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length == 1)
+		// Unhooks this state's handler and takes the arrow layer down, whatever other handler is
+		// attached.
+		if (ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1)
 		{
 			EvbeDor.Service.Get<PopupService>().DestroyTutorialArrowLayer();
 			ProjectCollisionBox.OnClicked -= onActionFin;
 		}
 
-		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
 		}

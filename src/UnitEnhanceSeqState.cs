@@ -57,6 +57,7 @@ public class UnitEnhanceSeqState : TutorialSeqState
 	public override void onExitState()
 	{
 		Service.Get<TutorialService>().StopAllCoroutines();
+		UILevelUpPageHandler.OnTutorialUnitLevelUp -= OnIndicateUnitLevelup;
 		this.setAction ((int)ActionID.DoNothing);
 	}
 
@@ -97,9 +98,8 @@ public class UnitEnhanceSeqState : TutorialSeqState
 			ProjectCollisionBox.OnRelease -= onActionFin;
 		}
 
-		// Only unsubscribes when exactly one handler is attached. With two or more attached,
-		// onActionFin stays subscribed.
-		if ( StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		// Unsubscribes onActionFin whatever other handler is attached.
+		if ( StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
             StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         }
@@ -453,8 +453,7 @@ public class UnitEnhanceSeqState : TutorialSeqState
 
 	private void OnIndicateUnitLevelup(object[] param)
 	{
-        // One-shot handler. After a failed level-up it is not re-subscribed, so only the first
-        // potion use is reported here.
+        // One-shot handler. After a failed level-up it is subscribed again for the next potion.
         UILevelUpPageHandler.OnTutorialUnitLevelUp -= OnIndicateUnitLevelup;
 
 		// Expects param[0] to be a bool. Any other value type throws on the cast.
@@ -473,6 +472,7 @@ public class UnitEnhanceSeqState : TutorialSeqState
 			m_destroyTutorialBox = false;
 			CleanUpPreviousAction();
 			Service.Get<PopupService>().DestroyTutorialArrowLayer(false);
+			UILevelUpPageHandler.OnTutorialUnitLevelUp += OnIndicateUnitLevelup;
 			IndicatePotionItem();
 		}
 	}

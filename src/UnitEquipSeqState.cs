@@ -54,15 +54,15 @@ public class UnitEquipSeqState : TutorialSeqState
 
 	private void CleanUpPreviousAction()
 	{
-		// Only unsubscribes when exactly one click handler is attached. With two or more attached,
-		// the arrow layer stays and onActionFin stays subscribed.
-		if ( ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length == 1)
+		// Unsubscribes onActionFin, and takes the arrow layer down, whatever other handler is
+		// attached.
+		if ( ProjectCollisionBox.OnClicked != null && ProjectCollisionBox.OnClicked.GetInvocationList().Length >= 1)
 		{
 			Service.Get<PopupService>().DestroyTutorialArrowLayer(m_destroyTutorialBox);
             ProjectCollisionBox.OnClicked -= onActionFin;
         }
 
-		if ( StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if ( StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
             StoryTellingHandler.OnStoryTellingIsFin -= onActionFin;
         }

@@ -75,7 +75,7 @@ public class UnitEvolveSeqState : TutorialSeqState
 		}
 		
 		//Clean up the callback for unit indicator story telling
-		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= new GalnovoAction(onActionFin);
 		}
@@ -125,6 +125,8 @@ public class UnitEvolveSeqState : TutorialSeqState
 			break;
 		case ActionID.IndicateEvolvePopup:
 		{
+			// The evolve went through, so the gold failure handler is dropped.
+			UnitEvolvePopupHandler.OnInsufficientGoldEvent -= OnInsufficientGoldPopup;
 			ExplainEvolve_Complete();
 		}
 			break;

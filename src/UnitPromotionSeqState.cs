@@ -55,7 +55,7 @@ public class UnitPromotionSeqState : TutorialSeqState
 		}
 		
 		//Clean up the callback for unit indicator story telling
-		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= new GalnovoAction(onActionFin);
 		}

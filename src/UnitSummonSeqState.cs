@@ -58,7 +58,7 @@ public class UnitSummonSeqState : TutorialSeqState
 		}
 		
 		//Clean up the callback for unit indicator story telling
-		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length == 1)
+		if(StoryTellingHandler.OnStoryTellingIsFin != null && StoryTellingHandler.OnStoryTellingIsFin.GetInvocationList().Length >= 1)
 		{
 			StoryTellingHandler.OnStoryTellingIsFin -= new GalnovoAction(onActionFin);
 		}
@@ -101,7 +101,9 @@ public class UnitSummonSeqState : TutorialSeqState
 		case ActionID.IndicateSummonPopup:
 		{
 			// After the yes click, the sequence waits for the gacha result popup to be clicked
-			// instead of showing a new arrow.
+			// instead of showing a new arrow; the summon went through, so the gold failure handler
+			// is dropped.
+			UnitSummonPopupHandler.OnInsufficientGoldEvent -= OnInsufficientGoldPopup;
 			GachaUnitPopupHandler.OnTutorialGachaUnitPopupClickedEvent += new GalnovoAction(OnSummonFinish);
 		}
 			break;

@@ -101,6 +101,7 @@ using UnityExtensions;
         m_actionTaskDict.Add((int)ActionID.ExplainIncarnam3, Task.Create(this.DoExplainIncarnam3(), false));
         m_actionTaskDict.Add((int)ActionID.SetPoisonStatus, Task.Create(this.DoSetPoisonStatus(), false));
         m_actionTaskDict.Add((int)ActionID.IndicateItemBtn, Task.Create(this.DoIndicateItemBtn(), false));
+        m_actionTaskDict.Add((int)ActionID.IndicateAntidote, Task.Create(this.DoIndicateAntidote(), false));
         
     }
 

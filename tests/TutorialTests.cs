@@ -51,6 +51,16 @@ public class TutorialTests
         foreach (string name in names) Tap(name);
     }
 
+    /// <summary>Taps through the stories on screen, one a frame.</summary>
+    static void TapEachStory()
+    {
+        while (Showing("StoryNextButton"))
+        {
+            Tap("StoryNextButton");
+            World.Frames(1);
+        }
+    }
+
     static bool Showing(string name)
     {
         return Object.FindObjectsOfType<Collider>().Any(c => c.enabled && c.gameObject.name == name);
@@ -89,6 +99,19 @@ public class TutorialTests
         Tutorial.InitTutorialCharacterData();
         foreach (Unit unit in Player.GetAllUnits().Values) unit.AddExp(unit.GetLevelXP(8));
         return server;
+    }
+
+    /// <summary>With a later lesson under way, the gem converter's from the debug console, a gold shortage on a unit's popup leaves it going.</summary>
+    static void AGoldShortageLeavesALaterLessonUnderWay(params string[] popupTaps)
+    {
+        Player.resources["resource1"] = 0;
+        Taps("DebugConsoleButton", "DebugGemConverterTrigger");
+        Taps(popupTaps);
+        Tap("YesButton");
+        Assert.Equal((int)TutorialCPStateID.GemConverterTrigger, Checkpoint);
+        TapEachStory();
+        Follow("GoldConverterButton");
+        World.RunUntil(() => Tutorial.IsTriggerPointCompleted((int)TutorialCPStateID.GemConverterTrigger));
     }
 
     [Fact]
@@ -176,6 +199,27 @@ public class TutorialTests
     }
 
     [Fact]
+    public void APotionThatLeavesTheUnitShortOfItsNextLevelIsFollowedByAnother()
+    {
+        using (BootAt(TutorialCPStateID.PreventExit, 102))
+        {
+            Unit squire = Player.GetAllUnits().Values.First(u => u.unit_id == 11);
+            WinQuest(102);
+            Tap("StoryNextButton");
+            Follow("HomeButton");
+            Tap("StoryNextButton");
+            Follow("MenuButton", "UnitButton", "UnitListItem_11", "EnhanceButton", "LevelUpUnit_11");
+            // 600 short: the first potion's 500 does not level the squire up, the second does.
+            squire.exp = squire.GetLevelXP(squire.GetCurrentLevel() + 1) - 600;
+            int level = squire.GetCurrentLevel();
+            Follow("Potion_2001", "Potion_2001");
+            Tap("StoryNextButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
+            Assert.Equal(level + 1, squire.GetCurrentLevel());
+        }
+    }
+
+    [Fact]
     public void TheThirdQuestsResultLeadsToEquippingAWeapon()
     {
         using (BootAt(TutorialCPStateID.PreventExit, 103))
@@ -185,6 +229,27 @@ public class TutorialTests
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
             Assert.Equal(1000u, Player.GetAllUnits().Values.First(u => u.unit_id == 11).GetWeapon().equipmentId);
             Assert.True(Tutorial.IsTriggerPointCompleted((int)TutorialCPStateID.Incarnam13Checkpoint));
+        }
+    }
+
+    [Fact]
+    public void AResultsStoryLeftForTheNextQuestLeavesTheNextResultsArrowToItsTap()
+    {
+        using (BootAt(TutorialCPStateID.PreventExit, 102))
+        {
+            WinQuest(102);
+            // Quest 1-2's story is left on screen for the next quest; quest 1-3's result tells its own beside it.
+            Tap("NextLevelButton");
+            Run(() =>
+            {
+                if (Showing("ProceedButton")) Tap("ProceedButton");
+                return Service.Get<SceneService>().CurrentScene == SceneService.BATTLE_REWARD_SCENE;
+            });
+            World.RunUntil(() => Object.FindObjectsOfType<StoryTellingHandler>().Length == 2);
+            TapEachStory();
+            Follow("HomeButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.Incarnam13Checkpoint && Tutorial.getCurrTutoCP.getCurSeq.GetId() != (int)Incarnam13CPState.SeqStateID.BattleReward);
+            Follow("MenuButton");
         }
     }
 
@@ -265,6 +330,18 @@ public class TutorialTests
     }
 
     [Fact]
+    public void TheGemConverterLessonLeftForTheSkillLessonLeavesTheSkillLessonsArrows()
+    {
+        using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
+        {
+            Taps("DebugConsoleButton", "DebugGemConverterTrigger", "DebugSkillUpgradeTrigger");
+            TapEachStory();
+            Follow("MenuButton", "UnitButton");
+            Assert.Equal((int)TutorialCPStateID.SkillUpgradeTrigger, Checkpoint);
+        }
+    }
+
+    [Fact]
     public void TheSkillLessonRaisesASkill()
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
@@ -298,6 +375,27 @@ public class TutorialTests
     }
 
     [Fact]
+    public void AGoldShortageAfterTheEvolutionLessonLeavesALaterLessonUnderWay()
+    {
+        using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
+        {
+            Unit knight = Player.GetAllUnits().Values.First(u => u.unit_id == TutorialService.KNIGHT_1);
+            knight.AddExp(knight.GetLevelXP(knight.getMetaUnit().MaxLevel));
+            Player.AddEvolutionItem(4001, 1);
+            Player.AddEvolutionItem(4002, 1);
+            Taps("GachaButton", "HomeButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
+            Tap("StoryNextButton");
+            Follow("MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton");
+            Tap("StoryNextButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
+            // A second knight, as the class pick gives one, evolves for gold.
+            Player.AddUnit(TutorialService.KNIGHT_1, true, true, true);
+            AGoldShortageLeavesALaterLessonUnderWay("UnitButton", "UnitListItem_1", "EvolveButton");
+        }
+    }
+
+    [Fact]
     public void AUnitWhoseShardsAreEnoughIsSummonedThroughTheLesson()
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
@@ -310,6 +408,25 @@ public class TutorialTests
             Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_483", "YesButton", "GachaUnitPopupButton", "StoryNextButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
             Assert.True(lord.is_aquired);
+        }
+    }
+
+    [Fact]
+    public void AGoldShortageAfterTheSummonLessonLeavesALaterLessonUnderWay()
+    {
+        using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
+        {
+            Player.AddUnit(483, false, false, true);
+            Player.GetAllUnits().Values.First(u => u.unit_id == 483).shards = GameUtility.GetShardAmount(483);
+            Taps("GachaButton", "HomeButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerSummon);
+            Tap("StoryNextButton");
+            Follow("MenuButton", "UnitButton", "UnitListItem_483", "YesButton");
+            Taps("GachaUnitPopupButton", "StoryNextButton");
+            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
+            Player.AddUnit(283, false, false, true);
+            Player.GetAllUnits().Values.First(u => u.unit_id == 283).shards = GameUtility.GetShardAmount(283);
+            AGoldShortageLeavesALaterLessonUnderWay("UnitButton", "UnitListItem_283");
         }
     }
 
