@@ -22,7 +22,10 @@ public class DmgReductionProcess : SkillProcess
         List<GameObject> targetList = this.getTargetList(owner);
         ParallelTasks pTask = new ParallelTasks(owner.GetComponent<BattleUnitControl>());
         pTask.addTask(emptyFlow());
-        pTask.addTask(applyDmgReduction(targetList));
+        if (m_data != null)
+        {
+            pTask.addTask(applyDmgReduction(targetList));
+        }
         return pTask;
     }
 

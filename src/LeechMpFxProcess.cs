@@ -76,7 +76,10 @@ public class LeechMpFxProcess : SkillProcess
         List<GameObject> targetList = getTargetList(owner);
         ParallelTasks tasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());
         tasks.addTask(emptyFlow());
-        tasks.addTask(applyLeechFlow(targetList));
+        if (m_data != null)
+        {
+            tasks.addTask(applyLeechFlow(targetList));
+        }
 
         return tasks;
     }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 public class ShieldFxProcess : SkillProcess {
 	#region Variable
 	// shield effect data
-	protected List<ShieldEffectData> m_dataList;
+	protected List<ShieldEffectData> m_dataList = new List<ShieldEffectData>();
 	#endregion
 	
 	#region Square Roots

@@ -9,10 +9,10 @@ internal class SortOverTimeDataValue : IComparer<OverTimeEffectData> {
     }
     
     public int Compare(OverTimeEffectData lhs, OverTimeEffectData rhs) {
-        // Equal values return -1 rather than 0.
+        // Equal values return 0.
         if (lhs.getValue(null) > rhs.getValue(null)) {
             return 1;
         }
-        return -1;
+        return lhs.getValue(null) < rhs.getValue(null) ? -1 : 0;
     }
 }

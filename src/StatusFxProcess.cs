@@ -8,7 +8,7 @@ public class StatusFxProcess : SkillProcess {
 	[SerializeField]
 	protected int m_turn = 0;
 	[SerializeField]
-	protected List<Debuff> m_debuffList = null;
+	protected List<Debuff> m_debuffList = new List<Debuff>();
 	protected bool m_isMultipleTarget = true;
 	#endregion
 	
@@ -57,7 +57,7 @@ public class StatusFxProcess : SkillProcess {
 		set {this.m_isMultipleTarget = value;}
 	}
 	protected virtual void parseData() {
-			// A negative turn count leaves m_debuffList as it was, with no debuffs parsed.
+			// A negative turn count leaves m_debuffList empty, with no debuffs parsed.
 			this.m_turn = this.parseTurnData(this.m_skillLevel, 8);
 			if (this.m_turn < 0)
 				return;

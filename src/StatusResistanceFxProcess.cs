@@ -6,7 +6,7 @@ using System.Collections.Generic;
 public class StatusResistanceFxProcess : SkillProcess {
 	#region Variable
 	[SerializeField]
-	private Dictionary<string, List<OverTimeEffectData>> m_resistDataMap = null;
+	private Dictionary<string, List<OverTimeEffectData>> m_resistDataMap = new Dictionary<string, List<OverTimeEffectData>>();
 	[SerializeField]
 	protected int m_turn = 0;
 

@@ -79,6 +79,48 @@ public class SkillTests
     }
 
     [Fact]
+    public void PoisonsPiledUpOverABattleTickAsOne()
+    {
+        EnterHeld();
+        GameObject enemy = Enemy(0);
+        StatusFxProcess poison = new StatusFxProcess(Proc(PROC_TYPE.STATUS_FX, BattleUnitHandler.SINGLE_ENEMY, "poison", "100;0;3;0", "", "", "", "", "", "", "99;0"), Skill_Type.PASSIVE, 1);
+        for (int i = 0; i < 17; i++) Cast(poison, Player(0));
+        int hp = Data(enemy).currentHP;
+        Data(enemy).triggerStatusOverTime(Trigger_Point.END_TURN);
+        Assert.Equal(hp - Mathf.FloorToInt(0.03f * Data(enemy).maxHp), Data(enemy).currentHP);
+    }
+
+    /// <summary>The failures that the game logs while the action runs.</summary>
+    static string Failures(System.Action action)
+    {
+        System.IO.TextWriter console = System.Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        try { action(); }
+        finally { System.Console.SetOut(console); }
+        return string.Join("\n", log.ToString().Split('\n').Where(line => line.StartsWith("[Exception]")));
+    }
+
+    [Fact]
+    public void AStepWithoutItsValuesOrTurnsAppliesNothing()
+    {
+        EnterHeld();
+        GameObject player = Player(0), enemy = Enemy(0);
+        StatusFxProcess noTurns = new StatusFxProcess(Proc(PROC_TYPE.STATUS_FX, BattleUnitHandler.SINGLE_ENEMY, "poison", "100;0;3;0"), Skill_Type.PASSIVE, 1);
+        Assert.Null(noTurns.genereateTask(player));
+        Assert.False(Data(enemy).isPoisoned);
+
+        Assert.Equal("", Failures(() =>
+        {
+            Cast(new StatusFxProcess(Proc(PROC_TYPE.STATUS_FX, BattleUnitHandler.ALL_ALLIES), Skill_Type.PASSIVE, 1), player);
+            Cast(new StatusResistanceFxProcess(Proc(PROC_TYPE.STATUS_RESISTANCE_FX, BattleUnitHandler.ALL_ALLIES), Skill_Type.PASSIVE, 1), player);
+            Cast(new DmgReductionProcess(Proc(PROC_TYPE.DMG_REDUCTION, BattleUnitHandler.ALL_ALLIES), Skill_Type.PASSIVE, 1), player);
+            Cast(new LeechMpFxProcess(Proc(PROC_TYPE.LEECH_MP_FX, BattleUnitHandler.SELF), Skill_Type.PASSIVE, 1), player);
+            Cast(new ShieldFxProcess(Proc(PROC_TYPE.SHIELD_FX, BattleUnitHandler.SELF), Skill_Type.PASSIVE, 1), player);
+        }));
+    }
+
+    [Fact]
     public void AShieldTakesAHitUntilItBreaks()
     {
         EnterHeld();
