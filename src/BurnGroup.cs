@@ -53,23 +53,26 @@ public class BurnGroup : OverTimeGroup {
     }
     
     public override void removeAll() {
+        if (isEmpty) return;
         base.removeAll();
         clearUpEffect();
     }
     
     public override void removeAllTurnBaseStatus() {
+        if (isEmpty) return;
         base.removeAllTurnBaseStatus();
         clearUpEffect();
     }
     
     public override void updateTurn() {
+        if (isEmpty) return;
         base.updateTurn();
         clearUpEffect();
     }
     
     /// <summary>
-    /// Runs after every removal path and acts only once the group is empty, so the looping visual
-    /// stays while any burn remains.
+    /// Runs after every removal path that had a burn to remove, and acts only once the group is
+    /// empty, so the looping visual stays while any burn remains.
     /// </summary>
     protected void clearUpEffect() {
         if (!isEmpty) {

@@ -17,16 +17,19 @@ public class ConfusionGroup : OverTimeGroup {
     }
     
     public override void removeAll() {
+        if (isEmpty) return;
         base.removeAll();
         clearUpEffect();
     }
     
     public override void removeAllTurnBaseStatus() {
+        if (isEmpty) return;
         base.removeAllTurnBaseStatus();
         clearUpEffect();
     }
     
     public override void updateTurn() {
+        if (isEmpty) return;
         base.updateTurn();
         clearUpEffect();
     }

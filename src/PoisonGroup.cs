@@ -46,16 +46,19 @@ public class PoisonGroup : OverTimeGroup {
     }
     
     public override void removeAll() {
+        if (isEmpty) return;
         base.removeAll();
         clearUpEffect();
     }
     
     public override void removeAllTurnBaseStatus() {
+        if (isEmpty) return;
         base.removeAllTurnBaseStatus();
         clearUpEffect();
     }
     
     public override void updateTurn() {
+        if (isEmpty) return;
         base.updateTurn();
         clearUpEffect();
     }
