@@ -101,6 +101,17 @@ public class TutorialTests
         return server;
     }
 
+    /// <summary>The knight at its maximum level with its evolution's materials: the evolution lesson starts at the next scene load.</summary>
+    static void StartTheEvolutionLesson()
+    {
+        Unit knight = Player.GetAllUnits().Values.First(u => u.unit_id == TutorialService.KNIGHT_1);
+        knight.AddExp(knight.GetLevelXP(knight.getMetaUnit().MaxLevel));
+        Player.AddEvolutionItem(4001, 1);
+        Player.AddEvolutionItem(4002, 1);
+        Taps("GachaButton", "HomeButton");
+        World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
+    }
+
     /// <summary>With a later lesson under way, the gem converter's from the debug console, a gold shortage on a unit's popup leaves it going.</summary>
     static void AGoldShortageLeavesALaterLessonUnderWay(params string[] popupTaps)
     {
@@ -376,12 +387,7 @@ public class TutorialTests
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
         {
-            Unit knight = Player.GetAllUnits().Values.First(u => u.unit_id == TutorialService.KNIGHT_1);
-            knight.AddExp(knight.GetLevelXP(knight.getMetaUnit().MaxLevel));
-            Player.AddEvolutionItem(4001, 1);
-            Player.AddEvolutionItem(4002, 1);
-            Taps("GachaButton", "HomeButton");
-            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
+            StartTheEvolutionLesson();
             Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton");
             // Quitting at the lesson's last words: after a restart it is played again and ends, its unit evolved.
             World.Restart();
@@ -397,12 +403,7 @@ public class TutorialTests
     {
         using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
         {
-            Unit knight = Player.GetAllUnits().Values.First(u => u.unit_id == TutorialService.KNIGHT_1);
-            knight.AddExp(knight.GetLevelXP(knight.getMetaUnit().MaxLevel));
-            Player.AddEvolutionItem(4001, 1);
-            Player.AddEvolutionItem(4002, 1);
-            Taps("GachaButton", "HomeButton");
-            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerEvolve);
+            StartTheEvolutionLesson();
             Tap("StoryNextButton");
             Follow("MenuButton", "UnitButton", "UnitListItem_1", "EvolveButton", "YesButton");
             Tap("StoryNextButton");
@@ -423,25 +424,11 @@ public class TutorialTests
             lord.shards = GameUtility.GetShardAmount(483);
             Taps("GachaButton", "HomeButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerSummon);
-            Taps("StoryNextButton", "MenuButton", "UnitButton", "UnitListItem_483", "YesButton", "GachaUnitPopupButton", "StoryNextButton");
-            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
-            Assert.True(lord.is_aquired);
-        }
-    }
-
-    [Fact]
-    public void AGoldShortageAfterTheSummonLessonLeavesALaterLessonUnderWay()
-    {
-        using (BootAt(TutorialCPStateID.IdleCheckpoint, 106))
-        {
-            Player.AddUnit(483, false, false, true);
-            Player.GetAllUnits().Values.First(u => u.unit_id == 483).shards = GameUtility.GetShardAmount(483);
-            Taps("GachaButton", "HomeButton");
-            World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.TriggerSummon);
             Tap("StoryNextButton");
             Follow("MenuButton", "UnitButton", "UnitListItem_483", "YesButton");
             Taps("GachaUnitPopupButton", "StoryNextButton");
             World.RunUntil(() => Checkpoint == (int)TutorialCPStateID.PreventExit);
+            Assert.True(lord.is_aquired);
             Player.AddUnit(283, false, false, true);
             Player.GetAllUnits().Values.First(u => u.unit_id == 283).shards = GameUtility.GetShardAmount(283);
             AGoldShortageLeavesALaterLessonUnderWay("UnitButton", "UnitListItem_283");
