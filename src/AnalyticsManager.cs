@@ -174,13 +174,13 @@ public static class AnalyticsManager
 	{
 		// Quests are identified by mission.ID and other missions by NodeId. The mission argument
 		// must not be null here, since it is dereferenced without a check.
-		int num = isQuest ? ((int)mission.ID) : ((int)mission.NodeId);
-		FiveRocksUnity.FiveRocks.TrackEvent("Players", "Level Up", "level_" + level.ToString(), "mission_" + num, "level_" + level.ToString(), 1L, null, 0L, null, 0L);
+		int missionId = isQuest ? ((int)mission.ID) : ((int)mission.NodeId);
+		FiveRocksUnity.FiveRocks.TrackEvent("Players", "Level Up", "level_" + level.ToString(), "mission_" + missionId, "level_" + level.ToString(), 1L, null, 0L, null, 0L);
 		MetapsAnalyticsScript.TrackEvent("Players", "Level Up", level);
 		// The label repeats the level twice. For level 5 on mission 12 it reads
 		// "level_5_mission_12_level_5".
-		string text = "level_" + level.ToString() + "_mission_" + num + "_level_" + level.ToString();
-		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("Level Up").SetEventAction("Game Start").SetEventLabel(text).SetEventValue(1L));
+		string label = "level_" + level.ToString() + "_mission_" + missionId + "_level_" + level.ToString();
+		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("Level Up").SetEventAction("Game Start").SetEventLabel(label).SetEventValue(1L));
 	}
 
 	public static void trackViewCount(string location)
@@ -235,18 +235,18 @@ public static class AnalyticsManager
 	{
 		// Zero means no mission. The label then falls back to the earn event name in the second
 		// FiveRocks call and in the Google event.
-		int num = 0;
+		int missionId = 0;
 		if (mission != null)
 		{
-			num = (isQuest ? ((int)mission.ID) : ((int)mission.NodeId));
+			missionId = (isQuest ? ((int)mission.ID) : ((int)mission.NodeId));
 		}
-		// This first FiveRocks event always uses "mission_" + num, so a call with no mission is
+		// This first FiveRocks event always uses "mission_" + missionId, so a call with no mission is
 		// labelled "mission_0".
-		FiveRocksUnity.FiveRocks.TrackEvent("Resource", "Earned_" + resourceType, eventEarned.ToString(), string.Empty, "mission_" + num, earnValue, null, 0L, null, 0L);
+		FiveRocksUnity.FiveRocks.TrackEvent("Resource", "Earned_" + resourceType, eventEarned.ToString(), string.Empty, "mission_" + missionId, earnValue, null, 0L, null, 0L);
 		MetapsAnalyticsScript.TrackEvent("Resource", "Earned_" + resourceType, earnValue);
-		FiveRocksUnity.FiveRocks.TrackEvent("Resource", "Earned_" + resourceType, eventEarned.ToString(), string.Empty, (num != 0) ? ("mission_" + num) : eventEarned.ToString(), earnValue, null, 0L, null, 0L);
-		string text = (num != 0) ? ("mission_" + num) : eventEarned.ToString();
-		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("Resource").SetEventAction("Earned_" + resourceType).SetEventLabel(text)
+		FiveRocksUnity.FiveRocks.TrackEvent("Resource", "Earned_" + resourceType, eventEarned.ToString(), string.Empty, (missionId != 0) ? ("mission_" + missionId) : eventEarned.ToString(), earnValue, null, 0L, null, 0L);
+		string label = (missionId != 0) ? ("mission_" + missionId) : eventEarned.ToString();
+		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("Resource").SetEventAction("Earned_" + resourceType).SetEventLabel(label)
 			.SetEventValue(earnValue));
 	}
 
@@ -281,11 +281,11 @@ public static class AnalyticsManager
 	{
 		// The mission id is sent as the event value, not as a label. The label is the fixed text
 		// "mission_ID".
-		int num = isQuest ? ((int)mission.ID) : ((int)mission.NodeId);
-		FiveRocksUnity.FiveRocks.TrackEvent("In-Game", "Out Of Energy", "mission_ID", null, num);
-		MetapsAnalyticsScript.TrackEvent("In-Game", "Out_Of_Energy_MissionID_", num);
+		int missionId = isQuest ? ((int)mission.ID) : ((int)mission.NodeId);
+		FiveRocksUnity.FiveRocks.TrackEvent("In-Game", "Out Of Energy", "mission_ID", null, missionId);
+		MetapsAnalyticsScript.TrackEvent("In-Game", "Out_Of_Energy_MissionID_", missionId);
 		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("In-Game").SetEventAction("Out of Energy").SetEventLabel("mission_ID ")
-			.SetEventValue(num));
+			.SetEventValue(missionId));
 	}
 
 	public static void trackMissionEnter(uint missionID, uint allyUnitID, uint unit1ID, uint unit2ID, uint unit3ID, uint unit4ID, uint unit5ID)
@@ -369,8 +369,8 @@ public static class AnalyticsManager
 		FiveRocksUnity.FiveRocks.TrackEvent("Gacha", "Reward_" + gachaName, text, string.Empty, text + "_" + item.ID, item.Quantity, null, 0L, null, 0L);
 		// MAT names premium rewards "Gacha_Honor", while Metaps uses "Premium" and Google uses
 		// "Premium" as the category. A report joining services must map these names to each other.
-		string text2 = (!premium) ? "Gacha_Regular" : "Gacha_Honor";
-		MATBinding.MeasureActionWithRefId(text2, item.ID.ToString());
+		string actionName = (!premium) ? "Gacha_Regular" : "Gacha_Honor";
+		MATBinding.MeasureActionWithRefId(actionName, item.ID.ToString());
 		MetapsAnalyticsScript.TrackEvent("Gacha", "Reward_" + ((!premium) ? "Normal" : "Premium") + "_ItemID_" + item.ID, 1);
 		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory((!premium) ? "Normal Gacha" : "Premium").SetEventAction("Reward " + item.Type).SetEventLabel("ID_" + item.ID)
 			.SetEventValue(1L));
@@ -415,16 +415,16 @@ public static class AnalyticsManager
 		EvbeDorTracking.TrackUnitEquipment(int.Parse(unitId.ToString()), isAttached);
 		MetapsAnalyticsScript.TrackEvent("In-Game", "Equipment_UnitID_" + unitId + "_EquipID_" + equip_id);
 		// The Google value encodes the action: 1 means attached and 0 means detached.
-		int arg = (!isAttached) ? 0 : 1;
+		int value = (!isAttached) ? 0 : 1;
 		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("Team").SetEventAction("Unit_Equip").SetEventLabel("Unit_ID" + unitId)
-			.SetEventValue(arg));
+			.SetEventValue(value));
 	}
 
-	public static void trackBuildingUpgraded(string buildindType, uint buildingId, int level)
+	public static void trackBuildingUpgraded(string buildingType, uint buildingId, int level)
 	{
 		EvbeDorTracking.TrackBuildingUpgrade(int.Parse(buildingId.ToString()), level);
-		FiveRocksUnity.FiveRocks.TrackEvent("Building", buildindType, buildingId.ToString(), null, level);
-		MetapsAnalyticsScript.TrackEvent("Building", buildindType + "_" + buildingId, level);
+		FiveRocksUnity.FiveRocks.TrackEvent("Building", buildingType, buildingId.ToString(), null, level);
+		MetapsAnalyticsScript.TrackEvent("Building", buildingType + "_" + buildingId, level);
 	}
 
 	public static void trackCrafting(List<int> materialsUsed, int output)
