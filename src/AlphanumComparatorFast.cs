@@ -10,14 +10,14 @@ class AlphanumComparatorFast : IComparer<string>
 {
     public int Compare(string x, string y)
     {
-        string s1 = x as string;
+        string s1 = x;
         // A null sorts before every string, and equals only another null.
         if (s1 == null)
         {
             return y == null ? 0 : -1;
         }
 
-        string s2 = y as string;
+        string s2 = y;
         if (s2 == null)
         {
             return 1;

@@ -174,7 +174,7 @@ public static class AnalyticsManager
 	{
 		// Quests are identified by mission.ID and other missions by NodeId. The mission argument
 		// must not be null here, since it is dereferenced without a check.
-		int missionId = isQuest ? ((int)mission.ID) : ((int)mission.NodeId);
+		int missionId = isQuest ? ((int)mission.ID) : mission.NodeId;
 		FiveRocksUnity.FiveRocks.TrackEvent("Players", "Level Up", "level_" + level.ToString(), "mission_" + missionId, "level_" + level.ToString(), 1L, null, 0L, null, 0L);
 		MetapsAnalyticsScript.TrackEvent("Players", "Level Up", level);
 		// The label repeats the level twice. For level 5 on mission 12 it reads
@@ -238,7 +238,7 @@ public static class AnalyticsManager
 		int missionId = 0;
 		if (mission != null)
 		{
-			missionId = (isQuest ? ((int)mission.ID) : ((int)mission.NodeId));
+			missionId = (isQuest ? ((int)mission.ID) : mission.NodeId);
 		}
 		// This first FiveRocks event always uses "mission_" + missionId, so a call with no mission is
 		// labelled "mission_0".
@@ -281,7 +281,7 @@ public static class AnalyticsManager
 	{
 		// The mission id is sent as the event value, not as a label. The label is the fixed text
 		// "mission_ID".
-		int missionId = isQuest ? ((int)mission.ID) : ((int)mission.NodeId);
+		int missionId = isQuest ? ((int)mission.ID) : mission.NodeId;
 		FiveRocksUnity.FiveRocks.TrackEvent("In-Game", "Out Of Energy", "mission_ID", null, missionId);
 		MetapsAnalyticsScript.TrackEvent("In-Game", "Out_Of_Energy_MissionID_", missionId);
 		GoogleAnalyticsV3.getInstance().LogEvent(new EventHitBuilder().SetEventCategory("In-Game").SetEventAction("Out of Energy").SetEventLabel("mission_ID ")
