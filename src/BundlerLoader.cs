@@ -55,11 +55,11 @@ public class BundlerLoader
     /// Only keys the bundle contains are loaded. Any other key just logs a warning and saves
     /// nothing.
     /// </summary>
-    public IEnumerator loadAssetFlow(string key, bool isAysync = false)
+    public IEnumerator loadAssetFlow(string key, bool isAsync = false)
     {
         if (m_www != null && m_www.assetBundle != null && m_www.assetBundle.Contains(key))
         {
-            if (isAysync)
+            if (isAsync)
             {
                 AssetBundleRequest request = m_www.assetBundle.LoadAsync(key, typeof(UnityEngine.Object));
                 yield return request;
