@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base loader that owns one WWW per instance. The save hooks do nothing here, so subclasses
-/// override saveMainAsset or saveResouce to keep what gets loaded.
+/// override saveMainAsset or saveResource to keep what gets loaded.
 /// </summary>
 public class BundlerLoader
 {
@@ -63,11 +63,11 @@ public class BundlerLoader
             {
                 AssetBundleRequest request = m_www.assetBundle.LoadAsync(key, typeof(UnityEngine.Object));
                 yield return request;
-                saveResouce(key, request.asset);
+                saveResource(key, request.asset);
             }
             else
             {
-                saveResouce(key, m_www.assetBundle.Load(key));
+                saveResource(key, m_www.assetBundle.Load(key));
             }
 
             yield return null;
@@ -100,7 +100,7 @@ public class BundlerLoader
         return false;
     }
 
-    protected virtual void saveResouce(string key, Object asset)
+    protected virtual void saveResource(string key, Object asset)
     {
     }
 

@@ -30,7 +30,7 @@ public class UnitBundleLoader : BundlerLoader
     /// The asset is filed under the unit id as it stands when the load finishes, so m_unitID must
     /// not change while a flow is running.
     /// </summary>
-    override protected void saveResouce(string key, Object asset)
+    override protected void saveResource(string key, Object asset)
     {
         this.m_unitAssets.setAsset(this.m_unitID, this.getTypeFromKey(key), asset);
     }
