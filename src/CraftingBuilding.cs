@@ -80,7 +80,7 @@ public class CraftingBuilding : Building
 	{
 		// The returned dictionary is a new copy, so callers can change it without touching the
 		// meta table.
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		Dictionary<string,MItemRecipe> usableRecipe= new Dictionary<string,MItemRecipe>();
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
@@ -91,7 +91,7 @@ public class CraftingBuilding : Building
 	
 	public MItemRecipe GetRecipeByID(uint id,bool byPassLevelReq=false)
 	{
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
 			MItemRecipe recipeObj=recipe.Value;
@@ -107,7 +107,7 @@ public class CraftingBuilding : Building
 
 	public Dictionary<string,MItemRecipe> GetFilterRecipeItems(FILTER_TYPE filterType)
 	{
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		Dictionary<string,MItemRecipe> filteredRecipies= new Dictionary<string,MItemRecipe>();
 		
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
@@ -127,7 +127,7 @@ public class CraftingBuilding : Building
 	
 	public Dictionary<string,MItemRecipe> GetFilterRecipeItems(EQUIP_TYPE type)
 	{
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		Dictionary<string,MItemRecipe> filteredRecipies= new Dictionary<string,MItemRecipe>();
 		
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
@@ -163,7 +163,7 @@ public class CraftingBuilding : Building
 	public NotifType getBuildingNotification()
 	{
 		NotifType notif = NotifType.None;
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
 			MItemRecipe recipeObj=recipe.Value;
