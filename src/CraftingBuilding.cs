@@ -56,8 +56,7 @@ public class CraftingBuilding : Building
 				bData.Sort(MCraftingBuildingData.CompareBuildings);
 				// Because levels are 1-based, index buildingLevel is the next level. Level 3 reads
 				// entry 3, the fourth level.
-				MCraftingBuildingData buildingNextLData=bData[buildingLevel];
-				return buildingNextLData;
+				return bData[buildingLevel];
 			}
 		}
 		return null;
@@ -70,8 +69,7 @@ public class CraftingBuilding : Building
 		{
 			bData.Sort(MCraftingBuildingData.CompareBuildings);
 			// Level 1 reads entry 0. A level of 0 or below would index out of range.
-			MCraftingBuildingData currLev=bData[buildingLevel-1];
-			return currLev;
+			return bData[buildingLevel-1];
 		}
 		return null;
 	}
