@@ -106,27 +106,27 @@ public class CraftingBuilding : Building
 	public Dictionary<string,MItemRecipe> GetFilterRecipeItems(FILTER_TYPE filterType)
 	{
 		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
-		Dictionary<string,MItemRecipe> filteredRecipies= new Dictionary<string,MItemRecipe>();
+		Dictionary<string,MItemRecipe> filteredRecipes= new Dictionary<string,MItemRecipe>();
 		
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
 			if(buildingId==2u)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(buildingId==1u)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 		}		
-		return filteredRecipies;
+		return filteredRecipes;
 		
 	}
 	
 	public Dictionary<string,MItemRecipe> GetFilterRecipeItems(EQUIP_TYPE type)
 	{
 		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
-		Dictionary<string,MItemRecipe> filteredRecipies= new Dictionary<string,MItemRecipe>();
+		Dictionary<string,MItemRecipe> filteredRecipes= new Dictionary<string,MItemRecipe>();
 		
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
@@ -136,22 +136,22 @@ public class CraftingBuilding : Building
 			// ALL adds the recipe without reading itemObj's Type.
 			if(type==EQUIP_TYPE.ALL)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(type==EQUIP_TYPE.WEAPON && itemObj.Type==1)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(type==EQUIP_TYPE.ARMOR && itemObj.Type==2)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(type==EQUIP_TYPE.ACCESSORY && itemObj.Type==3)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 		}		
-		return filteredRecipies;
+		return filteredRecipes;
 	}
 	
 	/// <summary>
