@@ -141,11 +141,11 @@ namespace EvbeDor
             {
                 data = (T)System.Activator.CreateInstance(typeof(T));
                 data.FromDict(new DictionaryExtended(files_data));
-                bool valueu = GameLoader.Instance.MetaDataManager.UpdateData(data);
+                bool updated = GameLoader.Instance.MetaDataManager.UpdateData(data);
                 GameLoader.Instance.MetaDataManager.InformMetaFetched();
                 data = null;
                 files_data = null;
-                return valueu;
+                return updated;
             }
             return false;
         }
