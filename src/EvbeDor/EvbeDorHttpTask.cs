@@ -182,7 +182,7 @@ namespace EvbeDor
         public static event GalnovoAction OnForceUpdateRequired;
 
         private GalnovoAction m_callback = null;
-        private readonly float m_mimTime = 0.4f;
+        private readonly float m_minTime = 0.4f;
         private readonly float m_timeOut = 15f;
         private string m_requestUri = "";
         private string m_cookie = null;
@@ -318,8 +318,8 @@ namespace EvbeDor
                     yield return null;
                 }
                 m_requestTime = Time.time - startTime;
-                if (m_requestTime < m_mimTime)
-                    yield return new WaitForSeconds(m_mimTime - m_requestTime);
+                if (m_requestTime < m_minTime)
+                    yield return new WaitForSeconds(m_minTime - m_requestTime);
 
                 bool restartGame = false;
 
