@@ -169,8 +169,7 @@ namespace EvbeDor
 
             RC4 rc4 = new RC4(HttpTask.e_token);
             byte[] finalData = rc4.Decrypt(input);
-            string save = Encoding.UTF8.GetString(finalData);
-            return save;
+            return Encoding.UTF8.GetString(finalData);
         }
     }
 
