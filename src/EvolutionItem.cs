@@ -47,7 +47,7 @@ public class EvolutionItem : StateObject
 		{
 			_ref = GameLoader.Instance.MetaDataManager.GetMetaObject( itemId, "evo_material_list");
 		}
-		return (MEvolutionMaterial)(object)_ref;
+		return (MEvolutionMaterial)_ref;
 	}
 	
 	public bool DeductAmount(int amt)
