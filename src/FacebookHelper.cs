@@ -296,9 +296,9 @@ public static class FacebookHelper
 		
 		// Only the first page of friends is read, as the request asks for at most 100 and paging
 		// links are ignored.
-		List<object> listt = dict["data"] as List<object>;
+		List<object> friend_list = dict["data"] as List<object>;
 		
-	    foreach(Dictionary<string,object> user in listt){
+	    foreach(Dictionary<string,object> user in friend_list){
 			
 			if(user.ContainsKey ("id")){
 				string f_fb_id = user["id"].ToString ();
@@ -307,13 +307,13 @@ public static class FacebookHelper
 				FacebookFriend friend_fb = new FacebookFriend(f_fb_id, name);
 				// Every friend entry is assumed to carry picture.data; a missing picture throws
 				// and stops processing of the remaining friends.
-				Dictionary<string,object> picture_de1 = user["picture"] as Dictionary<string,object>;
-				Dictionary<string,object> picture_de2 = picture_de1["data"] as Dictionary<string,object>;
+				Dictionary<string,object> picture_dict = user["picture"] as Dictionary<string,object>;
+				Dictionary<string,object> picture_data = picture_dict["data"] as Dictionary<string,object>;
 				
 				// Silhouette pictures are skipped, so such a friend keeps whatever default
 				// pictureURL FacebookFriend gives.
-				if(! Convert.ToBoolean(picture_de2["is_silhouette"])){
-					friend_fb.pictureURL = picture_de2["url"].ToString();
+				if(! Convert.ToBoolean(picture_data["is_silhouette"])){
+					friend_fb.pictureURL = picture_data["url"].ToString();
 				}
 				
 				Dictionary<string,object> scores_dict= ((user.ContainsKey("scores")) ? user["scores"] as Dictionary<string,object>  : null);
