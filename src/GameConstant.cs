@@ -20,7 +20,7 @@ public static class GameConstant
     public const int COMBO_COOLDOWN_PER_10_REC = 16;
 
     // units and quests that the code names
-    public static readonly uint[] INIT_CHRACTER_UNIT_ID_LIST = { 1, 2, 3 };
+    public static readonly uint[] INIT_CHARACTER_UNIT_ID_LIST = { 1, 2, 3 };
     public static readonly uint[] INIT_HARDCODED_UNIT_ID_LIST = { 11, 12 };
     public static uint TUTORIAL_ENHANCE_UNIT_ID = 11;
     public static uint TOTORIAL_START_BOSS_TERRAIN_ID = 900;

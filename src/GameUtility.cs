@@ -377,9 +377,9 @@ public class GameUtility
 			}			
 			
 			List<uint> hardCodedUnitList = Enumerable.ToList<uint>(GameConstant.INIT_HARDCODED_UNIT_ID_LIST);
-			for(int i = 0; i < GameConstant.INIT_CHRACTER_UNIT_ID_LIST.Length; i++)
+			for(int i = 0; i < GameConstant.INIT_CHARACTER_UNIT_ID_LIST.Length; i++)
 			{
-			    uint newUnitId = GameConstant.INIT_CHRACTER_UNIT_ID_LIST[i];
+			    uint newUnitId = GameConstant.INIT_CHARACTER_UNIT_ID_LIST[i];
 			    hardCodedUnitList.Add(newUnitId);
 			}
 			

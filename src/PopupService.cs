@@ -197,7 +197,7 @@ public class PopupService : Service
     public void ShowClassSelectPopup(GalnovoAction onSelected)
     {
         GameObject popup = NewPopup("ClassSelectPopup", "CLASS_SELECT_TITLE", "CLASS_SELECT_TEXT", true);
-        foreach (uint unitId in GameConstant.INIT_CHRACTER_UNIT_ID_LIST)
+        foreach (uint unitId in GameConstant.INIT_CHARACTER_UNIT_ID_LIST)
         {
             popup.AddButton("Class" + unitId, Localize(string.Format(LocalizationConstant.UNIT_NAME_TEXT, unitId), true), go =>
             {

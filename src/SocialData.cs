@@ -714,7 +714,7 @@ public class SocialData {
 		// their login times.
 		if (bots == null || bots.Count == 0) {
 			bots = new Dictionary<string, SocialPlayer>(){
-				{ "mockally", new SocialPlayer("mockally", "MOCKALLY", 1, createUnit(GameConstant.INIT_CHRACTER_UNIT_ID_LIST[0]), getRandomLoginTime(), null, 0L) },
+				{ "mockally", new SocialPlayer("mockally", "MOCKALLY", 1, createUnit(GameConstant.INIT_CHARACTER_UNIT_ID_LIST[0]), getRandomLoginTime(), null, 0L) },
 			};
            foreach(var data in bots)
             {
@@ -738,6 +738,6 @@ public class SocialData {
 	/// Gives a new Unit on each call, so players never share a leader card object.
 	/// </summary>
 	Unit getDefaultUnit() {
-		return createUnit(GameConstant.INIT_CHRACTER_UNIT_ID_LIST[0]);
+		return createUnit(GameConstant.INIT_CHARACTER_UNIT_ID_LIST[0]);
 	}
 }

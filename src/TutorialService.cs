@@ -14,7 +14,7 @@ public class TutorialService : Service
     /// <summary>Raised with { trigger type, checkpoint id } to move a checkpoint on.</summary>
     public static GalnovoAction OnTriggerNextSequenceEvent;
 
-    public static uint KNIGHT_1 = GameConstant.INIT_CHRACTER_UNIT_ID_LIST[0];
+    public static uint KNIGHT_1 = GameConstant.INIT_CHARACTER_UNIT_ID_LIST[0];
 
     /// <summary>The checkpoint that a quest's battle result moves on.</summary>
     private static readonly Dictionary<uint, TutorialCPStateID> s_questCheckpoints = new Dictionary<uint, TutorialCPStateID>
