@@ -28,7 +28,7 @@ public class BattleService : Service
         get
         {
             BattleData battle = GameUtility.GetGamePlayer().GetBattleData();
-            return battle != null && battle.qid == GameConstant.TOTORIAL_START_BOSS_TERRAIN_ID;
+            return battle != null && battle.qid == GameConstant.TUTORIAL_START_BOSS_TERRAIN_ID;
         }
     }
 

@@ -23,7 +23,7 @@ public static class GameConstant
     public static readonly uint[] INIT_CHARACTER_UNIT_ID_LIST = { 1, 2, 3 };
     public static readonly uint[] INIT_HARDCODED_UNIT_ID_LIST = { 11, 12 };
     public static uint TUTORIAL_ENHANCE_UNIT_ID = 11;
-    public static uint TOTORIAL_START_BOSS_TERRAIN_ID = 900;
+    public static uint TUTORIAL_START_BOSS_TERRAIN_ID = 900;
     public static uint TUTORIAL_INCARNAM_NODE_3 = 103;
     public const uint TUTORIAL_POTION_ID = 2001;
     public const int GOLD_PER_GEM = 100;

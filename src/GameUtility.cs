@@ -1035,7 +1035,7 @@ public class GameUtility
 
     public static BattleData GetFinalBossBattleForTutorial()
     {
-        BattleData data = GetGamePlayer().GetBattleForQuest(GameConstant.TOTORIAL_START_BOSS_TERRAIN_ID, false /*dontProgress*/);
+        BattleData data = GetGamePlayer().GetBattleForQuest(GameConstant.TUTORIAL_START_BOSS_TERRAIN_ID, false /*dontProgress*/);
         D.Error( "[GameUtility.cs] getting boss data!: " + data, false );
         return data;
     }
