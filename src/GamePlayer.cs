@@ -285,9 +285,9 @@ public class GamePlayer : Player
     }
 
     /// <summary>Gives the player a unit, into the squad while it has room when asked; save marks the state changed.</summary>
-    public Unit AddUnit(uint unitId, bool isAquired, bool addToSquad, bool save)
+    public Unit AddUnit(uint unitId, bool isAcquired, bool addToSquad, bool save)
     {
-        Unit unit = new Unit(unitId) { ID = GetUniqueID, is_aquired = isAquired };
+        Unit unit = new Unit(unitId) { ID = GetUniqueID, is_aquired = isAcquired };
         m_units.Add(unit.ID.ToString(), unit);
         if (addToSquad && m_squad.Count < SQUAD_SIZE)
         {
