@@ -10,7 +10,7 @@ public static class GameStatus
 {
     public static bool IdleInGame { get; set; }
     public static bool LoadingScene { get; set; }
-    public static bool ConnectingFacbook { get; set; }
+    public static bool ConnectingFacebook { get; set; }
     public static bool InAppPurchasing { get; set; }
     public static bool ShowingInterstitial { get; set; }
     public static bool RatingApp { get; set; }
@@ -26,7 +26,7 @@ public static class GameStatus
     {
         IdleInGame = true;
         LoadingScene = false;
-        ConnectingFacbook = false;
+        ConnectingFacebook = false;
         InAppPurchasing = false;
         ShowingInterstitial = false;
         RatingApp = false;
