@@ -29,15 +29,15 @@ public class GamePlayerHandler : IGameState
             {
                 // These steps run in a fixed order, each consuming the previous output: UTF-8
                 // text, decrypt to Base64, decode to gzip bytes, uncompress to JSON, deserialize.
-                byte[] encodedGameStateInString = File.ReadAllBytes(fullFilePath);
+                byte[] encodedGameStateBytes = File.ReadAllBytes(fullFilePath);
 
-                if (encodedGameStateInString != null && encodedGameStateInString.Length > 0)
+                if (encodedGameStateBytes != null && encodedGameStateBytes.Length > 0)
                 {
-                    string data = System.Text.Encoding.UTF8.GetString(encodedGameStateInString);
+                    string data = System.Text.Encoding.UTF8.GetString(encodedGameStateBytes);
                     string gameStateInBase64EncodedString = data.Decrypt();
 
-                    byte[] gameStateInZippedBase64EncodedString = EvbeDorUtilities.DecodeBase64String(gameStateInBase64EncodedString);
-                    string gameStateInJSONFormat = GZipStream.UncompressString(gameStateInZippedBase64EncodedString);
+                    byte[] zippedGameStateBytes = EvbeDorUtilities.DecodeBase64String(gameStateInBase64EncodedString);
+                    string gameStateInJSONFormat = GZipStream.UncompressString(zippedGameStateBytes);
 
 					Dictionary<string, object> dictionaryOfGameState = JsonReader.Deserialize<Dictionary
                         <string, object>>(gameStateInJSONFormat);
