@@ -47,7 +47,7 @@ public static class GameStatus
         if(EvbeDorUtilities.CheckForExists(LocalPath.DataPath, EvbeDorConstants.VersionInfoFileName))
         {
 
-            #region try
+            #region Reading the version file
             try
             {
                 string decryptContent = UnityExtensions.EncryptionExtensions.Decrypt(File.ReadAllText(LocalPath.DataPath + EvbeDorConstants.VersionInfoFileName));
