@@ -440,7 +440,7 @@ public class OneComboAttack
     {
         GameObject lead = attackerList[0];
         int level = lead.GetComponent<BattleUnitData>().unitData.playerUnit.GetCurrentLevel();
-        int percent = targetList.Count == 1 ? GameUtility.CalculateSingleHitDemage(hitNumber, level) : GameUtility.CalculateMultiHitDemage(hitNumber, level);
+        int percent = targetList.Count == 1 ? GameUtility.CalculateSingleHitDamage(hitNumber, level) : GameUtility.CalculateMultiHitDamage(hitNumber, level);
         foreach (GameObject target in targetList)
         {
             lead.GetComponent<BattleUnitControl>().dealDamage(target, percent / 100f, false, attackerList);

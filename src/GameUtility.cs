@@ -41,7 +41,7 @@ public class GameUtility
 	}
 	
 	///Calculate demage done by comboHitNumber: if comboHitNumber((>0) is greater than 10 return 0
-	public static int CalculateSingleHitDemage(int comboHitNumber, int level)
+	public static int CalculateSingleHitDamage(int comboHitNumber, int level)
 	{
 		if (comboHitNumber > 10)
 		{
@@ -87,7 +87,7 @@ public class GameUtility
 	}
 	
 	///Calculate demage done by comboHitNumber: if comboHitNumber((>0) is greater than 10 return 0
-    public static int CalculateMultiHitDemage(int comboHitNumber, int level)
+    public static int CalculateMultiHitDamage(int comboHitNumber, int level)
     {
         if (comboHitNumber > 10)
         {
