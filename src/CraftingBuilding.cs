@@ -32,7 +32,7 @@ public class CraftingBuilding : Building
 				// level.
 				GameUtility.GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeCraftingBuilding, buildingId, buildingLevel);
 				GameUtility.GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeAnyVillageBuilding, 0, buildingLevel);
-				GameUtility.CheckAchievementForBuildingUpgration();
+				GameUtility.CheckAchievementForBuildingUpgrade();
 				return true;
 			}			
 		}

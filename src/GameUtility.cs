@@ -1295,7 +1295,7 @@ public class GameUtility
         return matchingCombos.Count > 0 ? matchingCombos : null;
     }
     
-    public static void CheckAchievementForBuildingUpgration()
+    public static void CheckAchievementForBuildingUpgrade()
     {
         int totalBuildingLevel = -1;
          EvbeDor.MetaTable<MCraftingBuilding> crafttBuildngTable = GetMetaManager().GetMetaTable( "buildings") as EvbeDor.MetaTable<MCraftingBuilding>;
