@@ -1298,10 +1298,10 @@ public class GameUtility
     public static void CheckAchievementForBuildingUpgrade()
     {
         int totalBuildingLevel = -1;
-         EvbeDor.MetaTable<MCraftingBuilding> crafttBuildngTable = GetMetaManager().GetMetaTable( "buildings") as EvbeDor.MetaTable<MCraftingBuilding>;
-         if( crafttBuildngTable != null && crafttBuildngTable.data.Count > 0)
+         EvbeDor.MetaTable<MCraftingBuilding> craftBuildingTable = GetMetaManager().GetMetaTable( "buildings") as EvbeDor.MetaTable<MCraftingBuilding>;
+         if( craftBuildingTable != null && craftBuildingTable.data.Count > 0)
          {
-             foreach( KeyValuePair<string, MCraftingBuilding> entry in crafttBuildngTable.data )
+             foreach( KeyValuePair<string, MCraftingBuilding> entry in craftBuildingTable.data )
              {
                  MCraftingBuilding mClass = entry.Value;
                  CraftingBuilding cBuilding = GetGamePlayer().GetCraftingBuilding(mClass);
