@@ -693,21 +693,21 @@ public class GameUtility
         return null;
     }
 
-	public static int GetDiscountedAmountForEvolution(int orignalAmount)
+	public static int GetDiscountedAmountForEvolution(int originalAmount)
 	{
-		int finalAmount = orignalAmount;
+		int finalAmount = originalAmount;
 		int vipRank = GetGamePlayer().vip_rank + 1;
 		MVIPData vipData = GetMetaManager().GetMetaObject(vipRank, "vip_info") as MVIPData;
-		finalAmount = (int)(orignalAmount * ((100.0f - vipData.EvolveCost) / 100.0f));
+		finalAmount = (int)(originalAmount * ((100.0f - vipData.EvolveCost) / 100.0f));
 		return finalAmount;
 	}
 	
-	public static int GetDiscountedAmountForEnhance(int orignalAmount)
+	public static int GetDiscountedAmountForEnhance(int originalAmount)
 	{
-		int finalAmount = orignalAmount;
+		int finalAmount = originalAmount;
 		int vipRank = GetGamePlayer().vip_rank + 1;
 		MVIPData vipData = GetMetaManager().GetMetaObject(vipRank, "vip_info") as MVIPData;
-		finalAmount = (int)(orignalAmount * ((100.0f - vipData.EnhanceCost) / 100.0f));
+		finalAmount = (int)(originalAmount * ((100.0f - vipData.EnhanceCost) / 100.0f));
 		return finalAmount;
 	}
 	
