@@ -1012,12 +1012,12 @@ public class GameUtility
 
     public static void CheckAndLaunchNewsPopup(bool bForce = false)
     {
-        InboxService seviceInbox = EvbeDor.Service.Get<InboxService>();
-        while (seviceInbox.IsFetchingData)
+        InboxService serviceInbox = EvbeDor.Service.Get<InboxService>();
+        while (serviceInbox.IsFetchingData)
         {
             return;
         }
-        List<InboxObject> listNews = seviceInbox.InboxBroadcastObjectList;
+        List<InboxObject> listNews = serviceInbox.InboxBroadcastObjectList;
         if (listNews != null && listNews.Count > 0 && false == bForce)
         {
             bool isForceToShowPopup = false;
