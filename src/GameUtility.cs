@@ -459,10 +459,10 @@ public class GameUtility
         List<MParentZone> zoneList = GetAllZones( zone.Dungeon, type);
 		foreach(MParentZone pZone in zoneList)
 		{
-			List<MBaseObject> dependentObects = pZone.GetAllMetaObjects();
-			if(dependentObects != null && dependentObects.Count > 0)
+			List<MBaseObject> dependentObjects = pZone.GetAllMetaObjects();
+			if(dependentObjects != null && dependentObjects.Count > 0)
 			{
-				foreach(MBaseObject base_object in dependentObects)
+				foreach(MBaseObject base_object in dependentObjects)
 				{
 					if(!objList.Contains(base_object))
 					{
