@@ -167,23 +167,23 @@ public class GameUtility
 		
 		if(resourceBuildingTable != null && resourceBuildingTable.data != null)
 		{
-			List<MResourceBuildingsData> resourceRecepieList = new List<MResourceBuildingsData>();
+			List<MResourceBuildingsData> resourceRecipeList = new List<MResourceBuildingsData>();
 			foreach(KeyValuePair<string, MResourceBuildingsData> data in resourceBuildingTable.data)
 			{
-				MResourceBuildingsData recepie = data.Value;
-				if(recepie.building_id == (long)b_id)
+				MResourceBuildingsData recipe = data.Value;
+				if(recipe.building_id == (long)b_id)
 				{
 					if(level == -1)
 					{
-						resourceRecepieList.Add(recepie);
+						resourceRecipeList.Add(recipe);
 					}
-					else if(recepie.level <= level)
+					else if(recipe.level <= level)
 					{
-						resourceRecepieList.Add(recepie);
+						resourceRecipeList.Add(recipe);
 					}
 				}			
 			}
-			return resourceRecepieList;
+			return resourceRecipeList;
 		}
 		return null;
 	}
@@ -195,24 +195,24 @@ public class GameUtility
 		
 		if(b_table != null && b_table.data != null)
 		{
-			List<MCraftingBuildingData> craftingBuildingRecepieList = new List<MCraftingBuildingData>();
+			List<MCraftingBuildingData> craftingBuildingRecipeList = new List<MCraftingBuildingData>();
 			foreach(KeyValuePair<string, MCraftingBuildingData> data in b_table.data)
 			{
-                MCraftingBuildingData recepie = data.Value;
-				if(recepie.building_id == (long)b_id)
+                MCraftingBuildingData recipe = data.Value;
+				if(recipe.building_id == (long)b_id)
 				{
 					if(level == -1)
 					{
-						craftingBuildingRecepieList.Add(recepie);
+						craftingBuildingRecipeList.Add(recipe);
 					}
-					else if(recepie.level <= level)
+					else if(recipe.level <= level)
 					{
-						craftingBuildingRecepieList.Add(recepie);
+						craftingBuildingRecipeList.Add(recipe);
 					}
 				}			
 			}
 		
-			return craftingBuildingRecepieList;
+			return craftingBuildingRecipeList;
 		}		
 		return null;
 	}
@@ -227,8 +227,8 @@ public class GameUtility
             List<MItemRecipe> recipeList = new List<MItemRecipe>();
             foreach (KeyValuePair<string, MItemRecipe> data in recipeTable.data)
             {
-                MItemRecipe recpe = data.Value;
-                Dictionary<string, MMaterialRequestData> dict = recpe.materialRequest;
+                MItemRecipe recipe = data.Value;
+                Dictionary<string, MMaterialRequestData> dict = recipe.materialRequest;
                 if (dict != null)
                 {  
                     foreach (KeyValuePair<string, MMaterialRequestData> entry in dict)
@@ -236,7 +236,7 @@ public class GameUtility
                         MMaterialRequestData mData = entry.Value;
                         if (mData.MaterialId == i_id)
                         {
-                            recipeList.Add(recpe);
+                            recipeList.Add(recipe);
                             break;
                         }
                     }
@@ -270,8 +270,8 @@ public class GameUtility
                 List<MItemEquipment> equipmentList = new List<MItemEquipment>();
                 foreach (KeyValuePair<string, MItemRecipe> data in recipeTable.data)
                 {
-                    MItemRecipe recpe = data.Value;
-                    equipmentList.Add(GetGamePlayer().GetCraftedEquipmentByRecipeID(recpe.ItemId));
+                    MItemRecipe recipe = data.Value;
+                    equipmentList.Add(GetGamePlayer().GetCraftedEquipmentByRecipeID(recipe.ItemId));
                 }
                 return equipmentList;
 
