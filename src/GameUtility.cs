@@ -668,8 +668,7 @@ public class GameUtility
 	{
 		if (unit != null)
 		{
-			MSpecialUnit spUnit = GetMetaManager().GetMetaObject(unit.ID, "special_unit_xp") as MSpecialUnit;
-			return spUnit;
+			return GetMetaManager().GetMetaObject(unit.ID, "special_unit_xp") as MSpecialUnit;
 		}
 		return null;
 	}
