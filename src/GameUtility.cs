@@ -942,7 +942,7 @@ public class GameUtility
 	
 	public static GameMetaManager GetMetaManager()
 	{
-		return (GameMetaManager)GameLoader.Instance.MetaDataManager;
+		return GameLoader.Instance.MetaDataManager;
 	}
 	
 	public static GameStateManager GetGameStateManager()
