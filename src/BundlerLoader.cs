@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base loader that owns one WWW per instance. The save hooks do nothing here, so subclasses
-/// override saveMainAsset or saveResouce to keep what gets loaded.
+/// override saveMainAsset or saveResource to keep what gets loaded.
 /// </summary>
 public class BundlerLoader
 {
@@ -55,19 +55,19 @@ public class BundlerLoader
     /// Only keys the bundle contains are loaded. Any other key just logs a warning and saves
     /// nothing.
     /// </summary>
-    public IEnumerator loadAssetFlow(string key, bool isAysync = false)
+    public IEnumerator loadAssetFlow(string key, bool isAsync = false)
     {
         if (m_www != null && m_www.assetBundle != null && m_www.assetBundle.Contains(key))
         {
-            if (isAysync)
+            if (isAsync)
             {
                 AssetBundleRequest request = m_www.assetBundle.LoadAsync(key, typeof(UnityEngine.Object));
                 yield return request;
-                saveResouce(key, request.asset);
+                saveResource(key, request.asset);
             }
             else
             {
-                saveResouce(key, m_www.assetBundle.Load(key));
+                saveResource(key, m_www.assetBundle.Load(key));
             }
 
             yield return null;
@@ -100,7 +100,7 @@ public class BundlerLoader
         return false;
     }
 
-    protected virtual void saveResouce(string key, Object asset)
+    protected virtual void saveResource(string key, Object asset)
     {
     }
 

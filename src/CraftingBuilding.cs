@@ -32,7 +32,7 @@ public class CraftingBuilding : Building
 				// level.
 				GameUtility.GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeCraftingBuilding, buildingId, buildingLevel);
 				GameUtility.GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeAnyVillageBuilding, 0, buildingLevel);
-				GameUtility.CheckAchievementForBuildingUpgration();
+				GameUtility.CheckAchievementForBuildingUpgrade();
 				return true;
 			}			
 		}
@@ -56,8 +56,7 @@ public class CraftingBuilding : Building
 				bData.Sort(MCraftingBuildingData.CompareBuildings);
 				// Because levels are 1-based, index buildingLevel is the next level. Level 3 reads
 				// entry 3, the fourth level.
-				MCraftingBuildingData buildingNextLData=bData[buildingLevel];
-				return buildingNextLData;
+				return bData[buildingLevel];
 			}
 		}
 		return null;
@@ -70,8 +69,7 @@ public class CraftingBuilding : Building
 		{
 			bData.Sort(MCraftingBuildingData.CompareBuildings);
 			// Level 1 reads entry 0. A level of 0 or below would index out of range.
-			MCraftingBuildingData currLev=bData[buildingLevel-1];
-			return currLev;
+			return bData[buildingLevel-1];
 		}
 		return null;
 	}
@@ -80,7 +78,7 @@ public class CraftingBuilding : Building
 	{
 		// The returned dictionary is a new copy, so callers can change it without touching the
 		// meta table.
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		Dictionary<string,MItemRecipe> usableRecipe= new Dictionary<string,MItemRecipe>();
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
@@ -91,7 +89,7 @@ public class CraftingBuilding : Building
 	
 	public MItemRecipe GetRecipeByID(uint id,bool byPassLevelReq=false)
 	{
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
 			MItemRecipe recipeObj=recipe.Value;
@@ -107,28 +105,28 @@ public class CraftingBuilding : Building
 
 	public Dictionary<string,MItemRecipe> GetFilterRecipeItems(FILTER_TYPE filterType)
 	{
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
-		Dictionary<string,MItemRecipe> filteredRecipies= new Dictionary<string,MItemRecipe>();
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string,MItemRecipe> filteredRecipes= new Dictionary<string,MItemRecipe>();
 		
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
 			if(buildingId==2u)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(buildingId==1u)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 		}		
-		return filteredRecipies;
+		return filteredRecipes;
 		
 	}
 	
 	public Dictionary<string,MItemRecipe> GetFilterRecipeItems(EQUIP_TYPE type)
 	{
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
-		Dictionary<string,MItemRecipe> filteredRecipies= new Dictionary<string,MItemRecipe>();
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string,MItemRecipe> filteredRecipes= new Dictionary<string,MItemRecipe>();
 		
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
@@ -138,22 +136,22 @@ public class CraftingBuilding : Building
 			// ALL adds the recipe without reading itemObj's Type.
 			if(type==EQUIP_TYPE.ALL)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(type==EQUIP_TYPE.WEAPON && itemObj.Type==1)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(type==EQUIP_TYPE.ARMOR && itemObj.Type==2)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 			else if(type==EQUIP_TYPE.ACCESSORY && itemObj.Type==3)
 			{
-				filteredRecipies.Add(recipe.Key,recipe.Value);
+				filteredRecipes.Add(recipe.Key,recipe.Value);
 			}
 		}		
-		return filteredRecipies;
+		return filteredRecipes;
 	}
 	
 	/// <summary>
@@ -163,7 +161,7 @@ public class CraftingBuilding : Building
 	public NotifType getBuildingNotification()
 	{
 		NotifType notif = NotifType.None;
-		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)(object)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
+		Dictionary<string, MItemRecipe> recipeList=((MetaTable<MItemRecipe>)GameUtility.GetMetaManager().GetMetaTable("recipe_list_data")).data;
 		foreach(KeyValuePair<string, MItemRecipe> recipe in recipeList)
 		{
 			MItemRecipe recipeObj=recipe.Value;

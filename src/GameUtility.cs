@@ -41,7 +41,7 @@ public class GameUtility
 	}
 	
 	///Calculate demage done by comboHitNumber: if comboHitNumber((>0) is greater than 10 return 0
-	public static int CalculateSingleHitDemage(int comboHitNumber, int level)
+	public static int CalculateSingleHitDamage(int comboHitNumber, int level)
 	{
 		if (comboHitNumber > 10)
 		{
@@ -87,7 +87,7 @@ public class GameUtility
 	}
 	
 	///Calculate demage done by comboHitNumber: if comboHitNumber((>0) is greater than 10 return 0
-    public static int CalculateMultiHitDemage(int comboHitNumber, int level)
+    public static int CalculateMultiHitDamage(int comboHitNumber, int level)
     {
         if (comboHitNumber > 10)
         {
@@ -167,23 +167,23 @@ public class GameUtility
 		
 		if(resourceBuildingTable != null && resourceBuildingTable.data != null)
 		{
-			List<MResourceBuildingsData> resourceRecepieList = new List<MResourceBuildingsData>();
+			List<MResourceBuildingsData> resourceRecipeList = new List<MResourceBuildingsData>();
 			foreach(KeyValuePair<string, MResourceBuildingsData> data in resourceBuildingTable.data)
 			{
-				MResourceBuildingsData recepie = data.Value;
-				if(recepie.building_id == (long)b_id)
+				MResourceBuildingsData recipe = data.Value;
+				if(recipe.building_id == (long)b_id)
 				{
 					if(level == -1)
 					{
-						resourceRecepieList.Add(recepie);
+						resourceRecipeList.Add(recipe);
 					}
-					else if(recepie.level <= level)
+					else if(recipe.level <= level)
 					{
-						resourceRecepieList.Add(recepie);
+						resourceRecipeList.Add(recipe);
 					}
 				}			
 			}
-			return resourceRecepieList;
+			return resourceRecipeList;
 		}
 		return null;
 	}
@@ -195,24 +195,24 @@ public class GameUtility
 		
 		if(b_table != null && b_table.data != null)
 		{
-			List<MCraftingBuildingData> craftingBuildingRecepieList = new List<MCraftingBuildingData>();
+			List<MCraftingBuildingData> craftingBuildingRecipeList = new List<MCraftingBuildingData>();
 			foreach(KeyValuePair<string, MCraftingBuildingData> data in b_table.data)
 			{
-                MCraftingBuildingData recepie = data.Value;
-				if(recepie.building_id == (long)b_id)
+                MCraftingBuildingData recipe = data.Value;
+				if(recipe.building_id == (long)b_id)
 				{
 					if(level == -1)
 					{
-						craftingBuildingRecepieList.Add(recepie);
+						craftingBuildingRecipeList.Add(recipe);
 					}
-					else if(recepie.level <= level)
+					else if(recipe.level <= level)
 					{
-						craftingBuildingRecepieList.Add(recepie);
+						craftingBuildingRecipeList.Add(recipe);
 					}
 				}			
 			}
 		
-			return craftingBuildingRecepieList;
+			return craftingBuildingRecipeList;
 		}		
 		return null;
 	}
@@ -227,8 +227,8 @@ public class GameUtility
             List<MItemRecipe> recipeList = new List<MItemRecipe>();
             foreach (KeyValuePair<string, MItemRecipe> data in recipeTable.data)
             {
-                MItemRecipe recpe = data.Value;
-                Dictionary<string, MMaterialRequestData> dict = recpe.materialRequest;
+                MItemRecipe recipe = data.Value;
+                Dictionary<string, MMaterialRequestData> dict = recipe.materialRequest;
                 if (dict != null)
                 {  
                     foreach (KeyValuePair<string, MMaterialRequestData> entry in dict)
@@ -236,7 +236,7 @@ public class GameUtility
                         MMaterialRequestData mData = entry.Value;
                         if (mData.MaterialId == i_id)
                         {
-                            recipeList.Add(recpe);
+                            recipeList.Add(recipe);
                             break;
                         }
                     }
@@ -270,8 +270,8 @@ public class GameUtility
                 List<MItemEquipment> equipmentList = new List<MItemEquipment>();
                 foreach (KeyValuePair<string, MItemRecipe> data in recipeTable.data)
                 {
-                    MItemRecipe recpe = data.Value;
-                    equipmentList.Add(GetGamePlayer().GetCraftedEquipmentByRecipeID(recpe.ItemId));
+                    MItemRecipe recipe = data.Value;
+                    equipmentList.Add(GetGamePlayer().GetCraftedEquipmentByRecipeID(recipe.ItemId));
                 }
                 return equipmentList;
 
@@ -377,9 +377,9 @@ public class GameUtility
 			}			
 			
 			List<uint> hardCodedUnitList = Enumerable.ToList<uint>(GameConstant.INIT_HARDCODED_UNIT_ID_LIST);
-			for(int i = 0; i < GameConstant.INIT_CHRACTER_UNIT_ID_LIST.Length; i++)
+			for(int i = 0; i < GameConstant.INIT_CHARACTER_UNIT_ID_LIST.Length; i++)
 			{
-			    uint newUnitId = GameConstant.INIT_CHRACTER_UNIT_ID_LIST[i];
+			    uint newUnitId = GameConstant.INIT_CHARACTER_UNIT_ID_LIST[i];
 			    hardCodedUnitList.Add(newUnitId);
 			}
 			
@@ -459,10 +459,10 @@ public class GameUtility
         List<MParentZone> zoneList = GetAllZones( zone.Dungeon, type);
 		foreach(MParentZone pZone in zoneList)
 		{
-			List<MBaseObject> dependentObects = pZone.GetAllMetaObjects();
-			if(dependentObects != null && dependentObects.Count > 0)
+			List<MBaseObject> dependentObjects = pZone.GetAllMetaObjects();
+			if(dependentObjects != null && dependentObjects.Count > 0)
 			{
-				foreach(MBaseObject base_object in dependentObects)
+				foreach(MBaseObject base_object in dependentObjects)
 				{
 					if(!objList.Contains(base_object))
 					{
@@ -668,8 +668,7 @@ public class GameUtility
 	{
 		if (unit != null)
 		{
-			MSpecialUnit spUnit = GetMetaManager().GetMetaObject(unit.ID, "special_unit_xp") as MSpecialUnit;
-			return spUnit;
+			return GetMetaManager().GetMetaObject(unit.ID, "special_unit_xp") as MSpecialUnit;
 		}
 		return null;
 	}
@@ -693,21 +692,21 @@ public class GameUtility
         return null;
     }
 
-	public static int GetDiscountedAmountForEvolution(int orignalAmount)
+	public static int GetDiscountedAmountForEvolution(int originalAmount)
 	{
-		int finalAmount = orignalAmount;
+		int finalAmount = originalAmount;
 		int vipRank = GetGamePlayer().vip_rank + 1;
 		MVIPData vipData = GetMetaManager().GetMetaObject(vipRank, "vip_info") as MVIPData;
-		finalAmount = (int)(orignalAmount * ((100.0f - vipData.EvolveCost) / 100.0f));
+		finalAmount = (int)(originalAmount * ((100.0f - vipData.EvolveCost) / 100.0f));
 		return finalAmount;
 	}
 	
-	public static int GetDiscountedAmountForEnhance(int orignalAmount)
+	public static int GetDiscountedAmountForEnhance(int originalAmount)
 	{
-		int finalAmount = orignalAmount;
+		int finalAmount = originalAmount;
 		int vipRank = GetGamePlayer().vip_rank + 1;
 		MVIPData vipData = GetMetaManager().GetMetaObject(vipRank, "vip_info") as MVIPData;
-		finalAmount = (int)(orignalAmount * ((100.0f - vipData.EnhanceCost) / 100.0f));
+		finalAmount = (int)(originalAmount * ((100.0f - vipData.EnhanceCost) / 100.0f));
 		return finalAmount;
 	}
 	
@@ -943,7 +942,7 @@ public class GameUtility
 	
 	public static GameMetaManager GetMetaManager()
 	{
-		return (GameMetaManager)GameLoader.Instance.MetaDataManager;
+		return GameLoader.Instance.MetaDataManager;
 	}
 	
 	public static GameStateManager GetGameStateManager()
@@ -1012,12 +1011,12 @@ public class GameUtility
 
     public static void CheckAndLaunchNewsPopup(bool bForce = false)
     {
-        InboxService seviceInbox = EvbeDor.Service.Get<InboxService>();
-        while (seviceInbox.IsFetchingData)
+        InboxService serviceInbox = EvbeDor.Service.Get<InboxService>();
+        while (serviceInbox.IsFetchingData)
         {
             return;
         }
-        List<InboxObject> listNews = seviceInbox.InboxBroadcastObjectList;
+        List<InboxObject> listNews = serviceInbox.InboxBroadcastObjectList;
         if (listNews != null && listNews.Count > 0 && false == bForce)
         {
             bool isForceToShowPopup = false;
@@ -1035,7 +1034,7 @@ public class GameUtility
 
     public static BattleData GetFinalBossBattleForTutorial()
     {
-        BattleData data = GetGamePlayer().GetBattleForQuest(GameConstant.TOTORIAL_START_BOSS_TERRAIN_ID, false /*dontProgress*/);
+        BattleData data = GetGamePlayer().GetBattleForQuest(GameConstant.TUTORIAL_START_BOSS_TERRAIN_ID, false /*dontProgress*/);
         D.Error( "[GameUtility.cs] getting boss data!: " + data, false );
         return data;
     }
@@ -1295,13 +1294,13 @@ public class GameUtility
         return matchingCombos.Count > 0 ? matchingCombos : null;
     }
     
-    public static void CheckAchievementForBuildingUpgration()
+    public static void CheckAchievementForBuildingUpgrade()
     {
         int totalBuildingLevel = -1;
-         EvbeDor.MetaTable<MCraftingBuilding> crafttBuildngTable = GetMetaManager().GetMetaTable( "buildings") as EvbeDor.MetaTable<MCraftingBuilding>;
-         if( crafttBuildngTable != null && crafttBuildngTable.data.Count > 0)
+         EvbeDor.MetaTable<MCraftingBuilding> craftBuildingTable = GetMetaManager().GetMetaTable( "buildings") as EvbeDor.MetaTable<MCraftingBuilding>;
+         if( craftBuildingTable != null && craftBuildingTable.data.Count > 0)
          {
-             foreach( KeyValuePair<string, MCraftingBuilding> entry in crafttBuildngTable.data )
+             foreach( KeyValuePair<string, MCraftingBuilding> entry in craftBuildingTable.data )
              {
                  MCraftingBuilding mClass = entry.Value;
                  CraftingBuilding cBuilding = GetGamePlayer().GetCraftingBuilding(mClass);

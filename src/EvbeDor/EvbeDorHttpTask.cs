@@ -141,11 +141,11 @@ namespace EvbeDor
             {
                 data = (T)System.Activator.CreateInstance(typeof(T));
                 data.FromDict(new DictionaryExtended(files_data));
-                bool valueu = GameLoader.Instance.MetaDataManager.UpdateData(data);
+                bool updated = GameLoader.Instance.MetaDataManager.UpdateData(data);
                 GameLoader.Instance.MetaDataManager.InformMetaFetched();
                 data = null;
                 files_data = null;
-                return valueu;
+                return updated;
             }
             return false;
         }
@@ -169,8 +169,7 @@ namespace EvbeDor
 
             RC4 rc4 = new RC4(HttpTask.e_token);
             byte[] finalData = rc4.Decrypt(input);
-            string save = Encoding.UTF8.GetString(finalData);
-            return save;
+            return Encoding.UTF8.GetString(finalData);
         }
     }
 
@@ -182,7 +181,7 @@ namespace EvbeDor
         public static event GalnovoAction OnForceUpdateRequired;
 
         private GalnovoAction m_callback = null;
-        private readonly float m_mimTime = 0.4f;
+        private readonly float m_minTime = 0.4f;
         private readonly float m_timeOut = 15f;
         private string m_requestUri = "";
         private string m_cookie = null;
@@ -318,8 +317,8 @@ namespace EvbeDor
                     yield return null;
                 }
                 m_requestTime = Time.time - startTime;
-                if (m_requestTime < m_mimTime)
-                    yield return new WaitForSeconds(m_mimTime - m_requestTime);
+                if (m_requestTime < m_minTime)
+                    yield return new WaitForSeconds(m_minTime - m_requestTime);
 
                 bool restartGame = false;
 
