@@ -118,8 +118,7 @@ namespace UnityExtensions
 
         public static Coroutine PlayAnimationToEnd(this Animation animation, string clipName = "", bool startNow = false, MonoBehaviour monoClass = null)
         {
-            Coroutine task = Task.Create(monoClass, PlayTillEnd(animation, clipName, startNow)).UntilDone;
-            return task;
+            return Task.Create(monoClass, PlayTillEnd(animation, clipName, startNow)).UntilDone;
         }
 
         private static IEnumerator PlayTillEnd(Animation animation, string clipName = "", bool starNow = false)
@@ -157,8 +156,7 @@ namespace UnityExtensions
 
         public static Coroutine PlaySpeedUpAnimationToEnd(this Animation animation, string clipName = "", bool startNow = false, float speedUp = 1f, MonoBehaviour monoClass = null)
         {
-            Coroutine task = Task.Create(monoClass, PlaySpeedupTillEnd(animation, clipName, startNow, speedUp)).UntilDone;
-            return task;
+            return Task.Create(monoClass, PlaySpeedupTillEnd(animation, clipName, startNow, speedUp)).UntilDone;
         }
 
         private static IEnumerator PlaySpeedupTillEnd(Animation animation, string clipName = "", bool starNow = false, float speedUp = 1f)

@@ -8,14 +8,12 @@ namespace UnityExtensions
     {
         public static Task StartTask(this MonoBehaviour monoClass, IEnumerator coroutine)
         {
-            Task task = Task.Create(monoClass, coroutine);
-            return task;
+            return Task.Create(monoClass, coroutine);
         }
 
         public static Task StartGlobalTask(this MonoBehaviour monoClass, IEnumerator coroutine)
         {
-            Task task = Task.Create(null, coroutine);
-            return task;
+            return Task.Create(null, coroutine);
         }
     }
 }
