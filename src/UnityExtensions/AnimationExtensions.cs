@@ -121,14 +121,14 @@ namespace UnityExtensions
             return Task.Create(monoClass, PlayTillEnd(animation, clipName, startNow)).UntilDone;
         }
 
-        private static IEnumerator PlayTillEnd(Animation animation, string clipName = "", bool starNow = false)
+        private static IEnumerator PlayTillEnd(Animation animation, string clipName = "", bool startNow = false)
         {
             if (animation == null || animation.gameObject.activeSelf == false)
             {
                 yield break;
             }
 
-            if (starNow)
+            if (startNow)
             {
                 if (clipName != string.Empty)
                 {
@@ -159,14 +159,14 @@ namespace UnityExtensions
             return Task.Create(monoClass, PlaySpeedupTillEnd(animation, clipName, startNow, speedUp)).UntilDone;
         }
 
-        private static IEnumerator PlaySpeedupTillEnd(Animation animation, string clipName = "", bool starNow = false, float speedUp = 1f)
+        private static IEnumerator PlaySpeedupTillEnd(Animation animation, string clipName = "", bool startNow = false, float speedUp = 1f)
         {
             if (animation == null || animation.gameObject.activeSelf == false)
             {
                 yield break;
             }
 
-            if (starNow)
+            if (startNow)
             {
                 if (clipName != string.Empty)
                 {
