@@ -7,7 +7,6 @@ using System.Globalization;
 namespace UnityExtensions
 {
 	using System;
-	using System.Runtime.InteropServices;
 	using System.Text.RegularExpressions;
 
 	public static class GeneralExtensions
@@ -26,7 +25,7 @@ namespace UnityExtensions
 			first = default (TSource);
 			return false;
 		}
-		public static void SetButtonToggle(this UIButton targetbtn, bool isToggleOn, [Optional][DefaultParameterValue(true)] bool isChangeColor, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
+		public static void SetButtonToggle(this UIButton targetbtn, bool isToggleOn, bool isChangeColor = true, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
 		{
 			// A default Color is all zeros, so transparent black can't be passed as a colour; it
 			// is read as "use the default".
@@ -59,7 +58,7 @@ namespace UnityExtensions
 			targetbtn.UpdateColor(isToggleOn, true);
 		}
 
-		public static void SetButtonEnable(this UIButton targetbtn, bool isEnable, [Optional][DefaultParameterValue(true)] bool isChangeColor, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
+		public static void SetButtonEnable(this UIButton targetbtn, bool isEnable, bool isChangeColor = true, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
 		{
 			if (toggleOnColor == default(Color))
 			{
