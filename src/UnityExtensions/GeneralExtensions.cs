@@ -479,7 +479,7 @@ namespace UnityExtensions
 			return unscaledHeight * label.transform.localScale.y;
 		}
 
-		public static void ConstraintSize(this GameObject label, int mimWidth = 0)
+		public static void ConstraintSize(this GameObject label, int minWidth = 0)
 		{
 			if (label == null)
 			{
@@ -492,12 +492,12 @@ namespace UnityExtensions
 			{
 				foreach (UILabel targetText in labels)
 				{
-					ConstraintSize(targetText, mimWidth);
+					ConstraintSize(targetText, minWidth);
 				}
 			}
 		}
 
-		public static void ConstraintSize(this UILabel label, int mimWidth = 0, int numLines = 0)
+		public static void ConstraintSize(this UILabel label, int minWidth = 0, int numLines = 0)
 		{
 			if (label == null || label.font == null)
 			{
@@ -505,10 +505,10 @@ namespace UnityExtensions
 			}
 			Vector3 tmpOrigin = label.transform.localScale;
 			// localScale on NGUI labels is the font size, so this raises both axes to at least
-			// mimWidth before measuring.
-			if (tmpOrigin.x < mimWidth)
+			// minWidth before measuring.
+			if (tmpOrigin.x < minWidth)
 			{
-				label.transform.localScale = new Vector3(mimWidth, mimWidth, label.transform.localScale.z);
+				label.transform.localScale = new Vector3(minWidth, minWidth, label.transform.localScale.z);
 			}
 
 			float unscaledWidth = label.font.CalculatePrintedSize(label.text, true, UIFont.SymbolStyle.None).x;
