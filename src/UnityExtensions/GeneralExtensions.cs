@@ -339,7 +339,7 @@ namespace UnityExtensions
 		/// object; cells are written raw, so text values must already carry their own quotes in the
 		/// table.
 		/// </summary>
-		public static List<string> GetJsonFromTable(this List<List<string>> table, int startColume)
+		public static List<string> GetJsonFromTable(this List<List<string>> table, int startColumn)
 		{
 			List<string> ret = new List<string>();
 
@@ -348,7 +348,7 @@ namespace UnityExtensions
 				string json = "{}";
 				// A row shorter than the header stops early; a row longer than the header makes
 				// table[0][j] throw.
-				for (int j = startColume; j < table[i].Count; ++j)
+				for (int j = startColumn; j < table[i].Count; ++j)
 				{
 					string column = table[0][j].Replace("\r", string.Empty);
 					string value = table[i][j].Replace("\r", string.Empty);
