@@ -13,12 +13,12 @@ namespace UnityExtensions
         /// </summary>
         public static List<T> Clone<T>(this List<T> list)
         {
-            List<T> list2 = new List<T>();
+            List<T> copy = new List<T>();
             foreach (T item in list)
             {
-                list2.Add(item);
+                copy.Add(item);
             }
-            return list2;
+            return copy;
         }
 
         /// <summary>
