@@ -72,9 +72,9 @@ namespace UnityExtensions
             UILabel[] componentsInChildren = label.GetComponentsInChildren<UILabel>();
             if (componentsInChildren != null)
             {
-                foreach (UILabel label2 in componentsInChildren)
+                foreach (UILabel childLabel in componentsInChildren)
                 {
-                    label2.SetLocalizedSqlTextBestFit(labelKey, maxHeight, param);
+                    childLabel.SetLocalizedSqlTextBestFit(labelKey, maxHeight, param);
                 }
             }
         }
@@ -129,9 +129,9 @@ namespace UnityExtensions
             UILabel[] componentsInChildren = label.GetComponentsInChildren<UILabel>();
             if (componentsInChildren != null)
             {
-                foreach (UILabel label2 in componentsInChildren)
+                foreach (UILabel childLabel in componentsInChildren)
                 {
-                    label2.SetLocalizedSqlText(labelKey, autoConstraint, param);
+                    childLabel.SetLocalizedSqlText(labelKey, autoConstraint, param);
                 }
             }
         }
@@ -148,9 +148,9 @@ namespace UnityExtensions
             string labelKey = string.Format("UNITNAME_{0}", unit.getMetaUnitData().ID.ToString());
             if (componentsInChildren != null)
             {
-                foreach (UILabel label2 in componentsInChildren)
+                foreach (UILabel childLabel in componentsInChildren)
                 {
-                    label2.SetLocalizedSqlText(labelKey, autoConstraint, param);
+                    childLabel.SetLocalizedSqlText(labelKey, autoConstraint, param);
                 }
             }
         }
