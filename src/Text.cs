@@ -130,10 +130,10 @@ public static class Text
         m_textLength = strStringList.Count;
 
         for (int index = 1; index < strStringList.Count; index++) {
-            for (int colomnIndex = 3; colomnIndex < strStringList [index].Count; colomnIndex++) {
-                string language = strStringList [0] [colomnIndex].Trim ();
+            for (int columnIndex = 3; columnIndex < strStringList [index].Count; columnIndex++) {
+                string language = strStringList [0] [columnIndex].Trim ();
                 string key = strStringList [index] [1].Trim ();
-                string text = strStringList [index] [colomnIndex].Trim ();
+                string text = strStringList [index] [columnIndex].Trim ();
 
                 if (s_allTexts.ContainsKey (language)) {
                     // The first text for a key wins; later rows and later sheets with the same key
