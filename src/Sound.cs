@@ -126,7 +126,7 @@ public static class Sound
     /// </summary>
     public static string DailySpinSpinning = "SpinWheel_Spin_single_click";
     
-    public static string DailySpinCeleberation = "Wheel_of_wealth_Jingle";
+    public static string DailySpinCelebration = "Wheel_of_wealth_Jingle";
     
     public static string GeneralSparkle = "Generic_Sparkle";
 
