@@ -30,8 +30,8 @@ public class CraftingBuilding : Building
 				buildingLevel++;
 				// Achievements are reported only after the increment, so they receive the new
 				// level.
-				GameUtility.GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeCraftingBuilding, buildingId, buildingLevel);
-				GameUtility.GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeAnyVillageBuilding, 0, buildingLevel);
+				GameUtility.GetAchievementManager().AchievementActionCompleted(MAchievementData.AchievementType.UpgradeCraftingBuilding, buildingId, buildingLevel);
+				GameUtility.GetAchievementManager().AchievementActionCompleted(MAchievementData.AchievementType.UpgradeAnyVillageBuilding, 0, buildingLevel);
 				GameUtility.CheckAchievementForBuildingUpgration();
 				return true;
 			}			

@@ -1320,7 +1320,7 @@ public class GameUtility
         
         if (totalBuildingLevel != -1)
         {
-            GetAchievementManager().AchievmentActionCompleted(MAchievementData.AchievementType.UpgradeAllVillageBuilding ,0 ,totalBuildingLevel);
+            GetAchievementManager().AchievementActionCompleted(MAchievementData.AchievementType.UpgradeAllVillageBuilding ,0 ,totalBuildingLevel);
         }      
     }
 

@@ -235,7 +235,7 @@ public class AchievementManager : StateObject
 {
     private Dictionary<string, int> m_progress = new Dictionary<string, int>();
 
-    public void AchievmentActionCompleted(MAchievementData.AchievementType type, uint targetId, int value)
+    public void AchievementActionCompleted(MAchievementData.AchievementType type, uint targetId, int value)
     {
         string key = type + "_" + targetId;
         int best;
