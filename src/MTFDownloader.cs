@@ -18,11 +18,11 @@ public class MTFDownloader : IDownloader
 		// Drops the last four characters of the path, so "loc/text.7.zip" becomes "loc/text.7".
 		// The version is parsed from the part after the last dot (7) and stays 0 if that part is
 		// not a number.
-		string m_urlSubPath = urlSubPath.Substring(0,urlSubPath.Length - 4);
+		string trimmedSubPath = urlSubPath.Substring(0,urlSubPath.Length - 4);
 		int version = 0;
-		int.TryParse(m_urlSubPath.Substring(m_urlSubPath.LastIndexOf('.') + 1), out version);
+		int.TryParse(trimmedSubPath.Substring(trimmedSubPath.LastIndexOf('.') + 1), out version);
 		// The file name is the part between the last slash and the last dot, here "text".
-		string fileName = m_urlSubPath.Substring(m_urlSubPath.LastIndexOf('/') + 1,(m_urlSubPath.LastIndexOf('.')) - (m_urlSubPath.LastIndexOf('/') + 1));
+		string fileName = trimmedSubPath.Substring(trimmedSubPath.LastIndexOf('/') + 1,(trimmedSubPath.LastIndexOf('.')) - (trimmedSubPath.LastIndexOf('/') + 1));
 		string savePath = Application.persistentDataPath;
 		ResourceService m_resource_service=EvbeDor.Service.Get<ResourceService>();
 		int localVersion= m_resource_service.GetLocalAssetVersion(fileName);
