@@ -24,8 +24,8 @@ public class MTFDownloader : IDownloader
 		// The file name is the part between the last slash and the last dot, here "text".
 		string fileName = trimmedSubPath.Substring(trimmedSubPath.LastIndexOf('/') + 1,(trimmedSubPath.LastIndexOf('.')) - (trimmedSubPath.LastIndexOf('/') + 1));
 		string savePath = Application.persistentDataPath;
-		ResourceService m_resource_service=EvbeDor.Service.Get<ResourceService>();
-		int localVersion= m_resource_service.GetLocalAssetVersion(fileName);
+		ResourceService resourceService=EvbeDor.Service.Get<ResourceService>();
+		int localVersion= resourceService.GetLocalAssetVersion(fileName);
 		Debug.Log("MTF========= Local Version is " + localVersion + " And Server version is " + version + " And File Name is " + fileName);
 		// Only a strictly newer server version downloads. Otherwise the listener gets the existing
 		// local path.
@@ -66,10 +66,10 @@ public class MTFDownloader : IDownloader
 		// saved.
 		byte[] unzippedBytes = GZipStream.UncompressBuffer(b);
 		System.IO.File.WriteAllBytes(path, unzippedBytes);
-		ResourceService m_resource_service=EvbeDor.Service.Get<ResourceService>();
-		if(m_resource_service != null)
+		ResourceService resourceService=EvbeDor.Service.Get<ResourceService>();
+		if(resourceService != null)
 		{
-			m_resource_service.SaveAssetVersionLocally(downloader.GetFileName(), downloader.GetTag());
+			resourceService.SaveAssetVersionLocally(downloader.GetFileName(), downloader.GetTag());
 		}
 		// Reloads the text database only after the file has been replaced.
 		EvbeDor.Service.Get<SqlText>().ConfigureDb(GameConstant.SQLITE_DB_FILE_NAME);
