@@ -80,7 +80,7 @@ public class MTFDownloader : IDownloader
 		}
 	}
 	
-	public void DownloadFailed(Downloader Downloader, WWW www)
+	public void DownloadFailed(Downloader downloader, WWW www)
 	{
 		Debug.Log("---------------------------MTF DownloadFailed " + www.url);
 		
