@@ -580,7 +580,7 @@ public class SocialData {
 	public List<SocialPlayer> getAllies() {
 		HashSet<string> usedMap = new HashSet<string>();
 		List<SocialPlayer> ret = new List<SocialPlayer>();
-		List<SocialPlayer> retOfOtherElement = new List<SocialPlayer>();
+		List<SocialPlayer> unusableFriends = new List<SocialPlayer>();
 		uint count = 0;
 		
 		// 実際に存在する友達
@@ -591,7 +591,7 @@ public class SocialData {
 					usedMap.Add(pair.Value.playerKey);
 					count++;
 				} else {
-					retOfOtherElement.Add(pair.Value);
+					unusableFriends.Add(pair.Value);
 				}
 			}
 			// The limit is checked after the add, so at most 20 usable friends are taken here.
@@ -602,8 +602,8 @@ public class SocialData {
 		
 		// Friends that fail CanUseForBattle only pad the list up to 20 and go after the usable
 		// ones.
-		if (count < 20u && retOfOtherElement.Count > 0) {
-			foreach (var player in retOfOtherElement) {
+		if (count < 20u && unusableFriends.Count > 0) {
+			foreach (var player in unusableFriends) {
 				ret.Add(player);
 				usedMap.Add(player.playerKey);
 				count++;
