@@ -67,23 +67,23 @@ namespace UnityExtensions
                 hashService.Clear();
 
                 // Step 8. Create Triple DES encryptor
-                TripleDESCryptoServiceProvider decryptor = new TripleDESCryptoServiceProvider();
-                decryptor.Key = saltedHash;
-                decryptor.GenerateIV();
+                TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider();
+                tripleDes.Key = saltedHash;
+                tripleDes.GenerateIV();
 
                 // Step 9. Save IV for return
                 // Save a reference to the IV used. It is required by the decryptor
                 // so it needs to be appended to the end of the result array
-                byte[] iv = decryptor.IV;
+                byte[] iv = tripleDes.IV;
 
                 // ECB mode
-                decryptor.Mode = CipherMode.ECB;
+                tripleDes.Mode = CipherMode.ECB;
 
                 // PKCS7 padding
-                decryptor.Padding = PaddingMode.PKCS7;
+                tripleDes.Padding = PaddingMode.PKCS7;
 
                 // Create encryptor to transform the text
-                ICryptoTransform encryptor = decryptor.CreateEncryptor();
+                ICryptoTransform encryptor = tripleDes.CreateEncryptor();
 
                 // Transform the text
                 byte[] encrypted = encryptor.TransformFinalBlock(textBytes, 0, textBytes.Length);
@@ -104,7 +104,7 @@ namespace UnityExtensions
                 encryptedBytes[encryptedBytes.Length - 1] = (byte)(iv.Length);
 
                 // Release the crypto service object
-                decryptor.Clear();
+                tripleDes.Clear();
 
                 // Return the encrypted data
                 result = Convert.ToBase64String(encryptedBytes, 0, encryptedBytes.Length);
