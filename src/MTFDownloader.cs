@@ -18,14 +18,14 @@ public class MTFDownloader : IDownloader
 		// Drops the last four characters of the path, so "loc/text.7.zip" becomes "loc/text.7".
 		// The version is parsed from the part after the last dot (7) and stays 0 if that part is
 		// not a number.
-		string m_urlSubPath = urlSubPath.Substring(0,urlSubPath.Length - 4);
+		string trimmedSubPath = urlSubPath.Substring(0,urlSubPath.Length - 4);
 		int version = 0;
-		int.TryParse(m_urlSubPath.Substring(m_urlSubPath.LastIndexOf('.') + 1), out version);
+		int.TryParse(trimmedSubPath.Substring(trimmedSubPath.LastIndexOf('.') + 1), out version);
 		// The file name is the part between the last slash and the last dot, here "text".
-		string fileName = m_urlSubPath.Substring(m_urlSubPath.LastIndexOf('/') + 1,(m_urlSubPath.LastIndexOf('.')) - (m_urlSubPath.LastIndexOf('/') + 1));
+		string fileName = trimmedSubPath.Substring(trimmedSubPath.LastIndexOf('/') + 1,(trimmedSubPath.LastIndexOf('.')) - (trimmedSubPath.LastIndexOf('/') + 1));
 		string savePath = Application.persistentDataPath;
-		ResourceService m_resource_service=EvbeDor.Service.Get<ResourceService>();
-		int localVersion= m_resource_service.GetLocalAssetVersion(fileName);
+		ResourceService resourceService=EvbeDor.Service.Get<ResourceService>();
+		int localVersion= resourceService.GetLocalAssetVersion(fileName);
 		Debug.Log("MTF========= Local Version is " + localVersion + " And Server version is " + version + " And File Name is " + fileName);
 		// Only a strictly newer server version downloads. Otherwise the listener gets the existing
 		// local path.
@@ -66,10 +66,10 @@ public class MTFDownloader : IDownloader
 		// saved.
 		byte[] unzippedBytes = GZipStream.UncompressBuffer(b);
 		System.IO.File.WriteAllBytes(path, unzippedBytes);
-		ResourceService m_resource_service=EvbeDor.Service.Get<ResourceService>();
-		if(m_resource_service != null)
+		ResourceService resourceService=EvbeDor.Service.Get<ResourceService>();
+		if(resourceService != null)
 		{
-			m_resource_service.SaveAssetVersionLocally(downloader.GetFileName(), downloader.GetTag());
+			resourceService.SaveAssetVersionLocally(downloader.GetFileName(), downloader.GetTag());
 		}
 		// Reloads the text database only after the file has been replaced.
 		EvbeDor.Service.Get<SqlText>().ConfigureDb(GameConstant.SQLITE_DB_FILE_NAME);
@@ -80,7 +80,7 @@ public class MTFDownloader : IDownloader
 		}
 	}
 	
-	public void DownloadFailed(Downloader Downloader, WWW www)
+	public void DownloadFailed(Downloader downloader, WWW www)
 	{
 		Debug.Log("---------------------------MTF DownloadFailed " + www.url);
 		

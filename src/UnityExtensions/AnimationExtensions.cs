@@ -118,18 +118,17 @@ namespace UnityExtensions
 
         public static Coroutine PlayAnimationToEnd(this Animation animation, string clipName = "", bool startNow = false, MonoBehaviour monoClass = null)
         {
-            Coroutine task = Task.Create(monoClass, PlayTillEnd(animation, clipName, startNow)).UntilDone;
-            return task;
+            return Task.Create(monoClass, PlayTillEnd(animation, clipName, startNow)).UntilDone;
         }
 
-        private static IEnumerator PlayTillEnd(Animation animation, string clipName = "", bool starNow = false)
+        private static IEnumerator PlayTillEnd(Animation animation, string clipName = "", bool startNow = false)
         {
             if (animation == null || animation.gameObject.activeSelf == false)
             {
                 yield break;
             }
 
-            if (starNow)
+            if (startNow)
             {
                 if (clipName != string.Empty)
                 {
@@ -157,18 +156,17 @@ namespace UnityExtensions
 
         public static Coroutine PlaySpeedUpAnimationToEnd(this Animation animation, string clipName = "", bool startNow = false, float speedUp = 1f, MonoBehaviour monoClass = null)
         {
-            Coroutine task = Task.Create(monoClass, PlaySpeedupTillEnd(animation, clipName, startNow, speedUp)).UntilDone;
-            return task;
+            return Task.Create(monoClass, PlaySpeedupTillEnd(animation, clipName, startNow, speedUp)).UntilDone;
         }
 
-        private static IEnumerator PlaySpeedupTillEnd(Animation animation, string clipName = "", bool starNow = false, float speedUp = 1f)
+        private static IEnumerator PlaySpeedupTillEnd(Animation animation, string clipName = "", bool startNow = false, float speedUp = 1f)
         {
             if (animation == null || animation.gameObject.activeSelf == false)
             {
                 yield break;
             }
 
-            if (starNow)
+            if (startNow)
             {
                 if (clipName != string.Empty)
                 {

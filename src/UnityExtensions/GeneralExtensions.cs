@@ -7,7 +7,6 @@ using System.Globalization;
 namespace UnityExtensions
 {
 	using System;
-	using System.Runtime.InteropServices;
 	using System.Text.RegularExpressions;
 
 	public static class GeneralExtensions
@@ -26,7 +25,7 @@ namespace UnityExtensions
 			first = default (TSource);
 			return false;
 		}
-		public static void SetButtonToggle(this UIButton targetbtn, bool isToggleOn, [Optional][DefaultParameterValue(true)] bool isChangeColor, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
+		public static void SetButtonToggle(this UIButton targetbtn, bool isToggleOn, bool isChangeColor = true, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
 		{
 			// A default Color is all zeros, so transparent black can't be passed as a colour; it
 			// is read as "use the default".
@@ -59,7 +58,7 @@ namespace UnityExtensions
 			targetbtn.UpdateColor(isToggleOn, true);
 		}
 
-		public static void SetButtonEnable(this UIButton targetbtn, bool isEnable, [Optional][DefaultParameterValue(true)] bool isChangeColor, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
+		public static void SetButtonEnable(this UIButton targetbtn, bool isEnable, bool isChangeColor = true, Color toggleOnColor = default(Color), Color toggleOffColor = default(Color))
 		{
 			if (toggleOnColor == default(Color))
 			{
@@ -340,7 +339,7 @@ namespace UnityExtensions
 		/// object; cells are written raw, so text values must already carry their own quotes in the
 		/// table.
 		/// </summary>
-		public static List<string> GetJsonFromTable(this List<List<string>> table, int startColume)
+		public static List<string> GetJsonFromTable(this List<List<string>> table, int startColumn)
 		{
 			List<string> ret = new List<string>();
 
@@ -349,7 +348,7 @@ namespace UnityExtensions
 				string json = "{}";
 				// A row shorter than the header stops early; a row longer than the header makes
 				// table[0][j] throw.
-				for (int j = startColume; j < table[i].Count; ++j)
+				for (int j = startColumn; j < table[i].Count; ++j)
 				{
 					string column = table[0][j].Replace("\r", string.Empty);
 					string value = table[i][j].Replace("\r", string.Empty);
@@ -480,7 +479,7 @@ namespace UnityExtensions
 			return unscaledHeight * label.transform.localScale.y;
 		}
 
-		public static void ConstraintSize(this GameObject label, int mimWidth = 0)
+		public static void ConstraintSize(this GameObject label, int minWidth = 0)
 		{
 			if (label == null)
 			{
@@ -493,12 +492,12 @@ namespace UnityExtensions
 			{
 				foreach (UILabel targetText in labels)
 				{
-					ConstraintSize(targetText, mimWidth);
+					ConstraintSize(targetText, minWidth);
 				}
 			}
 		}
 
-		public static void ConstraintSize(this UILabel label, int mimWidth = 0, int numLines = 0)
+		public static void ConstraintSize(this UILabel label, int minWidth = 0, int numLines = 0)
 		{
 			if (label == null || label.font == null)
 			{
@@ -506,10 +505,10 @@ namespace UnityExtensions
 			}
 			Vector3 tmpOrigin = label.transform.localScale;
 			// localScale on NGUI labels is the font size, so this raises both axes to at least
-			// mimWidth before measuring.
-			if (tmpOrigin.x < mimWidth)
+			// minWidth before measuring.
+			if (tmpOrigin.x < minWidth)
 			{
-				label.transform.localScale = new Vector3(mimWidth, mimWidth, label.transform.localScale.z);
+				label.transform.localScale = new Vector3(minWidth, minWidth, label.transform.localScale.z);
 			}
 
 			float unscaledWidth = label.font.CalculatePrintedSize(label.text, true, UIFont.SymbolStyle.None).x;
