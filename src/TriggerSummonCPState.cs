@@ -29,10 +29,10 @@ public class TriggerSummonCPState : TutorialCPstate
 	private void OnMainSceneLoadFinish(object[] param)
 	{
 		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
-		if (GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint() == 2 && this.m_tutorialSeqFSM.GetCurrentStateId() != 2)
+		if (GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint() == (int)SeqStateID.UnitSummon && this.m_tutorialSeqFSM.GetCurrentStateId() != (int)SeqStateID.UnitSummon)
 		{
 			TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
-			this.m_tutorialSeqFSM.ChangeState(2);
+			this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.UnitSummon);
 		}
 	}
 
@@ -41,14 +41,14 @@ public class TriggerSummonCPState : TutorialCPstate
 		base.onExitState();
 		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
 		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
-		this.m_tutorialSeqFSM.ChangeState(3);
+		this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.EndSeq);
 	}
 
 	public override void EndState()
 	{
 		this.onExitState();
-		EvbeDor.Service.Get<TutorialService>().SaveTriggerPointState(22);
-		base.m_FSM.ChangeState(30);
+		EvbeDor.Service.Get<TutorialService>().SaveTriggerPointState((int)TutorialCPStateID.TriggerSummon);
+		base.m_FSM.ChangeState((int)FSM.CPState.PreventExit);
 	}
 
 	private void ActivateTriggerPoint(object[] param)
@@ -66,14 +66,14 @@ public class TriggerSummonCPState : TutorialCPstate
 		// Any other trigger type leaves the sequence untouched.
 		if (triggerPointType == TriggerPointType.DEBUG_CONSOLE || triggerPointType == TriggerPointType.TRIGGER)
 		{
-			this.m_tutorialSeqFSM.ChangeState(2);
+			this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.UnitSummon);
 		}
 	}
 
 	protected override void defineSequence()
 	{
 		this.m_tutorialSeqFSM = new InstFSMManager();
-		this.m_tutorialSeqFSM.AddState(new UnitSummonSeqState(this, 2, this.m_tutorialSeqFSM));
-		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, 3, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new UnitSummonSeqState(this, (int)SeqStateID.UnitSummon, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, (int)SeqStateID.EndSeq, this.m_tutorialSeqFSM));
 	}
 }
