@@ -29,14 +29,14 @@ public class VortexTriggerCPState : TutorialCPstate
 		int lastCompletedTutorialSubCheckpoint = GameUtility.GetGamePlayer().GetLastCompletedTutorialSubCheckpoint();
 		// Skips resuming when no sub-checkpoint was saved, when already in the saved sequence, or
 		// once trigger point 25 is saved.
-		if (lastCompletedTutorialSubCheckpoint == -1 || (this.getCurSeq != null && this.getCurSeq.GetId() == lastCompletedTutorialSubCheckpoint) || EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted(25))
+		if (lastCompletedTutorialSubCheckpoint == -1 || (this.getCurSeq != null && this.getCurSeq.GetId() == lastCompletedTutorialSubCheckpoint) || EvbeDor.Service.Get<TutorialService>().IsTriggerPointCompleted((int)TutorialCPStateID.VortexTrigger))
 		{
 			return;
 		}
 		// Resuming replaces waiting for a trigger event, so that handler is dropped.
 		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
-		D.Warn("[VortexTriggerCPState] EnterLastSubCheckPoint: " + 1);
-		this.m_tutorialSeqFSM.ChangeState(1);
+		D.Warn("[VortexTriggerCPState] EnterLastSubCheckPoint: " + (int)SeqStateID.TriggerVortex);
+		this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.TriggerVortex);
 	}
 
 	private void OnMainSceneLoadFinish(object[] param)
@@ -50,14 +50,14 @@ public class VortexTriggerCPState : TutorialCPstate
 		base.onExitState();
 		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
 		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
-		this.m_tutorialSeqFSM.ChangeState(2);
+		this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.EndSeq);
 	}
 
 	public override void EndState()
 	{
 		this.onExitState();
-		EvbeDor.Service.Get<TutorialService>().SaveTriggerPointState(25);
-		base.m_FSM.ChangeState(30);
+		EvbeDor.Service.Get<TutorialService>().SaveTriggerPointState((int)TutorialCPStateID.VortexTrigger);
+		base.m_FSM.ChangeState((int)FSM.CPState.PreventExit);
 	}
 
 	private void ActivateTriggerPoint(object[] param)
@@ -78,25 +78,25 @@ public class VortexTriggerCPState : TutorialCPstate
 			// trigger.
 			if (this.getCurSeq == null)
 			{
-				this.m_tutorialSeqFSM.ChangeState(1);
+				this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.TriggerVortex);
 			}
-			else if (this.getCurSeq.GetId() != 1)
+			else if (this.getCurSeq.GetId() != (int)SeqStateID.TriggerVortex)
 			{
-				this.m_tutorialSeqFSM.ChangeState(1);
+				this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.TriggerVortex);
 			}
 		}
 		else
 		{
 			// Any other trigger type starts the battle reward sequence instead.
-			this.m_tutorialSeqFSM.ChangeState(0);
+			this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.BattleReward);
 		}
 	}
 
 	protected override void defineSequence()
 	{
 		this.m_tutorialSeqFSM = new InstFSMManager();
-		this.m_tutorialSeqFSM.AddState(new BattleRewardSeqState(this, 0, this.m_tutorialSeqFSM));
-		this.m_tutorialSeqFSM.AddState(new VortexSeqState(this, 1, this.m_tutorialSeqFSM));
-		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, 2, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new BattleRewardSeqState(this, (int)SeqStateID.BattleReward, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new VortexSeqState(this, (int)SeqStateID.TriggerVortex, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, (int)SeqStateID.EndSeq, this.m_tutorialSeqFSM));
 	}
 }
