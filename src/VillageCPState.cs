@@ -18,13 +18,13 @@ public class VillageCPState : TutorialCPstate
 	public override void onEnterState()
 	{
 		base.onEnterState();
-		this.m_tutorialSeqFSM.ChangeState(0);
+		this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.TownEnteredSeq);
 	}
 
 	public override void onExitState()
 	{
 		base.onExitState();
-		this.m_tutorialSeqFSM.ChangeState(2);
+		this.m_tutorialSeqFSM.ChangeState((int)SeqStateID.EndSeq);
 	}
 
 	public override void EndState()
@@ -41,8 +41,8 @@ public class VillageCPState : TutorialCPstate
 	protected override void defineSequence()
 	{
 		this.m_tutorialSeqFSM = new InstFSMManager();
-		this.m_tutorialSeqFSM.AddState(new ResourceCollectionSeqState(this, 0, this.m_tutorialSeqFSM));
-		this.m_tutorialSeqFSM.AddState(new ApothecarySeqState(this, 1, this.m_tutorialSeqFSM));
-		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, 2, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new ResourceCollectionSeqState(this, (int)SeqStateID.TownEnteredSeq, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new ApothecarySeqState(this, (int)SeqStateID.ApothecaryEnteredSeq, this.m_tutorialSeqFSM));
+		this.m_tutorialSeqFSM.AddState(new TutorialSeqState(this, (int)SeqStateID.EndSeq, this.m_tutorialSeqFSM));
 	}
 }
