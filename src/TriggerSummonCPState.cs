@@ -57,9 +57,9 @@ public class TriggerSummonCPState : TutorialCPstate
 		// single subscription.
 		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
 		TriggerPointType triggerPointType = (TriggerPointType)((int)param[0]);
-		int num = (int)param[1];
+		int callBackCP = (int)param[1];
 		D.Error("Activitating trigger point!");
-		if (num != this.GetId())
+		if (callBackCP != this.GetId())
 		{
 			return;
 		}

@@ -67,8 +67,8 @@ public class VortexTriggerCPState : TutorialCPstate
 		TutorialService.OnTriggerNextSequenceEvent -= ActivateTriggerPoint;
 		SceneService.OnPostSceneLoaded -= OnMainSceneLoadFinish;
 		TriggerPointType triggerPointType = (TriggerPointType)((int)param[0]);
-		int num = (int)param[1];
-		if (num != this.GetId())
+		int callBackCP = (int)param[1];
+		if (callBackCP != this.GetId())
 		{
 			return;
 		}
