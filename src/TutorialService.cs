@@ -191,7 +191,7 @@ public class TutorialService : Service
     public bool IsIncarnam_BattleRewardTutorialStage()
     {
         int id = getCurrTutoCP != null ? getCurrTutoCP.GetId() : -1;
-        return id == 5 || id == 6 || id == 7 || id == 9;
+        return id == (int)TutorialCPStateID.Incarnam1Checkpoint || id == (int)TutorialCPStateID.Incarnam2Checkpoint || id == (int)TutorialCPStateID.Incarnam4Checkpoint || id == (int)TutorialCPStateID.Incarnam13Checkpoint;
     }
 
     public bool IsArena_TutorialStage()
