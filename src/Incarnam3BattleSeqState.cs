@@ -19,7 +19,7 @@ using UnityExtensions;
     }
 
     private BattleMenuHandler m_battleMenuHandler;
-    private PVEControl m_battlePveContorl;
+    private PVEControl m_battlePveControl;
     private GameObject m_battleManager;
     private List<PlayerAvatarPushButtonHandler> m_itemUsedBtn;
     private bool m_isItemUsedTutorialCompleted = false;
@@ -92,7 +92,7 @@ using UnityExtensions;
     public override void assignMainUIHandler(object[] mainUiHandlers)
     {
         m_battleMenuHandler = mainUiHandlers[0] as BattleMenuHandler;
-        m_battlePveContorl = mainUiHandlers[1] as PVEControl;
+        m_battlePveControl = mainUiHandlers[1] as PVEControl;
         m_battleManager = mainUiHandlers[2] as GameObject;
 
         m_actionTaskDict.Clear();
