@@ -518,7 +518,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 		Service.Get<TutorialService>().StartTask(DoExplainCombo());
 	}
 
-	private IEnumerator CheckHeroichRushORCombo() {
+	private IEnumerator CheckHeroicRushOrCombo() {
 		while( true ) {
 			yield return null;
 		}
