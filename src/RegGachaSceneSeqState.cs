@@ -150,8 +150,8 @@ public class RegGachaSceneSeqState : TutorialSeqState
 
     private void DoIndicateWaitForGacha()
     {
-        GachaUnitDetailHandler gachHandler = GameObject.FindObjectOfType<GachaUnitDetailHandler>();
-        if (gachHandler == null)
+        GachaUnitDetailHandler gachaHandler = GameObject.FindObjectOfType<GachaUnitDetailHandler>();
+        if (gachaHandler == null)
         {
             Service.Get<TutorialService>().StartCoroutine(DoWaitTillFindSelectedType<GachaUnitDetailHandler>(
                 delegate(object[] action)
