@@ -168,16 +168,16 @@ public class BattleRewardSeqState : TutorialSeqState
 	
 	void DoIndicateNextLevelButton()
 	{
-		BattleRewardSceneNewHandler she = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
+		BattleRewardSceneNewHandler battleReward = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
 		// While the result scene is not loaded yet, waits on the tutorial service's coroutine and
 		// then calls this method again.
-		if(she == null)
+		if(battleReward == null)
 		{
 			Service.Get<TutorialService>().StartCoroutine(DoWaitTillFindSelectedType<BattleRewardSceneNewHandler>((action) => DoIndicateNextLevelButton()));
 			return;
 		}
 
-		Service.Get<PopupService>().ShowTutorialArrowLayer(she.GetNextLevelButton, ArrowDirection.TOP_RIGHT, true);
+		Service.Get<PopupService>().ShowTutorialArrowLayer(battleReward.GetNextLevelButton, ArrowDirection.TOP_RIGHT, true);
 		// Adds onActionFin without replacing other click handlers. CleanUpPreviousAction removes
 		// it again.
 		ProjectCollisionBox.OnClicked = (GalnovoAction)Delegate.Combine(ProjectCollisionBox.OnClicked, new GalnovoAction(onActionFin));
@@ -190,14 +190,14 @@ public class BattleRewardSeqState : TutorialSeqState
 	
 	void DoIndicateHomeButton()
 	{
-		BattleRewardSceneNewHandler she = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
-		if(she == null)
+		BattleRewardSceneNewHandler battleReward = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
+		if(battleReward == null)
 		{
 			Service.Get<TutorialService>().StartCoroutine(DoWaitTillFindSelectedType<BattleRewardSceneNewHandler>((action) => DoIndicateHomeButton()));
 			return;
 		}
 		
-		Service.Get<PopupService>().ShowTutorialArrowLayer(she.GetHomeButton, ArrowDirection.TOP_RIGHT, true);
+		Service.Get<PopupService>().ShowTutorialArrowLayer(battleReward.GetHomeButton, ArrowDirection.TOP_RIGHT, true);
 		ProjectCollisionBox.OnClicked = (GalnovoAction)Delegate.Combine(ProjectCollisionBox.OnClicked, new GalnovoAction(onActionFin));
 
 		setAction((int)ActionID.DoIndicateHomeButton);
