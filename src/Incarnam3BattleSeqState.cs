@@ -44,17 +44,17 @@ using UnityExtensions;
         List<SocialPlayer> allies = GameUtility.GetGamePlayer().getAllies((ELEMENT_TYPE)GameUtility.GetGamePlayer().GetCurrentLeaderUnit().getMetaUnit().UnitElement, false);
         // The ally is optional: with no ally for the leader's element, null is stored as the
         // selected ally and the unit asset load is skipped.
-        SocialPlayer aPlayer = allies.Count < 1 ? null : allies[0];
-        GameUtility.GetGamePlayer().SetPVPData(GameConstant.KEY_SELECTED_ALLY, aPlayer);
+        SocialPlayer ally = allies.Count < 1 ? null : allies[0];
+        GameUtility.GetGamePlayer().SetPVPData(GameConstant.KEY_SELECTED_ALLY, ally);
 
         D.Warn("[TUTORIAL] - Loading Incarnam3BattleSeqState data", false);
 
-        if (aPlayer != null && aPlayer.leader != null)
+        if (ally != null && ally.leader != null)
         {
-            uint aUnitID = aPlayer.leader.unit_id;
-            D.Warn("Loading Ally unit data" + aPlayer.leader.unit_id, false);
+            uint allyUnitID = ally.leader.unit_id;
+            D.Warn("Loading Ally unit data" + ally.leader.unit_id, false);
             int options = 6;
-            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(aUnitID, options), true);
+            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(allyUnitID, options), true);
             yield return thumbnailTask.UntilDone;
         }
 
@@ -156,8 +156,8 @@ using UnityExtensions;
                 
                 // In WaitForitemUse the first parameter must be the tapped player button
                 // GameObject; that button is recorded so DoOnItemUsed can skip it.
-                GameObject g = param[0] as GameObject; //player button
-                m_itemUsedBtn.Add(g.GetComponent<PlayerAvatarPushButtonHandler>());
+                GameObject button = param[0] as GameObject; //player button
+                m_itemUsedBtn.Add(button.GetComponent<PlayerAvatarPushButtonHandler>());
                 setAction((int)ActionID.OnItemUsed);
                 break;
             case ActionID.DoNothing:
@@ -313,8 +313,8 @@ using UnityExtensions;
 
     private void DoWaitTillBattleSceneFinished()
     {
-        BattleRewardSceneNewHandler hp = GameObject.FindObjectOfType<BattleRewardSceneNewHandler>();
-        if (hp == null)
+        BattleRewardSceneNewHandler battleReward = GameObject.FindObjectOfType<BattleRewardSceneNewHandler>();
+        if (battleReward == null)
         {
             // Until the reward screen exists, this waits for it and then calls itself again; the
             // state ends only once the handler is found.
