@@ -256,7 +256,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
     /// </summary>
     private void IndicateCloseBattleElementPopup()
     {
-        ComboSettingsPopupHandler close = GameObject.FindObjectOfType<ComboSettingsPopupHandler>();
+        ComboSettingsPopupHandler popup = GameObject.FindObjectOfType<ComboSettingsPopupHandler>();
 
         if(GameObject.FindObjectOfType<ComboSettingsPopupHandler>() == null)
         {
@@ -278,7 +278,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
         }
 
         Service.Get<PopupService>().ShowTutorialInstructionBox("COMBO_ELEMENT_INSTRUCTION_TEXT", false);
-        Service.Get<PopupService>().ShowTutorialArrowLayer(close.GetComboCloseButton);
+        Service.Get<PopupService>().ShowTutorialArrowLayer(popup.GetComboCloseButton);
 
         ProjectCollisionBox.OnClicked += onActionFin;
     }
@@ -293,8 +293,8 @@ public class Incarnam1BattleSeqState : TutorialSeqState
         PlayerAvatarPushButtonHandler selectedUnit = null;
         for (int index = 0; index < numberOfPlayerAvatar; ++index)
         {
-            PlayerAvatarPushButtonHandler temp = m_battleMenuHandler.getPlayerAvatarPushButtonHandler(index);
-            if(temp != null && temp.hasUnit)
+            PlayerAvatarPushButtonHandler avatarButton = m_battleMenuHandler.getPlayerAvatarPushButtonHandler(index);
+            if(avatarButton != null && avatarButton.hasUnit)
             {
                 PlayerUnitData playerUnit = null;
 
@@ -313,8 +313,8 @@ public class Incarnam1BattleSeqState : TutorialSeqState
                         {
                             playerUnit.setMP(1.0f);
                             isFound = true;
-                            selectedUnit = temp;
-                            temp.updateMP();
+                            selectedUnit = avatarButton;
+                            avatarButton.updateMP();
                             break;
                         }
                     }
@@ -397,8 +397,8 @@ public class Incarnam1BattleSeqState : TutorialSeqState
         // elementNumber 2 picks slot 1.
         while (index-- > 0)                            
         { 
-            PlayerAvatarPushButtonHandler temp = m_battleMenuHandler.getPlayerAvatarPushButtonHandler(index);
-            if (temp != null && temp.hasUnit)
+            PlayerAvatarPushButtonHandler avatarButton = m_battleMenuHandler.getPlayerAvatarPushButtonHandler(index);
+            if (avatarButton != null && avatarButton.hasUnit)
             {
                 // Equals(null) uses Unity's overloaded equality, so a destroyed battle manager
                 // also counts as null.
@@ -433,7 +433,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
                             ++elementCounter;
                             if (elementCounter == elementNumber)
                             {
-                                selectedUnit = temp;
+                                selectedUnit = avatarButton;
                                 break;
                             }
                         }
