@@ -290,7 +290,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
             return;
         }
 
-        bool hasActiveSkillButton = false;
+        bool hasAcquiredUnit = false;
 
         for (int i = 0; i < unitDragListItems.Length; i++)
         {
@@ -303,7 +303,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
             // early.
             if (dragListItem.GetUnitData() != null && dragListItem.GetUnitData().is_aquired)
             {
-                hasActiveSkillButton = true;
+                hasAcquiredUnit = true;
 
                 Service.Get<PopupService>().ShowTutorialArrowLayer(dragListItem.gameObject, ArrowDirection.OPPOSITE, true);
                 ProjectCollisionBox.OnClicked += onActionFin;
@@ -315,7 +315,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
             }
         }
 
-        if (!hasActiveSkillButton)
+        if (!hasAcquiredUnit)
         {
             EndState();
         }      
