@@ -197,15 +197,15 @@ public class UnitEquipSeqState : TutorialSeqState
 			return;
 		}
 
-		UIEquipmentDragListItem[] dragItem = uiEquip.GetComponentsInChildren<UIEquipmentDragListItem>();
+		UIEquipmentDragListItem[] dragItemList = uiEquip.GetComponentsInChildren<UIEquipmentDragListItem>();
 		// Checks length first, so an empty result never reaches the index.
-		if(dragItem.Length == 0 || dragItem[0] == null)
+		if(dragItemList.Length == 0 || dragItemList[0] == null)
 		{
 			D.Error("UnitEquipSeqState.cs] - equip items == 0");
 			return;
 		}
 
-		Service.Get<PopupService>().ShowTutorialArrowLayer(dragItem[0].gameObject, ArrowDirection.DEFAULT);
+		Service.Get<PopupService>().ShowTutorialArrowLayer(dragItemList[0].gameObject, ArrowDirection.DEFAULT);
 		ProjectCollisionBox.OnClicked += onActionFin;
 		this.setAction((int)ActionID.IndicateEquipFirstAvailableWeapon);
 	}
