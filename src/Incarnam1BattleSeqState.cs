@@ -78,8 +78,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
 
         if (m_actionTaskDict.ContainsKey(getCurrentActionID))
         {
-            Task returnTask = m_actionTaskDict[getCurrentActionID];
-            return returnTask;
+            return m_actionTaskDict[getCurrentActionID];
         }
         else
         {
@@ -100,8 +99,7 @@ public class Incarnam1BattleSeqState : TutorialSeqState
             case ActionID.IndicateElementCorrelation:
             case ActionID.IndicateCloseElementCorrelation:
             case ActionID.HeroicRushIndicate:
-                Task returnTask = m_actionTaskDict[getCurrentActionID];
-                return returnTask;
+                return m_actionTaskDict[getCurrentActionID];
         }
         return null;
     }

@@ -109,8 +109,7 @@ public class Incarnam2BattleSeqState : TutorialSeqState
 			case ActionID.ExplainReverseCombo:
 			case ActionID.IndicateCombo3:
 			case ActionID.IndicateElementCorrelation:
-				Task task = m_actionTaskDict[ getCurrentActionID ];
-				return task;
+				return m_actionTaskDict[ getCurrentActionID ];
 		}
 		return null;
 	}

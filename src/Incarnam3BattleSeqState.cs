@@ -33,7 +33,7 @@ using UnityExtensions;
     public override void onEnterState()
     {
         base.onEnterState();
-        Task task = Task.Create(InitIncarnam3BattleStateData(), true);
+        Task.Create(InitIncarnam3BattleStateData(), true);
     }
 
     //Preparing data for BattleScene
@@ -204,8 +204,7 @@ using UnityExtensions;
             case ActionID.IndicateItemBtn:
                 // Only these two actions hand a task to the battle, and both must be in
                 // m_actionTaskDict or the indexer throws.
-                Task task = m_actionTaskDict[getCurrentActionID];
-                return task;
+                return m_actionTaskDict[getCurrentActionID];
 
             //or Activating *
 

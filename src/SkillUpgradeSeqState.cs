@@ -165,8 +165,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
         // The arrow is removed before the menu opens, so the unit arrow shown by the open event is
         // not destroyed along with it.
         Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
-        UIMenuDrop uiMenuDrop = sidemenu.GetUIMenuDropHandler;
-        uiMenuDrop.OnMenuClicked();
+        sidemenu.GetUIMenuDropHandler.OnMenuClicked();
     }
     
     private void DoIndicateUnitButton(object[] param)

@@ -197,8 +197,7 @@ public class UnitEnhanceSeqState : TutorialSeqState
 		// The next arrow waits for the drop-down's open event, so it is not placed while the menu
 		// buttons are still off screen.
 		UIMenuDrop.OnOpenMenuEvent += DoIndicateUnitButton;
-		UIMenuDrop uiMenuDrop = uiMenu.GetUIMenuDropHandler;
-		uiMenuDrop.OnMenuClicked();
+		uiMenu.GetUIMenuDropHandler.OnMenuClicked();
 	}
 
 

@@ -192,8 +192,7 @@ public class UnitEvolveSeqState : TutorialSeqState
 		// Passes false so the instruction box stays up while the menu opens.
 		EvbeDor.Service.Get<PopupService>().DestroyTutorialArrowLayer(false);
 		
-		UIMenuDrop dropHandler = sideMenu.GetUIMenuDropHandler;
-		dropHandler.OnMenuClicked();
+		sideMenu.GetUIMenuDropHandler.OnMenuClicked();
 	}
 	
 	void DoIndicateUnitButton(object[] param) //Callback called when open up the unit menu 

@@ -166,8 +166,7 @@ public class UnitSummonSeqState : TutorialSeqState
 		// opens.
 		EvbeDor.Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
 		
-		UIMenuDrop dropHandler = sideMenu.GetUIMenuDropHandler;
-		dropHandler.OnMenuClicked();
+		sideMenu.GetUIMenuDropHandler.OnMenuClicked();
 	}
 	
 	void DoIndicateUnitButton(object[] param) //Callback called when open up the unit menu 
