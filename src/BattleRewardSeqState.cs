@@ -55,23 +55,23 @@ public class BattleRewardSeqState : TutorialSeqState
 		{
 			ChangeToIncarnamState();
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 24)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.ArenaTrigger)
 		{
 			m_FSM.ChangeState(1);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 25)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.VortexTrigger)
 		{
 			m_FSM.ChangeState(1);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 26)//after heroic dungeon
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)//after heroic dungeon
 		{
 			m_tutorialState.compCheckPoint();
         }
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 27)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.GemConverterTrigger)
 		{
 			m_FSM.ChangeState(1);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 28)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.SkillUpgradeTrigger)
 		{
 			m_FSM.ChangeState(1);
 		}			
@@ -96,19 +96,19 @@ public class BattleRewardSeqState : TutorialSeqState
 	void ChangeToIncarnamState()
 	{
 		//Change state
-		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5)
+		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
 			m_FSM.ChangeState(1);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 6)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam2Checkpoint)
 		{
 			m_FSM.ChangeState(2);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 7)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam4Checkpoint)
 		{
 			m_FSM.ChangeState(1);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 9)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam13Checkpoint)
 		{
 			m_FSM.ChangeState(1);
 		}
@@ -145,7 +145,7 @@ public class BattleRewardSeqState : TutorialSeqState
 			{
 				// Checkpoints 5 and 26 point at the next-level button and every other checkpoint
 				// points at home. Step 5 never reaches this case, because it skips the message.
-				if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5 || Service.Get<TutorialService>().getCurrTutoCP.GetId() == 26)
+				if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint || Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)
 				{
 					DoIndicateNextLevelButton();
 				}
@@ -205,7 +205,7 @@ public class BattleRewardSeqState : TutorialSeqState
 	
 	void StartBattleRewardStoryTelling()
 	{
-		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5)
+		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
 			DoIndicateHomeButton();
 		}
@@ -219,19 +219,19 @@ public class BattleRewardSeqState : TutorialSeqState
 	{
 		// If no case matches, the empty key is still passed to the story layer.
 		string storytellingKey = string.Empty;
-		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5)
+		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
 			storytellingKey = "INCARNAM_01_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 6)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam2Checkpoint)
 		{
 			storytellingKey = "INCARNAM_02_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 7)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam4Checkpoint)
 		{
 			storytellingKey = "INCARNAM_04_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 9)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam13Checkpoint)
 		{
 			storytellingKey = "INCARNAM_13_COMPLETE_STORY_TEXT";
 		}
@@ -243,15 +243,15 @@ public class BattleRewardSeqState : TutorialSeqState
 		{
 			storytellingKey = "VORTEX_TRIGGER_COMPLETE_STORY_TEXT";	
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 26)// ---> after heroic dungeon
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)// ---> after heroic dungeon
 		{
 			storytellingKey = "HEROIC_DUNGEON_TRIGGER_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 27)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.GemConverterTrigger)
 		{
 			storytellingKey = "GEM_CONVERTER_TRIGGER_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 28)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.SkillUpgradeTrigger)
 		{
 			storytellingKey = "SKILL_UPGRADE_TRIGGER_COMPLETE_STORY_TEXT";
 		}
