@@ -37,6 +37,6 @@ public class BattleConfirmSeqState : TutorialSeqState
     {
         ProjectCollisionBox.OnClicked -= onActionFin;
         Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
-        m_FSM.ChangeState(2);
+        m_FSM.ChangeState((int)Incarnam1BattleCPState.SeqStateID.BattleScene);
     }
 }

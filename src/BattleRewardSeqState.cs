@@ -57,11 +57,11 @@ public class BattleRewardSeqState : TutorialSeqState
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.ArenaTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)ArenaTriggerCPState.SeqStateID.ArenaTrigger);
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.VortexTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)VortexTriggerCPState.SeqStateID.TriggerVortex);
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)//after heroic dungeon
 		{
@@ -69,11 +69,11 @@ public class BattleRewardSeqState : TutorialSeqState
         }
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.GemConverterTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)GemConverterTriggerCPState.SeqStateID.TriggerGemConverter);
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.SkillUpgradeTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)SkillUpgradeTriggerCPState.SeqStateID.TriggerSkillUpgrade);
 		}			
 	}
 	
@@ -98,19 +98,19 @@ public class BattleRewardSeqState : TutorialSeqState
 		//Change state
 		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)Incarnam1CPState.SeqStateID.IncarnamEndSeqState);
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam2Checkpoint)
 		{
-			m_FSM.ChangeState(2);
+			m_FSM.ChangeState((int)Incarnam2CPState.SeqStateID.IncarnamEndSeqState);
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam4Checkpoint)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)Incarnam4CPState.SeqStateID.IncarnamEndSeqState);
 		}
 		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam13Checkpoint)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)Incarnam13CPState.SeqStateID.IncarnamEndSeqState);
 		}
 	}
 	
