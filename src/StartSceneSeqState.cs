@@ -50,7 +50,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
     public override void EndState()
     {
         // Moves to checkpoint state 1 directly and skips base.EndState.
-        Service.Get<TutorialService>().changeCPState(1);
+        Service.Get<TutorialService>().changeCPState((int)TutorialCPStateID.HardTutorialCheckpoint);
     }
 
     public override void assignMainUIHandler(object[] mainUiHandlers)
@@ -148,7 +148,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
                                                                                 PlayerPrefs.Save();
 
                                                                                 EvbeDorUtilities.ResetDeviceTypeKey();
-                                                                                Service.Get<TutorialService>().changeCPState(1);
+                                                                                Service.Get<TutorialService>().changeCPState((int)TutorialCPStateID.HardTutorialCheckpoint);
                                                                             },
                                                                 true,
                                                                 true);
