@@ -197,7 +197,7 @@ public class GachaSceneSeqState : TutorialSeqState
 			GachaTypeMenuListItem __item = __gachaTypeHandler.createdItems[index].GetComponent<GachaTypeMenuListItem>();
 			// Only the menu item whose single gacha has data ID 2 gets the instruction box and the
 			// arrow.
-			if(__item.getGachaToken.getSingleGacha.GachaDataID == 2)
+			if(__item.getGachaToken.getSingleGacha.GachaDataID == GachaTypeMenuListItem.PREMIUM_GACHA_TYPE)
 			{
 				EvbeDor.Service.Get<PopupService>().ShowTutorialInstructionBox("INDICATE_PREMIUM_SUMMON_INSTRUCTION_TEXT");
 				EvbeDor.Service.Get<PopupService>().ShowTutorialArrowLayer(__item.GetTutorialPremiumFreeButton, ArrowDirection.DEFAULT);
