@@ -19,7 +19,7 @@ public class UnitSummonSeqState : TutorialSeqState
 	}
 
 	/// <summary>
-	/// Not used by the code shown.
+	/// Not read or written anywhere in this state.
 	/// </summary>
 	int m_lastUnitIndex; 
 	public UnitSummonSeqState (TutorialCPstate tutorialState, int id, InstFSMManager FSM) : base (tutorialState, id, FSM)
