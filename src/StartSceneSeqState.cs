@@ -208,7 +208,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
         resUtil.SaveAssetVersionLocally(downloader.GetFileName(), downloader.GetTag());
     }
 
-    public void SingleDownloadFailed(Downloader Downloader, WWW www)
+    public void SingleDownloadFailed(Downloader downloader, WWW www)
     {
         D.Error("SINGLE Download Fail!");
     }
