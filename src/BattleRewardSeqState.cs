@@ -55,25 +55,25 @@ public class BattleRewardSeqState : TutorialSeqState
 		{
 			ChangeToIncarnamState();
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 24)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.ArenaTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)ArenaTriggerCPState.SeqStateID.ArenaTrigger);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 25)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.VortexTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)VortexTriggerCPState.SeqStateID.TriggerVortex);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 26)//after heroic dungeon
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)//after heroic dungeon
 		{
 			m_tutorialState.compCheckPoint();
         }
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 27)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.GemConverterTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)GemConverterTriggerCPState.SeqStateID.TriggerGemConverter);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 28)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.SkillUpgradeTrigger)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)SkillUpgradeTriggerCPState.SeqStateID.TriggerSkillUpgrade);
 		}			
 	}
 	
@@ -96,21 +96,21 @@ public class BattleRewardSeqState : TutorialSeqState
 	void ChangeToIncarnamState()
 	{
 		//Change state
-		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5)
+		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)Incarnam1CPState.SeqStateID.IncarnamEndSeqState);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 6)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam2Checkpoint)
 		{
-			m_FSM.ChangeState(2);
+			m_FSM.ChangeState((int)Incarnam2CPState.SeqStateID.IncarnamEndSeqState);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 7)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam4Checkpoint)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)Incarnam4CPState.SeqStateID.IncarnamEndSeqState);
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 9)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam13Checkpoint)
 		{
-			m_FSM.ChangeState(1);
+			m_FSM.ChangeState((int)Incarnam13CPState.SeqStateID.IncarnamEndSeqState);
 		}
 	}
 	
@@ -145,7 +145,7 @@ public class BattleRewardSeqState : TutorialSeqState
 			{
 				// Checkpoints 5 and 26 point at the next-level button and every other checkpoint
 				// points at home. Step 5 never reaches this case, because it skips the message.
-				if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5 || Service.Get<TutorialService>().getCurrTutoCP.GetId() == 26)
+				if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint || Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)
 				{
 					DoIndicateNextLevelButton();
 				}
@@ -168,16 +168,16 @@ public class BattleRewardSeqState : TutorialSeqState
 	
 	void DoIndicateNextLevelButton()
 	{
-		BattleRewardSceneNewHandler she = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
+		BattleRewardSceneNewHandler battleReward = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
 		// While the result scene is not loaded yet, waits on the tutorial service's coroutine and
 		// then calls this method again.
-		if(she == null)
+		if(battleReward == null)
 		{
 			Service.Get<TutorialService>().StartCoroutine(DoWaitTillFindSelectedType<BattleRewardSceneNewHandler>((action) => DoIndicateNextLevelButton()));
 			return;
 		}
 
-		Service.Get<PopupService>().ShowTutorialArrowLayer(she.GetNextLevelButton, ArrowDirection.TOP_RIGHT, true);
+		Service.Get<PopupService>().ShowTutorialArrowLayer(battleReward.GetNextLevelButton, ArrowDirection.TOP_RIGHT, true);
 		// Adds onActionFin without replacing other click handlers. CleanUpPreviousAction removes
 		// it again.
 		ProjectCollisionBox.OnClicked = (GalnovoAction)Delegate.Combine(ProjectCollisionBox.OnClicked, new GalnovoAction(onActionFin));
@@ -190,14 +190,14 @@ public class BattleRewardSeqState : TutorialSeqState
 	
 	void DoIndicateHomeButton()
 	{
-		BattleRewardSceneNewHandler she = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
-		if(she == null)
+		BattleRewardSceneNewHandler battleReward = (BattleRewardSceneNewHandler)UnityEngine.Object.FindObjectOfType(typeof(BattleRewardSceneNewHandler));
+		if(battleReward == null)
 		{
 			Service.Get<TutorialService>().StartCoroutine(DoWaitTillFindSelectedType<BattleRewardSceneNewHandler>((action) => DoIndicateHomeButton()));
 			return;
 		}
 		
-		Service.Get<PopupService>().ShowTutorialArrowLayer(she.GetHomeButton, ArrowDirection.TOP_RIGHT, true);
+		Service.Get<PopupService>().ShowTutorialArrowLayer(battleReward.GetHomeButton, ArrowDirection.TOP_RIGHT, true);
 		ProjectCollisionBox.OnClicked = (GalnovoAction)Delegate.Combine(ProjectCollisionBox.OnClicked, new GalnovoAction(onActionFin));
 
 		setAction((int)ActionID.DoIndicateHomeButton);
@@ -205,7 +205,7 @@ public class BattleRewardSeqState : TutorialSeqState
 	
 	void StartBattleRewardStoryTelling()
 	{
-		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5)
+		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
 			DoIndicateHomeButton();
 		}
@@ -219,19 +219,19 @@ public class BattleRewardSeqState : TutorialSeqState
 	{
 		// If no case matches, the empty key is still passed to the story layer.
 		string storytellingKey = string.Empty;
-		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 5)
+		if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam1Checkpoint)
 		{
 			storytellingKey = "INCARNAM_01_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 6)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam2Checkpoint)
 		{
 			storytellingKey = "INCARNAM_02_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 7)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam4Checkpoint)
 		{
 			storytellingKey = "INCARNAM_04_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 9)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.Incarnam13Checkpoint)
 		{
 			storytellingKey = "INCARNAM_13_COMPLETE_STORY_TEXT";
 		}
@@ -243,15 +243,15 @@ public class BattleRewardSeqState : TutorialSeqState
 		{
 			storytellingKey = "VORTEX_TRIGGER_COMPLETE_STORY_TEXT";	
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 26)// ---> after heroic dungeon
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.HeroicDungeonTrigger)// ---> after heroic dungeon
 		{
 			storytellingKey = "HEROIC_DUNGEON_TRIGGER_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 27)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.GemConverterTrigger)
 		{
 			storytellingKey = "GEM_CONVERTER_TRIGGER_COMPLETE_STORY_TEXT";
 		}
-		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == 28)
+		else if(Service.Get<TutorialService>().getCurrTutoCP.GetId() == (int)TutorialCPStateID.SkillUpgradeTrigger)
 		{
 			storytellingKey = "SKILL_UPGRADE_TRIGGER_COMPLETE_STORY_TEXT";
 		}

@@ -165,8 +165,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
         // The arrow is removed before the menu opens, so the unit arrow shown by the open event is
         // not destroyed along with it.
         Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
-        UIMenuDrop uiMenuDrop = sidemenu.GetUIMenuDropHandler;
-        uiMenuDrop.OnMenuClicked();
+        sidemenu.GetUIMenuDropHandler.OnMenuClicked();
     }
     
     private void DoIndicateUnitButton(object[] param)
@@ -290,7 +289,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
             return;
         }
 
-        bool hasActiveSkillButton = false;
+        bool hasAcquiredUnit = false;
 
         for (int i = 0; i < unitDragListItems.Length; i++)
         {
@@ -303,7 +302,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
             // early.
             if (dragListItem.GetUnitData() != null && dragListItem.GetUnitData().is_aquired)
             {
-                hasActiveSkillButton = true;
+                hasAcquiredUnit = true;
 
                 Service.Get<PopupService>().ShowTutorialArrowLayer(dragListItem.gameObject, ArrowDirection.OPPOSITE, true);
                 ProjectCollisionBox.OnClicked += onActionFin;
@@ -315,7 +314,7 @@ public class SkillUpgradeSeqState : TutorialSeqState
             }
         }
 
-        if (!hasActiveSkillButton)
+        if (!hasAcquiredUnit)
         {
             EndState();
         }      

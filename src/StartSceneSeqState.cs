@@ -50,7 +50,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
     public override void EndState()
     {
         // Moves to checkpoint state 1 directly and skips base.EndState.
-        Service.Get<TutorialService>().changeCPState(1);
+        Service.Get<TutorialService>().changeCPState((int)TutorialCPStateID.HardTutorialCheckpoint);
     }
 
     public override void assignMainUIHandler(object[] mainUiHandlers)
@@ -148,7 +148,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
                                                                                 PlayerPrefs.Save();
 
                                                                                 EvbeDorUtilities.ResetDeviceTypeKey();
-                                                                                Service.Get<TutorialService>().changeCPState(1);
+                                                                                Service.Get<TutorialService>().changeCPState((int)TutorialCPStateID.HardTutorialCheckpoint);
                                                                             },
                                                                 true,
                                                                 true);
@@ -208,7 +208,7 @@ public class StartSceneSeqState : TutorialSeqState, IMultiDownloader
         resUtil.SaveAssetVersionLocally(downloader.GetFileName(), downloader.GetTag());
     }
 
-    public void SingleDownloadFailed(Downloader Downloader, WWW www)
+    public void SingleDownloadFailed(Downloader downloader, WWW www)
     {
         D.Error("SINGLE Download Fail!");
     }

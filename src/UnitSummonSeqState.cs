@@ -19,7 +19,7 @@ public class UnitSummonSeqState : TutorialSeqState
 	}
 
 	/// <summary>
-	/// Not used by the code shown.
+	/// Not read or written anywhere in this state.
 	/// </summary>
 	int m_lastUnitIndex; 
 	public UnitSummonSeqState (TutorialCPstate tutorialState, int id, InstFSMManager FSM) : base (tutorialState, id, FSM)
@@ -166,8 +166,7 @@ public class UnitSummonSeqState : TutorialSeqState
 		// opens.
 		EvbeDor.Service.Get<PopupService>().DestroyTutorialArrowLayer(true);
 		
-		UIMenuDrop dropHandler = sideMenu.GetUIMenuDropHandler;
-		dropHandler.OnMenuClicked();
+		sideMenu.GetUIMenuDropHandler.OnMenuClicked();
 	}
 	
 	void DoIndicateUnitButton(object[] param) //Callback called when open up the unit menu 

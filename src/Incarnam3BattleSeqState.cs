@@ -19,7 +19,7 @@ using UnityExtensions;
     }
 
     private BattleMenuHandler m_battleMenuHandler;
-    private PVEControl m_battlePveContorl;
+    private PVEControl m_battlePveControl;
     private GameObject m_battleManager;
     private List<PlayerAvatarPushButtonHandler> m_itemUsedBtn;
     private bool m_isItemUsedTutorialCompleted = false;
@@ -33,7 +33,7 @@ using UnityExtensions;
     public override void onEnterState()
     {
         base.onEnterState();
-        Task task = Task.Create(InitIncarnam3BattleStateData(), true);
+        Task.Create(InitIncarnam3BattleStateData(), true);
     }
 
     //Preparing data for BattleScene
@@ -44,17 +44,17 @@ using UnityExtensions;
         List<SocialPlayer> allies = GameUtility.GetGamePlayer().getAllies((ELEMENT_TYPE)GameUtility.GetGamePlayer().GetCurrentLeaderUnit().getMetaUnit().UnitElement, false);
         // The ally is optional: with no ally for the leader's element, null is stored as the
         // selected ally and the unit asset load is skipped.
-        SocialPlayer aPlayer = allies.Count < 1 ? null : allies[0];
-        GameUtility.GetGamePlayer().SetPVPData(GameConstant.KEY_SELECTED_ALLY, aPlayer);
+        SocialPlayer ally = allies.Count < 1 ? null : allies[0];
+        GameUtility.GetGamePlayer().SetPVPData(GameConstant.KEY_SELECTED_ALLY, ally);
 
         D.Warn("[TUTORIAL] - Loading Incarnam3BattleSeqState data", false);
 
-        if (aPlayer != null && aPlayer.leader != null)
+        if (ally != null && ally.leader != null)
         {
-            uint aUnitID = aPlayer.leader.unit_id;
-            D.Warn("Loading Ally unit data" + aPlayer.leader.unit_id, false);
+            uint allyUnitID = ally.leader.unit_id;
+            D.Warn("Loading Ally unit data" + ally.leader.unit_id, false);
             int options = 6;
-            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(aUnitID, options), true);
+            Task thumbnailTask = Task.Create(Service.Get<UnitAssetService>().loadSingleUnitFlow(allyUnitID, options), true);
             yield return thumbnailTask.UntilDone;
         }
 
@@ -92,7 +92,7 @@ using UnityExtensions;
     public override void assignMainUIHandler(object[] mainUiHandlers)
     {
         m_battleMenuHandler = mainUiHandlers[0] as BattleMenuHandler;
-        m_battlePveContorl = mainUiHandlers[1] as PVEControl;
+        m_battlePveControl = mainUiHandlers[1] as PVEControl;
         m_battleManager = mainUiHandlers[2] as GameObject;
 
         m_actionTaskDict.Clear();
@@ -156,8 +156,8 @@ using UnityExtensions;
                 
                 // In WaitForitemUse the first parameter must be the tapped player button
                 // GameObject; that button is recorded so DoOnItemUsed can skip it.
-                GameObject g = param[0] as GameObject; //player button
-                m_itemUsedBtn.Add(g.GetComponent<PlayerAvatarPushButtonHandler>());
+                GameObject button = param[0] as GameObject; //player button
+                m_itemUsedBtn.Add(button.GetComponent<PlayerAvatarPushButtonHandler>());
                 setAction((int)ActionID.OnItemUsed);
                 break;
             case ActionID.DoNothing:
@@ -204,8 +204,7 @@ using UnityExtensions;
             case ActionID.IndicateItemBtn:
                 // Only these two actions hand a task to the battle, and both must be in
                 // m_actionTaskDict or the indexer throws.
-                Task task = m_actionTaskDict[getCurrentActionID];
-                return task;
+                return m_actionTaskDict[getCurrentActionID];
 
             //or Activating *
 
@@ -313,8 +312,8 @@ using UnityExtensions;
 
     private void DoWaitTillBattleSceneFinished()
     {
-        BattleRewardSceneNewHandler hp = GameObject.FindObjectOfType<BattleRewardSceneNewHandler>();
-        if (hp == null)
+        BattleRewardSceneNewHandler battleReward = GameObject.FindObjectOfType<BattleRewardSceneNewHandler>();
+        if (battleReward == null)
         {
             // Until the reward screen exists, this waits for it and then calls itself again; the
             // state ends only once the handler is found.
