@@ -25,17 +25,17 @@ public class BlindDebuff : Debuff
         BattleUnitData unitData = target.GetComponent<BattleUnitData>();
         BattleUnitView unitView = target.GetComponent<BattleUnitView>();
 
-        bool needToUdpateIcon = false;
+        bool needToUpdateIcon = false;
         foreach (OverTimeEffectData data in m_debuffList)
         {
             if (data.canApply && !unitData.isDebuffResisted(Debuff_Type.BLIND))
             {
                 unitData.HitAccuracy.addStatus(data);
-                needToUdpateIcon = true;
+                needToUpdateIcon = true;
             }
         }
 
-        if (needToUdpateIcon)
+        if (needToUpdateIcon)
             unitView.updateIcons(Icon_Type.ACC_DOWN);
 
         unitView.updateIconsAvatarStatus();

@@ -18,17 +18,17 @@ public class BurnDebuff : Debuff
         {
             BattleUnitData unitData = target.GetComponent<BattleUnitData>();
             BattleUnitView unitView = target.GetComponent<BattleUnitView>();
-            bool needToUdpateIcon = false;
+            bool needToUpdateIcon = false;
             // Resistance is checked again for each entry, so one list may apply partly.
             foreach (OverTimeEffectData data in this.m_debuffList)
             {
                 if (data.canApply && (unitData.isDebuffResisted(Debuff_Type.BURN, null) == false))
                 {
                     unitData.addStatusOverTime<BurnGroup>(data);
-                    needToUdpateIcon = true;
+                    needToUpdateIcon = true;
                 }
             }
-            if (needToUdpateIcon)
+            if (needToUpdateIcon)
             {
                 // The burn-up icon is added only if some entry landed, but the avatar status is
                 // refreshed always.

@@ -16,17 +16,17 @@ public class CrippleDebuff : Debuff
             BattleUnitData unitData = target.GetComponent<BattleUnitData>();
             BattleUnitView unitView = target.GetComponent<BattleUnitView>();
 
-            bool needToUdpateIcon = false;
+            bool needToUpdateIcon = false;
             // Each applicable, unresisted entry is added to Dodge, so several entries stack.
             foreach (OverTimeEffectData data in this.m_debuffList)
             {
                 if (data.canApply && (unitData.isDebuffResisted(Debuff_Type.CRIPPLE, null) == false))
                 {
                     unitData.Dodge.addStatus(data);
-                    needToUdpateIcon = true;
+                    needToUpdateIcon = true;
                 }
             }
-            if (needToUdpateIcon)
+            if (needToUpdateIcon)
             {
                 unitView.updateIcons(Icon_Type.DODGE_DOWN);
             }

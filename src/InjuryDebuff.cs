@@ -15,17 +15,17 @@ public class InjuryDebuff : Debuff
         {
             BattleUnitData unitData = target.GetComponent<BattleUnitData>();
             BattleUnitView unitView = target.GetComponent<BattleUnitView>();
-            bool needToUdpateIcon = false;
+            bool needToUpdateIcon = false;
             // Each applicable, unresisted entry is added to ATK, so several entries stack.
             foreach (OverTimeEffectData data in this.m_debuffList)
             {
                 if (data.canApply && (unitData.isDebuffResisted(Debuff_Type.INJURY, null) == false))
                 {
                     unitData.ATK.addStatus(data);
-                    needToUdpateIcon = true;
+                    needToUpdateIcon = true;
                 }
             }
-            if (needToUdpateIcon)
+            if (needToUpdateIcon)
             {
                 unitView.updateIcons(Icon_Type.ATK_DOWN);
             }
