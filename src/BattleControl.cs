@@ -458,7 +458,7 @@ public class BattleUnitHandler : MonoBehaviour
         }
     }
 
-    public IEnumerator triggerOverTimeEffectFLow(Trigger_Point triggerPoint)
+    public IEnumerator triggerOverTimeEffectFlow(Trigger_Point triggerPoint)
     {
         triggerOverTimeEffect(triggerPoint);
         yield return null;

@@ -58,7 +58,7 @@ public class EnteringQuestStateTask : StateTask
 
 		SeriesTasks playerMovementTask = new SeriesTasks(m_monoClass);
 		playerMovementTask.addTask(m_terrainHandler.generateMoveToNextTask());
-		playerMovementTask.addTask(m_unitHandler.triggerOverTimeEffectFLow(Trigger_Point.ON_ENTER_QUEST));
+		playerMovementTask.addTask(m_unitHandler.triggerOverTimeEffectFlow(Trigger_Point.ON_ENTER_QUEST));
 
 		SeriesTasks opponentLoadingTask = new SeriesTasks(m_monoClass);
 		opponentLoadingTask.addTask(m_unitHandler.loadOpponentFlow(0));

@@ -86,7 +86,7 @@ public class PVECombatFlowStateTask : StateTask {
                 // has ended yet.
                 if (m_battleControl.turn > 1) {
                     addTask(waitForAllUnitMoveBackFinishFlow());
-                    addTask(m_unitHandler.triggerOverTimeEffectFLow(Trigger_Point.END_TURN));
+                    addTask(m_unitHandler.triggerOverTimeEffectFlow(Trigger_Point.END_TURN));
 
                     ParallelTasks updateTurnTask = new ParallelTasks(m_monoClass);
                     foreach (GameObject unit in m_unitHandler.allUnitsList) {

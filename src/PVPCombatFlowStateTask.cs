@@ -61,7 +61,7 @@ public class PVPCombatFlowStateTask : StateTask
                 if (m_battleControl.turn > 1)
                 {
                     addTask(waitForAllUnitMoveBackFinishFlow());
-                    addTask(m_unitHandler.triggerOverTimeEffectFLow(Trigger_Point.END_TURN));
+                    addTask(m_unitHandler.triggerOverTimeEffectFlow(Trigger_Point.END_TURN));
                     ParallelTasks updateTurnTask = new ParallelTasks(m_monoClass);
                     foreach (GameObject unit in m_unitHandler.allUnitsList)
                     {

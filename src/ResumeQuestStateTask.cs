@@ -115,7 +115,7 @@ public class ResumeQuestStateTask : StateTask
                 player.GetComponent<AnimationPlayer>().play(UnitAnimName.IDLE, true);
             }
         }
-        addTask(m_unitHandler.triggerOverTimeEffectFLow(Trigger_Point.ON_ENTER_QUEST));
+        addTask(m_unitHandler.triggerOverTimeEffectFlow(Trigger_Point.ON_ENTER_QUEST));
         addTask(onExitFlow());
         m_battleManager.GetComponent<PlayerStatisticData>().init();
         yield return null;
