@@ -146,7 +146,7 @@ public class PVEControl : BattleControl
         battleTask.Start();
     }
 
-    public bool isInFromedCombo(GameObject unit)
+    public bool isInFormedCombo(GameObject unit)
     {
         return formedComboList.Exists(combo => combo.actionUnitList.Contains(unit));
     }

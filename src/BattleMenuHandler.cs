@@ -255,7 +255,7 @@ public class BattleMenuHandler : MonoBehaviour
         {
             int index = avatar.unit.GetComponent<BattleUnitData>().formationIndex;
             string mark;
-            if (m_marks.TryGetValue(index, out mark) && mark == "combo" && (pveControl == null || !pveControl.isInFromedCombo(avatar.unit)))
+            if (m_marks.TryGetValue(index, out mark) && mark == "combo" && (pveControl == null || !pveControl.isInFormedCombo(avatar.unit)))
             {
                 unSelectePlayerAvatar(index);
             }

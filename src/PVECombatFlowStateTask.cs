@@ -551,7 +551,7 @@ public class PVECombatFlowStateTask : StateTask {
                                                                 && unit.GetComponent<BattleUnitData>().isStunned == false
                                                                 && unit.GetComponent<BattleUnitData>().isSilenced == false
                                                                 && Service.Get<BattleService>().battleUI.isUnderCooldown(unit.GetComponent<BattleUnitData>().formationIndex) == false
-                                                                && (m_battleControl as PVEControl).isInFromedCombo(unit) == false);
+                                                                && (m_battleControl as PVEControl).isInFormedCombo(unit) == false);
 
         // Returns true only when at least three units are eligible and two of them share an
         // element, so a combo of three is still possible.
