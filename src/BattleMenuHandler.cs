@@ -215,7 +215,7 @@ public class BattleMenuHandler : MonoBehaviour
         refreshAvatar(formationIndex);
     }
 
-    public void unSelectePlayerAvatar(int formationIndex)
+    public void unSelectPlayerAvatar(int formationIndex)
     {
         m_marks.Remove(formationIndex);
         refreshAvatar(formationIndex);
@@ -237,7 +237,7 @@ public class BattleMenuHandler : MonoBehaviour
     {
         foreach (GameObject unit in attackerList ?? new List<GameObject>())
         {
-            unSelectePlayerAvatar(unit.GetComponent<BattleUnitData>().formationIndex);
+            unSelectPlayerAvatar(unit.GetComponent<BattleUnitData>().formationIndex);
         }
     }
 
@@ -257,7 +257,7 @@ public class BattleMenuHandler : MonoBehaviour
             string mark;
             if (m_marks.TryGetValue(index, out mark) && mark == "combo" && (pveControl == null || !pveControl.isInFormedCombo(avatar.unit)))
             {
-                unSelectePlayerAvatar(index);
+                unSelectPlayerAvatar(index);
             }
         }
     }

@@ -316,7 +316,7 @@ public class PVECombatFlowStateTask : StateTask {
                         BattleUnitData unitData = unit.GetComponent<BattleUnitData>();
                         // If unit is currently casting heroic rush, action UI has been initialized, don't unselect
                         if (unitData.isHeroicRushTriggered == false) {
-                            Service.Get<BattleService>().battleUI.unSelectePlayerAvatar(unitData.formationIndex);
+                            Service.Get<BattleService>().battleUI.unSelectPlayerAvatar(unitData.formationIndex);
                         }
                     }
                 }
@@ -431,7 +431,7 @@ public class PVECombatFlowStateTask : StateTask {
         bool canceledCombo = false;
         foreach (GameObject unit in m_comboUnitList) {
             BattleUnitData unitData = unit.GetComponent<BattleUnitData>();
-            Service.Get<BattleService>().battleUI.unSelectePlayerAvatar(unitData.formationIndex);
+            Service.Get<BattleService>().battleUI.unSelectPlayerAvatar(unitData.formationIndex);
             canceledCombo = true;
         }
 
