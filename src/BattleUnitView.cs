@@ -185,7 +185,7 @@ public class AnimationPlayer : MonoBehaviour
         get { return m_stunned; }
     }
 
-    public void updateUnitPoisionColor(bool poisoned)
+    public void updateUnitPoisonColor(bool poisoned)
     {
         m_poisoned = poisoned;
     }

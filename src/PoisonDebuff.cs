@@ -40,7 +40,7 @@ public class PoisonDebuff : Debuff
     protected IEnumerator changePoisonColorFlow(UnityEngine.GameObject target)
     {
         // Turns the unit's poison colour on; nothing in this class turns it off.
-        target.GetComponent<AnimationPlayer>().updateUnitPoisionColor(true);
+        target.GetComponent<AnimationPlayer>().updateUnitPoisonColor(true);
         yield return null;
     }
 

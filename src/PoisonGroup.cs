@@ -71,7 +71,7 @@ public class PoisonGroup : OverTimeGroup {
         if (!isEmpty) {
             return;
         }
-        m_owner.GetComponent<AnimationPlayer>().updateUnitPoisionColor(false);
+        m_owner.GetComponent<AnimationPlayer>().updateUnitPoisonColor(false);
         m_owner.GetComponent<LoopStatusEffectPool>().removeLoopingSkillEffect("FX_Poison_BattleFx");
         
         BattleUnitData unitData = m_owner.GetComponent<BattleUnitData>();
