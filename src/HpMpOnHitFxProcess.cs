@@ -9,7 +9,7 @@ public class HpMpOnHitFxProcess : SkillProcess
     #region members
     protected int m_turn;
 
-    protected float m_hpAmoumt;
+    protected float m_hpAmount;
 
     protected float m_mpAmount;
 
@@ -39,9 +39,9 @@ public class HpMpOnHitFxProcess : SkillProcess
         foreach (GameObject target in targetList)
         {
             // A zero or negative amount adds no status.
-            if (m_hpAmoumt > 0.0f)
+            if (m_hpAmount > 0.0f)
             {
-                target.GetComponent<BattleUnitData>().HPGainWhenHitted.addStatus(new OverTimeEffectData(this, m_hpAmoumt, m_turn, false, m_chance));
+                target.GetComponent<BattleUnitData>().HPGainWhenHitted.addStatus(new OverTimeEffectData(this, m_hpAmount, m_turn, false, m_chance));
             }
             if (m_mpAmount > 0.0f)
             {
@@ -59,7 +59,7 @@ public class HpMpOnHitFxProcess : SkillProcess
         string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
         if (splitedString != null && splitedString.Length == 2)
         {
-            m_hpAmoumt += (float.Parse(splitedString[0]) + float.Parse(splitedString[1]) * (float)m_skillLevel);
+            m_hpAmount += (float.Parse(splitedString[0]) + float.Parse(splitedString[1]) * (float)m_skillLevel);
         }
         splitedString = PriritraUtility.splitParam(m_processData.varList[1]);
         if (splitedString != null && splitedString.Length == 2)
