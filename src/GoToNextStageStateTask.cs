@@ -49,13 +49,13 @@ public class GoToNextStageStateTask : StateTask
 			Service.Get<PriritraSoundService>().playBattleBGM(m_stageHandler.bossBGM);
 		}
 		
-		SeriesTasks opponenetTask = new SeriesTasks(m_monoClass);
+		SeriesTasks opponentTask = new SeriesTasks(m_monoClass);
 		// Opponents come from the current stage index, not from 0 as on quest entry.
-		opponenetTask.addTask(m_unitHandler.loadOpponentFlow(m_stageHandler.currentStageIndex));
+		opponentTask.addTask(m_unitHandler.loadOpponentFlow(m_stageHandler.currentStageIndex));
 
 		// start moving all target objects to the next checkpoint
 		ParallelTasks mainTask = new ParallelTasks(m_monoClass);
-		mainTask.addTask(opponenetTask);
+		mainTask.addTask(opponentTask);
 		mainTask.addTask(m_terrainHandler.generateMoveToNextTask());
 		
 		addTask(mainTask);
