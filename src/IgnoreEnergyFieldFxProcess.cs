@@ -29,10 +29,10 @@ public class IgnoreEnergyFieldFxProcess : SkillProcess
     {
         List<GameObject> targetList = getTargetList(owner);
 
-        return new EvbeDor.Task(owner.GetComponent<BattleUnitControl>(), applyIgnoreDefFlow(targetList), false);
+        return new EvbeDor.Task(owner.GetComponent<BattleUnitControl>(), applyIgnoreEnergyFieldFlow(targetList), false);
     }
 
-    protected IEnumerator applyIgnoreDefFlow(List<GameObject> targetList)
+    protected IEnumerator applyIgnoreEnergyFieldFlow(List<GameObject> targetList)
     {
         foreach (GameObject target in targetList)
         {
