@@ -16,14 +16,14 @@ public class HPLowerThanXCondition : AICondition
 
     public override bool isConditionPass(GameObject owner, int turn, int targetIndex, GameObject targetObject)
     {
-		BattleUnitData component = owner.GetComponent<BattleUnitData>();
+		BattleUnitData ownerData = owner.GetComponent<BattleUnitData>();
 		// A negative index checks the owner instead of a formation slot.
 		if (targetIndex < 0)
 		{
-			return component.HPPercent <= this.m_hpPercent;
+			return ownerData.HPPercent <= this.m_hpPercent;
 		}
-		BattleUnitHandler component2 = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
-		GameObject unitFromFormationIndex = component2.getUnitFromFormationIndex(component.unitSide, targetIndex);
+		BattleUnitHandler unitHandler = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
+		GameObject unitFromFormationIndex = unitHandler.getUnitFromFormationIndex(ownerData.unitSide, targetIndex);
 		// An empty formation slot fails.
 		return unitFromFormationIndex != null && unitFromFormationIndex.GetComponent<BattleUnitData>().HPPercent <= this.m_hpPercent;
     }
