@@ -14,19 +14,19 @@ public class DodgedAnAttackCondition : AICondition
 
     public override bool isConditionPass(GameObject owner, int turn, int targetIndex, GameObject targetObject)
     {
-        BattleUnitData component = owner.GetComponent<BattleUnitData>();
+        BattleUnitData ownerData = owner.GetComponent<BattleUnitData>();
 		// A negative index checks the owner itself.
 		if (targetIndex < 0)
 		{
-			return component.dodgedAnAttack;
+			return ownerData.dodgedAnAttack;
 		}
-		Dictionary<int, GameObject> unitMap = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>().getUnitMap(component.unitSide);
+		Dictionary<int, GameObject> unitMap = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>().getUnitMap(ownerData.unitSide);
 		if (unitMap.ContainsKey(targetIndex))
 		{
-			GameObject gameObject = unitMap[targetIndex];
-			BattleUnitData component2 = gameObject.GetComponent<BattleUnitData>();
+			GameObject unit = unitMap[targetIndex];
+			BattleUnitData unitData = unit.GetComponent<BattleUnitData>();
 			// A KOed unit never passes, even with its dodge flag set.
-			if (!component2.isKOed && component2.dodgedAnAttack)
+			if (!unitData.isKOed && unitData.dodgedAnAttack)
 			{
 				return true;
 			}
