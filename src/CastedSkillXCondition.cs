@@ -17,10 +17,10 @@ public class CastedSkillXCondition : AICondition
     public CastedSkillXCondition(UnitAIConditionData data) : base(data, false)
     {
         this.m_skillIDList = new List<int>();
-        string[] array = PriritraUtility.splitParam(data.valueX);
-        if (array != null && array.Length > 0)
+        string[] skillIDs = PriritraUtility.splitParam(data.valueX);
+        if (skillIDs != null && skillIDs.Length > 0)
         {
-            foreach (string s in array)
+            foreach (string s in skillIDs)
             {
                 this.m_skillIDList.Add(int.Parse(s));
             }
@@ -31,10 +31,10 @@ public class CastedSkillXCondition : AICondition
 
     public override bool isConditionPass(GameObject owner, int turn, int targetIndex, GameObject targetObject)
     {
-        BattleControl component = Service.Get<BattleService>().battleManager.GetComponent<BattleControl>();
+        BattleControl battleControl = Service.Get<BattleService>().battleManager.GetComponent<BattleControl>();
         // Removal persists across calls, so skills cast in different turns still add up toward a
         // pass.
-        this.m_cloneList.RemoveAll((int id) => component.skillsCastedWithinOneTurn.Contains(id));
+        this.m_cloneList.RemoveAll((int id) => battleControl.skillsCastedWithinOneTurn.Contains(id));
         // An empty skill list passes on the first check.
         return this.m_cloneList.Count <= 0;
     }
