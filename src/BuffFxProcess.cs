@@ -100,10 +100,10 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(defCustom.Value, out defValue);
 			}
-			OverTimeEffectData debuf = new OverTimeEffectData(this, defValue, 99, false, false);
+			OverTimeEffectData defData = new OverTimeEffectData(this, defValue, 99, false, false);
 
 			List<OverTimeEffectData> defList = new List<OverTimeEffectData>();
-			defList.Add(debuf);
+			defList.Add(defData);
 			m_buffMap.Add("def", defList);
 			
 			float recValue = 0f;
@@ -112,10 +112,10 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(recCustom.Value, out recValue);
 			}
-			OverTimeEffectData data2 = new OverTimeEffectData(this, recValue, 99, false, false);
+			OverTimeEffectData recData = new OverTimeEffectData(this, recValue, 99, false, false);
 
 			List<OverTimeEffectData> recList = new List<OverTimeEffectData>();
-			recList.Add(data2);
+			recList.Add(recData);
 			m_buffMap.Add("rec", recList);
 		}
 	}
