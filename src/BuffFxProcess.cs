@@ -62,7 +62,7 @@ public class BuffFxProcess : SkillProcess
 		
 		// Two formation IDs share a position: 0–1 give 0, 2–3 give 1, 4–5 give 2. Any other
 		// result, including -1 from ID -1, leaves the map empty.
-		int pos = (int)Mathf.FloorToInt(formationID/2f);
+		int pos = Mathf.FloorToInt(formationID/2f);
 		if(pos == 0)
 		{
 			float value = 0f;
