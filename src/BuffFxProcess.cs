@@ -50,14 +50,14 @@ public class BuffFxProcess : SkillProcess
         }
 
 		m_processData = new ProcessData();
-		m_processData.TargetType = 0x00010000; //Self
+		m_processData.TargetType = BattleUnitHandler.SELF;
 	}
 	
 	//隊列位置ボーナス
 	public BuffFxProcess(int formationID)
 	{
 		m_processData = new ProcessData();
-		m_processData.TargetType = 0x00010000; //Self
+		m_processData.TargetType = BattleUnitHandler.SELF;
 		m_buffMap = new Dictionary<string, List<OverTimeEffectData>>();
 		
 		// Two formation IDs share a position: 0–1 give 0, 2–3 give 1, 4–5 give 2. Any other
@@ -150,7 +150,7 @@ public class BuffFxProcess : SkillProcess
 			m_buffMap.Add(statusName, list);
 			
 			m_processData = new ProcessData();
-			m_processData.TargetType = 0x00010000; //Self
+			m_processData.TargetType = BattleUnitHandler.SELF;
 		}
 	}
 
