@@ -13,8 +13,7 @@ public class ElementWeaknessBonusFxProcess : SkillProcess
     public override Task genereateTask(GameObject owner)
     {
         List<GameObject> targetList = this.getTargetList(owner);
-        Task applyTask = new Task(owner.GetComponent<BattleUnitControl>(), this.applyFlow(targetList), false);
-        return applyTask;
+        return new Task(owner.GetComponent<BattleUnitControl>(), this.applyFlow(targetList), false);
     }
 
     protected void parseData()
