@@ -152,7 +152,7 @@ public class PriritraSoundService : Service
     }
 }
 
-/// <summary>The battle's effect prefabs (blank placeholders for the missing art).</summary>
+/// <summary>The battle's effect prefabs (blank placeholders).</summary>
 public class EffectAssetService : Service
 {
     public GameObject healEffectPrefab;
