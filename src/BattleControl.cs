@@ -146,7 +146,7 @@ public class PVEControl : BattleControl
         battleTask.Start();
     }
 
-    public bool isInFromedCombo(GameObject unit)
+    public bool isInFormedCombo(GameObject unit)
     {
         return formedComboList.Exists(combo => combo.actionUnitList.Contains(unit));
     }
@@ -458,7 +458,7 @@ public class BattleUnitHandler : MonoBehaviour
         }
     }
 
-    public IEnumerator triggerOverTimeEffectFLow(Trigger_Point triggerPoint)
+    public IEnumerator triggerOverTimeEffectFlow(Trigger_Point triggerPoint)
     {
         triggerOverTimeEffect(triggerPoint);
         yield return null;

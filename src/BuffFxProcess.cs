@@ -50,19 +50,19 @@ public class BuffFxProcess : SkillProcess
         }
 
 		m_processData = new ProcessData();
-		m_processData.TargetType = 0x00010000; //Self
+		m_processData.TargetType = BattleUnitHandler.SELF;
 	}
 	
 	//隊列位置ボーナス
 	public BuffFxProcess(int formationID)
 	{
 		m_processData = new ProcessData();
-		m_processData.TargetType = 0x00010000; //Self
+		m_processData.TargetType = BattleUnitHandler.SELF;
 		m_buffMap = new Dictionary<string, List<OverTimeEffectData>>();
 		
 		// Two formation IDs share a position: 0–1 give 0, 2–3 give 1, 4–5 give 2. Any other
 		// result, including -1 from ID -1, leaves the map empty.
-		int pos = (int)Mathf.FloorToInt(formationID/2f);
+		int pos = Mathf.FloorToInt(formationID/2f);
 		if(pos == 0)
 		{
 			float value = 0f;
@@ -100,10 +100,10 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(defCustom.Value, out defValue);
 			}
-			OverTimeEffectData debuf = new OverTimeEffectData(this, defValue, 99, false, false);
+			OverTimeEffectData defData = new OverTimeEffectData(this, defValue, 99, false, false);
 
 			List<OverTimeEffectData> defList = new List<OverTimeEffectData>();
-			defList.Add(debuf);
+			defList.Add(defData);
 			m_buffMap.Add("def", defList);
 			
 			float recValue = 0f;
@@ -112,10 +112,10 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(recCustom.Value, out recValue);
 			}
-			OverTimeEffectData data2 = new OverTimeEffectData(this, recValue, 99, false, false);
+			OverTimeEffectData recData = new OverTimeEffectData(this, recValue, 99, false, false);
 
 			List<OverTimeEffectData> recList = new List<OverTimeEffectData>();
-			recList.Add(data2);
+			recList.Add(recData);
 			m_buffMap.Add("rec", recList);
 		}
 	}
@@ -150,7 +150,7 @@ public class BuffFxProcess : SkillProcess
 			m_buffMap.Add(statusName, list);
 			
 			m_processData = new ProcessData();
-			m_processData.TargetType = 0x00010000; //Self
+			m_processData.TargetType = BattleUnitHandler.SELF;
 		}
 	}
 

@@ -86,7 +86,7 @@ public class PVECombatFlowStateTask : StateTask {
                 // has ended yet.
                 if (m_battleControl.turn > 1) {
                     addTask(waitForAllUnitMoveBackFinishFlow());
-                    addTask(m_unitHandler.triggerOverTimeEffectFLow(Trigger_Point.END_TURN));
+                    addTask(m_unitHandler.triggerOverTimeEffectFlow(Trigger_Point.END_TURN));
 
                     ParallelTasks updateTurnTask = new ParallelTasks(m_monoClass);
                     foreach (GameObject unit in m_unitHandler.allUnitsList) {
@@ -316,7 +316,7 @@ public class PVECombatFlowStateTask : StateTask {
                         BattleUnitData unitData = unit.GetComponent<BattleUnitData>();
                         // If unit is currently casting heroic rush, action UI has been initialized, don't unselect
                         if (unitData.isHeroicRushTriggered == false) {
-                            Service.Get<BattleService>().battleUI.unSelectePlayerAvatar(unitData.formationIndex);
+                            Service.Get<BattleService>().battleUI.unSelectPlayerAvatar(unitData.formationIndex);
                         }
                     }
                 }
@@ -431,7 +431,7 @@ public class PVECombatFlowStateTask : StateTask {
         bool canceledCombo = false;
         foreach (GameObject unit in m_comboUnitList) {
             BattleUnitData unitData = unit.GetComponent<BattleUnitData>();
-            Service.Get<BattleService>().battleUI.unSelectePlayerAvatar(unitData.formationIndex);
+            Service.Get<BattleService>().battleUI.unSelectPlayerAvatar(unitData.formationIndex);
             canceledCombo = true;
         }
 
@@ -551,7 +551,7 @@ public class PVECombatFlowStateTask : StateTask {
                                                                 && unit.GetComponent<BattleUnitData>().isStunned == false
                                                                 && unit.GetComponent<BattleUnitData>().isSilenced == false
                                                                 && Service.Get<BattleService>().battleUI.isUnderCooldown(unit.GetComponent<BattleUnitData>().formationIndex) == false
-                                                                && (m_battleControl as PVEControl).isInFromedCombo(unit) == false);
+                                                                && (m_battleControl as PVEControl).isInFormedCombo(unit) == false);
 
         // Returns true only when at least three units are eligible and two of them share an
         // element, so a combo of three is still possible.
