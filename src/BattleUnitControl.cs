@@ -220,7 +220,7 @@ public class BattleUnitControl : MonoBehaviour
         {
             if (process.data.type != PROC_TYPE.DAMAGE_FX && process.castPoint == castPoint)
             {
-                task.addTask(process.genereateTask(gameObject));
+                task.addTask(process.generateTask(gameObject));
             }
         }
         return task.taskCnt > 0 ? task : null;

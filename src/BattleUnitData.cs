@@ -299,19 +299,19 @@ public class BattleUnitData : MonoBehaviour
         ParallelTasks task = new ParallelTasks(GetComponent<BattleUnitControl>());
         if (!isMob)
         {
-            task.addTask(new BuffFxProcess(formationIndex).genereateTask(gameObject));
+            task.addTask(new BuffFxProcess(formationIndex).generateTask(gameObject));
         }
         foreach (Equipment equipment in unitData.playerUnit.equipment)
         {
-            task.addTask(new BuffFxProcess(equipment).genereateTask(gameObject));
-            task.addTask(new StatusFxProcess(equipment).genereateTask(gameObject));
-            task.addTask(new StatusResistanceFxProcess(equipment).genereateTask(gameObject));
+            task.addTask(new BuffFxProcess(equipment).generateTask(gameObject));
+            task.addTask(new StatusFxProcess(equipment).generateTask(gameObject));
+            task.addTask(new StatusResistanceFxProcess(equipment).generateTask(gameObject));
         }
         foreach (NewSkill skill in m_passiveBuffSkills)
         {
             foreach (SkillProcess process in skill.processList)
             {
-                task.addTask(process.genereateTask(gameObject));
+                task.addTask(process.generateTask(gameObject));
             }
         }
         return task.taskCnt > 0 ? task : null;

@@ -91,7 +91,7 @@ public class BossFightComboAttackTask : OneComboTask
             ParallelTasks buffTask = new ParallelTasks(this.m_monoClass);
             foreach (GameObject actionUnit in this.m_attackerList)
             {
-                buffTask.addTask(buffProcess.genereateTask(actionUnit));
+                buffTask.addTask(buffProcess.generateTask(actionUnit));
             }
             this.addTask(buffTask);
         }

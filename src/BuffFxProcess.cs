@@ -182,7 +182,7 @@ public class BuffFxProcess : SkillProcess
 	}
 
 	// バフスキルタスク生成
-	public override EvbeDor.Task genereateTask(GameObject owner)
+	public override EvbeDor.Task generateTask(GameObject owner)
 	{
 		BattleUnitControl ownerBattleControl = owner.GetComponent<BattleUnitControl>();
 

@@ -17,7 +17,7 @@ public class DmgReductionProcess : SkillProcess
         this.parseData();
     }
 
-    public override Task genereateTask(GameObject owner)
+    public override Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = this.getTargetList(owner);
         ParallelTasks pTask = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

@@ -10,7 +10,7 @@ public class ElementWeaknessBonusFxProcess : SkillProcess
         this.parseData();
     }
 
-    public override Task genereateTask(GameObject owner)
+    public override Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = this.getTargetList(owner);
         Task applyTask = new Task(owner.GetComponent<BattleUnitControl>(), this.applyFlow(targetList), false);

@@ -33,7 +33,7 @@ public class EnergyFieldFxProcess : StatusFxProcess
         parseData();
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
 

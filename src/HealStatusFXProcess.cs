@@ -19,7 +19,7 @@ public class HealStatusFxProcess : SkillProcess
         }
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
         ParallelTasks tasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

@@ -29,7 +29,7 @@ public class HpMpOnAttackFxProcess : SkillProcess
         parseData();
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
         ParallelTasks tasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

@@ -26,7 +26,7 @@ public class IgnoreDefFxProcess : SkillProcess
         parseData();
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
 

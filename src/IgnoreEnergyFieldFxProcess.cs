@@ -25,7 +25,7 @@ public class IgnoreEnergyFieldFxProcess : SkillProcess
         parseData();
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
 

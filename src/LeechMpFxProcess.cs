@@ -71,7 +71,7 @@ public class LeechMpFxProcess : SkillProcess
         yield return null;
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
         ParallelTasks tasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

@@ -82,7 +82,7 @@ public class NewSkill
             if (process == null || process.data == null || process.data.type == PROC_TYPE.DAMAGE_FX || process.castPoint != SkillCastPoint.PRE_ATTACK)
                 continue;
 
-            task.addTask(process.genereateTask(owner));
+            task.addTask(process.generateTask(owner));
         }
 
         // Null when every process was filtered out.
@@ -104,7 +104,7 @@ public class NewSkill
             if (process == null || process.data == null || process.data.type == PROC_TYPE.DAMAGE_FX || process.castPoint != SkillCastPoint.POST_ATTACK)
                 continue;
 
-            task.addTask(process.genereateTask(owner));
+            task.addTask(process.generateTask(owner));
         }
 
         return (task.taskCnt > 0) ? task : null;

@@ -228,7 +228,7 @@ public class OneComboTask : LinkListTask
 
             foreach (GameObject actionUnit in m_attackerList)
             {
-                buffTask.addTask(buffProcess.genereateTask(actionUnit));
+                buffTask.addTask(buffProcess.generateTask(actionUnit));
             }
 
             this.addTask(buffTask);

@@ -43,7 +43,7 @@ public class RecoverFxProcess : SkillProcess
     /**
      * generate task for this fx
      */	
-	public override Task genereateTask(GameObject owner)
+	public override Task generateTask(GameObject owner)
 	{
         List<GameObject> targetList = getTargetList(owner);
         ParallelTasks tasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

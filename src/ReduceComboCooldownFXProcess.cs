@@ -20,7 +20,7 @@ public class ReduceComboCooldownFXProcess : SkillProcess
         parseData();
     }
 
-    public override EvbeDor.Task genereateTask(GameObject owner)
+    public override EvbeDor.Task generateTask(GameObject owner)
     {
         List<GameObject> targetList = getTargetList(owner);
 

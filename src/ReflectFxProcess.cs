@@ -25,7 +25,7 @@ public class ReflectFxProcess : SkillProcess {
 		this.parseData();
 	}
 
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 		return new Task(owner.GetComponent<BattleUnitControl>(), this.applyReflectFlow(targetList), false);
 	}

@@ -26,7 +26,7 @@ public class ReviveFxProcess : SkillProcess {
 		this.parseData();
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		LinkListTask mainTaskFlow = new LinkListTask(owner.GetComponent<BattleUnitControl>());
 		
 		// mainFlow appends the effect and revive tasks to this same list while it runs. They come

@@ -33,7 +33,7 @@ public class SelfExplosionTask : LinkListTask
             Service.Get<EffectAssetService>().explosionPrefab, m_owner.transform.position);
 
 		ParallelTasks mainTask = new ParallelTasks(m_monoClass);
-		mainTask.addTask(m_process.genereateTask(m_owner));
+		mainTask.addTask(m_process.generateTask(m_owner));
         mainTask.addTask(effectTask);
         mainTask.addTask(Service.Get<BattleService>().cameraVibrationControl.generateSingleVibrationTask());
 

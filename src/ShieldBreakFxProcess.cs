@@ -21,7 +21,7 @@ public class ShieldBreakFxProcess : SkillProcess
         parseData();
     }
     
-    public override Task genereateTask(UnityEngine.GameObject owner)
+    public override Task generateTask(UnityEngine.GameObject owner)
     {
         List<UnityEngine.GameObject> targetList = getTargetList(owner);
 

@@ -18,7 +18,7 @@ public class ShieldFxProcess : SkillProcess {
 		this.parseData();
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 
 		ParallelTasks applyTasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

@@ -35,7 +35,7 @@ public class SkillProcess
         get { return m_castPoint; }
     }
 
-    public virtual Task genereateTask(GameObject owner)
+    public virtual Task generateTask(GameObject owner)
     {
         return new Task(owner.GetComponent<BattleUnitControl>(), emptyFlow(), false);
     }
@@ -154,7 +154,7 @@ public class DamageProcess : SkillProcess
         get { return (m_processData.TargetType & BattleUnitHandler.ALL_ENEMIES) != 0; }
     }
 
-    public override Task genereateTask(GameObject owner)
+    public override Task generateTask(GameObject owner)
     {
         return new Task(owner.GetComponent<BattleUnitControl>(), hitFlow(owner), false);
     }

@@ -322,7 +322,7 @@ public class DefaultMeleeSkillTask : Task
     protected static IEnumerator skillFlow(GameObject actionUnit, DamageProcess process)
     {
         yield return actionUnit.GetComponent<AnimationPlayer>().playAttackAnimationFlow(false);
-        yield return process.genereateTask(actionUnit).UntilDone;
+        yield return process.generateTask(actionUnit).UntilDone;
     }
 }
 
@@ -344,6 +344,6 @@ public class DefaultRangeSkillTask : Task
             yield return orb.GetComponent<MagicOrb>().generateMovementTask(targetList).UntilDone;
             orb.transform.position = actionUnit.transform.position;
         }
-        yield return process.genereateTask(actionUnit).UntilDone;
+        yield return process.generateTask(actionUnit).UntilDone;
     }
 }

@@ -77,7 +77,7 @@ public class StatusFxProcess : SkillProcess {
 		return handler.getTarget(owner, m_processData.TargetType, false, m_isMultipleTarget);
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 		if (!this.m_processData.isTargetingAlly) {
 			ParallelTasks applyTasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

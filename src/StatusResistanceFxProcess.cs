@@ -63,7 +63,7 @@ public class StatusResistanceFxProcess : SkillProcess {
 		this.m_resistDataMap = this.parseBuffData(4, this.m_skillLevel, this.m_turn, false, false);
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 		
 		return new Task(owner.GetComponent<BattleUnitControl>(), this.applyResistFlow(this.m_resistDataMap, targetList), false);

@@ -40,7 +40,7 @@ public class TauntFxProcess : SkillProcess
         m_buffMap = parseBuffData(4, m_skillLevel, m_turn, true, false);
     }
 
-    public override Task genereateTask(UnityEngine.GameObject owner)
+    public override Task generateTask(UnityEngine.GameObject owner)
     {
         List<UnityEngine.GameObject> targetList = getTargetList(owner);
 

@@ -18,7 +18,7 @@ public class SkillTests
     /// <summary>Runs a process as a skill does: its task, to its end.</summary>
     static void Cast(SkillProcess process, GameObject owner)
     {
-        Task task = process.genereateTask(owner);
+        Task task = process.generateTask(owner);
         task.Start();
         for (int i = 0; i < 100 && task.isRunning; i++) EngineLoop.Step();
     }
@@ -107,7 +107,7 @@ public class SkillTests
         EnterHeld();
         GameObject player = Player(0), enemy = Enemy(0);
         StatusFxProcess noTurns = new StatusFxProcess(Proc(PROC_TYPE.STATUS_FX, BattleUnitHandler.SINGLE_ENEMY, "poison", "100;0;3;0"), Skill_Type.PASSIVE, 1);
-        Assert.Null(noTurns.genereateTask(player));
+        Assert.Null(noTurns.generateTask(player));
         Assert.False(Data(enemy).isPoisoned);
 
         Assert.Equal("", Failures(() =>
