@@ -72,7 +72,7 @@ public class BattleStrategy : Service
     public float calculateDamage(DamageInfo info, out bool critical)
     {
         BattleUnitData lead = info.m_attackerGroup.unitList[0].GetComponent<BattleUnitData>();
-        BattleUnitData victim = info.m_vitimGroup.unitList[0].GetComponent<BattleUnitData>();
+        BattleUnitData victim = info.m_victimGroup.unitList[0].GetComponent<BattleUnitData>();
         float attack = info.m_attackerGroup.unitList.Sum(unit => unit.GetComponent<BattleUnitData>().ATK.getValue(info)) * info.m_data.m_power;
         bool ignoreDef = lead.getStatusOverTimeGroup<IgnoreDefGroup>().isTriggered(info);
         float damage = attack - (ignoreDef ? 0f : victim.DEF.getValue(info) / 2f);

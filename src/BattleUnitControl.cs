@@ -231,7 +231,7 @@ public class BattleUnitControl : MonoBehaviour
     {
         DamageInfo info = new DamageInfo();
         info.m_attackerGroup = new UnitGroup { unitList = attackerList ?? new List<GameObject> { gameObject }, elementType = unitData.elementType, isEnergyFieldIgnored = unitData.isEnergyFieldIgnored };
-        info.m_vitimGroup = new UnitGroup { unitList = new List<GameObject> { victim }, elementType = victim.GetComponent<BattleUnitData>().elementType };
+        info.m_victimGroup = new UnitGroup { unitList = new List<GameObject> { victim }, elementType = victim.GetComponent<BattleUnitData>().elementType };
         info.m_data = new DamageData { m_elementType = unitData.elementType, m_power = power };
         return victim.GetComponent<BattleUnitControl>().takeHit(info, canDodge);
     }

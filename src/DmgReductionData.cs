@@ -77,7 +77,7 @@ public class DmgReductionData : OverTimeEffectData {
         DamageData dData = info.m_data;
         // ALL_ELEMENT on either side acts as a wildcard.
         if ((m_opponentElementType == ELEMENT_TYPE.ALL_ELEMENT) || (dData.m_elementType == m_opponentElementType)) {
-            if ((m_allyElementType == ELEMENT_TYPE.ALL_ELEMENT) || (info.m_vitimGroup.elementType == m_allyElementType)) {
+            if ((m_allyElementType == ELEMENT_TYPE.ALL_ELEMENT) || (info.m_victimGroup.elementType == m_allyElementType)) {
                 // Energy-field reductions do nothing against an attacker group that ignores energy
                 // fields.
                 if (!(m_parentProcess  is EnergyFieldFxProcess) || !info.m_attackerGroup.isEnergyFieldIgnored) {

@@ -16,7 +16,7 @@ public class LeechMPGroup : OverTimeGroup {
         }
         if (m_dataList != null && m_dataList.Count > 0) {
             // Each victim is drained separately, and the owner gains MP once per victim.
-            foreach(GameObject go in damageInfo.m_vitimGroup.unitList) {
+            foreach(GameObject go in damageInfo.m_victimGroup.unitList) {
                 float mpBurn = 0;
                 float mpGain = 0;
                 BattleUnitData unitData = go.GetComponent<BattleUnitData>();

@@ -243,7 +243,7 @@ public class StatusOnStrikeGroup : OverTimeGroup
         {
             return;
         }
-        foreach (GameObject victim in damageInfo.m_vitimGroup.unitList)
+        foreach (GameObject victim in damageInfo.m_victimGroup.unitList)
         {
             foreach (Debuff debuff in m_debuffList)
             {
@@ -383,7 +383,7 @@ public class BattleAttribute
 public class DamageInfo
 {
     public UnitGroup m_attackerGroup;
-    public UnitGroup m_vitimGroup;
+    public UnitGroup m_victimGroup;
     public DamageData m_data;
     public float m_damageSuffered;
     public float m_damageMade;
