@@ -116,7 +116,7 @@ public class OneComboTask : LinkListTask
 
         // Get the valid target list
         List<GameObject> targetList =
-            m_battleManager.GetComponent<BattleUnitHandler>().getTarget(m_attackerList[0], 32);
+            m_battleManager.GetComponent<BattleUnitHandler>().getTarget(m_attackerList[0], BattleUnitHandler.COMBO_ENEMIES);
 
         BattleControl battleControl =
             m_battleManager.GetComponent<BattleControl>();
