@@ -64,12 +64,12 @@ public class PoisonDebuff : Debuff
             }
             if (needToUpdateIcon == true)
             {
-                ParallelTasks multy_task = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
+                ParallelTasks multiTask = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
 
-                multy_task.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FX_Poison_BattleFx", Unit_Relate_Pos_Type.WAIST));
+                multiTask.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FX_Poison_BattleFx", Unit_Relate_Pos_Type.WAIST));
 
                 //Zone we need to handle the display process
-                multy_task.addTask(changePoisonColorFlow(target));
+                multiTask.addTask(changePoisonColorFlow(target));
 
                 if (target.GetComponent<BattleUnitData>().unitSide == Unit_Side.PLAYER)
                 {
@@ -77,7 +77,7 @@ public class PoisonDebuff : Debuff
                 }
 
                 // Nothing is queued when all entries failed, so the colour stays unchanged.
-                parent.addTask(multy_task);
+                parent.addTask(multiTask);
             }
             yield return null;
         }

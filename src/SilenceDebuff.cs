@@ -50,12 +50,12 @@ public class SilenceDebuff : Debuff
             }
             if (needToUpdateIcon == true)
             {
-                ParallelTasks multy_task = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
+                ParallelTasks multiTask = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
                 // Silence status is added before this effect is queued, so the effect follows the
                 // applied state.
-                multy_task.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_SilenceFx", Unit_Relate_Pos_Type.HEAD));
+                multiTask.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_SilenceFx", Unit_Relate_Pos_Type.HEAD));
                 // Adds the empty single-argument flow, which only yields one frame.
-                multy_task.addTask(applyFlow(target));
+                multiTask.addTask(applyFlow(target));
 
                 if (target.GetComponent<BattleUnitData>().unitSide == Unit_Side.PLAYER)
                 {
@@ -63,7 +63,7 @@ public class SilenceDebuff : Debuff
                 }
 
                 // Nothing is queued when all entries failed, so no effect or event happens.
-                parent.addTask(multy_task);
+                parent.addTask(multiTask);
             }
             yield return null;
         }

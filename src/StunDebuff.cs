@@ -51,12 +51,12 @@ public class StunDebuff : Debuff
             }
             if (needToUpdateIcon == true)
             {
-                ParallelTasks multy_task = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
+                ParallelTasks multiTask = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
 
-                multy_task.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_StunFx", Unit_Relate_Pos_Type.HEAD));
+                multiTask.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_StunFx", Unit_Relate_Pos_Type.HEAD));
 
                 // Adds the empty single-argument flow, which only yields one frame.
-                multy_task.addTask(applyFlow(target));
+                multiTask.addTask(applyFlow(target));
                 if (target.GetComponent<BattleUnitData>().unitSide == Unit_Side.PLAYER)
                 {
                     onStunned.InvokeEvent(target.GetComponent<BattleUnitData>());
@@ -66,7 +66,7 @@ public class StunDebuff : Debuff
 
                 // Nothing is queued when all entries failed, so there is no effect, event or
                 // animation.
-                parent.addTask(multy_task);
+                parent.addTask(multiTask);
             }
             yield return null;
         }
