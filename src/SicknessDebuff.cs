@@ -15,17 +15,17 @@ public class SicknessDebuff : Debuff
         {
             BattleUnitData unitData = target.GetComponent<BattleUnitData>();
             BattleUnitView unitView = target.GetComponent<BattleUnitView>();
-            bool needToUdpateIcon = false;
+            bool needToUpdateIcon = false;
             // Each applicable, unresisted entry is added to REC, so several entries stack.
             foreach (OverTimeEffectData data in this.m_debuffList)
             {
                 if (data.canApply && (unitData.isDebuffResisted(Debuff_Type.SICKNESS, null) == false))
                 {
                     unitData.REC.addStatus(data);
-                    needToUdpateIcon = true;
+                    needToUpdateIcon = true;
                 }
             }
-            if (needToUdpateIcon)
+            if (needToUpdateIcon)
             {
                 unitView.updateIcons(Icon_Type.REC_DOWN);
             }

@@ -16,17 +16,17 @@ public class SlowDebuff : Debuff
             BattleUnitData unitData = target.GetComponent<BattleUnitData>();
             BattleUnitView unitView = target.GetComponent<BattleUnitView>();
             
-            bool needToUdpateIcon = false;
+            bool needToUpdateIcon = false;
             // Each applicable, unresisted entry is added to DEX, so several entries stack.
             foreach (OverTimeEffectData data in this.m_debuffList)
             {
                 if (data.canApply && (unitData.isDebuffResisted(Debuff_Type.SLOW, null) == false))
                 {
                     unitData.DEX.addStatus(data);
-                    needToUdpateIcon = true;
+                    needToUpdateIcon = true;
                 }
             }
-            if (needToUdpateIcon)
+            if (needToUpdateIcon)
             {
                 unitView.updateIcons(Icon_Type.DEX_DOWN);
             }

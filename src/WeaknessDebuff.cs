@@ -14,7 +14,7 @@ public class WeaknessDebuff : Debuff
         }
         BattleUnitData unitData = target.GetComponent<BattleUnitData>();
         BattleUnitView unitView = target.GetComponent<BattleUnitView>();
-        bool needToUdpateIcon = false;
+        bool needToUpdateIcon = false;
         foreach (OverTimeEffectData data in m_debuffList)
         {
             // Resistance is checked once per entry, so only the entries that pass are added to
@@ -22,10 +22,10 @@ public class WeaknessDebuff : Debuff
             if (data.canApply && !unitData.isDebuffResisted(Debuff_Type.WEAKNESS, null))
             {
                 unitData.DEF.addStatus(data);
-                needToUdpateIcon = true;
+                needToUpdateIcon = true;
             }
         }
-        if (needToUdpateIcon)
+        if (needToUpdateIcon)
         {
             unitView.updateIcons(Icon_Type.DEF_DOWN);
         }
