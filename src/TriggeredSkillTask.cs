@@ -41,7 +41,7 @@ public class TriggeredSkillTask : UnitActionTask
 
         // Only the entry flow is queued here; the later steps are queued from inside it once the
         // attacker passes its checks.
-        this.addTask(this.onEnterFLow());
+        this.addTask(this.onEnterFlow());
     }
 
     /// <summary>
@@ -65,10 +65,10 @@ public class TriggeredSkillTask : UnitActionTask
 
         m_dynamicCamera = m_battleManager.GetComponent<CameraHandler>().camera3D.gameObject;
 
-        this.addTask(this.onEnterFLow());
+        this.addTask(this.onEnterFlow());
     }
 
-    protected virtual IEnumerator onEnterFLow()
+    protected virtual IEnumerator onEnterFlow()
     {
         // Each early exit tells the battle UI to cancel the rush, so the UI is never left waiting
         // for a skill that will not play.
@@ -165,7 +165,7 @@ public class TriggeredSkillTask : UnitActionTask
     /// Restores the speed saved in the entry flow; it must stay the last queued step, or the rest
     /// of the skill plays at the restored speed.
     /// </summary>
-    protected IEnumerator onExistFlow()
+    protected IEnumerator onExitFlow()
     {
         m_battleManager.GetComponent<BattleControl>().setBattleSpeed(m_originSpeed);
 
@@ -224,7 +224,7 @@ public class TriggeredSkillTask : UnitActionTask
 
         this.addTask(this.changeBackLayerFlow());
 
-        this.addTask(this.onExistFlow());
+        this.addTask(this.onExitFlow());
 
         yield return null;
     }
@@ -298,7 +298,7 @@ public class TriggeredSkillTask : UnitActionTask
         finishTask.addTask(zoomOutTask);
         this.addTask(finishTask);
 
-        this.addTask(this.onExistFlow());
+        this.addTask(this.onExitFlow());
 
         yield return null;
     }
