@@ -32,7 +32,7 @@ public class ShieldGroup : OverTimeGroup {
         }
         
         // Broken shields are removed right after absorbing, so a later hit never reaches them.
-        removeBreakedShield();
+        removeBrokenShield();
         
         // Shield activated animation
         Task jumpingNumber = new JumpingTextTask(m_owner, JumpingTextType.ABSORB);
@@ -50,7 +50,7 @@ public class ShieldGroup : OverTimeGroup {
         tryRemoveEffect();
     }
     
-    protected void removeBreakedShield () {
+    protected void removeBrokenShield () {
         // Every entry must be a ShieldEffectData.
         m_dataList.RemoveAll( data => (data as ShieldEffectData).hp <= 0);
         tryRemoveEffect();
