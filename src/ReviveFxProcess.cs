@@ -82,10 +82,10 @@ public class ReviveFxProcess : SkillProcess {
 			MobData reviveData = new MobData(reviveMeta);
 			// The spawned mob takes the fallen unit's formation slot and position.
 			reviveData.formationID = targetData.formationIndex;
-			BattleUnitHandler unitHander = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();		
+			BattleUnitHandler unitHandler = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();		
 			Vector3 deathPos = target.transform.position;
 			
-			GameObject unit = unitHander.initOpponent(reviveData, false);
+			GameObject unit = unitHandler.initOpponent(reviveData, false);
 			unit.transform.position = deathPos;
 			
 			// create appendix tasks
