@@ -31,7 +31,7 @@ public class RecoverFxProcess : SkillProcess
         }
     }
 
-    public bool isHealling
+    public bool isHealing
     {
         get {
             // True for a fixed, ranged or percentage HP heal, whether instant or over time; MP
