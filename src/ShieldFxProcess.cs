@@ -78,13 +78,13 @@ public class ShieldFxProcess : SkillProcess {
 		// Every shield copy has the same values. These same instances are handed to each target on
 		// every cast.
 		for (int i = 0; i < shieldCount; i++) {
-			ShieldEffectData tmpData = new ShieldEffectData(this);
-			tmpData.hp = hp;
-			tmpData.def = def;
-			tmpData.elementType = (int)element;
-			tmpData.turn = turn;
+			ShieldEffectData shieldData = new ShieldEffectData(this);
+			shieldData.hp = hp;
+			shieldData.def = def;
+			shieldData.elementType = (int)element;
+			shieldData.turn = turn;
 	
-			this.m_dataList.Add(tmpData);
+			this.m_dataList.Add(shieldData);
 		}
 	}
 	#endregion
