@@ -35,9 +35,9 @@ public class ShieldGroup : OverTimeGroup {
         removeBrokenShield();
         
         // Shield activated animation
-        Task jumpingNumber = new JumpingTextTask(m_owner, JumpingTextType.ABSORB);
-        jumpingNumber.Start();
-        m_owner.GetComponent<TaskPool>().addTask(jumpingNumber);
+        Task jumpingText = new JumpingTextTask(m_owner, JumpingTextType.ABSORB);
+        jumpingText.Start();
+        m_owner.GetComponent<TaskPool>().addTask(jumpingText);
     }
     
     public override void removeAll() {
