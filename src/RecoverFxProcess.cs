@@ -194,16 +194,16 @@ public class RecoverFxProcess : SkillProcess
 
     protected void parseHPMP()
     {
-        string[] tmp = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (tmp != null && tmp.Length == 2)
+        string[] args = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (args != null && args.Length == 2)
         {
             // Each entry is a base and a per-level step: "50" and "5" at level 4 give 50 + 5 * 4 =
             // 70.
-            m_minHP = float.Parse(tmp[0]) + float.Parse(tmp[1]) * m_skillLevel;
-            tmp = PriritraUtility.splitParam(m_processData.varList[1]);
-            if (tmp != null && tmp.Length == 2)
+            m_minHP = float.Parse(args[0]) + float.Parse(args[1]) * m_skillLevel;
+            args = PriritraUtility.splitParam(m_processData.varList[1]);
+            if (args != null && args.Length == 2)
             {
-                m_maxHP = float.Parse(tmp[0]) + float.Parse(tmp[1]) * m_skillLevel;
+                m_maxHP = float.Parse(args[0]) + float.Parse(args[1]) * m_skillLevel;
             }
             else
             {
@@ -213,22 +213,22 @@ public class RecoverFxProcess : SkillProcess
             }
         }
 
-        tmp = PriritraUtility.splitParam(m_processData.varList[2]);
-        if (tmp != null && tmp.Length == 2)
+        args = PriritraUtility.splitParam(m_processData.varList[2]);
+        if (args != null && args.Length == 2)
         {
             // varList[2] and [5] hold whole percentages; dividing by 100 gives a fraction of max
             // HP. Example: "10" with step "2" at level 3 gives 0.10 + 0.06 = 0.16.
-            m_hpPercent = float.Parse(tmp[0]) / 100f + float.Parse(tmp[1]) * m_skillLevel / 100f;
+            m_hpPercent = float.Parse(args[0]) / 100f + float.Parse(args[1]) * m_skillLevel / 100f;
         }
 
-        tmp = PriritraUtility.splitParam(m_processData.varList[3]);
-        if (tmp != null && tmp.Length == 2)
+        args = PriritraUtility.splitParam(m_processData.varList[3]);
+        if (args != null && args.Length == 2)
         {
-            m_minMP = float.Parse(tmp[0]) + float.Parse(tmp[1]) * m_skillLevel;
-            tmp = PriritraUtility.splitParam(m_processData.varList[4]);
-            if (tmp != null && tmp.Length == 2)
+            m_minMP = float.Parse(args[0]) + float.Parse(args[1]) * m_skillLevel;
+            args = PriritraUtility.splitParam(m_processData.varList[4]);
+            if (args != null && args.Length == 2)
             {
-                m_maxMP = float.Parse(tmp[0]) + float.Parse(tmp[1]) * m_skillLevel;
+                m_maxMP = float.Parse(args[0]) + float.Parse(args[1]) * m_skillLevel;
             }
             else
             {
@@ -236,10 +236,10 @@ public class RecoverFxProcess : SkillProcess
             }
         }
 
-        tmp = PriritraUtility.splitParam(m_processData.varList[5]);
-        if (tmp != null && tmp.Length == 2)
+        args = PriritraUtility.splitParam(m_processData.varList[5]);
+        if (args != null && args.Length == 2)
         {
-            m_mpPercent = float.Parse(tmp[0]) / 100f + float.Parse(tmp[1]) * m_skillLevel / 100f;
+            m_mpPercent = float.Parse(args[0]) / 100f + float.Parse(args[1]) * m_skillLevel / 100f;
         }
     }
 }
