@@ -13,12 +13,12 @@ public class TargetIsKilledCondition : AICondition
     /// </summary>
     public override bool isConditionPass(GameObject owner, int turn, int targetIndex, GameObject targetObject)
     {
-        BattleUnitData component = owner.GetComponent<BattleUnitData>();
-        BattleUnitHandler component2 = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
-        Dictionary<int, GameObject> unitMap = component2.getUnitMap(component.unitSide);
+        BattleUnitData ownerData = owner.GetComponent<BattleUnitData>();
+        BattleUnitHandler unitHandler = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
+        Dictionary<int, GameObject> unitMap = unitHandler.getUnitMap(ownerData.unitSide);
 		if (targetIndex < 0)
 		{
-			return component.isKOed;
+			return ownerData.isKOed;
 		}
 		// Otherwise passes only when the unit now in that slot is the same object as targetObject.
 		if (unitMap != null && unitMap.ContainsKey(targetIndex))

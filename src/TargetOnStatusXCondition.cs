@@ -14,17 +14,17 @@ public class TargetOnStatusXCondition : AICondition
     public TargetOnStatusXCondition(UnitAIConditionData data) : base(data, false)
     {
         this.m_statusList = new List<Debuff_Type>();
-        string[] array = PriritraUtility.splitParam(data.valueX);
-        if (array != null && array.Length > 0)
+        string[] names = PriritraUtility.splitParam(data.valueX);
+        if (names != null && names.Length > 0)
         {
-            foreach (string str in array)
+            foreach (string str in names)
             {
                 // Duplicate names are stored once; unknown names become NONE, which matches no
                 // case below.
-                Debuff_Type debuff_Type = this.parseParam(str);
-                if (!this.m_statusList.Contains(debuff_Type))
+                Debuff_Type debuffType = this.parseParam(str);
+                if (!this.m_statusList.Contains(debuffType))
                 {
-                    this.m_statusList.Add(debuff_Type);
+                    this.m_statusList.Add(debuffType);
                 }
             }
         }
@@ -70,18 +70,18 @@ public class TargetOnStatusXCondition : AICondition
 
     public override bool isConditionPass(GameObject owner, int turn, int targetIndex, GameObject targetObject)
     {
-        BattleUnitData component = owner.GetComponent<BattleUnitData>();
-        BattleUnitHandler component2 = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
-        Dictionary<int, GameObject> unitMap = component2.getUnitMap(component.unitSide);
+        BattleUnitData ownerData = owner.GetComponent<BattleUnitData>();
+        BattleUnitHandler unitHandler = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();
+        Dictionary<int, GameObject> unitMap = unitHandler.getUnitMap(ownerData.unitSide);
 		// Unlike the other conditions, a negative index has no owner fallback and simply fails.
 		if (unitMap == null || !unitMap.ContainsKey(targetIndex))
 		{
 			return false;
 		}
-		GameObject gameObject = unitMap[targetIndex];
-		BattleUnitData component3 = gameObject.GetComponent<BattleUnitData>();
+		GameObject target = unitMap[targetIndex];
+		BattleUnitData targetData = target.GetComponent<BattleUnitData>();
 		// KOed units never pass, whatever debuffs remain on them.
-		if (component3.isKOed)
+		if (targetData.isKOed)
 		{
 			return false;
 		}
@@ -94,74 +94,74 @@ public class TargetOnStatusXCondition : AICondition
 			case Debuff_Type.INJURY:
 				// Injury, weakness, slow, sickness, blind and cripple are read as debuffs on a
 				// stat; the rest are flags on the unit.
-				if (component3.ATK.hasDebuff)
+				if (targetData.ATK.hasDebuff)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.WEAKNESS:
-				if (component3.DEF.hasDebuff)
+				if (targetData.DEF.hasDebuff)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.SLOW:
-				if (component3.DEX.hasDebuff)
+				if (targetData.DEX.hasDebuff)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.SICKNESS:
-				if (component3.REC.hasDebuff)
+				if (targetData.REC.hasDebuff)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.BLIND:
-				if (component3.HitAccuracy.hasDebuff)
+				if (targetData.HitAccuracy.hasDebuff)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.POISON:
-				if (component3.isPoisoned)
+				if (targetData.isPoisoned)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.STUN:
-				if (component3.isStunned)
+				if (targetData.isStunned)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.SILENCE:
-				if (component3.isSilenced)
+				if (targetData.isSilenced)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.BURN:
-				if (component3.isBurn)
+				if (targetData.isBurn)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.CONFUSION:
-				if (component3.isConfused)
+				if (targetData.isConfused)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.CRIPPLE:
-				if (component3.Dodge.hasDebuff)
+				if (targetData.Dodge.hasDebuff)
 				{
 					return true;
 				}
 				break;
 			case Debuff_Type.COUNT:
 				// Must stay in step with the single-status cases above when a status is added.
-				if (component3.ATK.hasDebuff || component3.DEF.hasDebuff || component3.DEX.hasDebuff || component3.REC.hasDebuff || component3.HitAccuracy.hasDebuff || component3.isPoisoned || component3.isStunned || component3.isSilenced || component3.isBurn || component3.isConfused || component3.Dodge.hasDebuff)
+				if (targetData.ATK.hasDebuff || targetData.DEF.hasDebuff || targetData.DEX.hasDebuff || targetData.REC.hasDebuff || targetData.HitAccuracy.hasDebuff || targetData.isPoisoned || targetData.isStunned || targetData.isSilenced || targetData.isBurn || targetData.isConfused || targetData.Dodge.hasDebuff)
 				{
 					return true;
 				}

@@ -20,9 +20,9 @@ public class XTimeOfComboCastedCondition : AICondition
         {
             return false;
         }
-        BattleControl component = Service.Get<BattleService>().battleManager.GetComponent<BattleControl>();
+        BattleControl battleControl = Service.Get<BattleService>().battleManager.GetComponent<BattleControl>();
         // With X = 3 it passes at 3, 6, 9 combos cast, and also at 0 before any combo.
-        int num = component.comboCastedCount % this.m_comboCount;
+        int num = battleControl.comboCastedCount % this.m_comboCount;
         return num == 0;
     }
 }
