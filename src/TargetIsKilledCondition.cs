@@ -23,8 +23,7 @@ public class TargetIsKilledCondition : AICondition
 		// Otherwise passes only when the unit now in that slot is the same object as targetObject.
 		if (unitMap != null && unitMap.ContainsKey(targetIndex))
 		{
-			GameObject x = unitMap[targetIndex];
-			return x == targetObject;
+			return unitMap[targetIndex] == targetObject;
 		}
 		return false;
     }

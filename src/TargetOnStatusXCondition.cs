@@ -36,8 +36,7 @@ public class TargetOnStatusXCondition : AICondition
     /// </summary>
     protected Debuff_Type parseParam(string str)
     {
-        string text = str;
-        switch (text)
+        switch (str)
         {
             case "injuray":
                 return Debuff_Type.INJURY;
@@ -88,8 +87,7 @@ public class TargetOnStatusXCondition : AICondition
 		// The first matching status ends the check; order in the list does not change the result.
 		foreach (Debuff_Type debuffType in this.m_statusList)
 		{
-			Debuff_Type debuff_Type = debuffType;
-			switch (debuff_Type)
+			switch (debuffType)
 			{
 			case Debuff_Type.INJURY:
 				// Injury, weakness, slow, sickness, blind and cripple are read as debuffs on a

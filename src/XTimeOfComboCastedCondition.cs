@@ -22,7 +22,6 @@ public class XTimeOfComboCastedCondition : AICondition
         }
         BattleControl battleControl = Service.Get<BattleService>().battleManager.GetComponent<BattleControl>();
         // With X = 3 it passes at 3, 6, 9 combos cast, and also at 0 before any combo.
-        int num = battleControl.comboCastedCount % this.m_comboCount;
-        return num == 0;
+        return battleControl.comboCastedCount % this.m_comboCount == 0;
     }
 }
