@@ -311,7 +311,7 @@ public class OneComboTask : LinkListTask
     {
         foreach (GameObject unit in m_originalLayerMap.Keys)
         {
-            PriritraUtility.SetLayerRecursively(unit, (PriritraLayer)m_originalLayerMap[unit]);
+            PriritraUtility.SetLayerRecursively(unit, m_originalLayerMap[unit]);
         }
 
         m_originalLayerMap.Clear();
