@@ -169,7 +169,7 @@ public class PassiveSkillTask : UnitActionTask
 
         // Bit 65536 of TargetType marks revive processes that still let a knocked-out unit cast.
         bool canRevive = m_processList.Find(process => typeof(ReviveFxProcess).IsInstanceOfType(process)
-            && (process.data.TargetType & 65536) > 0) != null;
+            && (process.data.TargetType & BattleUnitHandler.SELF) > 0) != null;
 
         // A knocked-out unit may still act when it can revive itself or carries a KO task to run.
         if (actionUnitData.isKOed && !canRevive && m_koTask == null)

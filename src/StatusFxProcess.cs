@@ -46,7 +46,7 @@ public class StatusFxProcess : SkillProcess {
 			parseEquipData(typeof(BurnDebuff), equipment.Burn);
 		}
 		this.m_processData = new ProcessData();
-		this.m_processData.TargetType = 65536;
+		this.m_processData.TargetType = BattleUnitHandler.SELF;
 		this.m_skillType = Skill_Type.BUFF;
 	}
 	

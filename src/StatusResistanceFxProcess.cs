@@ -41,7 +41,7 @@ public class StatusResistanceFxProcess : SkillProcess {
 		}
 		// Target type is fixed at 65536 for gear, as in StatusFxProcess.
 		this.m_processData = new ProcessData();
-		this.m_processData.TargetType = 65536;
+		this.m_processData.TargetType = BattleUnitHandler.SELF;
 	}
 	
 	protected void parseEquipData(string type, float value) {
