@@ -43,7 +43,7 @@ public class ReduceComboCooldownFXProcess : SkillProcess
         {
             BattleUnitData targetData = target.GetComponent<BattleUnitData>();
 
-            targetData.ComboCoolDownReduction.addStatus(new OverTimeEffectData(this, m_value, 99, false, false));
+            targetData.ComboCoolDownReduction.addStatus(new OverTimeEffectData(this, m_value, OverTimeEffectData.WHOLE_BATTLE, false, false));
         }
         yield return null;
     }

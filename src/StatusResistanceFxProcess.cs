@@ -46,7 +46,7 @@ public class StatusResistanceFxProcess : SkillProcess {
 	
 	protected void parseEquipData(string type, float value) {
 		// Gear resists last 99 turns.
-		OverTimeEffectData newData = new OverTimeEffectData(this, value, 99, false, false);
+		OverTimeEffectData newData = new OverTimeEffectData(this, value, OverTimeEffectData.WHOLE_BATTLE, false, false);
 		List<OverTimeEffectData> resistList = new List<OverTimeEffectData>();
 		resistList.Add(newData);
 		this.m_resistDataMap.Add(type, resistList);
