@@ -67,7 +67,7 @@ public class ResumeQuestStateTask : StateTask
     {
         // Exactly six player slots are read; unitResumeDataList and playerUnitsMap must both hold
         // an entry for every index 0 to 5.
-        for (int i = 0; i < 6; ++i)
+        for (int i = 0; i < BattleUnitHandler.FORMATION_SIZE; ++i)
         {
             if (!m_resumeData.unitResumeDataList[i].isEmpty)
             {
