@@ -16,7 +16,7 @@ public class ReflectFxProcess : SkillProcess {
 	
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public ReflectFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.PRE_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)

@@ -17,7 +17,7 @@ public class ReviveFxProcess : SkillProcess {
 	
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public ReviveFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.POST_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)

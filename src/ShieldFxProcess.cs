@@ -9,7 +9,7 @@ public class ShieldFxProcess : SkillProcess {
 	protected List<ShieldEffectData> m_dataList = new List<ShieldEffectData>();
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public ShieldFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.PRE_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)

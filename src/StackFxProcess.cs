@@ -7,7 +7,7 @@ public class StackFxProcess : BuffFxProcess {
 
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public StackFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		// Set after the base constructor runs, so it overrides any cast point chosen there.
 		this.m_castPoint = SkillCastPoint.PRE_ATTACK;

@@ -12,7 +12,7 @@ public class StatusFxProcess : SkillProcess {
 	protected bool m_isMultipleTarget = true;
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public StatusFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)
 			return;

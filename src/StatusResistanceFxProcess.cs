@@ -12,7 +12,7 @@ public class StatusResistanceFxProcess : SkillProcess {
 
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public StatusResistanceFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.PRE_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)
