@@ -116,7 +116,7 @@ public class OneComboTask : LinkListTask
 
         // Get the valid target list
         List<GameObject> targetList =
-            m_battleManager.GetComponent<BattleUnitHandler>().getTarget(m_attackerList[0], 32);
+            m_battleManager.GetComponent<BattleUnitHandler>().getTarget(m_attackerList[0], BattleUnitHandler.COMBO_ENEMIES);
 
         BattleControl battleControl =
             m_battleManager.GetComponent<BattleControl>();
@@ -228,7 +228,7 @@ public class OneComboTask : LinkListTask
 
             foreach (GameObject actionUnit in m_attackerList)
             {
-                buffTask.addTask(buffProcess.genereateTask(actionUnit));
+                buffTask.addTask(buffProcess.generateTask(actionUnit));
             }
 
             this.addTask(buffTask);
@@ -311,7 +311,7 @@ public class OneComboTask : LinkListTask
     {
         foreach (GameObject unit in m_originalLayerMap.Keys)
         {
-            PriritraUtility.SetLayerRecursively(unit, (PriritraLayer)m_originalLayerMap[unit]);
+            PriritraUtility.SetLayerRecursively(unit, m_originalLayerMap[unit]);
         }
 
         m_originalLayerMap.Clear();

@@ -17,7 +17,7 @@ public class ReviveFxProcess : SkillProcess {
 	
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public ReviveFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.POST_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)
@@ -26,7 +26,7 @@ public class ReviveFxProcess : SkillProcess {
 		this.parseData();
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		LinkListTask mainTaskFlow = new LinkListTask(owner.GetComponent<BattleUnitControl>());
 		
 		// mainFlow appends the effect and revive tasks to this same list while it runs. They come
@@ -82,10 +82,10 @@ public class ReviveFxProcess : SkillProcess {
 			MobData reviveData = new MobData(reviveMeta);
 			// The spawned mob takes the fallen unit's formation slot and position.
 			reviveData.formationID = targetData.formationIndex;
-			BattleUnitHandler unitHander = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();		
+			BattleUnitHandler unitHandler = Service.Get<BattleService>().battleManager.GetComponent<BattleUnitHandler>();		
 			Vector3 deathPos = target.transform.position;
 			
-			GameObject unit = unitHander.initOpponent(reviveData, false);
+			GameObject unit = unitHandler.initOpponent(reviveData, false);
 			unit.transform.position = deathPos;
 			
 			// create appendix tasks

@@ -9,7 +9,7 @@ public class ShieldFxProcess : SkillProcess {
 	protected List<ShieldEffectData> m_dataList = new List<ShieldEffectData>();
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public ShieldFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.PRE_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)
@@ -18,7 +18,7 @@ public class ShieldFxProcess : SkillProcess {
 		this.parseData();
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 
 		ParallelTasks applyTasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());
@@ -78,13 +78,13 @@ public class ShieldFxProcess : SkillProcess {
 		// Every shield copy has the same values. These same instances are handed to each target on
 		// every cast.
 		for (int i = 0; i < shieldCount; i++) {
-			ShieldEffectData tmpData = new ShieldEffectData(this);
-			tmpData.hp = hp;
-			tmpData.def = def;
-			tmpData.elementType = (int)element;
-			tmpData.turn = turn;
+			ShieldEffectData shieldData = new ShieldEffectData(this);
+			shieldData.hp = hp;
+			shieldData.def = def;
+			shieldData.elementType = (int)element;
+			shieldData.turn = turn;
 	
-			this.m_dataList.Add(tmpData);
+			this.m_dataList.Add(shieldData);
 		}
 	}
 	#endregion

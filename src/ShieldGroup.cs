@@ -32,12 +32,12 @@ public class ShieldGroup : OverTimeGroup {
         }
         
         // Broken shields are removed right after absorbing, so a later hit never reaches them.
-        removeBreakedShield();
+        removeBrokenShield();
         
         // Shield activated animation
-        Task jumpingNumber = new JumpingTextTask(m_owner, JumpingTextType.ABSORB);
-        jumpingNumber.Start();
-        m_owner.GetComponent<TaskPool>().addTask(jumpingNumber);
+        Task jumpingText = new JumpingTextTask(m_owner, JumpingTextType.ABSORB);
+        jumpingText.Start();
+        m_owner.GetComponent<TaskPool>().addTask(jumpingText);
     }
     
     public override void removeAll() {
@@ -50,7 +50,7 @@ public class ShieldGroup : OverTimeGroup {
         tryRemoveEffect();
     }
     
-    protected void removeBreakedShield () {
+    protected void removeBrokenShield () {
         // Every entry must be a ShieldEffectData.
         m_dataList.RemoveAll( data => (data as ShieldEffectData).hp <= 0);
         tryRemoveEffect();

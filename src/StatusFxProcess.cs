@@ -12,7 +12,7 @@ public class StatusFxProcess : SkillProcess {
 	protected bool m_isMultipleTarget = true;
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public StatusFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)
 			return;
@@ -46,7 +46,7 @@ public class StatusFxProcess : SkillProcess {
 			parseEquipData(typeof(BurnDebuff), equipment.Burn);
 		}
 		this.m_processData = new ProcessData();
-		this.m_processData.TargetType = 65536;
+		this.m_processData.TargetType = BattleUnitHandler.SELF;
 		this.m_skillType = Skill_Type.BUFF;
 	}
 	
@@ -77,7 +77,7 @@ public class StatusFxProcess : SkillProcess {
 		return handler.getTarget(owner, m_processData.TargetType, false, m_isMultipleTarget);
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 		if (!this.m_processData.isTargetingAlly) {
 			ParallelTasks applyTasks = new ParallelTasks(owner.GetComponent<BattleUnitControl>());

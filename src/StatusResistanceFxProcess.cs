@@ -12,7 +12,7 @@ public class StatusResistanceFxProcess : SkillProcess {
 
 	#endregion
 	
-	#region Square Roots
+	#region Methods
 	public StatusResistanceFxProcess(ProcessData data, Skill_Type skillType, int skillLevel):base(data, skillType, skillLevel) {
 		this.m_castPoint = SkillCastPoint.PRE_ATTACK;
 		if (this.m_processData == null || this.m_processData.varList == null || this.m_processData.varList.Count <= 0)
@@ -41,12 +41,12 @@ public class StatusResistanceFxProcess : SkillProcess {
 		}
 		// Target type is fixed at 65536 for gear, as in StatusFxProcess.
 		this.m_processData = new ProcessData();
-		this.m_processData.TargetType = 65536;
+		this.m_processData.TargetType = BattleUnitHandler.SELF;
 	}
 	
 	protected void parseEquipData(string type, float value) {
 		// Gear resists last 99 turns.
-		OverTimeEffectData newData = new OverTimeEffectData(this, value, 99, false, false);
+		OverTimeEffectData newData = new OverTimeEffectData(this, value, OverTimeEffectData.WHOLE_BATTLE, false, false);
 		List<OverTimeEffectData> resistList = new List<OverTimeEffectData>();
 		resistList.Add(newData);
 		this.m_resistDataMap.Add(type, resistList);
@@ -63,7 +63,7 @@ public class StatusResistanceFxProcess : SkillProcess {
 		this.m_resistDataMap = this.parseBuffData(4, this.m_skillLevel, this.m_turn, false, false);
 	}
 	
-	public override Task genereateTask(GameObject owner) {
+	public override Task generateTask(GameObject owner) {
 		List<GameObject> targetList = this.getTargetList(owner);
 		
 		return new Task(owner.GetComponent<BattleUnitControl>(), this.applyResistFlow(this.m_resistDataMap, targetList), false);
