@@ -73,7 +73,7 @@ public class BuffFxProcess : SkillProcess
 				// writes 0 on failure.
 				float.TryParse(custom.Value, out value);
 			}
-			OverTimeEffectData data = new OverTimeEffectData(this, value, 99, false, false);
+			OverTimeEffectData data = new OverTimeEffectData(this, value, OverTimeEffectData.WHOLE_BATTLE, false, false);
 
 			List<OverTimeEffectData> list = new List<OverTimeEffectData>();
 			list.Add(data);
@@ -86,7 +86,7 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(custom.Value, out value);
 			}
-			OverTimeEffectData data = new OverTimeEffectData(this, value, 99, false, false);
+			OverTimeEffectData data = new OverTimeEffectData(this, value, OverTimeEffectData.WHOLE_BATTLE, false, false);
 
 			List<OverTimeEffectData> list = new List<OverTimeEffectData>();
 			list.Add(data);
@@ -100,7 +100,7 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(defCustom.Value, out defValue);
 			}
-			OverTimeEffectData defData = new OverTimeEffectData(this, defValue, 99, false, false);
+			OverTimeEffectData defData = new OverTimeEffectData(this, defValue, OverTimeEffectData.WHOLE_BATTLE, false, false);
 
 			List<OverTimeEffectData> defList = new List<OverTimeEffectData>();
 			defList.Add(defData);
@@ -112,7 +112,7 @@ public class BuffFxProcess : SkillProcess
 			{
 				float.TryParse(recCustom.Value, out recValue);
 			}
-			OverTimeEffectData recData = new OverTimeEffectData(this, recValue, 99, false, false);
+			OverTimeEffectData recData = new OverTimeEffectData(this, recValue, OverTimeEffectData.WHOLE_BATTLE, false, false);
 
 			List<OverTimeEffectData> recList = new List<OverTimeEffectData>();
 			recList.Add(recData);
@@ -159,7 +159,7 @@ public class BuffFxProcess : SkillProcess
 	/// </summary>
 	protected void parseEquipData(string type, float value)
 	{
-		OverTimeEffectData data = new OverTimeEffectData(this, value, 99, false, false);
+		OverTimeEffectData data = new OverTimeEffectData(this, value, OverTimeEffectData.WHOLE_BATTLE, false, false);
 
 		List<OverTimeEffectData> list = new List<OverTimeEffectData>();
 		list.Add(data);

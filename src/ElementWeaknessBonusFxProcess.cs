@@ -33,7 +33,7 @@ public class ElementWeaknessBonusFxProcess : SkillProcess
         {
             BattleUnitData targetData = target.GetComponent<BattleUnitData>();
             // Each target gets its own new effect entry carrying the same m_value.
-            targetData.ElementWeaknessBonus.addStatus(new OverTimeEffectData(this, m_value, 99, false, false));
+            targetData.ElementWeaknessBonus.addStatus(new OverTimeEffectData(this, m_value, OverTimeEffectData.WHOLE_BATTLE, false, false));
         }
         yield return null;
     }

@@ -29,7 +29,7 @@ public class EnergyFieldFxProcess : StatusFxProcess
         }
         // Set before parseData, which copies m_turn into the shield, the reflect data and the
         // debuffs. Moving it after the call leaves them with the earlier value.
-        m_turn = 99;
+        m_turn = OverTimeEffectData.WHOLE_BATTLE;
         parseData();
     }
 

@@ -38,7 +38,7 @@ public class IgnoreEnergyFieldFxProcess : SkillProcess
         {
             // Duration is fixed at 99 turns, the same as the energy field's own, and the value at
             // 1.
-            target.GetComponent<BattleUnitData>().addStatusOverTime<IgnoreEnergyFieldGroup>(new OverTimeEffectData(this, 1.0f, 99, true, m_chance));
+            target.GetComponent<BattleUnitData>().addStatusOverTime<IgnoreEnergyFieldGroup>(new OverTimeEffectData(this, 1.0f, OverTimeEffectData.WHOLE_BATTLE, true, m_chance));
         }
         yield return null;
     }
