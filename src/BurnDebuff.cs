@@ -70,9 +70,9 @@ public class BurnDebuff : Debuff
             {
                 // The effect runs as a child of this task, so later work in the parent waits for
                 // it.
-                ParallelTasks multy_task = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
+                ParallelTasks multiTask = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
 
-                multy_task.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_BurnFx", Unit_Relate_Pos_Type.WAIST));
+                multiTask.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_BurnFx", Unit_Relate_Pos_Type.WAIST));
 
                 if (target.GetComponent<BattleUnitData>().unitSide == Unit_Side.PLAYER)
                 {
@@ -80,7 +80,7 @@ public class BurnDebuff : Debuff
                     onBurned.InvokeEvent(target.GetComponent<BattleUnitData>());
                 }
 
-                parent.addTask(multy_task);
+                parent.addTask(multiTask);
             }
             yield return null;
         }

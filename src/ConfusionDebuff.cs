@@ -51,10 +51,10 @@ public class ConfusionDebuff : Debuff
 
             if (needToUpdateIcon == true)
             {
-                ParallelTasks multy_task = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
+                ParallelTasks multiTask = new ParallelTasks(EvbeDor.Service.Get<BattleService>());
 
                 // Confusion shows its looping effect at the head, unlike burn at the waist.
-                multy_task.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_ConfusionFx", Unit_Relate_Pos_Type.HEAD));
+                multiTask.addTask(target.GetComponent<LoopStatusEffectPool>().addFlow(target, "FXw_ConfusionFx", Unit_Relate_Pos_Type.HEAD));
 
                 if (target.GetComponent<BattleUnitData>().unitSide == Unit_Side.PLAYER)
                 {
@@ -63,7 +63,7 @@ public class ConfusionDebuff : Debuff
 
                 // Nothing is queued when every entry was resisted or could not apply, so no effect
                 // or event happens.
-                parent.addTask(multy_task);
+                parent.addTask(multiTask);
             }
             yield return null;
         }
