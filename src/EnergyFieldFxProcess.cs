@@ -59,11 +59,11 @@ public class EnergyFieldFxProcess : StatusFxProcess
     {
         // varList needs at least three entries here, or indexing throws. Entry 0 is a base and
         // per-level percent: "10" and "2" at level 5 gives 0.10 + 0.10 = 0.20.
-        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (splitedString != null && splitedString.Length == 2)
+        string[] splitString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitString != null && splitString.Length == 2)
         {
             m_dmgReductionData = new DmgReductionData(this);
-            m_dmgReductionData.effectValue += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_dmgReductionData.effectValue += (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
 
         // Entry 2 must be an integer; a non-numeric value throws.
@@ -76,10 +76,10 @@ public class EnergyFieldFxProcess : StatusFxProcess
             m_dmgReductionData.opponentElementType = ELEMENT_TYPE.ALL_ELEMENT;
             m_dmgReductionData.turn = m_turn;
         }
-        splitedString = PriritraUtility.splitParam(m_processData.varList[1]);
-        if (splitedString != null && splitedString.Length == 2)
+        splitString = PriritraUtility.splitParam(m_processData.varList[1]);
+        if (splitString != null && splitString.Length == 2)
         {
-            float value = (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            float value = (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
             m_reflectData = new OverTimeEffectData(this, value, m_turn, true, 1.0f);
         }
 

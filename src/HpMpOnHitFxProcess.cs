@@ -56,20 +56,20 @@ public class HpMpOnHitFxProcess : SkillProcess
     {
         // Entries 0 and 1 are flat amounts: "20" and "5" at level 4 gives 40. Entry 2 is a percent
         // chance, divided by 100.
-        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (splitedString != null && splitedString.Length == 2)
+        string[] splitString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_hpAmount += (float.Parse(splitedString[0]) + float.Parse(splitedString[1]) * (float)m_skillLevel);
+            m_hpAmount += (float.Parse(splitString[0]) + float.Parse(splitString[1]) * (float)m_skillLevel);
         }
-        splitedString = PriritraUtility.splitParam(m_processData.varList[1]);
-        if (splitedString != null && splitedString.Length == 2)
+        splitString = PriritraUtility.splitParam(m_processData.varList[1]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_mpAmount += (float.Parse(splitedString[0]) + float.Parse(splitedString[1]) * (float)m_skillLevel);
+            m_mpAmount += (float.Parse(splitString[0]) + float.Parse(splitString[1]) * (float)m_skillLevel);
         }
-        splitedString = PriritraUtility.splitParam(m_processData.varList[2]);
-        if (splitedString != null && splitedString.Length == 2)
+        splitString = PriritraUtility.splitParam(m_processData.varList[2]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_chance += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_chance += (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
         m_turn = parseTurnData(m_skillLevel, 3);
     }

@@ -47,11 +47,11 @@ public class IgnoreDefFxProcess : SkillProcess
     {
         // The turn count is parsed before entry 0 and is not read from it.
         m_turn = parseTurnData(m_skillLevel, 1);
-        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (splitedString != null && splitedString.Length == 2)
+        string[] splitString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitString != null && splitString.Length == 2)
         {
             // "30" and "5" at level 2 gives 0.30 + 0.10 = 0.40.
-            m_chance += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_chance += (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
     }
     #endregion

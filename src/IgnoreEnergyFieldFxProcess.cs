@@ -45,11 +45,11 @@ public class IgnoreEnergyFieldFxProcess : SkillProcess
 
     protected void parseData()
     {
-        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (splitedString != null && splitedString.Length == 2)
+        string[] splitString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitString != null && splitString.Length == 2)
         {
             // "25" and "5" at level 3 gives 0.25 + 0.15 = 0.40.
-            m_chance += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_chance += (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
     }
     #endregion

@@ -30,16 +30,16 @@ public class LeechHpFxProcess : SkillProcess
     #region internal funcs
     protected void parseData()
     {
-        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (splitedString != null && splitedString.Length == 2)
+        string[] splitString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitString != null && splitString.Length == 2)
         {
             // Entry 0 is a percent: "5" and "1" at level 10 gives 0.05 + 0.10 = 0.15.
-            m_hpPercent += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_hpPercent += (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
-        splitedString = PriritraUtility.splitParam(m_processData.varList[1]);
-        if (splitedString != null && splitedString.Length == 2)
+        splitString = PriritraUtility.splitParam(m_processData.varList[1]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_chance += (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_chance += (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
         // The turn count is parsed after entries 0 and 1.
         m_turn = parseTurnData(m_skillLevel, 2);

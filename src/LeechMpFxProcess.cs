@@ -36,25 +36,25 @@ public class LeechMpFxProcess : SkillProcess
 
         // Entries 0, 2 and 3 are percents, divided by 100; entry 1 is flat. These are plain
         // assignments, so a malformed entry leaves that field at its default.
-        string[] splitedString = PriritraUtility.splitParam(m_processData.varList[0]);
-        if (splitedString != null && splitedString.Length == 2)
+        string[] splitString = PriritraUtility.splitParam(m_processData.varList[0]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_data.mpBurnPercent = (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_data.mpBurnPercent = (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
-        splitedString = PriritraUtility.splitParam(m_processData.varList[1]);
-        if (splitedString != null && splitedString.Length == 2)
+        splitString = PriritraUtility.splitParam(m_processData.varList[1]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_data.mpBurn = (float.Parse(splitedString[0]) + float.Parse(splitedString[1]) * (float)m_skillLevel);
+            m_data.mpBurn = (float.Parse(splitString[0]) + float.Parse(splitString[1]) * (float)m_skillLevel);
         }
-        splitedString = PriritraUtility.splitParam(m_processData.varList[2]);
-        if (splitedString != null && splitedString.Length == 2)
+        splitString = PriritraUtility.splitParam(m_processData.varList[2]);
+        if (splitString != null && splitString.Length == 2)
         {
-            m_data.mpGainPercent = (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+            m_data.mpGainPercent = (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
         }
-		splitedString = PriritraUtility.splitParam(m_processData.varList[3]);
-		if (splitedString != null && splitedString.Length == 2)
+		splitString = PriritraUtility.splitParam(m_processData.varList[3]);
+		if (splitString != null && splitString.Length == 2)
 		{
-			m_data.chance = (float.Parse(splitedString[0]) / 100.0f + float.Parse(splitedString[1]) * (float)m_skillLevel / 100.0f);
+			m_data.chance = (float.Parse(splitString[0]) / 100.0f + float.Parse(splitString[1]) * (float)m_skillLevel / 100.0f);
 		}
 
         // m_data carries the duration, so this copy must follow parseTurnData.
