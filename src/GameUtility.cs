@@ -82,7 +82,7 @@ public class GameUtility
             damage += byForce;            
         }
 
-		Debug.Log("CalculateSingleHitDemage Result  "+ damage);
+		Debug.Log("CalculateSingleHitDamage Result  "+ damage);
 		return damage;
 	}
 	
@@ -127,7 +127,7 @@ public class GameUtility
             damage += byForce;
         }
 
-        Debug.Log("CalculateMultiHitDemage Result  " + damage);
+        Debug.Log("CalculateMultiHitDamage Result  " + damage);
         return damage;
     }
 
