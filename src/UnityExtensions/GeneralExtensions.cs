@@ -320,12 +320,12 @@ namespace UnityExtensions
 			{
 				if (line != string.Empty)
 				{
-					string[] array = line.Split('^');
-					List<string> row = array.ToList();
+					string[] columns = line.Split('^');
+					List<string> row = columns.ToList();
 					table.Add(row);
-					if (array.Length != columnCount)
+					if (columns.Length != columnCount)
 					{
-						Debug.LogError("Something wrong with MTF at line: " + count + " columnCount: " + array.Length + "/" + columnCount);
+						Debug.LogError("Something wrong with MTF at line: " + count + " columnCount: " + columns.Length + "/" + columnCount);
 					}
 				}
 				count++;
